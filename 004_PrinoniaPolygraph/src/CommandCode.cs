@@ -1,0 +1,15 @@
+namespace Prinonia.Polygraph
+{
+    /// <summary>
+    /// These codes are sent to the device. NoOp is -1 and marks "no command".
+    /// </summary>
+    public enum CommandCode
+    {
+        NoOp = -1,
+        Collect = 1,
+        Stop = 2,
+        Status = 3,
+        ConfigureChannels = 4,
+        ConfigureDigitalOut = 5,
+    }
+}

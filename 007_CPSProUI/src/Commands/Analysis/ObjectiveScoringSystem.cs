@@ -1,0 +1,166 @@
+namespace CPSProUI.Commands.Analysis
+{
+    using Prinonia.Core;
+    using Prinonia.Core.IO;
+    using Prinonia.Core.Prompting;
+    using Prinonia.Polygraph.Analysis;
+    using Prinonia.Polygraph.Analysis.ObjectiveScoringSystem;
+    using CPSProUI.Controls;
+    using CPSProUI.i18n;
+    using CPSProUI.Providers;
+    using CPSProUI.Reporting.DataObjects;
+    using System;
+    using System.Linq;
+    using System.Printing;
+    using System.Windows;
+    using System.Windows.Controls;
+    using System.Windows.Documents;
+
+    using System.Diagnostics;
+    using System.IO;
+
+    using System.Windows.Xps.Packaging;
+    using System.Windows.Xps.Serialization;
+    using System.IO.Packaging;
+
+
+    public class ObjectiveScoringSystem
+    {
+        public static Command Root = new Command(
+         parameter => { },
+         parameter => {
+             return ObjectiveScoringSystem.Questions.CanExecute(parameter) ||
+             ObjectiveScoringSystem.Score.CanExecute(parameter) ||
+             ObjectiveScoringSystem.View.CanExecute(parameter) ||
+             ObjectiveScoringSystem.Delete.CanExecute(parameter);
+         },
+         CommandBroadcaster.ActiveSubject | CommandBroadcaster.ActiveSubjectIsNotFnCheck);
+
+        /// <summary>
+        /// Allow the user to modify the charts that produce the score
+        /// and recalc the score.
+        /// </summary>
+        public static Command Questions = new Command(
+            (parameter) =>
+            {
+                if (UIContext.CurrentContext.HasSubject)
+                {
+                    // Show a dialog to let the user pick relevant/control
+                    NavigationManager.ShowChartQuestionsSelectionDialog(SubjectProvider.ActiveSubject.AnalysisScoresheet);
+                }
+            },
+            CommandBroadcaster.ActiveSubject | CommandBroadcaster.SubjectHasCharts);
+
+        /// <summary>
+        /// Re-Calc and Save
+        /// </summary>
+        public static Command Score = new Command(
+          delegate (object parameter)
+          {
+              if (!UIContext.CurrentContext.HasSubject)
+              {
+                  return;
+              }
+              Scoresheet scoresheet = SubjectProvider.ActiveSubject.AnalysisScoresheet;
+              NavigationManager.ShowObjectiveScoringDialog(ScoringManager.Manager.CreateOssScore(SerializerKind.Fn, scoresheet));
+          },
+          CommandBroadcaster.ActiveSubject | CommandBroadcaster.SubjectHasCharts | CommandBroadcaster.WorkspaceNotReadonly);
+
+        /// <summary>
+        /// View an existing ScoreSheet using the same dialog as from within the overall chart analysis.
+        /// </summary>
+        public static Command View = new Command(
+         delegate (object parameter)
+         {
+             if (!UIContext.CurrentContext.HasSubject)
+             {
+                 return;
+             }
+
+             SerializableObjectListing ss = new SerializableObjectListing();
+             ss.SetItems(SubjectProvider.ActiveSubject.Subject.GetObjectsFileInfo<OssScore>());
+             ModalDialog modalDialog = (ModalDialog)NavigationManager.ShowModalDialog(
+                 ss,
+                 new ModalDialogDelegate(
+                     I18n.tr(""),
+                     delegate (object acceptObject, RoutedEventArgs e)
+                     {
+                         foreach (var spli in ss.GetSelectedItems())
+                         {
+                             try
+                             {
+                                 string rawfile = spli.FileInfo.FullName;
+                                 Prinonia.Core.Serialization serialization = Global.Serialization;
+                                 Prinonia.Core.Config.IConfig config = Global.UserProfileManager.CurrentProfile.Config;
+                                 OssScore oss = serialization.GetSerializer<OssScore>().Deserialize(rawfile);
+                                 oss.AssignToContainerObject(serialization, config, SubjectProvider.ActiveSubject.Subject);
+
+                                 OSSScoreDataObject pdo = new OSSScoreDataObject(SubjectProvider.ActiveSubject, oss);
+
+                                 string filepath = Path.Combine(Path.GetTempPath(), String.Format("{0}.xps", Path.GetTempFileName()));
+
+                                 Package package = System.IO.Packaging.Package.Open(filepath, FileMode.Create);
+
+                                 XpsDocument doc = new XpsDocument(package);
+
+                                 XpsSerializationManager xsm = new XpsSerializationManager(new XpsPackagingPolicy(doc), false);
+                                 DocumentPaginator paginator = pdo.GetDocument().DocumentPaginator;
+                                 xsm.SaveAsXaml(paginator);
+
+                                 xsm.Commit();
+
+                                 doc.Close();
+                                 package.Close();
+
+                                 Process.Start(filepath);
+                             }
+                             catch (Exception ex2)
+                             {
+                                 string userMessage = string.Format(
+                                     I18n.tr("cpsproi18n_general_error_viewing_file"),
+                                     spli.FileInfo != null ? spli.FileInfo.FullName : "<null>");
+                                 Log.LogError(userMessage, ex2);
+                                 NavigationManager.ShowError(userMessage, string.Empty);
+                             }
+                         }
+                     }, delegate (object a, RoutedEventArgs b)
+                     {
+                         // Canceled
+                     }));
+
+         },
+          CommandBroadcaster.ActiveSubject | CommandBroadcaster.SubjectHasOssScoresheets);
+
+        public static Command Delete = new Command(
+         delegate (object parameter)
+         {
+
+             SerializableObjectListing ss = new SerializableObjectListing();
+             ss.SetItems(SubjectProvider.ActiveSubject.Subject.GetObjectsFileInfo<OssScore>());
+             ModalDialog modalDialog = (ModalDialog)NavigationManager.ShowModalDialog(
+                 ss,
+                 new ModalDialogDelegate(
+                     I18n.tr("cpsproi18n_delete_oss_scoresheets_title"),
+                     delegate (object acceptObject, RoutedEventArgs e)
+                     {
+                         var selected = ss.GetSelectedItems();
+                         string[] fileArray = new string[selected.Count];
+                         for (int i = 0; i < selected.Count; i++)
+                         {
+                             fileArray[i] = selected[i].FileInfo.FullName;
+                         }
+
+                         string deleteError = string.Empty;
+                         if (FileOperations.DeleteItems(fileArray, out deleteError) != 0 && deleteError != string.Empty)
+                         {
+                             NavigationManager.ShowError(deleteError, I18n.tr("cpsproi18n_general_error_dialog_delete_item_title"));
+                         }
+                     }, delegate (object cancelObject, RoutedEventArgs e)
+                     {
+                         // Canceled
+                     }));
+         },
+          CommandBroadcaster.ActiveSubject | CommandBroadcaster.SubjectHasOssScoresheets | CommandBroadcaster.WorkspaceNotReadonly);
+
+    }
+}

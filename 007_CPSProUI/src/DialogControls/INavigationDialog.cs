@@ -1,0 +1,10 @@
+namespace CPSProUI.DialogControls
+{
+    /// <summary>
+    /// Called to tear the dialog down.
+    /// </summary>
+    public interface INavigationDialog
+    {
+        void Destroy();
+    }
+}

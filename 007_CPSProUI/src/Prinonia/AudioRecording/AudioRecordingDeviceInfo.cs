@@ -1,0 +1,25 @@
+namespace Prinonia.AudioRecording
+{
+    public class AudioRecordingDeviceInfo
+    {
+        /// <summary>
+        /// The isDefault argument is never stored, so IsDefault always stays false.
+        /// </summary>
+        public AudioRecordingDeviceInfo(string deviceName, int numChannels, bool isDefault)
+        {
+            this.DeviceName = deviceName;
+            this.Channels = numChannels;
+        }
+
+        public string DeviceName { get; private set; }
+
+        public int Channels { get; private set; }
+
+        public bool IsDefault { get; private set; }
+
+        public override string ToString()
+        {
+            return base.ToString();
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace CPSProUI.Providers
+{
+    /// <summary>
+    /// Handlers receive the device that changed.
+    /// </summary>
+    public delegate void RecordingDeviceUpdated(RecordingDevice device);
+}
