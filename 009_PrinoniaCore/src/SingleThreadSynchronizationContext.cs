@@ -11,7 +11,7 @@ namespace Prinonia.Core
 	[DebuggerDisplay("OperationCount = {_numOutstandingOperations}")]
 	public sealed class SingleThreadSynchronizationContext : SynchronizationContext
 	{
-		private static readonly ILogger logger = NLog.LogManager.GetCurrentClassLogger();
+		private static readonly NLog.ILogger logger = NLog.LogManager.GetCurrentClassLogger();
 
 		/// <summary>
 		/// Each callback is stored together with its state and runs in FIFO order on one thread.

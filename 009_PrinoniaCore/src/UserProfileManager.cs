@@ -18,7 +18,7 @@ namespace Prinonia.Core
 	/// </summary>
 	public class UserProfileManager : IUserProfileManager
 	{
-		private static readonly ILogger logger = LogManager.GetCurrentClassLogger();
+		private static readonly NLog.ILogger logger = LogManager.GetCurrentClassLogger();
 
 		public IWeakEventSource CurrentProfileChangedNotifier => _currentProfileChangedNotifier;
 

@@ -127,7 +127,8 @@ namespace Prinonia.Core
             var libFolder = Path.GetDirectoryName(Assembly.GetEntryAssembly().Location) + "\\lib";
             // A failure surfaces as a TypeInitializationException on first use of Win32, and the
             // class stays unusable for the rest of the process.
-            if (!SetDllDirectory(libFolder))
+            // SetDllDirectory is a kernel32 call; elsewhere the native loader searches its own paths.
+            if (OperatingSystem.IsWindows() && !SetDllDirectory(libFolder))
                 throw new Exception("Error loading cpsanalysis.dll. Expected: " + libFolder);
         }
 

@@ -237,12 +237,12 @@ namespace Prinonia.Core.Config
 						{
 							string pathValue = value.ToString();
 
-							// Path values always end in a backslash, so "C:\A" is stored as
-							// "C:\A\".
-							if (!pathValue.EndsWith("\\"))
+							// Path values always end in a directory separator, so on Windows "C:\A" is
+							// stored as "C:\A\".
+							if (!pathValue.EndsWith(System.IO.Path.DirectorySeparatorChar))
 							{
 								// ensure all directory paths will have a trailing slash
-								pathValue += "\\";
+								pathValue += System.IO.Path.DirectorySeparatorChar;
 							}
 
 							string documentsFolder = Environment.GetFolderPath(Environment.SpecialFolder.Personal);

@@ -119,7 +119,7 @@ namespace Prinonia.Core.Firmware
                 throw new FirmwareValidationException("Invalid firmware image size");
             }
             // Check MD5 Checksum
-            MD5Cng md5 = new MD5Cng();
+            MD5 md5 = MD5.Create();
             md5.Initialize();
             foreach (MemoryBlock block in MemoryBlocks)
             {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using Prinonia.Core.Encoders;
-using Prinonia.Devices;
 
 namespace Prinonia.Core.Firmware
 {

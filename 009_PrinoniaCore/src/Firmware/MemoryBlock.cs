@@ -23,7 +23,7 @@ namespace Prinonia.Core.Firmware
 
         public static MemoryBlock Create(int index, byte[] data)
         {
-            return MemoryBlock.Create(index, data, new MD5Cng());
+            return MemoryBlock.Create(index, data, MD5.Create());
         }
 
         public bool Validate(HashAlgorithm hashAlgo)

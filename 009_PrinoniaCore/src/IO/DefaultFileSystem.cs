@@ -135,17 +135,17 @@ namespace Prinonia.Core.IO
 		{
 			// File.GetAccessControl is used for any path, so a directory path yields file-style
 			// security.
-			return File.GetAccessControl(path);
+			return new System.IO.FileInfo(path).GetAccessControl();
 		}
 
 		public override void SetAccessControl(string path, FileSecurity fileSecurity)
 		{
-			File.SetAccessControl(path, fileSecurity);
+			new System.IO.FileInfo(path).SetAccessControl(fileSecurity);
 		}
 
 		public override void SetAccessControl(string path, DirectorySecurity directorySecurity)
 		{
-			 Directory.SetAccessControl(path, directorySecurity);
+			 new DirectoryInfo(path).SetAccessControl(directorySecurity);
 		}
 
 		/// <summary>

@@ -17,7 +17,7 @@ namespace Prinonia.Core.IO
     /// </summary>
     public abstract class FileSystemBase : IFileSystem
     {
-        private static readonly ILogger logger = LogManager.GetCurrentClassLogger();
+        private static readonly NLog.ILogger logger = LogManager.GetCurrentClassLogger();
 
         public FileSystemBase(IFileSystemWatcherFactory fsWatcherFactory)
         {

@@ -402,7 +402,6 @@ namespace Prinonia.Core.IO
                         catch (Exception)
                         {
                         }
-                        break;
                     }
                 }
             }

@@ -12,6 +12,8 @@ namespace Prinonia.Core.IO
 	/// </summary>
 	public class SerializableObjectImpl<T> : ISerializableObject<T> where T : class, ISerializableObject<T>
 	{
+		// The platform's directory separator ("\" on Windows).
+		private static readonly string Sep = Path.DirectorySeparatorChar.ToString();
 		private readonly ISerialization m_serialization;
 		private string m_conatinerId;
 		private string m_rootDirectoryPath;
@@ -37,12 +39,12 @@ namespace Prinonia.Core.IO
 
 			if (m_rootDirectoryPath != null)
 			{
-				// Normalize the root to end in exactly one backslash. For example, "C:\\data" and
+				// Normalize the root to end in exactly one separator (a backslash on Windows). For example, "C:\\data" and
 				// "C:\\data\\\\" both become "C:\data\". Runs of backslashes collapse anywhere in
 				// the path, so a leading UNC "\\" is also reduced to one.
-				if (!m_rootDirectoryPath.EndsWith(@"\"))
-					m_rootDirectoryPath = m_rootDirectoryPath + @"\";
-				m_rootDirectoryPath = Regex.Replace(m_rootDirectoryPath, @"\\+", @"\");
+				if (!m_rootDirectoryPath.EndsWith(Sep))
+					m_rootDirectoryPath = m_rootDirectoryPath + Sep;
+				m_rootDirectoryPath = Regex.Replace(m_rootDirectoryPath, Regex.Escape(Sep) + "+", Sep);
 			}
 			if (fileNameWithoutExtension != null)
 				m_fileNameWithoutExtension = fileNameWithoutExtension;
@@ -90,13 +92,13 @@ namespace Prinonia.Core.IO
 			m_created = DateTime.Now;
 			m_lastmodified = DateTime.Now;
 			
-			if (!directoryName.EndsWith(@"\"))
-				directoryName += @"\";
+			if (!directoryName.EndsWith(Sep))
+				directoryName += Sep;
 			m_directoryName.TryAdd(serializerKind, directoryName);
 
-			if (!m_rootDirectoryPath.EndsWith(@"\"))
-				m_rootDirectoryPath = m_rootDirectoryPath + @"\";
-			m_rootDirectoryPath = Regex.Replace(m_rootDirectoryPath, @"\\+", @"\");
+			if (!m_rootDirectoryPath.EndsWith(Sep))
+				m_rootDirectoryPath = m_rootDirectoryPath + Sep;
+			m_rootDirectoryPath = Regex.Replace(m_rootDirectoryPath, Regex.Escape(Sep) + "+", Sep);
 		}
 
 		/// <summary>

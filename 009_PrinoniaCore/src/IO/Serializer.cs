@@ -98,6 +98,7 @@ namespace Prinonia.Core.IO
 				builder.AppendFormat("{0}here was an error opening {1}. It may be in use or corrupted.\n", count > 0 ? "After " + count + " attempts, t" : "T", filePath);
 
 				//check to see whether or not the file exists and can be accessed for sanity checking
+				if (OperatingSystem.IsWindows())
 				foreach (FileSystemAccessRule access in _serialization.FileSystem.GetAccessControl(filePath).GetAccessRules(true, true, typeof(SecurityIdentifier)))
 				{
 					builder.AppendFormat("\tFile System Rights for Identity[{0}]: {1}\n", access.IdentityReference.Value, access.FileSystemRights.ToString());
@@ -229,7 +230,7 @@ namespace Prinonia.Core.IO
 			InitSerialization();
 
 			var tempPath = Path.GetTempPath();
-			tempPath = Path.Combine(tempPath, @"Prinonia\");
+			tempPath = Path.Combine(tempPath, "Prinonia");
 
 			//add the product directory
 			var assembly = Assembly.GetEntryAssembly();
@@ -237,14 +238,14 @@ namespace Prinonia.Core.IO
 				AssemblyProductAttribute;
 			if (product?.Product != null)
 			{
-				tempPath += product.Product.Trim().Replace(" ", "") + @"\";
+				tempPath = Path.Combine(tempPath, product.Product.Trim().Replace(" ", ""));
 			}
 
 			//add the version directory
-			tempPath += $@"{assembly?.GetName().Version.Major}.{assembly?.GetName().Version.Minor}\";
+			tempPath = Path.Combine(tempPath, $"{assembly?.GetName().Version.Major}.{assembly?.GetName().Version.Minor}");
 
 			//add the type directory
-			tempPath += typeof (T).Name.Replace(" ","") + @"\";
+			tempPath = Path.Combine(tempPath, typeof (T).Name.Replace(" ",""));
 
 			if (!_serialization.FileSystem.DirectoryExists(tempPath))
 			{
@@ -260,10 +261,11 @@ namespace Prinonia.Core.IO
 
 			FilePath = filePath;
 
-			var identity = WindowsIdentity.GetCurrent();
+			// Windows accounts and ACLs exist only on Windows; elsewhere the ACL step below is skipped.
+			var identity = OperatingSystem.IsWindows() ? WindowsIdentity.GetCurrent() : null;
 
 			//unblock, and set unblock attributes if necessary
-			var identityName = identity.User != null ? identity.User.Value : "";
+			var identityName = identity?.User is not null ? identity.User.Value : "";
 			//ensure proper security settings
 			var destinationDirectory = Path.GetDirectoryName(filePath);
 
@@ -284,8 +286,9 @@ namespace Prinonia.Core.IO
 			// in-memory object here.
 			if (_serialization.FileSystem.FileExists(filePath))
 			{
-				var accessControl = _serialization.FileSystem.GetAccessControl(filePath);
+				var accessControl = identity is not null ? _serialization.FileSystem.GetAccessControl(filePath) : null;
 
+				if (accessControl is not null)
 				foreach (
 					AccessRule access in accessControl.GetAccessRules(true, true, typeof (SecurityIdentifier))
 					)

@@ -1,0 +1,168 @@
+using System;
+using System.IO;
+using System.IO.Compression;
+using System.Linq;
+using System.Security.Cryptography;
+using System.Text;
+using Prinonia.Core;
+using Prinonia.Core.Firmware;
+using Prinonia.Core.IO;
+using Xunit;
+
+namespace Prinonia.Core.Tests
+{
+    public sealed class CoreJobTests : IDisposable
+    {
+        private const string DefaultConfig =
+            "<?xml version=\"1.0\" encoding=\"utf-8\"?>\n" +
+            "<config version=\"1.0\" xmlns=\"http://www.vendor.example/cps/config\">" +
+            "<node name=\"ui-flags\" type=\"List\"><node name=\"language\" type=\"String\">en</node></node>" +
+            "<node name=\"display\" type=\"List\"><node name=\"speed\" type=\"Number\">10</node></node>" +
+            "</config>";
+
+        private readonly string _dir = Path.Combine(Path.GetTempPath(), "prinonia-core-tests-" + Guid.NewGuid().ToString("N"));
+        private readonly DefaultFileSystem _fs = new DefaultFileSystem();
+
+        public void Dispose()
+        {
+            if (Directory.Exists(_dir))
+                Directory.Delete(_dir, true);
+        }
+
+        private UserProfileManager NewManager() =>
+            new UserProfileManager(_fs, Path.Combine(_dir, "profiles"), "en",
+                () => new MemoryStream(Encoding.UTF8.GetBytes(DefaultConfig)), null);
+
+        [Fact]
+        public void ProfileConfigChangeIsSavedAndLoadedAgain()
+        {
+            var profile = NewManager().CreateNewProfile();
+            profile.Name = "Examiner";
+            profile.Config.SetString("ui-flags.language", "de");
+            profile.Config.Save();
+
+            var loaded = NewManager().GetProfile(profile.ProfileID);
+
+            Assert.True(File.Exists(Path.Combine(_dir, "profiles", profile.ProfileID, "config.xml")));
+            Assert.Equal("Examiner", loaded.Name);
+            Assert.Equal("de", loaded.Config.GetString("ui-flags.language"));
+            Assert.Equal("10", loaded.Config.GetString("display.speed"));
+        }
+
+        [Fact]
+        public void EmptyProfilesFolderGetsADefaultProfileAndMissingOnesThrow()
+        {
+            var manager = NewManager();
+            var ids = manager.GetProfileIDs();
+
+            Assert.Single(ids);
+            Assert.Equal("en", manager.CurrentProfile.Config.GetString("ui-flags.language"));
+            Assert.Throws<UserProfileNotFoundException>(() => manager.GetProfile("nobody"));
+            Directory.CreateDirectory(Path.Combine(_dir, "profiles", "noconfig"));
+            Assert.Throws<ConfigFileNotFoundException>(() => manager.GetProfile("noconfig"));
+        }
+
+        [Fact]
+        public void PathValuesEndInASeparatorAndStoreTheDocumentsFolderAsAToken()
+        {
+            var config = NewManager().CreateNewProfile().Config;
+            var docs = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
+            config.SetValueCreate("folders.subjects", Path.Combine(docs, "CPS", "subjects"), Prinonia.Core.Config.ConfigNodeValueType.Path);
+
+            Assert.StartsWith("%MYDOCUMENTS%", config.GetNode("folders.subjects").RawValue);
+            Assert.Equal(Path.Combine(docs, "CPS", "subjects") + Path.DirectorySeparatorChar, config.GetPath("folders.subjects"));
+        }
+
+        private static FirmwareFile MakeMainFirmware()
+        {
+            var rnd = new Random(7);
+            var blocks = Enumerable.Range(0, 2).Select(i =>
+            {
+                var data = new byte[0x1000];
+                rnd.NextBytes(data);
+                return MemoryBlock.Create(0x10 + i, data);
+            }).ToArray();
+            byte[] md5;
+            using (var hash = MD5.Create())
+                md5 = hash.ComputeHash(blocks.SelectMany(b => b.Data).ToArray());
+            var meta = new FirmwareMetadata(FirmwareMetadata.FWType.Main, blocks.Length, md5, new Version(3, 4), "Vendor",
+                new DateTimeOffset(2024, 5, 6, 0, 0, 0, TimeSpan.Zero), true, new byte[20], new Version(0, 0));
+            return FirmwareFile.CreateFrom(blocks, meta);
+        }
+
+        private string WriteBundle()
+        {
+            Directory.CreateDirectory(_dir);
+            var path = Path.Combine(_dir, "elite.cpfw");
+            using (var file = File.Create(path))
+            using (var bundle = FirmwareBundle.Create(file, new Version(5, 0), new DateTimeOffset(2024, 6, 1, 0, 0, 0, TimeSpan.Zero)))
+            {
+                bundle.AddMainFirmware(MakeMainFirmware(), block => { });
+                bundle.SetBundleMessage("test bundle");
+            }
+            return path;
+        }
+
+        [Fact]
+        public void FirmwareBundleIsReadAndValidated()
+        {
+            var path = WriteBundle();
+
+            using (var stream = File.OpenRead(path))
+            {
+                var bundle = FirmwareBundle.Load(stream);
+                Assert.True(bundle.Metadata.IsValid);
+                Assert.Equal(new Version(5, 0), bundle.Metadata.Version);
+                var meta = (FirmwareMetadata)bundle.MainFirmware.Metadata;
+                Assert.Equal(FirmwareMetadata.FWType.Main, meta.FirmwareType);
+                Assert.Equal(new Version(3, 4), meta.Version);
+                Assert.Equal(2, bundle.MainFirmware.MemoryBlocks.Count);
+                Assert.Null(bundle.DisplayFirmware);
+            }
+        }
+
+        [Fact]
+        public void DamagedFirmwareBundleIsRejected()
+        {
+            var path = WriteBundle();
+            using (var zip = ZipFile.Open(path, ZipArchiveMode.Update))
+            {
+                var entry = zip.GetEntry("main-signed.fw");
+                string text;
+                using (var reader = new StreamReader(entry.Open()))
+                    text = reader.ReadToEnd();
+                // Flip one hex digit in the last data line (a firmware page, not the metadata block).
+                var lines = text.TrimEnd().Split('\n');
+                var last = lines[lines.Length - 1].TrimEnd('\r');
+                lines[lines.Length - 1] = (last[0] == '0' ? "1" : "0") + last.Substring(1);
+                entry.Delete();
+                using (var writer = new StreamWriter(zip.CreateEntry("main-signed.fw").Open()))
+                    writer.Write(string.Join("\n", lines));
+            }
+
+            using (var stream = File.OpenRead(path))
+            {
+                var ex = Assert.Throws<FirmwareValidationException>(() => FirmwareBundle.Load(stream));
+                Assert.Contains("MD5 checksum mismatch", ex.Message);
+            }
+        }
+
+        [Fact]
+        public void FileLabelIsReadFromXmlHeaderOrFallsBackToFileName()
+        {
+            var serialization = new Serialization(_dir, NewManager(), _fs);
+            Directory.CreateDirectory(_dir);
+            var labelled = Path.Combine(_dir, "a.cps");
+            var unlabelled = Path.Combine(_dir, "b.cps");
+            var binary = Path.Combine(_dir, "c.bio");
+            File.WriteAllText(labelled, "<?xml version=\"1.0\" encoding=\"utf-8\"?>\n<subject><label>Jane Doe</label></subject>");
+            File.WriteAllText(unlabelled, "<?xml version=\"1.0\" encoding=\"utf-8\"?>\n<chart></chart>");
+            File.WriteAllBytes(binary, new byte[] { 1, 2, 3, 4 });
+
+            Assert.Equal("Jane Doe", serialization.GetFileLabel(labelled));
+            Assert.Equal("b.cps", serialization.GetFileLabel(unlabelled));
+            Assert.Null(serialization.GetFileLabel(binary));
+            Assert.Null(serialization.GetFileLabel(Path.Combine(_dir, "missing.cps")));
+        }
+    }
+}
