@@ -46,7 +46,7 @@ namespace CPSCore
         }
 
         #region Range Utils
-        public static int GetTimeOffsetMS(string value, int defaultValue)
+        public static int GetTimeOffsetMS(string value, int defaultValue = 0)
         {
             // Any failure (null, a too-short string, a bad number, overflow of the parsed digits)
             // is swallowed, and the caller gets defaultValue.
@@ -73,7 +73,7 @@ namespace CPSCore
             return defaultValue;
         }
 
-        public static int GetFrequencyHz(string value, int defaultValue)
+        public static int GetFrequencyHz(string value, int defaultValue = 0)
         {
             try
             {
@@ -91,7 +91,7 @@ namespace CPSCore
             return defaultValue;
         }
 
-        public static int GetMmHg(string value, int defaultValue)
+        public static int GetMmHg(string value, int defaultValue = 0)
         {
             try
             {
@@ -329,7 +329,7 @@ namespace CPSCore
             {
                 // Blood pressure is rebuilt beat by beat: onset and offset snap to beat troughs,
                 // and the beats between are redrawn as straight ramps.
-                if (type == SignalDescriptor.DescriptorType.Bp)
+                if (type == SignalDescriptor.DescriptorType.Cardiovascular)
                 {
                     /* Find closest min points */
                     CPSUtil.DataRange[] ranges = CPSUtil.GetPulses(data, frequency);
@@ -906,15 +906,15 @@ namespace CPSCore
         }
 
         /// <summary>
-        /// Converts raw GSR counts in place. The Skin method uses its own scale and offset. The
-        /// electrodermal method also inverts the sign and takes 1000 over the value. Data is then
+        /// Converts raw GSR counts in place. The Conductance method uses its own scale and offset. The
+        /// Resistance method also inverts the sign and takes 1000 over the value. Data is then
         /// normalised to 0..10000, and gain and offset return the factors for mapping back.
         /// </summary>
         public static void Trans2Mhos(SignalDescriptor newSigMoniker, double[] data, out double gain, out double offset)
         {
             double GSRAMP = 0;
             double GSROFFSET = 0;
-            if (newSigMoniker.Method == SignalDescriptor.DescriptorMethod.Skin)
+            if (newSigMoniker.Method == SignalDescriptor.DescriptorMethod.Conductance)
             {
                 GSRAMP = 564215.75;
                 GSROFFSET = 1.9772;
@@ -933,13 +933,13 @@ namespace CPSCore
                 double word = data[ix];
 
                 word = (word / GSRAMP) - GSROFFSET;
-                if (newSigMoniker.Method == SignalDescriptor.DescriptorMethod.Electrodermal)
+                if (newSigMoniker.Method == SignalDescriptor.DescriptorMethod.Resistance)
                 {
                     word = (double)(-word);
                     word = (1000 / word);
                 }
 
-                // Any value exactly at GSROFFSET turns into a zero division in the electrodermal
+                // Any value exactly at GSROFFSET turns into a zero division in the Resistance
                 // branch, giving an infinity that wrecks the range.
                 word *= 10000.0F;
 
@@ -989,20 +989,20 @@ namespace CPSCore
             min = ((double)channel.RawData.Min).ToString("0.00");
             max = ((double)channel.RawData.Max).ToString("0.00");
             label = String.Empty;
-            if (channel.SignalDescriptor.Type == SignalDescriptor.DescriptorType.Gsr)
+            if (channel.SignalDescriptor.Type == SignalDescriptor.DescriptorType.Electrodermal)
             {
                 // Charts from version 6 on already store calibrated GSR, so no gain or offset is
                 // applied to them.
                 double gain = (channel.Chart.Version < 6.0M ? channel.Gain : 1);
                 double offset = (channel.Chart.Version < 6.0M ? channel.Offset : 0);
 
-                if (channel.SignalDescriptor.Method == SignalDescriptor.DescriptorMethod.Skin)
+                if (channel.SignalDescriptor.Method == SignalDescriptor.DescriptorMethod.Conductance)
                 {
                     label = "μS";
                     min = (((double)channel.RawData.Min) * gain + offset).ToString("0.00");
                     max = (((double)channel.RawData.Max) * gain + offset).ToString("0.00");
                 }
-                else if (channel.SignalDescriptor.Method == SignalDescriptor.DescriptorMethod.Electrodermal)
+                else if (channel.SignalDescriptor.Method == SignalDescriptor.DescriptorMethod.Resistance)
                 {
                     label = "kΩ";
                     // Resistance is stored negated, so the raw maximum gives the smallest kΩ and
@@ -1011,7 +1011,7 @@ namespace CPSCore
                     max = (((double)((double)channel.RawData.Min) * gain + offset) * -1).ToString("0");
                 }
             }
-            else if (channel.SignalDescriptor.Type == SignalDescriptor.DescriptorType.Bp && channel.SignalDescriptor.Method == SignalDescriptor.DescriptorMethod.Bp)
+            else if (channel.SignalDescriptor.Type == SignalDescriptor.DescriptorType.Cardiovascular && channel.SignalDescriptor.Method == SignalDescriptor.DescriptorMethod.Pneumatic)
             {
                 label = "mmHg";
                 min = ((double)((double)channel.RawData.Min * (double).01)).ToString("0.00");

@@ -251,6 +251,8 @@ namespace Prinonia.Core.IO
 
 		protected override bool GetNativeFileAttributesEx(string lpFileName, GET_FILEEX_INFO_LEVELS fInfoLevelId, out WIN32_FILE_ATTRIBUTE_DATA lpFileInformation)
 		{
+			// Off Windows there is no pinned attribute to query: the failed query counts as not pinned.
+			if (!System.OperatingSystem.IsWindows()) { lpFileInformation = default; return false; }
 			return GetFileAttributesEx(lpFileName, fInfoLevelId, out lpFileInformation);
 		}
 

@@ -193,7 +193,7 @@ namespace CPSCore.CPS
             {
                 // EDA channels get their own high-pass variant; every other type uses the generic
                 // one.
-                if (this.SignalDescriptor.Type == SignalDescriptor.DescriptorType.EDA)
+                if (this.SignalDescriptor.Type == SignalDescriptor.DescriptorType.Electrodermal)
                     df = new HighPassFilterEDA(df);
                 else
                     df = new HighPassFilter(df);
@@ -440,17 +440,17 @@ namespace CPSCore.CPS
         {
             get
             {
-                if (SignalDescriptor.Type == SignalDescriptor.DescriptorType.Details && SignalDescriptor.Area == SignalDescriptor.DescriptorArea.Zero)
+                if (SignalDescriptor.Type == SignalDescriptor.DescriptorType.Respiration && SignalDescriptor.Area == SignalDescriptor.DescriptorArea.Thoracic)
                     return 0;
-                if (SignalDescriptor.Type == SignalDescriptor.DescriptorType.Details && SignalDescriptor.Area == SignalDescriptor.DescriptorArea.Receiver)
+                if (SignalDescriptor.Type == SignalDescriptor.DescriptorType.Respiration && SignalDescriptor.Area == SignalDescriptor.DescriptorArea.Abdominal)
                     return 1;
-                if (SignalDescriptor.Type == SignalDescriptor.DescriptorType.EDA && SignalDescriptor.Area == SignalDescriptor.DescriptorArea.BP)
+                if (SignalDescriptor.Type == SignalDescriptor.DescriptorType.Electrodermal && SignalDescriptor.Area == SignalDescriptor.DescriptorArea.Skin)
                     return 2;
-                if (SignalDescriptor.Type == SignalDescriptor.DescriptorType.GSR && SignalDescriptor.Method == SignalDescriptor.DescriptorMethod.Amplitude)
+                if (SignalDescriptor.Type == SignalDescriptor.DescriptorType.Cardiovascular && SignalDescriptor.Method == SignalDescriptor.DescriptorMethod.Pneumatic)
                     return 3;
-                if (SignalDescriptor.Type == SignalDescriptor.DescriptorType.GSR && SignalDescriptor.Method == SignalDescriptor.DescriptorMethod.Count)
+                if (SignalDescriptor.Type == SignalDescriptor.DescriptorType.Cardiovascular && SignalDescriptor.Method == SignalDescriptor.DescriptorMethod.Photoplethysmography)
                     return 4;
-                if (SignalDescriptor.Type == SignalDescriptor.DescriptorType.HR && SignalDescriptor.Method == SignalDescriptor.DescriptorMethod.Computed)
+                if (SignalDescriptor.Type == SignalDescriptor.DescriptorType.Movement && SignalDescriptor.Method == SignalDescriptor.DescriptorMethod.Piezoelectric)
                     return 5;
                 else
                     return -1;

@@ -371,19 +371,19 @@ namespace CPSCore.CPS
             return null;
         }
         /// <summary>
-        /// The value Other for method or area acts as a wildcard, not as a literal filter. As a
-        /// result, channels whose method or area really is Other cannot be singled out.
+        /// The value None for method or area acts as a wildcard, not as a literal filter. As a
+        /// result, channels whose method or area really is None cannot be singled out.
         /// </summary>
-        public IList<Channel> GetChannels(SignalDescriptor.DescriptorType typeFilter, SignalDescriptor.DescriptorMethod methodFilter = SignalDescriptor.DescriptorMethod.Other, SignalDescriptor.DescriptorArea areaFilter = SignalDescriptor.DescriptorArea.Other)
+        public IList<Channel> GetChannels(SignalDescriptor.DescriptorType typeFilter, SignalDescriptor.DescriptorMethod methodFilter = SignalDescriptor.DescriptorMethod.None, SignalDescriptor.DescriptorArea areaFilter = SignalDescriptor.DescriptorArea.None)
         {
             IList<Channel> list = new List<Channel>();
             foreach (Channel c in m_channels)
             {
                 if (c.SignalDescriptor.Type == typeFilter)
                 {
-                    if (c.SignalDescriptor.Method == methodFilter || methodFilter == SignalDescriptor.DescriptorMethod.Other)
+                    if (c.SignalDescriptor.Method == methodFilter || methodFilter == SignalDescriptor.DescriptorMethod.None)
                     {
-                        if (c.SignalDescriptor.Area == areaFilter || areaFilter == SignalDescriptor.DescriptorArea.Other)
+                        if (c.SignalDescriptor.Area == areaFilter || areaFilter == SignalDescriptor.DescriptorArea.None)
                         {
                             list.Add(c);
                         }
@@ -396,15 +396,15 @@ namespace CPSCore.CPS
         /// Uses the same wildcard rules as the list overload and returns the first match in
         /// insertion order, or null.
         /// </summary>
-        public Channel GetFirstChannel(SignalDescriptor.DescriptorType typeFilter, SignalDescriptor.DescriptorMethod methodFilter = SignalDescriptor.DescriptorMethod.Other, SignalDescriptor.DescriptorArea areaFilter = SignalDescriptor.DescriptorArea.Other)
+        public Channel GetFirstChannel(SignalDescriptor.DescriptorType typeFilter, SignalDescriptor.DescriptorMethod methodFilter = SignalDescriptor.DescriptorMethod.None, SignalDescriptor.DescriptorArea areaFilter = SignalDescriptor.DescriptorArea.None)
         {
             foreach (Channel c in m_channels)
             {
                 if (c.SignalDescriptor.Type == typeFilter)
                 {
-                    if (c.SignalDescriptor.Method == methodFilter || methodFilter == SignalDescriptor.DescriptorMethod.Other)
+                    if (c.SignalDescriptor.Method == methodFilter || methodFilter == SignalDescriptor.DescriptorMethod.None)
                     {
-                        if (c.SignalDescriptor.Area == areaFilter || areaFilter == SignalDescriptor.DescriptorArea.Other)
+                        if (c.SignalDescriptor.Area == areaFilter || areaFilter == SignalDescriptor.DescriptorArea.None)
                         {
                             return c;
                         }
@@ -446,11 +446,11 @@ namespace CPSCore.CPS
             // null.
             switch (index)
             {
-                case 1: { return GetChannel(SignalDescriptor.CPSMoniker.IEMG); }
-                case 2: { return GetChannel(SignalDescriptor.CPSMoniker.PLE); }
+                case 1: { return GetChannel(SignalDescriptor.CPSMoniker.ThoracicRespiration); }
+                case 2: { return GetChannel(SignalDescriptor.CPSMoniker.AbdominalRespiration); }
                 case 3:
                     {
-                        Channel[] channels = GetChannels(SignalDescriptor.DescriptorType.Cephalic);
+                        Channel[] channels = GetChannels(SignalDescriptor.DescriptorType.Electrodermal);
                         if (channels.Length != 0)
                         {
                             return channels[0];
@@ -462,7 +462,7 @@ namespace CPSCore.CPS
                     }
                 case 4:
                     {
-                        Channel[] channels = GetChannels(SignalDescriptor.DescriptorType.Autonomic);
+                        Channel[] channels = GetChannels(SignalDescriptor.DescriptorType.Cardiovascular);
                         if (channels.Length != 0)
                         {
                             return channels[0];
@@ -472,8 +472,8 @@ namespace CPSCore.CPS
                             return null;
                         }
                     }
-                case 5: { return GetChannel(SignalDescriptor.CPSMoniker.PHR); }
-                case 6: { return GetChannel(SignalDescriptor.CPSMoniker.BPA); }
+                case 5: { return GetChannel(SignalDescriptor.CPSMoniker.Plethysmograph); }
+                case 6: { return GetChannel(SignalDescriptor.CPSMoniker.ActivityMonitor); }
             }
             return null;
         }

@@ -24,7 +24,7 @@ namespace CPSCore.CPS
             int start = 0;
             if (!ActiveTimeRegion.Start.IsUnspecified)
             {
-                if (ActiveTimeRegion.Start.RelativeTo == TimeOffsetKind.FromEnd)
+                if (ActiveTimeRegion.Start.RelativeTo == TimeOffsetKind.End)
                 {
                     // A FromEnd start counts back from the last sample, e.g. 600 samples at 30 Hz
                     // with a 5 s offset gives 450, clamped to [0, Length].
@@ -41,7 +41,7 @@ namespace CPSCore.CPS
             int end = 0;
             if (!ActiveTimeRegion.End.IsUnspecified)
             {
-                if (ActiveTimeRegion.End.RelativeTo == TimeOffsetKind.FromEnd)
+                if (ActiveTimeRegion.End.RelativeTo == TimeOffsetKind.End)
                 {
                     end = Math.Max(Math.Min(FilteredData.Length - (int)(Frequency * Math.Abs(ActiveTimeRegion.End.Offset.TotalSeconds)), FilteredData.Length), 0);
                 }

@@ -34,7 +34,7 @@ namespace CPSCore.CPS
         {
             string directory = string.Empty;
 
-            string rootDir = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), @"ExampleVendor\CPS");
+            string rootDir = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), Path.Combine("ExampleVendor", "CPS"));
             Assembly assembly = Assembly.GetEntryAssembly();
             // Entry assemblies with a major version above 2 use a per-major subfolder such as
             // "v3", so installs of different majors don't share check data.
@@ -42,12 +42,12 @@ namespace CPSCore.CPS
             {
                 rootDir = Path.Combine(rootDir, "v" + assembly.GetName().Version.Major.ToString());
             }
-            directory = string.Format(@"{0}\.fn-check\", rootDir);
+            directory = Path.Combine(rootDir, ".fn-check") + Path.DirectorySeparatorChar;
             // See if the directory exists
             if (serialization.FileSystem.DirectoryExists(directory))
             {
                 // Now check for a file
-                string filename = string.Format(@"{0}\{1}.cps", directory, FunctionalityCheckSubjectId);
+                string filename = Path.Combine(directory, FunctionalityCheckSubjectId + ".cps");
                 // The file must be named after the subject id inside the check directory.
                 if (serialization.FileSystem.FileExists(filename))
                 {
@@ -61,14 +61,14 @@ namespace CPSCore.CPS
         {
             string directory = string.Empty;
 
-            string rootDir = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), @"ExampleVendor\CPS");
+            string rootDir = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), Path.Combine("ExampleVendor", "CPS"));
             Assembly assembly = Assembly.GetEntryAssembly();
             if (assembly.GetName().Version.Major > 2)
             {
                 rootDir = Path.Combine(rootDir, "v" + assembly.GetName().Version.Major.ToString());
             }
 
-            directory = string.Format(@"{0}\.fn-check\", rootDir);
+            directory = Path.Combine(rootDir, ".fn-check") + Path.DirectorySeparatorChar;
 
             // Make sure that the directory exists
             if (serialization.FileSystem.DirectoryExists(directory) == false)
@@ -78,8 +78,8 @@ namespace CPSCore.CPS
 
             Serializer<Subject> returnValue;
             Subject subject = null;
-            returnValue = serialization.GetSerializer<Subject>(SerializerKind.Default);
-            string filename = string.Format(@"{0}\{1}.cps", directory, FunctionalityCheckSubjectId);
+            returnValue = serialization.GetSerializer<Subject>(SerializerKind.CPSpro2010);
+            string filename = Path.Combine(directory, FunctionalityCheckSubjectId + ".cps");
             // Attempt to open the Subject
             try
             {
@@ -97,7 +97,7 @@ namespace CPSCore.CPS
 
         public static FunctionalityCheckSubject LoadFromArchive(ISerialization serialization, string archiveFilepath)
         {
-            Serializer<Subject> returnValue = serialization.GetSerializer<Subject>(SerializerKind.Default);
+            Serializer<Subject> returnValue = serialization.GetSerializer<Subject>(SerializerKind.CPSpro2010);
             FunctionalityCheckSubject subject = null;
             try
             {
@@ -130,13 +130,13 @@ namespace CPSCore.CPS
         {
             if (m_fnCheckSubjectDirectory == null)
             {
-                string rootDir = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), @"ExampleVendor\CPS");
+                string rootDir = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), Path.Combine("ExampleVendor", "CPS"));
                 Assembly assembly = Assembly.GetEntryAssembly();
                 if (assembly.GetName().Version.Major > 2)
                 {
                     rootDir = Path.Combine(rootDir, "v" + assembly.GetName().Version.Major.ToString());
                 }
-                string directory = string.Format(@"{0}\.fn-check\", rootDir);
+                string directory = Path.Combine(rootDir, ".fn-check") + Path.DirectorySeparatorChar;
 
                 // Make sure that the directory exists
                 if (serialization.FileSystem.DirectoryExists(directory) == false)
@@ -155,9 +155,9 @@ namespace CPSCore.CPS
             // Always ends with a backslash, for callers that append file names directly.
             var retVal = (this.IsArchive ? this.ArchivePath : GetSubjectDirectory(m_serialization));
 
-            if (retVal.EndsWith(@"\") == false)
+            if (retVal.EndsWith(Path.DirectorySeparatorChar) == false)
             {
-                retVal += @"\";
+                retVal += Path.DirectorySeparatorChar;
             }
 
             return retVal;

@@ -34,7 +34,7 @@ namespace CPSCore.CPS
                 int start = 0;
                 if (!ActiveTimeRegion.Start.IsUnspecified)
                 {
-                    if (ActiveTimeRegion.Start.RelativeTo == TimeOffsetKind.FromEnd)
+                    if (ActiveTimeRegion.Start.RelativeTo == TimeOffsetKind.End)
                     {
                         // A FromEnd start lies the offset in samples before the end, e.g. 500
                         // samples at 25 Hz with 4 s gives 400.
@@ -50,7 +50,7 @@ namespace CPSCore.CPS
                 int end = 0;
                 if (!ActiveTimeRegion.End.IsUnspecified)
                 {
-                    if (ActiveTimeRegion.End.RelativeTo == TimeOffsetKind.FromEnd)
+                    if (ActiveTimeRegion.End.RelativeTo == TimeOffsetKind.End)
                     {
                         end = Math.Max(Math.Min(FilteredData.Length - (int)(Frequency * Math.Abs(ActiveTimeRegion.End.Offset.TotalSeconds)), FilteredData.Length), 0);
                     }

@@ -35,7 +35,7 @@ namespace CPSCore.CPS
                 int start = 0;
                 if (!ActiveTimeRegion.Start.IsUnspecified) 
                 {
-                    if (ActiveTimeRegion.Start.RelativeTo == TimeOffsetKind.FromEnd)
+                    if (ActiveTimeRegion.Start.RelativeTo == TimeOffsetKind.End)
                     {
                         // A FromEnd offset counts back from the last sample, e.g. 1000 samples at
                         // 10 Hz with a 20 s offset gives start 800, clamped to [0, Length].
@@ -52,7 +52,7 @@ namespace CPSCore.CPS
                 int end = 0;
                 if (!ActiveTimeRegion.End.IsUnspecified)
                 {
-                    if (ActiveTimeRegion.End.RelativeTo == TimeOffsetKind.FromEnd)
+                    if (ActiveTimeRegion.End.RelativeTo == TimeOffsetKind.End)
                     {
                         // The same FromEnd rule as the start: Length minus the offset in samples,
                         // clamped to [0, Length].

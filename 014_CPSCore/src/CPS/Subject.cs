@@ -413,7 +413,7 @@ namespace CPSCore.CPS
 					// Normally would create the directory and return an empty
 					// list. However, since we're caching, its faster to just create
 					// the list at this point
-					var blankList = new SerializableObjectList<T>(m_serialization, m_config, SerializerKind.Json,
+					var blankList = new SerializableObjectList<T>(m_serialization, m_config, SerializerKind.CPSpro2010,
 					                                              directory, filePattern, this);
 					mDeserializedLists.Add(filePath, blankList);
 					return blankList;
@@ -485,7 +485,7 @@ namespace CPSCore.CPS
 		public void AddObject<T>(T obj) where T : class, ISerializableObject<T>
 		{
 			obj.AssignToContainerObject(m_serialization, m_config, this);
-			obj.Save(SerializerKind.Json);
+			obj.Save(SerializerKind.CPSpro2010);
 		}
 
 		/// <summary>
@@ -496,7 +496,7 @@ namespace CPSCore.CPS
 		/// <typeparam name="T">The type of object that is serializable</typeparam>
 		public void GetObjectsAsync<T>(OnObjectDeserialized<T> onSerialized) where T : class, ISerializableObject<T>
 		{
-			this.GetObjectsAsync(SerializerKind.Json, null, true, onSerialized);
+			this.GetObjectsAsync(SerializerKind.CPSpro2010, null, true, onSerialized);
 		}
 
 		/// <summary>
@@ -522,7 +522,7 @@ namespace CPSCore.CPS
 		                               OnObjectDeserialized<T> onSerialized)
 			where T : class, ISerializableObject<T>
 		{
-			this.GetObjectsAsync(SerializerKind.Json, onErrorReporter, true, onSerialized);
+			this.GetObjectsAsync(SerializerKind.CPSpro2010, onErrorReporter, true, onSerialized);
 		}
 
 		/// <summary>
@@ -550,7 +550,7 @@ namespace CPSCore.CPS
 		                               OnObjectDeserialized<T> onSerialized)
 			where T : class, ISerializableObject<T>
 		{
-			this.GetObjectsAsync(SerializerKind.Json, null, validate, onSerialized);
+			this.GetObjectsAsync(SerializerKind.CPSpro2010, null, validate, onSerialized);
 		}
 
 		/// <summary>
@@ -580,7 +580,7 @@ namespace CPSCore.CPS
 		                               OnObjectDeserialized<T> onSerialized)
 			where T : class, ISerializableObject<T>
 		{
-			this.GetObjectsAsync(SerializerKind.Json, onErrorReporter, validate, onSerialized);
+			this.GetObjectsAsync(SerializerKind.CPSpro2010, onErrorReporter, validate, onSerialized);
 		}
 
 		/// <summary>
@@ -621,7 +621,7 @@ namespace CPSCore.CPS
 					// list. However, since we're caching, its faster to just create
 					// the list at this point
 					mDeserializedLists.Add(filePath,
-					                       new SerializableObjectList<T>(m_serialization, m_config, SerializerKind.Json,
+					                       new SerializableObjectList<T>(m_serialization, m_config, SerializerKind.CPSpro2010,
 					                                                     directory, filePattern, this));
 				}
 				// If the list is cached, return it vs deserializing the list again
@@ -654,7 +654,7 @@ namespace CPSCore.CPS
 			{
 				// The list is JSON kind even when the objects were deserialized with another
 				// serializer kind.
-				var list = new SerializableObjectList<T>(m_serialization, m_config, SerializerKind.Json, loadParams.Directory, loadParams.FilePattern, this);
+				var list = new SerializableObjectList<T>(m_serialization, m_config, SerializerKind.CPSpro2010, loadParams.Directory, loadParams.FilePattern, this);
 				string[] files =
 					m_serialization.FileSystem.EnumerateFiles(loadParams.Directory, loadParams.FilePattern,SearchOption.TopDirectoryOnly).ToArray();
 
@@ -732,8 +732,8 @@ namespace CPSCore.CPS
 		public List<string> GetObjectsLabel<T>()
 			where T : class, ISerializableObject<T>
 		{
-			var serializer = m_serialization.GetSerializer<T>(SerializerKind.Json);
-			var directory = Path.Combine(this.GetSubjectDirectory(SerializerKind.Json), serializer.GetSerializationDirectoryName());
+			var serializer = m_serialization.GetSerializer<T>(SerializerKind.CPSpro2010);
+			var directory = Path.Combine(this.GetSubjectDirectory(SerializerKind.CPSpro2010), serializer.GetSerializationDirectoryName());
 			if (!m_serialization.FileSystem.DirectoryExists(directory))
 			{
 				return new List<string>();
@@ -768,10 +768,10 @@ namespace CPSCore.CPS
 		{
 			var output = new List<String>();
 
-			var serializer = m_serialization.GetSerializer<Chart>(SerializerKind.Json, false);
+			var serializer = m_serialization.GetSerializer<Chart>(SerializerKind.CPSpro2010, false);
 			string filePattern = string.Format("*.{0}", serializer.GetFileExtension());
 			var serializationDirectoryName = serializer.GetSerializationDirectoryName();
-			string directory = this.GetSubjectDirectory(SerializerKind.Json);
+			string directory = this.GetSubjectDirectory(SerializerKind.CPSpro2010);
 			if (!string.IsNullOrWhiteSpace(serializationDirectoryName))
 					directory = Path.Combine(directory, serializationDirectoryName);
 
@@ -810,10 +810,10 @@ namespace CPSCore.CPS
 			var list = new List<System.IO.FileInfo>();
 			try
 			{
-				var serializer = m_serialization.GetSerializer<T>(SerializerKind.Json);
+				var serializer = m_serialization.GetSerializer<T>(SerializerKind.CPSpro2010);
 				// The directory name is combined even when empty, so the subject directory itself
 				// is then listed.
-				var directory = Path.Combine(this.GetSubjectDirectory(SerializerKind.Json), serializer.GetSerializationDirectoryName());
+				var directory = Path.Combine(this.GetSubjectDirectory(SerializerKind.CPSpro2010), serializer.GetSerializationDirectoryName());
 				if (!m_serialization.FileSystem.DirectoryExists(directory))
 				{
 					return list;
@@ -852,12 +852,12 @@ namespace CPSCore.CPS
 		public string GetSubjectDirectory()
 		{
 			// Always ends in a backslash, because the overload already adds one.
-			var retval =  this.GetSubjectDirectory(SerializerKind.Json);
+			var retval =  this.GetSubjectDirectory(SerializerKind.CPSpro2010);
 
 			// Ensure path ends in a back-slash so concatenate functionality
 			// doesn't need to occur to gather other subject paths
-			if (!retval.EndsWith("\\"))
-				retval = retval + "\\";
+			if (!retval.EndsWith(Path.DirectorySeparatorChar))
+				retval = retval + Path.DirectorySeparatorChar;
 
 			return retval;
 		}
@@ -875,8 +875,8 @@ namespace CPSCore.CPS
 
 			// Ensure path ends in a back-slash so concatenate functionality
 			// doesn't need to occur to gather other subject paths
-			if (!dir.EndsWith("\\"))
-				dir = dir + "\\";
+			if (!dir.EndsWith(Path.DirectorySeparatorChar))
+				dir = dir + Path.DirectorySeparatorChar;
 
 			return dir;
 		}
@@ -1044,7 +1044,7 @@ namespace CPSCore.CPS
 			if (subjectId == FunctionalityCheckSubject.FunctionalityCheckSubjectId)
 				return FunctionalityCheckSubject.GetSubject(serialization);
 			string dir = GetSubjectsDirectory(serialization, config);
-			Serializer<Subject> serializer = serialization.GetSerializer<Subject>(SerializerKind.Json);
+			Serializer<Subject> serializer = serialization.GetSerializer<Subject>(SerializerKind.CPSpro2010);
 			Subject output = null;
 			var fileName = Path.Combine(dir, subjectId,  subjectId + ".cps");
 
@@ -1133,7 +1133,7 @@ namespace CPSCore.CPS
 			if (subject == null)
 			{
 				subject = new FunctionalityCheckSubject(serialization, config);
-				subject.Save(SerializerKind.Json);
+				subject.Save(SerializerKind.CPSpro2010);
 			}
 			return subject;
 		}
@@ -1147,7 +1147,7 @@ namespace CPSCore.CPS
 		/// <returns>The path</returns>
 		public static string GetSubjectsDirectory(ISerialization serialization, IReadOnlyConfig config)
 		{
-			return GetSubjectsDirectory(serialization, SerializerKind.Json, config);
+			return GetSubjectsDirectory(serialization, SerializerKind.CPSpro2010, config);
 		}
 
 
@@ -1161,8 +1161,8 @@ namespace CPSCore.CPS
 			m_subjectsDirOverride = directoryPath;
 			// Ensure path ends in a back-slash so concatenate functionality
 			// doesn't need to occur to gather other subject paths
-			if (!m_subjectsDirOverride.EndsWith("\\"))
-				m_subjectsDirOverride = m_subjectsDirOverride + "\\";
+			if (!m_subjectsDirOverride.EndsWith(Path.DirectorySeparatorChar))
+				m_subjectsDirOverride = m_subjectsDirOverride + Path.DirectorySeparatorChar;
 
 		}
 
@@ -1187,17 +1187,17 @@ namespace CPSCore.CPS
 
 			if (m_subjectsDirOverride == null)
 			{
-				// The config key includes the serializer kind, e.g. "folders.subjects.Json".
+				// The config key includes the serializer kind, e.g. "folders.subjects.CPSpro2010".
 				string nodeStr = string.Format("folders.subjects.{0}", type);
 				var node = ((IConfigNode) config).GetNode(nodeStr);
 				if (node != null)
 				{
 					dir = (string) (object) node.Value;
 				}
-				else if (type == SerializerKind.Json)
+				else if (type == SerializerKind.CPSpro2010)
 				{
 					dir = Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments);
-					dir = Path.Combine(dir, @"Prinonia\CPS");
+					dir = Path.Combine(dir, "Prinonia", "CPS");
 					dir = Path.Combine(dir, @"subjects");
 				}
 				else
@@ -1212,8 +1212,8 @@ namespace CPSCore.CPS
 
 			// Ensure path ends in a back-slash so concatenate functionality
 			// doesn't need to occur to gather other subject paths
-			if (!dir.EndsWith("\\"))
-				dir = dir + "\\";
+			if (!dir.EndsWith(Path.DirectorySeparatorChar))
+				dir = dir + Path.DirectorySeparatorChar;
 
 			// Getting the subjects directory creates it as a side effect.
 			if (!serialization.FileSystem.DirectoryExists(dir))
@@ -1501,7 +1501,7 @@ namespace CPSCore.CPS
 		{
 			// Combines id and full path, so renaming a subject changes its hash code; do not keep
 			// one in a hash set across a rename.
-			return (Id + m_serializable.GetFullPath(SerializerKind.Json)).GetHashCode();
+			return (Id + m_serializable.GetFullPath(SerializerKind.CPSpro2010)).GetHashCode();
 		}
 
 		/// <summary>
@@ -1535,7 +1535,7 @@ namespace CPSCore.CPS
 				mDeserializedLists = new Dictionary<string, object>();
 			}
 
-			var thisFilePath = m_serializable.GetFullPath(SerializerKind.Json);
+			var thisFilePath = m_serializable.GetFullPath(SerializerKind.CPSpro2010);
 			var thisSubjDir = Path.GetDirectoryName(thisFilePath);
 			var parentDir = Path.GetDirectoryName(thisSubjDir);
 
@@ -1559,7 +1559,7 @@ namespace CPSCore.CPS
 				throw new InvalidOperationException("Cannot rename subject \"" + this.m_id + "\" to \"" + newId + "\". A subject with the same ID already exists.");
             }
 
-			var newFileName = newId + "." + m_serializable.GetFileNameExtension(SerializerKind.Json);
+			var newFileName = newId + "." + m_serializable.GetFileNameExtension(SerializerKind.CPSpro2010);
 			var newFilePath = Path.Combine(newSubjDir, newFileName);
 			// The old file name is joined to the new directory because by the time it is moved the
 			// directory has already been moved; e.g. ".../Bob.2/Bob.cps" for a rename of Bob.
@@ -1573,7 +1573,7 @@ namespace CPSCore.CPS
 			this.RequiresIntegrityCheck = true;
 			// The subject file is saved under the new id while still in the old directory, so the
 			// later moves carry content that already holds the new id.
-			this.m_serializable.Save(SerializerKind.Json);
+			this.m_serializable.Save(SerializerKind.CPSpro2010);
 
 			// Case-insensitive, so a rename that only changes letter case keeps the same directory
 			// and skips the move.
@@ -1589,7 +1589,7 @@ namespace CPSCore.CPS
 					// If something goes wrong here, back-track to the old id
 					this.m_id = oldId;
 					this.IsDirty = true;
-					this.m_serializable.Save(SerializerKind.Json);
+					this.m_serializable.Save(SerializerKind.CPSpro2010);
 					throw;
 				}
 			}
@@ -1606,7 +1606,7 @@ namespace CPSCore.CPS
 					fileSys.MoveDirectory(newSubjDir, thisSubjDir);
 					this.m_id = oldId;
 					this.IsDirty = true;
-					this.m_serializable.Save(SerializerKind.Json);
+					this.m_serializable.Save(SerializerKind.CPSpro2010);
 					throw;
 				}
 			}
@@ -1627,7 +1627,7 @@ namespace CPSCore.CPS
 		/// </summary>
 		private void UpdateChartReferences(string newSubjectFolder, string newId)
 		{
-			var serializer = m_serialization.GetSerializer<Chart>(SerializerKind.Json, false);
+			var serializer = m_serialization.GetSerializer<Chart>(SerializerKind.CPSpro2010, false);
 			string filePattern = string.Format("*.{0}", serializer.GetFileExtension());
 			var serializationDirectoryName = serializer.GetSerializationDirectoryName();
 			string directory = newSubjectFolder;
@@ -1647,7 +1647,7 @@ namespace CPSCore.CPS
 						{
 							var chart = serializer.Deserialize(file);
 							chart.AssignToContainerObject(m_serialization, m_config, this);
-							chart.Save(SerializerKind.Json);
+							chart.Save(SerializerKind.CPSpro2010);
 						}
 					}
 					catch

@@ -46,6 +46,17 @@ namespace CPSCore.IO.Chart
 			return false;
 		}
 
+		// DACA files lie beside the subject's files, named <name>.<two-digit chart number>A.
+		public override string GetSerializationDirectoryName()
+		{
+			return ".";
+		}
+
+		public override string GetFileExtension()
+		{
+			return "A";
+		}
+
 		protected override Chart Deserialize(Stream inputStream, Encoding encoding)
 		{
 			// section is an instance field, so one serializer must not deserialize two streams at
@@ -417,9 +428,9 @@ namespace CPSCore.IO.Chart
 				double[] dataFloat = new double[channel.RawData.Count];
 				channel.RawData.CopyTo(dataFloat);
 				double[] interpolated = null;
-				// Imported OtherBiological channels are resampled to 60 Hz, and all other channels
+				// Imported cardiovascular channels are resampled to 60 Hz, and all other channels
 				// to 10 Hz.
-				if (channel.SignalDescriptor.Type == SignalDescriptor.DescriptorType.OtherBiological)
+				if (channel.SignalDescriptor.Type == SignalDescriptor.DescriptorType.Cardiovascular)
 				{
 					CPSUtil.InterpolateData(dataFloat, channel.Frequency, 0, dataFloat.Length, out interpolated, 60.0);
 					channel.SetData(interpolated, 60.0);
@@ -551,7 +562,7 @@ namespace CPSCore.IO.Chart
 			// Write the filename
 			s.WriteLine(string.Format("Name of this file: {0}", filename));
 			// Write the source file
-			s.WriteLine(string.Format("Source file: {0}", obj.GetFileName(SerializerKind.TCP)));
+			s.WriteLine(string.Format("Source file: {0}", obj.GetFileName(SerializerKind.CPSpro2010)));
 			string instrument = "Prinonia Windows";
 			// Versions below 4 are written as DOS. Import maps DOS and Windows back to the CPS and
 			// CPSPro instrument types.
@@ -594,37 +605,37 @@ namespace CPSCore.IO.Chart
 			AddHeaderNData(obj, "Cardio1", channelNames, channelData, chartSamples);
 			AddHeaderNData(obj, "Move1", channelNames, channelData, chartSamples);
 			
-			foreach (Channel c in obj.GetChannels(SignalDescriptor.DescriptorType.OtherBiological))
+			foreach (Channel c in obj.GetChannels(SignalDescriptor.DescriptorType.Cardiovascular))
 			{
 				SignalDescriptor descriptor = c.SignalDescriptor;
-				if (descriptor.Area != SignalDescriptor.DescriptorArea.Cardiovascular)
+				if (descriptor.Area != SignalDescriptor.DescriptorArea.Arm)
 				{
-					if (descriptor.Area == SignalDescriptor.DescriptorArea.Finger && descriptor.Method != SignalDescriptor.DescriptorMethod.Photoelectric)
+					if (descriptor.Area == SignalDescriptor.DescriptorArea.Finger && descriptor.Method != SignalDescriptor.DescriptorMethod.Photoplethysmography)
 					{
 						AddHeaderNData(obj, "Cardio2", channelNames, channelData, chartSamples);
 					}
-					else if (descriptor.Area == SignalDescriptor.DescriptorArea.Finger && descriptor.Method == SignalDescriptor.DescriptorMethod.Photoelectric)
+					else if (descriptor.Area == SignalDescriptor.DescriptorArea.Finger && descriptor.Method == SignalDescriptor.DescriptorMethod.Photoplethysmography)
 					{
 						AddHeaderNData(obj, "PPG1", channelNames, channelData, chartSamples);
 					}
 				}
 			}
 
-			foreach (Channel c in obj.GetChannels(SignalDescriptor.DescriptorType.PhasicDC))
+			foreach (Channel c in obj.GetChannels(SignalDescriptor.DescriptorType.Electrodermal))
 			{
-				if (c.SignalDescriptor.Method == SignalDescriptor.DescriptorMethod.ExtoDCVoltage)
+				if (c.SignalDescriptor.Method == SignalDescriptor.DescriptorMethod.Resistance)
 				{
 					AddHeaderNData(obj, "EDA2", channelNames, channelData, chartSamples);
 				}
 			}
 
-			foreach (Channel c in obj.GetChannels(SignalDescriptor.DescriptorType.Mechanical))
+			foreach (Channel c in obj.GetChannels(SignalDescriptor.DescriptorType.Movement))
 			{
-				if (c.SignalDescriptor.Area == SignalDescriptor.DescriptorArea.LowerLeftLeg)
+				if (c.SignalDescriptor.Area == SignalDescriptor.DescriptorArea.LeftFoot)
 				{
 					AddHeaderNData(obj, "Move2", channelNames, channelData, chartSamples);
 				}
-				else if (c.SignalDescriptor.Area != SignalDescriptor.DescriptorArea.Torso)
+				else if (c.SignalDescriptor.Area != SignalDescriptor.DescriptorArea.Seat)
 				{
 					AddHeaderNData(obj, "Move3", channelNames, channelData, chartSamples);
 				}
@@ -837,25 +848,25 @@ namespace CPSCore.IO.Chart
 			switch (label)
 			{
 				case "UPneumo":
-					return new Channel(new SignalDescriptor(SignalDescriptor.DescriptorType.BreathPattern, SignalDescriptor.DescriptorMethod.Thoracic, SignalDescriptor.DescriptorArea.Chest), frequency);
+					return new Channel(new SignalDescriptor(SignalDescriptor.DescriptorType.Respiration, SignalDescriptor.DescriptorMethod.Pneumatic, SignalDescriptor.DescriptorArea.Thoracic), frequency);
 				case "LPneumo":
-					return new Channel(new SignalDescriptor(SignalDescriptor.DescriptorType.BreathPattern, SignalDescriptor.DescriptorMethod.Thoracic, SignalDescriptor.DescriptorArea.Abdomen), frequency);
+					return new Channel(new SignalDescriptor(SignalDescriptor.DescriptorType.Respiration, SignalDescriptor.DescriptorMethod.Pneumatic, SignalDescriptor.DescriptorArea.Abdominal), frequency);
 				case "EDA1":
-					return new Channel(new SignalDescriptor(SignalDescriptor.DescriptorType.PhasicDC, SignalDescriptor.DescriptorMethod.ECR, SignalDescriptor.DescriptorArea.ArmLeft_LegRight), frequency);
+					return new Channel(new SignalDescriptor(SignalDescriptor.DescriptorType.Electrodermal, SignalDescriptor.DescriptorMethod.Conductance, SignalDescriptor.DescriptorArea.Skin), frequency);
 				case "Cardio1":
-					return new Channel(new SignalDescriptor(SignalDescriptor.DescriptorType.OtherBiological, SignalDescriptor.DescriptorMethod.Thoracic, SignalDescriptor.DescriptorArea.Cardiovascular), frequency);
+					return new Channel(new SignalDescriptor(SignalDescriptor.DescriptorType.Cardiovascular, SignalDescriptor.DescriptorMethod.Pneumatic, SignalDescriptor.DescriptorArea.Arm), frequency);
 				case "Move1":
-					return new Channel(new SignalDescriptor(SignalDescriptor.DescriptorType.Mechanical, SignalDescriptor.DescriptorMethod.Piezoelectric, SignalDescriptor.DescriptorArea.Torso), frequency);
+					return new Channel(new SignalDescriptor(SignalDescriptor.DescriptorType.Movement, SignalDescriptor.DescriptorMethod.Piezoelectric, SignalDescriptor.DescriptorArea.Seat), frequency);
 				case "Move2":
-					return new Channel(new SignalDescriptor(SignalDescriptor.DescriptorType.Mechanical, SignalDescriptor.DescriptorMethod.Piezoelectric, SignalDescriptor.DescriptorArea.LowerLeftLeg), frequency);
+					return new Channel(new SignalDescriptor(SignalDescriptor.DescriptorType.Movement, SignalDescriptor.DescriptorMethod.Piezoelectric, SignalDescriptor.DescriptorArea.LeftFoot), frequency);
 				case "Move3":
-					return new Channel(new SignalDescriptor(SignalDescriptor.DescriptorType.Mechanical, SignalDescriptor.DescriptorMethod.Piezoelectric, SignalDescriptor.DescriptorArea.Cardiovascular), frequency);
+					return new Channel(new SignalDescriptor(SignalDescriptor.DescriptorType.Movement, SignalDescriptor.DescriptorMethod.Piezoelectric, SignalDescriptor.DescriptorArea.Foot), frequency);
 				case "PPG1":
-					return new Channel(new SignalDescriptor(SignalDescriptor.DescriptorType.OtherBiological, SignalDescriptor.DescriptorMethod.Photoelectric, SignalDescriptor.DescriptorArea.Finger), frequency);
+					return new Channel(new SignalDescriptor(SignalDescriptor.DescriptorType.Cardiovascular, SignalDescriptor.DescriptorMethod.Photoplethysmography, SignalDescriptor.DescriptorArea.Finger), frequency);
 				case "EDA2":
-					return new Channel(new SignalDescriptor(SignalDescriptor.DescriptorType.PhasicDC, SignalDescriptor.DescriptorMethod.ExtoDCVoltage, SignalDescriptor.DescriptorArea.ArmLeft_LegRight), frequency);
+					return new Channel(new SignalDescriptor(SignalDescriptor.DescriptorType.Electrodermal, SignalDescriptor.DescriptorMethod.Resistance, SignalDescriptor.DescriptorArea.Skin), frequency);
 				case "Cardio2":
-					return new Channel(new SignalDescriptor(SignalDescriptor.DescriptorType.OtherBiological, SignalDescriptor.DescriptorMethod.Thoracic, SignalDescriptor.DescriptorArea.Finger), frequency);
+					return new Channel(new SignalDescriptor(SignalDescriptor.DescriptorType.Cardiovascular, SignalDescriptor.DescriptorMethod.Pneumatic, SignalDescriptor.DescriptorArea.Finger), frequency);
 				default:
 					return null;
 			}
@@ -891,34 +902,34 @@ namespace CPSCore.IO.Chart
 			switch (label)
 			{
 				case "UPneumo":
-					descriptor = new SignalDescriptor(SignalDescriptor.DescriptorType.BreathPattern, SignalDescriptor.DescriptorMethod.Thoracic, SignalDescriptor.DescriptorArea.Chest);
+					descriptor = new SignalDescriptor(SignalDescriptor.DescriptorType.Respiration, SignalDescriptor.DescriptorMethod.Pneumatic, SignalDescriptor.DescriptorArea.Thoracic);
 					break;
 				case "LPneumo":
-					descriptor = new SignalDescriptor(SignalDescriptor.DescriptorType.BreathPattern, SignalDescriptor.DescriptorMethod.Thoracic, SignalDescriptor.DescriptorArea.Abdomen);
+					descriptor = new SignalDescriptor(SignalDescriptor.DescriptorType.Respiration, SignalDescriptor.DescriptorMethod.Pneumatic, SignalDescriptor.DescriptorArea.Abdominal);
 					break;
 				case "EDA1":
-					descriptor = new SignalDescriptor(SignalDescriptor.DescriptorType.PhasicDC, SignalDescriptor.DescriptorMethod.ECR, SignalDescriptor.DescriptorArea.ArmLeft_LegRight);
+					descriptor = new SignalDescriptor(SignalDescriptor.DescriptorType.Electrodermal, SignalDescriptor.DescriptorMethod.Conductance, SignalDescriptor.DescriptorArea.Skin);
 					break;
 				case "Cardio1":
-					descriptor = new SignalDescriptor(SignalDescriptor.DescriptorType.OtherBiological, SignalDescriptor.DescriptorMethod.Thoracic, SignalDescriptor.DescriptorArea.Cardiovascular);
+					descriptor = new SignalDescriptor(SignalDescriptor.DescriptorType.Cardiovascular, SignalDescriptor.DescriptorMethod.Pneumatic, SignalDescriptor.DescriptorArea.Arm);
 					break;
 				case "Move1":
-					descriptor = new SignalDescriptor(SignalDescriptor.DescriptorType.Mechanical, SignalDescriptor.DescriptorMethod.Piezoelectric, SignalDescriptor.DescriptorArea.Torso);
+					descriptor = new SignalDescriptor(SignalDescriptor.DescriptorType.Movement, SignalDescriptor.DescriptorMethod.Piezoelectric, SignalDescriptor.DescriptorArea.Seat);
 					break;
 				case "Move2":
-					descriptor = new SignalDescriptor(SignalDescriptor.DescriptorType.Mechanical, SignalDescriptor.DescriptorMethod.Piezoelectric, SignalDescriptor.DescriptorArea.LowerLeftLeg);
+					descriptor = new SignalDescriptor(SignalDescriptor.DescriptorType.Movement, SignalDescriptor.DescriptorMethod.Piezoelectric, SignalDescriptor.DescriptorArea.LeftFoot);
 					break;
 				case "Move3":
-					descriptor = new SignalDescriptor(SignalDescriptor.DescriptorType.Mechanical, SignalDescriptor.DescriptorMethod.Piezoelectric, SignalDescriptor.DescriptorArea.Cardiovascular);
+					descriptor = new SignalDescriptor(SignalDescriptor.DescriptorType.Movement, SignalDescriptor.DescriptorMethod.Piezoelectric, SignalDescriptor.DescriptorArea.Foot);
 					break;
 				case "PPG1":
-					descriptor = new SignalDescriptor(SignalDescriptor.DescriptorType.OtherBiological, SignalDescriptor.DescriptorMethod.Photoelectric, SignalDescriptor.DescriptorArea.Finger);
+					descriptor = new SignalDescriptor(SignalDescriptor.DescriptorType.Cardiovascular, SignalDescriptor.DescriptorMethod.Photoplethysmography, SignalDescriptor.DescriptorArea.Finger);
 					break;
 				case "EDA2":
-					descriptor = new SignalDescriptor(SignalDescriptor.DescriptorType.PhasicDC, SignalDescriptor.DescriptorMethod.ExtoDCVoltage, SignalDescriptor.DescriptorArea.ArmLeft_LegRight);
+					descriptor = new SignalDescriptor(SignalDescriptor.DescriptorType.Electrodermal, SignalDescriptor.DescriptorMethod.Resistance, SignalDescriptor.DescriptorArea.Skin);
 					break;
 				case "Cardio2":
-					descriptor = new SignalDescriptor(SignalDescriptor.DescriptorType.OtherBiological, SignalDescriptor.DescriptorMethod.Thoracic, SignalDescriptor.DescriptorArea.Finger);
+					descriptor = new SignalDescriptor(SignalDescriptor.DescriptorType.Cardiovascular, SignalDescriptor.DescriptorMethod.Pneumatic, SignalDescriptor.DescriptorArea.Finger);
 					break;
 			}
 
@@ -993,9 +1004,9 @@ namespace CPSCore.IO.Chart
 			switch (header)
 			{
 				case "UPneumo":
-					foreach (Channel c in chart.GetChannels(SignalDescriptor.DescriptorType.BreathPattern))
+					foreach (Channel c in chart.GetChannels(SignalDescriptor.DescriptorType.Respiration))
 					{
-						if (c.SignalDescriptor.Area == SignalDescriptor.DescriptorArea.Chest)
+						if (c.SignalDescriptor.Area == SignalDescriptor.DescriptorArea.Thoracic)
 						{
 							first = c;
 							break;
@@ -1004,9 +1015,9 @@ namespace CPSCore.IO.Chart
 
 					break;
 				case "LPneumo":
-					foreach (Channel c in chart.GetChannels(SignalDescriptor.DescriptorType.BreathPattern))
+					foreach (Channel c in chart.GetChannels(SignalDescriptor.DescriptorType.Respiration))
 					{
-						if (c.SignalDescriptor.Area == SignalDescriptor.DescriptorArea.Abdomen)
+						if (c.SignalDescriptor.Area == SignalDescriptor.DescriptorArea.Abdominal)
 						{
 							first = c;
 							break;
@@ -1015,9 +1026,9 @@ namespace CPSCore.IO.Chart
 
 					break;
 				case "EDA1":
-					foreach (Channel c in chart.GetChannels(SignalDescriptor.DescriptorType.PhasicDC))
+					foreach (Channel c in chart.GetChannels(SignalDescriptor.DescriptorType.Electrodermal))
 					{
-						if (c.SignalDescriptor.Method == SignalDescriptor.DescriptorMethod.ECR || c.SignalDescriptor.Method == SignalDescriptor.DescriptorMethod.EDRCurrent)
+						if (c.SignalDescriptor.Method == SignalDescriptor.DescriptorMethod.Conductance)
 						{
 							first = c;
 							break;
@@ -1026,9 +1037,9 @@ namespace CPSCore.IO.Chart
 
 					break;
 				case "Cardio1":
-					foreach (Channel c in chart.GetChannels(SignalDescriptor.DescriptorType.OtherBiological))
+					foreach (Channel c in chart.GetChannels(SignalDescriptor.DescriptorType.Cardiovascular))
 					{
-						if (c.SignalDescriptor.Area == SignalDescriptor.DescriptorArea.Cardiovascular)
+						if (c.SignalDescriptor.Area == SignalDescriptor.DescriptorArea.Arm)
 						{
 							first = c;
 							break;
@@ -1037,23 +1048,23 @@ namespace CPSCore.IO.Chart
 
 					break;
 				case "Move1":
-					first = chart.GetFirstChannel(SignalDescriptor.DescriptorType.Mechanical, SignalDescriptor.DescriptorMethod.Unknown, SignalDescriptor.DescriptorArea.Torso);
+					first = chart.GetFirstChannel(SignalDescriptor.DescriptorType.Movement, SignalDescriptor.DescriptorMethod.None, SignalDescriptor.DescriptorArea.Seat);
 					break;
 				case "Move2":
-					first = chart.GetFirstChannel(SignalDescriptor.DescriptorType.Mechanical, SignalDescriptor.DescriptorMethod.Unknown, SignalDescriptor.DescriptorArea.LowerLeftLeg);
+					first = chart.GetFirstChannel(SignalDescriptor.DescriptorType.Movement, SignalDescriptor.DescriptorMethod.None, SignalDescriptor.DescriptorArea.LeftFoot);
 					if (first == null)
 					{
-						first = chart.GetFirstChannel(SignalDescriptor.DescriptorType.Mechanical, SignalDescriptor.DescriptorMethod.Unknown, SignalDescriptor.DescriptorArea.LowerRightLeg);
+						first = chart.GetFirstChannel(SignalDescriptor.DescriptorType.Movement, SignalDescriptor.DescriptorMethod.None, SignalDescriptor.DescriptorArea.RightFoot);
 					}
 
 					break;
 				case "Move3":
-					first = chart.GetFirstChannel(SignalDescriptor.DescriptorType.Mechanical, SignalDescriptor.DescriptorMethod.Unknown, SignalDescriptor.DescriptorArea.Cardiovascular);
+					first = chart.GetFirstChannel(SignalDescriptor.DescriptorType.Movement, SignalDescriptor.DescriptorMethod.None, SignalDescriptor.DescriptorArea.Foot);
 					break;
 				case "Cardio2":
-					foreach (Channel c in chart.GetChannels(SignalDescriptor.DescriptorType.OtherBiological))
+					foreach (Channel c in chart.GetChannels(SignalDescriptor.DescriptorType.Cardiovascular))
 					{
-						if (c.SignalDescriptor.Area == SignalDescriptor.DescriptorArea.Finger && c.SignalDescriptor.Method != SignalDescriptor.DescriptorMethod.Photoelectric)
+						if (c.SignalDescriptor.Area == SignalDescriptor.DescriptorArea.Finger && c.SignalDescriptor.Method != SignalDescriptor.DescriptorMethod.Photoplethysmography)
 						{
 							first = c;
 							break;
@@ -1062,9 +1073,9 @@ namespace CPSCore.IO.Chart
 
 					break;
 				case "PPG1":
-					foreach (Channel c in chart.GetChannels(SignalDescriptor.DescriptorType.OtherBiological))
+					foreach (Channel c in chart.GetChannels(SignalDescriptor.DescriptorType.Cardiovascular))
 					{
-						if (c.SignalDescriptor.Area == SignalDescriptor.DescriptorArea.Finger && c.SignalDescriptor.Method == SignalDescriptor.DescriptorMethod.Photoelectric)
+						if (c.SignalDescriptor.Area == SignalDescriptor.DescriptorArea.Finger && c.SignalDescriptor.Method == SignalDescriptor.DescriptorMethod.Photoplethysmography)
 						{
 							first = c;
 							break;
@@ -1073,9 +1084,9 @@ namespace CPSCore.IO.Chart
 
 					break;
 				case "EDA2":
-					foreach (Channel c in chart.GetChannels(SignalDescriptor.DescriptorType.PhasicDC))
+					foreach (Channel c in chart.GetChannels(SignalDescriptor.DescriptorType.Electrodermal))
 					{
-						if (c.SignalDescriptor.Method == SignalDescriptor.DescriptorMethod.ExtoDCVoltage)
+						if (c.SignalDescriptor.Method == SignalDescriptor.DescriptorMethod.Resistance)
 						{
 							first = c;
 							break;

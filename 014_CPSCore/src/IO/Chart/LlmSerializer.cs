@@ -9,6 +9,8 @@ using Prinonia.Core.Config;
 
 namespace CPSCore.IO.Chart
 {
+    using Chart = CPSCore.CPS.Chart;
+
     public class LlmSerializer : DACASerializer
     {
         public LlmSerializer(ISerialization serialization, IReadOnlyConfig config)
@@ -80,31 +82,31 @@ namespace CPSCore.IO.Chart
             AddHeaderNData(obj, "EDA1",    channels, data, maxIndex);
             AddHeaderNData(obj, "Cardio1", channels, data, maxIndex);
             AddHeaderNData(obj, "Move1",   channels, data, maxIndex);
-            foreach (Channel c in obj.GetChannels(SignalDescriptor.DescriptorType.Cardio))
+            foreach (Channel c in obj.GetChannels(SignalDescriptor.DescriptorType.Cardiovascular))
             {
                 SignalDescriptor d = c.SignalDescriptor;
-                // Upper torso cardio is skipped here; the palmar cuff becomes Cardio2 and a palmar
-                // blood-oxygen sensor becomes PPG1.
-                if (d.Area == SignalDescriptor.DescriptorArea.UpperTorso)
+                // The arm cuff is skipped here; a finger cuff becomes Cardio2 and a finger
+                // plethysmograph becomes PPG1.
+                if (d.Area == SignalDescriptor.DescriptorArea.Arm)
                     continue;
-                if (d.Area == SignalDescriptor.DescriptorArea.PalmarSurfaceOfHand)
+                if (d.Area == SignalDescriptor.DescriptorArea.Finger)
                 {
-                    if (d.Method != SignalDescriptor.DescriptorMethod.BloodOxygen)
+                    if (d.Method != SignalDescriptor.DescriptorMethod.Photoplethysmography)
                         AddHeaderNData(obj, "Cardio2", channels, data, maxIndex);
                     else
                         AddHeaderNData(obj, "PPG1", channels, data, maxIndex);
                 }
             }
-            foreach (Channel c in obj.GetChannels(SignalDescriptor.DescriptorType.Eda))
+            foreach (Channel c in obj.GetChannels(SignalDescriptor.DescriptorType.Electrodermal))
             {
                 if (c.SignalDescriptor.Method == SignalDescriptor.DescriptorMethod.Resistance)
                     AddHeaderNData(obj, "EDA2", channels, data, maxIndex);
             }
             foreach (Channel c in obj.GetChannels(SignalDescriptor.DescriptorType.Movement))
             {
-                if (c.SignalDescriptor.Area == SignalDescriptor.DescriptorArea.BackOfNeck)
+                if (c.SignalDescriptor.Area == SignalDescriptor.DescriptorArea.LeftFoot)
                     AddHeaderNData(obj, "Move2", channels, data, maxIndex);
-                else if (c.SignalDescriptor.Area != SignalDescriptor.DescriptorArea.Lumbar)
+                else if (c.SignalDescriptor.Area != SignalDescriptor.DescriptorArea.Seat)
                     AddHeaderNData(obj, "Move3", channels, data, maxIndex);
             }
 
@@ -133,11 +135,11 @@ namespace CPSCore.IO.Chart
                 answer = (int)( q.TimeAnswer.TotalSeconds * 60 + 0.5);
                 // No answers are stored negative and None or Silent as 0, so the sample loop can
                 // tell Yes from No from a single value.
-                if (q.Answer == Answer.No)
+                if (q.Answer == CPSCore.CPS.Answer.No)
                 {
                     answer = -answer;
                 }
-                else if (q.Answer == Answer.None || q.Answer == Answer.Silent)
+                else if (q.Answer == CPSCore.CPS.Answer.None || q.Answer == CPSCore.CPS.Answer.Silent)
                 {
                     answer = 0;
                 }

@@ -73,7 +73,7 @@ namespace CPSCore.IO.Chart
         {
             // The schema is loaded from disk on every read. It is added even when validation is
             // off, and a missing file throws.
-            string xsdFilePath = CommonWorkingDirectoryPath + "\\schemas\\chart.xsd";
+            string xsdFilePath = Path.Combine(CommonWorkingDirectoryPath, "schemas", "chart.xsd");
             using (Stream stream = GetSerialization().FileSystem.OpenFile(xsdFilePath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
             {
                 return XmlSchema.Read(stream, null);
@@ -540,10 +540,10 @@ namespace CPSCore.IO.Chart
                                 }
                             }
                             byte[] rawData = null;
-                            // start by assuming the channel has a SignalDescriptor.RES type.
-                            SignalDescriptor.DescriptorType inputType = SignalDescriptor.DescriptorType.RES;
-                            SignalDescriptor.DescriptorMethod inputMethod = SignalDescriptor.DescriptorMethod.CONTINUOUS;
-                            SignalDescriptor.DescriptorArea inputArea = SignalDescriptor.DescriptorArea.NECK;
+                            // start by assuming the channel is a thoracic respiration channel.
+                            SignalDescriptor.DescriptorType inputType = SignalDescriptor.DescriptorType.Respiration;
+                            SignalDescriptor.DescriptorMethod inputMethod = SignalDescriptor.DescriptorMethod.Pneumatic;
+                            SignalDescriptor.DescriptorArea inputArea = SignalDescriptor.DescriptorArea.Thoracic;
                             int attributeBeginCuffPressure = -1;
                             int attributeEndCuffPressure = -1;
                             setInt processAttribute = null;
@@ -851,7 +851,7 @@ namespace CPSCore.IO.Chart
                             else if (detrendExplicit == false)
                             {
                                 // channel detrend value was not explicitly specified, set it to the default.
-                                if (ch.SignalDescriptor.Type == SignalDescriptor.DescriptorType.PPG)
+                                if (ch.SignalDescriptor.Method == SignalDescriptor.DescriptorMethod.Photoplethysmography)
                                 {
                                     filters |= DataFilterType.Detrend;
                                     chart.IsDirty = true; // indicate that the chart needs to be re-saved to persist this.
@@ -1313,7 +1313,7 @@ namespace CPSCore.IO.Chart
                 }
                 channelOutputElement.AppendChild(dataElement);
 
-                if (SignalDescriptor.GetCPSMoniker(channel.SignalDescriptor) == SignalDescriptor.CPSMoniker.CUFF)
+                if (SignalDescriptor.GetCPSMoniker(channel.SignalDescriptor) == SignalDescriptor.CPSMoniker.BloodPressure)
                 {
                     xmlnode1 = doc.CreateElement("attribute", ns0);
                     xmlnode1.SetAttribute("name", "begincuffpressure");

@@ -72,7 +72,7 @@ namespace CPSCore.IO.Subject
         /// </summary>
         private XmlSchema GetSchema()
         {
-            String schemapath = CommonWorkingDirectoryPath + "\\schemas\\subject.xsd";
+            String schemapath = Path.Combine(CommonWorkingDirectoryPath, "schemas", "subject.xsd");
             using (Stream reader = base.GetSerialization().FileSystem.OpenFile(schemapath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
             {
                 return XmlSchema.Read(reader, null);
@@ -292,7 +292,7 @@ namespace CPSCore.IO.Subject
                                     {
                                         data.MoveToElement();
                                     }
-                                    SubjectDataItem dataItem = section.AddItem(created);
+                                    SubjectDataItem dataItem = section.AddItem(created, null);
                                     // Reads the children of one "item" until its closing tag. Each
                                     // "text" element becomes one text entry with its optional
                                     // content type.
