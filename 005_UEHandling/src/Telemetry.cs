@@ -134,6 +134,12 @@ namespace UEHandling {
 
         private static string OrgId = "";
 
+        /// <summary>
+        /// Address of the telemetry service; the environment variable points a run or test at another
+        /// (e.g. local) server.
+        /// </summary>
+        public static string BaseAddress = Environment.GetEnvironmentVariable("PRINONIA_TELEMETRY_URL") ?? "https://api.telemetry.example";
+
         private static HttpClient CreateHttpClient() {
             return new HttpClient() {
                 Timeout = TimeSpan.FromSeconds(5)
@@ -158,7 +164,7 @@ namespace UEHandling {
                 for (int attemptNumber = 1; attemptNumber <= 4; attemptNumber++) {
                     try {
                         StringContent content = new StringContent(SerializeToJson(_events), Encoding.UTF8, "application/json");
-                        using (HttpResponseMessage r = await SharedHttpClient.PutAsync("https://api.telemetry.example/events", content)) {
+                        using (HttpResponseMessage r = await SharedHttpClient.PutAsync(BaseAddress + "/events", content)) {
                             r.EnsureSuccessStatusCode();
                         }
                         _events.Clear();
@@ -177,7 +183,7 @@ namespace UEHandling {
                 try {
                     // Takes the first "version" string in the response. A response without a match
                     // returns null at once without retrying.
-                    Match m = Regex.Match(await SharedHttpClient.GetStringAsync("https://api.telemetry.example/" + appName + "/release"), @"""version""\s*:\s*""(\d+\.\d+[\.\d]*)""");
+                    Match m = Regex.Match(await SharedHttpClient.GetStringAsync(BaseAddress + "/" + appName + "/release"), @"""version""\s*:\s*""(\d+\.\d+[\.\d]*)""");
                     if (m.Success) {
                         Version v = new Version(m.Groups[1].Value);
                         if (v.Revision == -1) {
@@ -234,7 +240,7 @@ namespace UEHandling {
                 // In the cloud there is not WMI available, never mind registry values available.
                 // Instead we'll make a fake GUID. This is used by web apps to maintain some data
                 try {
-                    var file = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), @"Prinonia\.machineid");
+                    var file = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Prinonia", ".machineid");
                     try {
                         id = File.ReadAllText(file);
                     }

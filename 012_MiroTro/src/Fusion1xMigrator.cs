@@ -7,7 +7,7 @@ namespace MiroTro
 {
     public class Fusion1xMigrator
     {
-        private static readonly string  prinoniaCPS = @"Prinonia\CPS";
+        private static readonly string  prinoniaCPS = Path.Combine("Prinonia", "CPS");
         private readonly string         prinoniaCommonPath;
 
         public Fusion1xMigrator()

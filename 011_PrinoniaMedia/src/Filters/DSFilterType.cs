@@ -25,8 +25,12 @@ namespace Prinonia.Media.Filters {
         VideoEncoder = Video | Encoder,
         AudioDecoder = Audio | Decoder,
         VideoDecoder = Video | Decoder,
-        VideoTransform = Audio | Transform,
-        AudioTransform = Video | Transform
+        VideoTransform = Video | Transform,
+        AudioTransform = Audio | Transform,
+        /// <summary>
+        /// A DirectX Media Object wrapped as a filter; combines with the encoder kinds.
+        /// </summary>
+        DMO = 16384
     }
 
 }

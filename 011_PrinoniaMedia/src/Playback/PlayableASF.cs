@@ -4,7 +4,6 @@ using Prinonia.Media.Util;
 using System.Runtime.CompilerServices;
 using System.Runtime.ExceptionServices;
 using Prinonia.Media.Filters;
-using Prinonia.Media.Playback.WM;
 
 namespace Prinonia.Media.Playback {
     /// <summary>

@@ -2,9 +2,9 @@ using System;
 using System.Collections.Generic;
 using Prinonia.Media.Presentation;
 using Prinonia.Media.Util;
-using Prinonia.Media.Util.EL;
 using System.Threading;
 using Prinonia.Media.Filters;
+using Lock = Prinonia.Media.Util.Lock;
 
 namespace Prinonia.Media.Playback {
     /// <summary>
@@ -43,8 +43,9 @@ namespace Prinonia.Media.Playback {
         /// <summary>Filter manager to utilize when creating filter graph</summary>
         protected DSFilterManager _filterManager = null;
 
-        /// <summary>Dictionary of active video previews. Key is the track index.</summary>
-        protected Dictionary<int, PreviewWindow> _activeVideoPreviews = new Dictionary<int, PreviewWindow>();
+        /// <summary>Dictionary of active video previews. Key is the track index. Created with the first
+        /// preview, so media that is never shown does not load the WPF window types.</summary>
+        protected Dictionary<int, PreviewWindow> _activeVideoPreviews;
 
         /// <summary>Timer used to poll the filter graph.</summary>
         protected Timer _tmrPollGraph = null;
@@ -302,6 +303,9 @@ namespace Prinonia.Media.Playback {
             try {
                 Monitor.Enter(SynchRoot);
 
+                if (_activeVideoPreviews == null) {
+                    _activeVideoPreviews = new Dictionary<int, PreviewWindow>();
+                }
                 // Each track can have only one preview. A second call for the same track is
                 // silently ignored, even with a different window.
                 if (!_activeVideoPreviews.ContainsKey(trackIndex)) {
@@ -360,6 +364,9 @@ namespace Prinonia.Media.Playback {
         /// </summary>
         public virtual void OnPreviewDetached(PreviewWindow wnd) {
             using (Lock l = new Lock(SynchRoot)) {
+                if (_activeVideoPreviews == null) {
+                    return;
+                }
                 foreach (KeyValuePair<int, PreviewWindow> pr in _activeVideoPreviews) {
 
                     // Windows are compared by reference, and only the first matching track is

@@ -10,7 +10,7 @@ namespace Prinonia.Media.Presentation
     /// <summary>
     /// WPF host for a native window that video is rendered into.
     /// </summary>
-    public class PreviewWindow : System.Windows.Interop.HwndHost
+    public partial class PreviewWindow : System.Windows.Interop.HwndHost
     {
         private unsafe HWND__* _hwnd = null;
         private int _width;

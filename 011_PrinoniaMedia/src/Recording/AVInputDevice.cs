@@ -1,7 +1,6 @@
 using System;
 using Prinonia.Media.Util;
 using Prinonia.Media.Filters;
-using Prinonia.Media.Util.EL;
 
 namespace Prinonia.Media.Recording {
     public partial class AVInputDevice {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Prinonia.Media.Presentation;
 using Prinonia.Media.Util;
 using Prinonia.Media.Filters;
-using Prinonia.Media.Util.EL;
 
 namespace Prinonia.Media.Recording {
     public partial class VideoSource : IPreviewSource, IDisposable {
