@@ -475,8 +475,8 @@ namespace WpfChart
                 _scoreWindows[x].RecalculateMinMax();
             }
             // The redraw happens here only when no viewport manager is attached or the chart is
-            // configured. While recording, repaint is driven by the incoming point flow.
-            if ((ViewportManager == null) || (ViewportManager.ChartState == ChartState.Configured))
+            // idle. While recording, repaint is driven by the incoming point flow.
+            if ((ViewportManager == null) || (ViewportManager.ChartState == ChartState.Idle))
             {
                 InvalidateVisual();
             }
@@ -518,7 +518,7 @@ namespace WpfChart
 
             _optimizedPoints.RegeneratePoints(_points);
             NotifyPropertyChanged(CountPropertyChangedEventArgs);
-            if ((ViewportManager == null) || (ViewportManager.ChartState == ChartState.Configured))
+            if ((ViewportManager == null) || (ViewportManager.ChartState == ChartState.Idle))
             {
                 InvalidateVisual();
             }
@@ -1850,7 +1850,7 @@ namespace WpfChart
                             ChannelEdit ce = _channelEdits[index];
                             if (ce.IsEnabled)
                             {
-                                if (ce.Type == ChannelEditType.Regress || ce.Type == ChannelEditType.Interpolate)
+                                if (ce.Type == ChannelEditType.Move || ce.Type == ChannelEditType.Interpolate)
                                 {
                                     // Edit onset and offset are in milliseconds. Example: 2500 ms
                                     // at 200 Hz gives sample 500.
@@ -2661,7 +2661,7 @@ namespace WpfChart
                 // A change of scale changes how many samples fall in each pixel, so the optimized
                 // points are rebuilt.
                 _optimizedPoints.RegeneratePoints(_points);
-                if ((ViewportManager == null) || (ViewportManager.ChartState == ChartState.Configured))
+                if ((ViewportManager == null) || (ViewportManager.ChartState == ChartState.Idle))
                 {
                     InvalidateVisual();
                 }

@@ -235,9 +235,9 @@ namespace WpfChart {
 
 
                 double qvx = _virtualOffset.X + (qv.Onset * _scaleX);
-                // Only questions whose marker type is None get labels, answer marks or window
+                // Only questions with a normal question marker get labels, answer marks or window
                 // markers.
-                if (qv.MarkerType == Prinonia.QuestionMarkerType.None) {
+                if (qv.MarkerType == QuestionVisual.MarkerTypes.NormalQuestionMarker) {
 
                     if (qvx + 20 > _dividerLocation.X && qvx - 10 < cutoff) {
                         // The label's bottom is placed 16 (scale < 0.2) or 22 units below the

@@ -53,9 +53,9 @@ namespace WpfChart
     /// Each flag test masks one button, so several can report true when more than one button was
     /// held.
     /// </summary>
-    public bool LeftButtonPressed { get { return (_mouseButtonsPressed & MouseButtonsPressed.LeftButton) != MouseButtonsPressed.None; } }
-    public bool RightButtonPressed { get { return (_mouseButtonsPressed & MouseButtonsPressed.RightButton) != MouseButtonsPressed.None; } }
-    public bool MiddleButtonPressed { get { return (_mouseButtonsPressed & MouseButtonsPressed.MiddleButton) != MouseButtonsPressed.None; } }
+    public bool LeftButtonPressed { get { return (_mouseButtonsPressed & MouseButtonsPressed.LeftButton) != 0; } }
+    public bool RightButtonPressed { get { return (_mouseButtonsPressed & MouseButtonsPressed.RightButton) != 0; } }
+    public bool MiddleButtonPressed { get { return (_mouseButtonsPressed & MouseButtonsPressed.MiddleButton) != 0; } }
 
 
 

@@ -1,4 +1,3 @@
-using Prinonia.Diagnostics;
 using System;
 using System.Collections.Generic;
 using System.Globalization;

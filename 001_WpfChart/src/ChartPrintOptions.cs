@@ -1,4 +1,3 @@
-using Prinonia.Diagnostics;
 using System;
 using System.ComponentModel;
 using System.Windows;

@@ -684,7 +684,7 @@ namespace WpfChart
           var qStart = _virtualOffset.X + question.Onset * _scaleX;
           if (qStart > _dividerLocation.X && qStart < cutoff)
           {
-            if (question.MarkerType == QuestionVisual.MarkerTypes.Line) // standard line style
+            if (question.MarkerType == QuestionVisual.MarkerTypes.NormalQuestionMarker) // standard line style
             {
               ctx.DrawLine(question.IsMouseOver ? selectQEvtPen : chartEvtPen, new Point(qStart, 0), new Point(qStart, _virtualSize.Height));
             }
@@ -699,7 +699,7 @@ namespace WpfChart
             }
           }
           // Draw the question extents box/Latency Offset/...
-          if (question.MarkerType == QuestionVisual.MarkerTypes.Line)
+          if (question.MarkerType == QuestionVisual.MarkerTypes.NormalQuestionMarker)
           {
             double qEnd = 0.0;
             if (question.HasOffset)

@@ -3,7 +3,6 @@ using System.Windows;
 using System.Windows.Media;
 using System.Globalization;
 using System.Windows.Media.Animation;
-using Prinonia;
 using System.Reflection;
 using System.Windows.Documents;
 

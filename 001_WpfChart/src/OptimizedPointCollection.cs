@@ -202,7 +202,7 @@ namespace WpfChart
         /// <summary>
         /// This property controls how the Auto-Fit algorithm decides to recenter the point. It has no effect if
         /// auto-fit is not enabled.
-        /// Middle: The signal is always centered middle
+        /// None: the signal is not recentered, only clamped to its lane
         /// AmplitudeBased: The signal is always analyzed taking into consideration its height to try to prevent clipping
         /// </summary>
         public AutoCenterMode AutoCenterMode
@@ -500,9 +500,9 @@ namespace WpfChart
 
             if (AutoFitEnabled)
             {
-                if (this.AutoCenterMode == AutoCenterMode.Middle)
+                if (this.AutoCenterMode == AutoCenterMode.None)
                 {
-                    // Middle mode only clamps; it never moves the offset or adds marks.
+                    // None mode only clamps; it never moves the offset or adds marks.
                     if (newY > this.MaxCutoff)
                         newY = this.MaxCutoff;
                     else if (newY < this.MinCutoff)

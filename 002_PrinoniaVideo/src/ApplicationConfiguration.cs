@@ -13,9 +13,11 @@ static class ApplicationConfiguration
         // This is called when the application starts
         Application.EnableVisualStyles();
         Application.SetCompatibleTextRenderingDefault(false);
+#if NET // .NET Framework 4.8 has neither SetHighDpiMode nor SetDefaultFont.
         Application.SetHighDpiMode(HighDpiMode.PerMonitorV2);
         
         // The default font must be set before the first form is created.
         Application.SetDefaultFont(new Font(new FontFamily("Segoe UI"), 9F));
+#endif
     }
 }

@@ -1,5 +1,4 @@
 using Leadtools.Multimedia;
-using Leadtools.Multimedia.Common;
 using LMH264EncoderLib;
 using LMMixCapSrcLib;
 using LMScrCapLib;
@@ -1163,13 +1162,13 @@ public class CaptureCtrlWrapper
             Logger.Error("Configuration is null");
             return;
         }
-        if (config.ShowTime)
+        if (config.ShowDate)
         {
             // These are %-style placeholders that the label expands itself. With both flags on,
             // the text is "%Y-%m-%d %H:%M:%S".
             dateNTimeText += "%Y-%m-%d "; //This Must Be The Format for the Label to Display the Date Correctly
         }
-        if (config.ShowDate)
+        if (config.ShowTime)
         {
             dateNTimeText += "%H:%M:%S";
         }

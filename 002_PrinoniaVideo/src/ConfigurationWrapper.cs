@@ -3,7 +3,6 @@ using System.IO;
 using System.Linq;
 using System.Configuration;
 using System.Reflection;
-using Prinonia.SharedMem;
 using NLog;
 
 namespace Prinonia.Video

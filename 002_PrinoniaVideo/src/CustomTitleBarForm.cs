@@ -189,7 +189,8 @@ namespace Prinonia.Video
 
         protected virtual void TitleBar_MouseDown(object sender, MouseEventArgs e)
         {
-            if (e.Button == MouseButtons.Left) // Left mouse button press
+            // Mono has no user32, so there the title bar does not drag the window.
+            if (e.Button == MouseButtons.Left && !IsMono) // Left mouse button press
             {
                 // The title bar took mouse capture on the button press. Releasing it lets the
                 // following message start Windows' own window-move loop.
@@ -217,6 +218,12 @@ namespace Prinonia.Video
 
         private const int WM_NCLBUTTONDOWN = 0xA1;
         private const int HT_CAPTION = 0x2;
+
+        // Mono's WinForms lacks Control.LogicalToDeviceUnits; there the form keeps its 96-DPI sizes.
+        private static readonly bool IsMono = Type.GetType("Mono.Runtime") != null;
+        protected new int LogicalToDeviceUnits(int value) => IsMono ? value : FrameworkLogicalToDeviceUnits(value);
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        private int FrameworkLogicalToDeviceUnits(int value) => base.LogicalToDeviceUnits(value);
 
         protected override void OnSizeChanged(EventArgs e)
         {

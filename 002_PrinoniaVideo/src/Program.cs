@@ -77,8 +77,10 @@ static class Program
         // Get language code from environment variable
         var languageCode = Environment.GetEnvironmentVariable("LANGUAGE_CODE");
         
-        // Configure for high DPI
+        // Configure for high DPI (.NET Framework 4.8 has no SetHighDpiMode)
+#if NET
         Application.SetHighDpiMode(HighDpiMode.PerMonitorV2);
+#endif
         Application.EnableVisualStyles();
         Application.SetCompatibleTextRenderingDefault(false);
         

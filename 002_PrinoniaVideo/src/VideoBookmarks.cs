@@ -221,7 +221,7 @@ public static class VideoChapterProcessor
             metadata.AppendLine();
         }
         
-        await File.WriteAllTextAsync(metadataPath, metadata.ToString());
+        await Task.Run(() => File.WriteAllText(metadataPath, metadata.ToString()));
         Logger.Debug("Generated FFmpeg metadata file: {0}", metadataPath);
     }
     
@@ -273,17 +273,12 @@ public static class VideoChapterProcessor
         ProcessStartInfo psi = new ProcessStartInfo
         {
             FileName = ffmpegPath,
+            Arguments = arguments,
             CreateNoWindow = true,
             UseShellExecute = false,
             RedirectStandardError = true,
             RedirectStandardOutput = true
         };
-        // ArgumentList passes each item as a separate argument, so paths with spaces or quotes
-        // need no manual quoting.
-        foreach (string argument in new[] { "-i", inputPath, "-i", metadataPath, "-map", "0", "-map_metadata", "0", "-map_chapters", "1", "-c", "copy", "-y", outputPath })
-        {
-            psi.ArgumentList.Add(argument);
-        }
         
         Logger.Info("Running FFmpeg to add chapters: {0} {1}", ffmpegPath, arguments);
         
@@ -302,7 +297,7 @@ public static class VideoChapterProcessor
                 // stderr is drained before waiting for exit; a full pipe could otherwise block the
                 // encoder. Only stderr is read, although stdout is redirected too.
                 string errorOutput = await process.StandardError.ReadToEndAsync();
-                await process.WaitForExitAsync();
+                await Task.Run(() => process.WaitForExit());
                 
                 if (process.ExitCode != 0)
                 {
@@ -346,10 +341,10 @@ public static class VideoChapterProcessor
             sb.Append('\n');
         }
         
-        byte[] hashBytes = SHA256.HashData(Encoding.UTF8.GetBytes(sb.ToString()));
+        byte[] hashBytes = SHA256.Create().ComputeHash(Encoding.UTF8.GetBytes(sb.ToString()));
         // Only the first 16 hex characters, which is 8 of the 32 hash bytes, are kept. An empty
         // list returns null instead of a hash.
-        return BitConverter.ToString(hashBytes).Replace("-", "")[..16];
+        return BitConverter.ToString(hashBytes).Replace("-", "").Substring(0, 16);
     }
     
     /// <summary>
@@ -388,7 +383,7 @@ public static class VideoChapterProcessor
             string json = JsonSerializer.Serialize(sidecarFile, options);
             // The file is overwritten in place, so a crash during the write can leave it
             // truncated.
-            await File.WriteAllTextAsync(sidecarPath, json);
+            await Task.Run(() => File.WriteAllText(sidecarPath, json));
             Logger.Info("Saved {0} bookmarks to sidecar file: {1} (hash: {2})", bookmarkList.Count, sidecarPath, embeddedHash ?? "none");
             return true;
         }

@@ -20,12 +20,8 @@ namespace Prinonia.Polygraph.Inputs
             this.samplingRate = samplesPerSecond;
             this.filterOrder = filterOrder;
 
-            double nyquist_rate = samplingRate / 2.0;
-            // The corner is divided by the Nyquist rate, for example 5 Hz at 100 samples per
-            // second gives 0.1.
-            double normalized_f = cornerFrequency / nyquist_rate;
-
-            lowPassFilter = OnlineFilter.CreateLowpass(ImpulseResponse.Finite, samplingRate, normalized_f, filterOrder);
+            // CreateLowpass takes the corner in Hz, beside the sampling rate.
+            lowPassFilter = OnlineFilter.CreateLowpass(ImpulseResponse.Finite, samplingRate, cornerFrequency, filterOrder);
         }
 
 		protected override void OnReset()

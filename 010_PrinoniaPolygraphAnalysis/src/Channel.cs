@@ -130,12 +130,12 @@ namespace Prinonia.Polygraph.Analysis
             // and callers must handle that.
             switch (CPSCore.CPS.SignalDescriptor.GetCPSMoniker(channel.Model.SignalDescriptor))
             {
-                case SignalDescriptor.CPSMoniker.Respiration1:
-                case SignalDescriptor.CPSMoniker.Respiration2:
+                case SignalDescriptor.CPSMoniker.ThoracicRespiration:
+                case SignalDescriptor.CPSMoniker.AbdominalRespiration:
                     return "respiration";
-                case SignalDescriptor.CPSMoniker.ElectroDermal:
+                case SignalDescriptor.CPSMoniker.SkinConductance:
                     return "skin-conductance";
-                case SignalDescriptor.CPSMoniker.Cardiograph:
+                case SignalDescriptor.CPSMoniker.BloodPressure:
                     return "cardiograph";
                 case SignalDescriptor.CPSMoniker.Plethysmograph:
                     return "plethysmograph";

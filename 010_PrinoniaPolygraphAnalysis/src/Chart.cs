@@ -250,7 +250,7 @@ namespace Prinonia.Polygraph.Analysis {
 				} else if (descriptor.Type == SignalDescriptor.DescriptorType.Cardiovascular) {
 					Channel[] matches = GetChannels(new Enum[] {descriptor.Type, descriptor.Area});
 					foreach (Channel channel in matches) {
-						if (channel.Model != null && channel.Model.SignalDescriptor.Method != SignalDescriptor.DescriptorMethod.ECG)
+						if (channel.Model != null && channel.Model.SignalDescriptor.Method != SignalDescriptor.DescriptorMethod.Electrocardiography)
 							return channel;
 					} // end foreach
 				} // end if

@@ -25,7 +25,7 @@ namespace Prinonia.Polygraph.Analysis {
 			// Cardio
 			new Enum[] {SignalDescriptor.DescriptorType.Cardiovascular},
 			// EDA
-			new Enum[] {SignalDescriptor.DescriptorType.Electrodermal, SignalDescriptor.DescriptorMethod.SkinConductance}
+			new Enum[] {SignalDescriptor.DescriptorType.Electrodermal, SignalDescriptor.DescriptorMethod.Conductance}
 		};
 
 

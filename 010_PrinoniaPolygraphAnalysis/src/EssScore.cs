@@ -1,5 +1,4 @@
 using CPSCore.CPS;
-using CPSCore.CPS.Scoring;
 using Prinonia.Core;
 using Prinonia.Core.IO;
 using System;
@@ -56,7 +55,7 @@ namespace Prinonia.Polygraph.Analysis
         /// <summary>
         /// Spot Scores Contained Within an Object for Display Purposes in CPSApps
         /// </summary>
-        public EssSpotScoreData.SpotScoreContainer SpotScores;
+        public IO.EssScore.EssSpotScoreData.SpotScoreContainer SpotScores;
 
         #endregion
 
@@ -186,8 +185,8 @@ namespace Prinonia.Polygraph.Analysis
             {
                 // find our respiration, cardio, and eda channels
                 Channel[] respiration = chart.GetChannels(SignalDescriptor.DescriptorType.Respiration);
-                Channel[] eda = chart.GetChannels(SignalDescriptor.DescriptorType.ElectroDermal);
-                Channel[] cardio = chart.GetChannels(SignalDescriptor.DescriptorArea.Cardiovascular);
+                Channel[] eda = chart.GetChannels(SignalDescriptor.DescriptorType.Electrodermal);
+                Channel[] cardio = chart.GetChannels(SignalDescriptor.DescriptorType.Cardiovascular);
 
                 // these lists will contain our scores to calculate for the spot scores
                 List<int> respiration_scores = new List<int>();
@@ -241,7 +240,7 @@ namespace Prinonia.Polygraph.Analysis
         {
             if (!channel.IsIgnored)
             {
-                Score[] score_array = channel.Scores;
+                Score[] score_array = channel.Scores.ToArray();
                 // Only relevant and control questions are kept, so searching for a neighbour skips
                 // over every other question type.
                 List<Score> score_array_list = channel.Scores.Where(i => i.Question.Type == QuestionType.Relevant || i.Question.Type == QuestionType.Control).ToList();
@@ -312,7 +311,7 @@ namespace Prinonia.Polygraph.Analysis
                         // is still set.
                         switch (channel.Model.SignalDescriptor.Type)
                         {
-                            case SignalDescriptor.DescriptorType.ElectroDermal:                                
+                            case SignalDescriptor.DescriptorType.Electrodermal:                                
                                 // EDA spot scores carry double weight, giving a range of -2 to 2,
                                 // while cardio and respiration stay between -1 and 1.
                                 score_array_list[i].Question.EssValue.Eda = spot_score * 2;
@@ -416,7 +415,7 @@ namespace Prinonia.Polygraph.Analysis
             this.Subject = subject;
             if (subject != null)
             {
-                foreach (CPSCore.CPS.Chart chart in subject.GetObjects<CPSCore.CPS.Chart>(Prinonia.Core.IO.SerializerKind.XmlNative))
+                foreach (CPSCore.CPS.Chart chart in subject.GetObjects<CPSCore.CPS.Chart>(Prinonia.Core.IO.SerializerKind.CPSpro2010))
                 {
                     // Only charts that this score sheet already holds are attached; charts
                     // belonging only to the subject are ignored.

@@ -1,5 +1,4 @@
 using CPSCore.CPS;
-using CPSCore.CPS.Scoring;
 using Prinonia.Core;
 using Prinonia.Core.Config;
 using Prinonia.Core.IO;
@@ -232,7 +231,7 @@ namespace Prinonia.Polygraph.Analysis
             this.Subject = subject;
             if (subject != null)
             {
-                foreach (CPSCore.CPS.Chart chart in subject.GetObjects<CPSCore.CPS.Chart>(Prinonia.Core.IO.SerializerKind.XmlNative))
+                foreach (CPSCore.CPS.Chart chart in subject.GetObjects<CPSCore.CPS.Chart>(Prinonia.Core.IO.SerializerKind.CPSpro2010))
                 {
                     Chart existing_chart = this.GetChart(chart);
 

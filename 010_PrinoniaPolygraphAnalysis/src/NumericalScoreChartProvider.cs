@@ -266,8 +266,8 @@ namespace Prinonia.Polygraph.Analysis
             m_scores = new Dictionary<string, RowDescriptor>();
             if (physSeparateRespScoring)
             {
-                Channel[] channels = m_chart.GetChannels(SignalDescriptor.DescriptorType.Physiological,
-                 SignalDescriptor.DescriptorArea.Respiration);
+                Channel[] channels = m_chart.GetChannels(new Enum[] { SignalDescriptor.DescriptorType.Respiration,
+                 SignalDescriptor.DescriptorArea.Abdominal });
                 if (channels.Length > 0)
                 {
                     // Only the first matching channel of each kind gets a row, and row labels are
@@ -278,15 +278,15 @@ namespace Prinonia.Polygraph.Analysis
             }
             else
             {
-                Channel[] channels = m_chart.GetChannels(SignalDescriptor.DescriptorType.Physiological,
-                    SignalDescriptor.DescriptorArea.Upper_Respiration);
+                Channel[] channels = m_chart.GetChannels(new Enum[] { SignalDescriptor.DescriptorType.Respiration,
+                    SignalDescriptor.DescriptorArea.Thoracic });
                 if (channels.Length > 0)
                 {
                     RowDescriptor row1 = CreateRowForChannel("TR", channels[0], m_columns);
                     m_scores.Add(row1.Label, row1);
                 }
-                channels = m_chart.GetChannels(SignalDescriptor.DescriptorType.Physiological,
-                   SignalDescriptor.DescriptorArea.Respiration);
+                channels = m_chart.GetChannels(new Enum[] { SignalDescriptor.DescriptorType.Respiration,
+                   SignalDescriptor.DescriptorArea.Abdominal });
                 if (channels.Length > 0)
                 {
                     RowDescriptor row1 = CreateRowForChannel("AR", channels[0], m_columns);
@@ -294,7 +294,7 @@ namespace Prinonia.Polygraph.Analysis
                 }
             }
             {
-                Channel[] channels = m_chart.GetChannels(SignalDescriptor.DescriptorType.ElectroDermal);
+                Channel[] channels = m_chart.GetChannels(SignalDescriptor.DescriptorType.Electrodermal);
                 if (channels.Length > 0)
                 {
                     RowDescriptor row1 = CreateRowForChannel("EDA", channels[0], m_columns);
@@ -303,8 +303,8 @@ namespace Prinonia.Polygraph.Analysis
             }
             {
                 // as of this moment we don't distinguish BPs with cuff pressure below 0
-                Channel[] channels = m_chart.GetChannels(SignalDescriptor.DescriptorType.BloodPressure,
-                    SignalDescriptor.DescriptorMethod.Relative_Arterial);
+                Channel[] channels = m_chart.GetChannels(new Enum[] { SignalDescriptor.DescriptorType.Cardiovascular,
+                    SignalDescriptor.DescriptorMethod.Pneumatic });
                 if (channels.Length > 0)
                 {
                     RowDescriptor row1 = CreateRowForChannel("BP", channels[0], m_columns);
@@ -314,8 +314,8 @@ namespace Prinonia.Polygraph.Analysis
                 // even if such a channel exists.
                 if (plethyIsPresent)
                 {
-                    channels = m_chart.GetChannels(SignalDescriptor.DescriptorType.BloodPressure,
-                        SignalDescriptor.DescriptorMethod.PLE);
+                    channels = m_chart.GetChannels(new Enum[] { SignalDescriptor.DescriptorType.Cardiovascular,
+                        SignalDescriptor.DescriptorMethod.Photoplethysmography });
                     if (channels.Length > 0)
                     {
                         RowDescriptor row1 = CreateRowForChannel("PLE", channels[0], m_columns);

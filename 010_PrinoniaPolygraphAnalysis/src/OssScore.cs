@@ -11,7 +11,6 @@ using Prinonia.Core.Config;
 using Prinonia.Core.IO;
 using Prinonia.FortranInterop;
 
-using Prinonia.Core.Helpers;
 
 namespace Prinonia.Polygraph.Analysis
 {
@@ -299,7 +298,7 @@ namespace Prinonia.Polygraph.Analysis
             Subject = subject;
             if (subject != null)
             {
-                foreach (var mdlChart in subject.GetObjects<CPSCore.CPS.Chart>(SerializerKind.Native))
+                foreach (var mdlChart in subject.GetObjects<CPSCore.CPS.Chart>(SerializerKind.CPSpro2010))
                 {
                     var chart = GetChart(mdlChart);
                     if (chart != null)

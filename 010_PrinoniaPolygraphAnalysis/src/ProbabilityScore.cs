@@ -219,7 +219,7 @@ namespace Prinonia.Polygraph.Analysis
                             controlLabels.Add(question.Label);
                     }
 
-                    var uppChannels = chart.GetChannels(SignalDescriptor.DescriptorType.UPP);
+                    var uppChannels = chart.GetChannels(SignalDescriptor.DescriptorType.Respiration);
                     foreach (var channel in uppChannels)
                     {
                         if (uppChannel == null)
@@ -233,14 +233,14 @@ namespace Prinonia.Polygraph.Analysis
                             TotalsChart.AddChannel(uppChannel);
                         }
                     }
-                    var ggrChannels = chart.GetChannels(SignalDescriptor.DescriptorType.GSR);
+                    var ggrChannels = chart.GetChannels(SignalDescriptor.DescriptorType.Electrodermal);
                     if (ggrChannels.Length > 0 && ggrChannel == null)
                     {
                         foreach (var channel in ggrChannels)
                         {
-                            // GSR channels using the ackPenalty method are not used as the summary
+                            // Electrodermal channels without a sensing method (derived channels) are not used as the summary
                             // channel's source.
-                            if (channel.Model.SignalDescriptor.Method != SignalDescriptor.DescriptorMethod.ackPenalty)
+                            if (channel.Model.SignalDescriptor.Method != SignalDescriptor.DescriptorMethod.None)
                             {
                                 ggrChannel = new Channel(ggrChannels[0].Model);
                                 ggrChannel.ControlMeanZScore = m_zcmean[1];
@@ -250,7 +250,7 @@ namespace Prinonia.Polygraph.Analysis
                             }
                         }
                     }
-                    var casChannels = chart.GetChannels(SignalDescriptor.DescriptorType.CardioActivity, SignalDescriptor.DescriptorMethod.amplitude);
+                    var casChannels = chart.GetChannels(new Enum[] { SignalDescriptor.DescriptorType.Cardiovascular, SignalDescriptor.DescriptorMethod.Pneumatic });
                     if (casChannels.Length > 0 && casChannel == null)
                     {
                         casChannel = new Channel(casChannels[0].Model);
@@ -314,7 +314,7 @@ namespace Prinonia.Polygraph.Analysis
             Channel[] channels = new Channel[] { uppChannel, ggrChannel, casChannel };
             // For each label and channel, counts the selected, non-ignored scores of that label
             // across charts, taking only the first channel of that type in each chart that is not
-            // ackPenalty or respLength.
+            // a derived channel without a sensing method.
             for (int k = 0; k < m_relevantLabels.Length; k++)
             {
                 foreach (var channel in channels)
@@ -330,8 +330,7 @@ namespace Prinonia.Polygraph.Analysis
                                 continue;
                             foreach (var innerChannel in chart.GetChannels(channel.Model.SignalDescriptor.Type))
                             {
-                                if (innerChannel.Model.SignalDescriptor.Method != SignalDescriptor.DescriptorMethod.ackPenalty &&
-                                    innerChannel.Model.SignalDescriptor.Method != SignalDescriptor.DescriptorMethod.respLength)
+                                if (innerChannel.Model.SignalDescriptor.Method != SignalDescriptor.DescriptorMethod.None)
                                 {
                                     var questions = FindQuestions(m_relevantLabels[k], chart);
                                     foreach (var question in questions)
@@ -369,8 +368,7 @@ namespace Prinonia.Polygraph.Analysis
                         int controlQuestionCount = 0;
                         foreach (var innerChannel in innerChannels)
                         {
-                            if (innerChannel.Model.SignalDescriptor.Method != SignalDescriptor.DescriptorMethod.ackPenalty &&
-                                innerChannel.Model.SignalDescriptor.Method != SignalDescriptor.DescriptorMethod.respLength)
+                            if (innerChannel.Model.SignalDescriptor.Method != SignalDescriptor.DescriptorMethod.None)
                             {
                                 int innerControlCount = 0;
                                 foreach (var controlLabel in controlLabels)
@@ -587,7 +585,7 @@ namespace Prinonia.Polygraph.Analysis
             // Attach questions and channels in totals chart
             if (subject != null)
             {
-                foreach (CPSCore.CPS.Chart chart in subject.GetObjects<CPSCore.CPS.Chart>(SerializerKind.Binary))
+                foreach (CPSCore.CPS.Chart chart in subject.GetObjects<CPSCore.CPS.Chart>(SerializerKind.CPSpro2010))
                 {
                     var theChart = GetChart(chart);
                     if (theChart != null)

@@ -17,7 +17,7 @@ namespace Prinonia.Polygraph.Analysis
         private double m_wtSum;
         private double m_priorProbability;
         private double m_probTruthful;
-        private EssScore.ChannelScores m_essValue;
+        private IO.EssScore.ChannelScores m_essValue;
 
         public event EventHandler SelectionChanged;
 
@@ -127,12 +127,12 @@ namespace Prinonia.Polygraph.Analysis
             get { return 1.0 - m_probTruthful; }
         }
 
-        public EssScore.ChannelScores EssValue
+        public IO.EssScore.ChannelScores EssValue
         {
             get
             {
                 if (m_essValue == null)
-                    m_essValue = new EssScore.ChannelScores();
+                    m_essValue = new IO.EssScore.ChannelScores();
                 return m_essValue;
             }
             internal set

@@ -170,7 +170,7 @@ namespace Prinonia.Polygraph.Analysis {
 			if (subject != null)
 			{
 				// iterate thru every chart our subject has
-				foreach (CPSCore.CPS.Chart chart in subject.GetObjects<CPSCore.CPS.Chart>(SerializerKind.Xml))
+				foreach (CPSCore.CPS.Chart chart in subject.GetObjects<CPSCore.CPS.Chart>(SerializerKind.CPSpro2010))
 				{
 					// try to find a chart on this response magnitude report that was 
 					// the same id as the chart that the database has

@@ -5,12 +5,9 @@ using System.Threading.Tasks;
 namespace Prinonia.Polygraph.Analysis
 {
     using CPSCore.CPS;
-    using CPSCore.DB;
     using FortranInterop;
     using Prinonia.Core;
-    using Prinonia.Core.Analysis.ParameterEvaluator;
     using Prinonia.Core.Config;
-    using Prinonia.Core.Database;
     using Prinonia.Core.IO;
     using System.Text;
 
@@ -590,7 +587,7 @@ namespace Prinonia.Polygraph.Analysis
         {
             try
             {
-                var sscore = scoringManager.CreateCompositeScoresheet(SerializerKind.Xml, subject, charts);
+                var sscore = scoringManager.CreateCompositeScoresheet(SerializerKind.CPSpro2010, subject, charts);
                 if (!sscore.IsScored)
                 {
                      sscore.Rescore();
@@ -1024,9 +1021,9 @@ namespace Prinonia.Polygraph.Analysis
                             // restored after the copy.
                             channel.SetFilterMaskWithoutRaisingEvents(DataFilterType.None);
 
-                            // Only the Smooth flag of the original mask is kept. It is passed to
+                            // Only the Detrend flag of the original mask is kept. It is passed to
                             // transform_jraw later, once per chart slot.
-                            _cifilter[index, legacyIndex] = ((filter & DataFilterType.Smooth) == DataFilterType.Smooth) ? 1 : 0;
+                            _cifilter[index, legacyIndex] = ((filter & DataFilterType.Detrend) == DataFilterType.Detrend) ? 1 : 0;
 
                             double[] smoothBuffer = new double[_cindat[index, legacyIndex]];
                             double[] sc2Buffer = null;
@@ -1043,7 +1040,7 @@ namespace Prinonia.Polygraph.Analysis
                                     double minimum = -0.0735, 
                                          cRange = 1.21654501216545e-06;
 
-                                    if (channel.SignalDescriptor.Method == SignalDescriptor.DescriptorMethod.Auto)
+                                    if (channel.SignalDescriptor.Method == SignalDescriptor.DescriptorMethod.None)
                                     {
                                         minimum = 0d;
                                         cRange = 1.21654501216545e-4;
@@ -1051,14 +1048,14 @@ namespace Prinonia.Polygraph.Analysis
 
                                     // Rescales the stored samples using the minimum and range
                                     // chosen above. The range depends on whether the signal
-                                    // descriptor is automatic. Trans2Mhos then works out a new
+                                    // descriptor has no method. Trans2Mhos then works out a new
                                     // gain and offset, which replace the channel's own values.
                                     for (int i = 0; i < smoothBuffer.Length; i++)
                                     {
                                         smoothBuffer[i] = (smoothBuffer[i] - minimum) / cRange;
                                     }
 
-                                    CPSCore.CPSUtil.Trans2Mhos(channel.SignalDescriptor, smoothBuffer, ref rgain, ref roffset);
+                                    CPSCore.CPSUtil.Trans2Mhos(channel.SignalDescriptor, smoothBuffer, out rgain, out roffset);
                                     _croffset[index, legacyIndex] = (float)roffset;
                                     _crgain[index, legacyIndex] = (float)rgain;
                                 }
@@ -1070,7 +1067,7 @@ namespace Prinonia.Polygraph.Analysis
 
                                     // The finger-wide sensor gets four times the fixed gain and
                                     // offset set just above.
-                                    if (channel.SignalDescriptor.Area == SignalDescriptor.DescriptorArea.FingerWide)
+                                    if (channel.SignalDescriptor.Area == SignalDescriptor.DescriptorArea.Finger)
                                     {
                                         // scale offset and gain by four for the finger wide sensor
                                         _croffset[index, legacyIndex] *= 4;
@@ -1086,7 +1083,7 @@ namespace Prinonia.Polygraph.Analysis
                                 // is also made into sc2Buffer, which is written to data row 16
                                 // below.
                                 CPSCore.CPSUtil.SMOOTHSC(smoothBuffer);
-                                CPSCore.CPSUtil.HIGHPASS_SC(smoothBuffer, ref sc2Buffer);
+                                CPSCore.CPSUtil.HIGHPASS_SC(smoothBuffer, out sc2Buffer);
                             }
 
                             // transfer the (smoothed) data into the array we're passing
@@ -1199,7 +1196,7 @@ namespace Prinonia.Polygraph.Analysis
                 F90.Score_GetJRAW(_jraw);
 
                 // Slot 0 is not passed to transform_jraw here. Each transform uses that chart's
-                // Smooth flags.
+                // Detrend flags.
                 for (int chartIndex = 1; chartIndex < 16; chartIndex++)
                 {
                     // Get the array of filters for this chart

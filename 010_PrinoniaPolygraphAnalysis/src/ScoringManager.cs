@@ -55,7 +55,7 @@ namespace Prinonia.Polygraph.Analysis
             return newEmptyScoresheet;
         }
 
-        public CompositeScoresheet CreateCompositeScoresheet(SerializerKind serializerKind, Subject subject, IEnumerable<Chart> charts)
+        public CompositeScoresheet CreateCompositeScoresheet(SerializerKind serializerKind, Subject subject, IEnumerable<CPSCore.CPS.Chart> charts)
         {
             var chartList = charts.ToList();
             // Key is the subject id plus the chart ids sorted, so the same charts in any order map

@@ -57,7 +57,7 @@ namespace Prinonia.Polygraph.Analysis
 
                     // Unsupported channels return early without a hash, so their hash code stays
                     // zero.
-                    if (this.ChannelDescriptor.Type == SignalDescriptor.DescriptorType.Activity)
+                    if (this.ChannelDescriptor.Type == SignalDescriptor.DescriptorType.Movement)
                     {
                         //No support yet!
                         this.HasError = true;
@@ -65,7 +65,7 @@ namespace Prinonia.Polygraph.Analysis
                         return;
                     }
 
-                    if (this.ChannelDescriptor.Type == SignalDescriptor.DescriptorType.Temperature && this.ChannelDescriptor.Area != SignalDescriptor.DescriptorArea.Unique)
+                    if (this.ChannelDescriptor.Type == SignalDescriptor.DescriptorType.Temperature && this.ChannelDescriptor.Area != SignalDescriptor.DescriptorArea.None)
                     {
                         //NO supported for unique version now.
                         this.HasError = true;
@@ -128,12 +128,12 @@ namespace Prinonia.Polygraph.Analysis
                         Double offset = 0;
                         // For inverted skin-conductance the level is negated and the samples are
                         // shifted so the minimum becomes 1.0 before peak detection.
-                        if (this.ChannelDescriptor.Type == SignalDescriptor.DescriptorType.CardioInverse && this.ChannelDescriptor.Method == SignalDescriptor.DescriptorMethod.SkinConductance)
+                        if (this.ChannelDescriptor.Type == SignalDescriptor.DescriptorType.Electrodermal && this.ChannelDescriptor.Method == SignalDescriptor.DescriptorMethod.Resistance)
                         {
                             this.Level *= -1.0;
                             offset = tmin * -1.0 + 1.0;
                         }
-                        if (this.ChannelDescriptor.Type == SignalDescriptor.DescriptorType.Percent)
+                        if (this.ChannelDescriptor.Type == SignalDescriptor.DescriptorType.None)
                             this.Level /= 100.0;
                         Double pks;
                         PeakAmplitude = GetPeakAmplitude(channelData, startIndex, endIndex, out pks, offset);

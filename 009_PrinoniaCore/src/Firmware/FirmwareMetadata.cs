@@ -192,8 +192,8 @@ namespace Prinonia.Core.Firmware
             version = new Version(buffer[offset + 0x12], buffer[offset + 0x13]);
             // Read vendor
             vendor = Encoding.UTF8.GetString(buffer, offset + 0x17, 0x10).Trim();
-            if (vendor.IndexOf("\0") >= 0)
-                vendor = vendor.Substring(0, vendor.IndexOf("\0"));
+            if (vendor.IndexOf('\0') >= 0)
+                vendor = vendor.Substring(0, vendor.IndexOf('\0'));
 
             // Read compile date
             if (buffer[offset + 0x14] >= 20 && buffer[offset + 0x14] <= 100 && buffer[offset + 0x15] >= 1 && buffer[offset + 0x15] <= 12 &&

@@ -177,7 +177,7 @@ namespace Prinonia.Core.Firmware
             offset += 6;
 
             var name = Encoding.UTF8.GetString(buffer, offset, 20).Trim();
-            if (name.IndexOf("\0") > 0) name = name.Substring(0, name.IndexOf("\0"));
+            if (name.IndexOf('\0') > 0) name = name.Substring(0, name.IndexOf('\0'));
             if (name.LastIndexOf("_screen") != name.Length - 7) name += "_screen";
             offset += 20;
 

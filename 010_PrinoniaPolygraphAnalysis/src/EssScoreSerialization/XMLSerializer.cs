@@ -66,7 +66,7 @@ namespace Prinonia.Polygraph.Analysis.EssScoreSerialization
         /// </summary>
         protected override EssScore Deserialize(Stream inputStream, System.Text.Encoding encoding)
         {
-            var schemaPaths = new[] { @"\schemas\EssScore.xsd" };
+            var schemaPaths = new[] { System.IO.Path.DirectorySeparatorChar + System.IO.Path.Combine("schemas", "EssScore.xsd") };
 
             XmlReaderSettings settings = new XmlReaderSettings();
             settings.IgnoreComments = true;
@@ -94,7 +94,7 @@ namespace Prinonia.Polygraph.Analysis.EssScoreSerialization
                     {
                         case "EssScore":
 
-                            essScore = (EssScore)ScoringManager.Manager.CreateEssScore(SerializerKind.Xml, this.FilePath);
+                            essScore = (EssScore)ScoringManager.Manager.CreateEssScore(SerializerKind.CPSpro2010, this.FilePath);
 
                             //read attibutes
                             for (int i = 0; i < reader.AttributeCount; i++)

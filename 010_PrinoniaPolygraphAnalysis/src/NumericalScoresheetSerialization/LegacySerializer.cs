@@ -40,7 +40,7 @@ namespace Prinonia.Polygraph.Analysis.NumericalScoresheetSerialization
             // Each F90 call consumes a fixed number of characters from the stream. Every read
             // below must keep exactly this order and these widths, or later fields will be
             // misaligned.
-            NumericalScore score = ScoringManager.Manager.CreateNumericalScore(SerializerKind.Disk, FilePath);
+            NumericalScore score = ScoringManager.Manager.CreateNumericalScore(SerializerKind.CPSpro2010, FilePath);
 
             // This is a scratch buffer for skipping record separators. Reads of 1 to 3 bytes land
             // in it and are thrown away.

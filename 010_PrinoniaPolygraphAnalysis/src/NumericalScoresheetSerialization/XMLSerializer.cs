@@ -73,8 +73,8 @@ namespace Prinonia.Polygraph.Analysis.NumericalScoresheetSerialization
         protected override NumericalScore Deserialize(Stream inputStream, System.Text.Encoding encoding)
         {
             // Schema paths are joined to CommonWorkingDirectoryPath by plain concatenation, so the
-            // leading backslash supplies the separator.
-            var schemaPaths = new[] { @"\schemas\numericalscoresheet.xsd" };
+            // leading directory separator supplies the separator.
+            var schemaPaths = new[] { System.IO.Path.DirectorySeparatorChar + System.IO.Path.Combine("schemas", "numericalscoresheet.xsd") };
 
             XmlReaderSettings settings = new XmlReaderSettings();
             settings.IgnoreComments = true;
@@ -106,7 +106,7 @@ namespace Prinonia.Polygraph.Analysis.NumericalScoresheetSerialization
                             
                             // The root element creates the result object. Any child that is read
                             // before this point, other than version, would dereference null.
-                            numericalScore = (NumericalScore)ScoringManager.Manager.CreateNumericalScore(SerializerKind.Xml, this.FilePath);
+                            numericalScore = (NumericalScore)ScoringManager.Manager.CreateNumericalScore(SerializerKind.CPSpro2010, this.FilePath);
 
                             //read attibutes
                             for (int i = 0; i < reader.AttributeCount; i++)

@@ -95,7 +95,7 @@ namespace Prinonia.Polygraph.Analysis.OssScoreSerialization
         {
             // The path is appended to CommonWorkingDirectoryPath, so it must begin with a
             // backslash.
-            var schemaNames = new string[] { @"\schemas\ossscore.xsd" };
+            var schemaNames = new string[] { System.IO.Path.DirectorySeparatorChar + System.IO.Path.Combine("schemas", "ossscore.xsd") };
             var settings = new XmlReaderSettings();
             settings.IgnoreComments = true;
             settings.IgnoreWhitespace = true;
@@ -133,7 +133,7 @@ namespace Prinonia.Polygraph.Analysis.OssScoreSerialization
                             // The root element creates the result object. A document whose root
                             // has another name leaves score null, and setting IsDirty at the end
                             // then throws.
-                            score = ScoringManager.Manager.CreateOssScore(SerializerKind.Disk, FilePath);
+                            score = ScoringManager.Manager.CreateOssScore(SerializerKind.CPSpro2010, FilePath);
 
                             for (int i = 0; i < reader.AttributeCount; i++)
                             {

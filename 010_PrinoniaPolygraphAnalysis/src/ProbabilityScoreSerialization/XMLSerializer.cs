@@ -4,7 +4,6 @@ using System.Text;
 using System.Xml;
 using Prinonia.Core.Config;
 using Prinonia.Core.IO;
-using Prinonia.Polygraph.Analysis.ScoreSerialization;
 
 namespace Prinonia.Polygraph.Analysis.ProbabilityScoreSerialization
 {
@@ -81,7 +80,7 @@ namespace Prinonia.Polygraph.Analysis.ProbabilityScoreSerialization
         protected override ProbabilityScore Deserialize(Stream inputStream, Encoding encoding)
         {
             String[] Schemas = {
-                @"\schemas\probabilityscore.xsd"
+                System.IO.Path.DirectorySeparatorChar + System.IO.Path.Combine("schemas", "probabilityscore.xsd")
             };
             XmlReaderSettings settings = new XmlReaderSettings();
             settings.IgnoreComments = true;
@@ -92,7 +91,7 @@ namespace Prinonia.Polygraph.Analysis.ProbabilityScoreSerialization
             foreach (string _schema in Schemas)
             {
                 // The schema path is built by plain concatenation onto the working directory, so
-                // each entry starts with a backslash.
+                // each entry starts with a directory separator.
                 FileStream fileStream = new FileStream(CommonWorkingDirectoryPath + _schema, FileMode.Open, FileAccess.Read);
                 var schema = System.Xml.Schema.XmlSchema.Read(fileStream, null);
                 fileStream.Close();
@@ -110,7 +109,7 @@ namespace Prinonia.Polygraph.Analysis.ProbabilityScoreSerialization
                             // The result object is created only when the root element is reached.
                             // Every later branch writes into it, so the root must be the first
                             // element read.
-                            po = ScoringManager.Manager.CreateProbabilityScore(SerializerKind.ASTMSSR2, FilePath);
+                            po = ScoringManager.Manager.CreateProbabilityScore(SerializerKind.CPSpro2010, FilePath);
                             for (int i = 0; i < reader.AttributeCount; i++)
                             {
                                 reader.MoveToAttribute(i);

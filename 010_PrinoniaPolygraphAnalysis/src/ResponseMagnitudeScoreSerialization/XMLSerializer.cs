@@ -92,7 +92,7 @@ namespace Prinonia.Polygraph.Analysis.ResponseMagnitudeScoreSerialization
             // The path has a leading backslash because it is appended directly to
             // CommonWorkingDirectoryPath with no separator added.
             var schemaFilenames = new string[] {
-                @"\schemas\responsemagnitude.xsd"
+                System.IO.Path.DirectorySeparatorChar + System.IO.Path.Combine("schemas", "responsemagnitude.xsd")
             };
 
             XmlReaderSettings settings = new XmlReaderSettings();
@@ -132,7 +132,7 @@ namespace Prinonia.Polygraph.Analysis.ResponseMagnitudeScoreSerialization
                                     // reached. The "totals" and "chart" branches dereference it,
                                     // so they depend on the root being read first, which holds
                                     // because XML allows only one root.
-                                    scoresheet = ScoringManager.Manager.CreateResponseMagnitudesScoresheet(SerializerKind.EVIDENCE_PROCESSING, base.FilePath);
+                                    scoresheet = ScoringManager.Manager.CreateResponseMagnitudesScoresheet(SerializerKind.CPSpro2010, base.FilePath);
                                     // Read attributes
                                     for (var i = 0; i < reader.AttributeCount; i++)
                                     {

@@ -1,5 +1,4 @@
 using CPSCore.CPS;
-using CPSCore.Log;
 using Prinonia.Core;
 using Prinonia.Core.Config;
 using Prinonia.Core.IO;
@@ -81,7 +80,7 @@ namespace Prinonia.Polygraph.Analysis.UserMeasurementsSerialization
         /// <returns>Object populated by deserialization process</returns>
         protected override UserMeasurementsCollection Deserialize(Stream inputStream, Encoding encoding)
         {
-            string[] schemaFiles = { @"\schemas\usermeasurements.xsd" };
+            string[] schemaFiles = { System.IO.Path.DirectorySeparatorChar + System.IO.Path.Combine("schemas", "usermeasurements.xsd") };
             XmlReaderSettings settings = new XmlReaderSettings();
             settings.IgnoreComments = true;
             settings.IgnoreWhitespace = true;

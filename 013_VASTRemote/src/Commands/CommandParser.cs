@@ -232,9 +232,9 @@ namespace VASTRemote.Commands
                 }
                 this.Reset();
                 this.threadId = Thread.CurrentThread.ManagedThreadId;
-                // "(" marks a frame from the remote and "[" one from the local host; the matching
+                // "(" marks a frame from the remote and "[" one from the display; the matching
                 // closer is not checked.
-                target = (c == '(') ? CommandTarget.Remote : CommandTarget.LocalHost;
+                target = (c == '(') ? CommandTarget.Remote : CommandTarget.Display;
                 IsStarted = true;
                 firstPacket = false;
                 IsDone = false;

@@ -133,7 +133,7 @@ namespace VASTRemote.Commands
                 int i = 3;
                 for (var sample = 0; sample < 18; ++sample)
                 {
-                    Params.Samples[sample].MicroSecondsOffset = this.Read24BitUnsigned(hexbytes, i);
+                    Params.Samples[sample].MicroSecondsOffset = (uint)this.Read24BitUnsigned(hexbytes, i);
                     Params.Samples[sample].PLE = (uint)this.Read24BitUnsigned(hexbytes, i + 3);
                     Params.Samples[sample].SC = this.Read24BitSigned(hexbytes, i + 6);
                     Params.Samples[sample].SR = this.Read24BitSigned(hexbytes, i + 9);

@@ -73,7 +73,7 @@ namespace VASTRemote.Commands
             }
             // Each temperature goes as hundredths in three big-endian bytes, e.g. 25.37 becomes
             // 2537 = 0x0009D1, sent as 00 09 D1. Values past 24 bits lose their top bits.
-            return HexEncoder.GetString(new[]
+            return HexEncoder.GetString(new byte[]
             {
                 (byte)(Status.IsCollecting ? 0x01 : 0x00),
                 (byte)((int)(Status.BPTemperature * 100M) >> 16),

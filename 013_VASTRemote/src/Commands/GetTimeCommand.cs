@@ -49,7 +49,7 @@ namespace VASTRemote.Commands
             // Only a response carries the time. Byte 5 is a placeholder, and the year is sent as
             // an offset from 2000.
             if (IsResponse)
-                return HexEncoder.GetString(new[]
+                return HexEncoder.GetString(new byte[]
                 {
                     (byte) 0,
                     D2B(Time.Millisecond / 10),

@@ -24,7 +24,7 @@ namespace VASTRemote.Communication
         private readonly ISerialPort m_serPort;
         private readonly CancellationTokenSource m_disconnectToken = new CancellationTokenSource();
         private SynchronizationContext m_synchronizationContext;
-        private ITimer m_isConnectedTimer;
+        private VASTRemote.Interfaces.ITimer m_isConnectedTimer;
         private readonly CommandParser m_commandParser;
         private readonly CommandParser m_displayCommandParser;
         private DateTimeOffset m_lastGetStatusSentTime;
@@ -49,8 +49,8 @@ namespace VASTRemote.Communication
         private decimal _trtemperatureRaw;
         private decimal _trtemperature;
         private decimal _ambienttemperature;
-        private static readonly ILogger logger = LogManager.GetCurrentClassLogger();
-        private static readonly ILogger wireLogger = LogManager.GetLogger(string.Concat("WIRE-", logger.Name)); 
+        private static readonly NLog.ILogger logger = LogManager.GetCurrentClassLogger();
+        private static readonly NLog.ILogger wireLogger = LogManager.GetLogger(string.Concat("WIRE-", logger.Name)); 
         private long timeBasis;
 
         private static readonly IMetrics metrics = MetricsManager.GetCurrentClassMetrics();
@@ -805,6 +805,7 @@ namespace VASTRemote.Communication
                     pendingCommand.Retry--;
                     pendingCommand.TimeSubmitted = DateTimeOffset.Now;
                     logger.Info(String.Format("Command Timed out With {0} retries left, Retrying now....", pendingCommand.Retry));
+                    SendCommand(pendingCommand.Command, (pendingCommand.Marker ?? "EXEC") + ".RETRY");
                     return false;
                 }
                 else

@@ -2,6 +2,7 @@ using System;
 using System.Buffers;
 using System.Collections.Generic;
 using System.IO.Pipes;
+using System.IO.Ports;
 using System.Text;
 using NLog;
 using VASTRemote.Interfaces;
@@ -45,6 +46,7 @@ namespace VASTRemote.Providers
         private int inputOffset = 0;
         
         private LinkedList<byte[]> readBuffers = new LinkedList<byte[]>();
+        private readonly object _buffersLock = new object();
 
         /// <summary>
         /// Counts the rest of the first buffer, all middle buffers and the filled part of the last,
@@ -55,6 +57,7 @@ namespace VASTRemote.Providers
             get
             {
                 int bytes = 0;
+                lock (_buffersLock)
                 if (IsOpen && readBuffers.Count > 0)
                 {
                     LinkedListNode<byte[]> current = readBuffers.First;
@@ -126,8 +129,8 @@ namespace VASTRemote.Providers
         }
 
         /// <summary>
-        /// Runs on a thread-pool thread, touching the same buffer list and offsets as Read without
-        /// locking.
+        /// Runs on a thread-pool thread, touching the same buffer list and offsets as Read under
+        /// the same lock.
         /// </summary>
         private void DoRead(IAsyncResult asyncResult)
         {
@@ -146,6 +149,9 @@ namespace VASTRemote.Providers
                 // Read all of the data the OS currently has and add it to our list of read buffers
                 if (bytesRead > 0)
                 {
+                    int readOffset;
+                    lock (_buffersLock)
+                    {
                     inputOffset += bytesRead;
                     // Check for failure to read...
                     readState.Stream = _client;
@@ -158,9 +164,13 @@ namespace VASTRemote.Providers
                             readBuffers.AddLast(readState.Buffer);
                             inputOffset = 0;
                         }
-                        
+                    }
+                    readOffset = inputOffset;
+                    }
+                    if (readState.Stream != null)
+                    {
                         // Read whatever it is going to read (probably async response)
-                        readState.Stream.BeginRead(readState.Buffer, inputOffset, readState.Buffer.Length - inputOffset, DoRead, readState);
+                        readState.Stream.BeginRead(readState.Buffer, readOffset, readState.Buffer.Length - readOffset, DoRead, readState);
                     }
                 }
             }
@@ -174,11 +184,18 @@ namespace VASTRemote.Providers
         {
             var bytesRead = 0;
             var bytesNeeded = count;
+            lock (_buffersLock)
+            {
             var currentRead = readBuffers.First;
             while (currentRead != null && bytesNeeded > 0)
             {
                 // Calculate how many bytes are available in this read buffer
                 var availableInCurrentRead = (currentRead == readBuffers.Last ? inputOffset : currentRead.Value.Length) - outputOffset;
+                if (availableInCurrentRead <= 0 && currentRead == readBuffers.Last)
+                {
+                    // Nothing more has arrived yet: return what was read instead of waiting here
+                    break;
+                }
                 if (availableInCurrentRead >= bytesNeeded)
                 {
                     // We are done - we have enough bytes in this buffer to complete the request
@@ -207,6 +224,7 @@ namespace VASTRemote.Providers
                     currentRead = readBuffers.First;
                     outputOffset = 0;
                 }
+            }
             }
 
             logger.Info("{0} bytes requested: {1} bytes returned", count, bytesRead);

@@ -284,4 +284,10 @@ namespace Prinonia.Controls.Annotations
     {
         public InvokerParameterNameAttribute() { }
     }
+
+    /// <summary>
+    /// Marks a method that raises PropertyChanged for the property named by its argument.
+    /// </summary>
+    [AttributeUsage(AttributeTargets.Method)]
+    public sealed class NotifyPropertyChangedInvocatorAttribute : Attribute { }
 }

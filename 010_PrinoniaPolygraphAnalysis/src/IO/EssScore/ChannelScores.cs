@@ -1,4 +1,3 @@
-using Prinonia.Core.CPS;
 using Prinonia.Core.IO;
 
 namespace Prinonia.Polygraph.Analysis.IO.EssScore

@@ -1,0 +1,130 @@
+using System.Text;
+using System.Text.Json;
+using Xunit;
+
+namespace Prinonia.Video.Tests;
+
+/// <summary>The video process driven over stdin/stdout as 007's MediaHelper drives it. One class: runs one at a time.</summary>
+public class VideoProcessTests
+{
+    [Fact]
+    public void StartsRunningAndShowsExamInformationAndQuestion()
+    {
+        using var video = new VideoProcess();
+
+        video.Host.SetSubject("John Doe");
+        video.Host.SetExaminer("Examiner X");
+        video.Host.SetSessionID("S-1");
+        video.Host.AskQuestion("Relevant", "R1", "Did you take it?");
+
+        video.WaitForLog("Question Tag and/or Text Updated to: R1: Did you take it?");
+        Assert.Contains("Video biometrics updated to: [S-1] - John Doe - Examiner X", video.Log);
+    }
+
+    [Fact]
+    public void RecordsIntoTheGivenFolderWithItsBookmarks()
+    {
+        using var video = new VideoProcess();
+        string folder = Path.Combine(video.Dir, "videos");
+        video.Host.SetVideoPath(folder);
+        video.Host.AskQuestion("Neutral", "N1", "Asked before recording"); // not recording yet: no bookmark
+
+        video.Host.StartRecording();
+        video.WaitFor(">status:Capturing");
+        Assert.True(video.Host.IsRecording);
+        video.Host.AskQuestion("Control", "C1", "Is today Sunday?");
+        video.Host.SetChart("Chart 1", "Recording");
+        Thread.Sleep(1500);
+        video.Host.StopRecording();
+
+        video.WaitForLog("bookmarks to sidecar file");
+        string sidecar = Directory.GetFiles(folder, "*.bookmarks.json").Single();
+        string mp4 = Directory.GetFiles(folder, "*.mp4").Single();
+        Assert.Equal(Path.ChangeExtension(mp4, ".bookmarks.json"), sidecar);
+        string boxes = Encoding.ASCII.GetString(File.ReadAllBytes(mp4));
+        Assert.Equal("ftyp", boxes.Substring(4, 4));
+        Assert.Contains("moov", boxes);
+        using var json = JsonDocument.Parse(File.ReadAllText(sidecar));
+        var bookmarks = json.RootElement.GetProperty("Bookmarks").EnumerateArray()
+            .Select(b => (b.GetProperty("text").GetString(), b.GetProperty("category").GetString(), b.GetProperty("questionLabel").GetString()));
+        Assert.Equal(new[] { ("Is today Sunday?", "Question", "C1"), ("Chart 1", "Recording", null) }, bookmarks);
+        Assert.False(video.Host.IsRecording);
+    }
+
+    [Fact]
+    public void QuestionsAreNotBookmarkedWhenTheSettingIsOff()
+    {
+        using var video = new VideoProcess(("AllowAutomaticQuestionBookmarks", "False"));
+        string folder = Path.Combine(video.Dir, "videos");
+        video.Host.SetVideoPath(folder);
+
+        video.Host.StartRecording();
+        video.WaitFor(">status:Capturing");
+        video.Host.AskQuestion("Control", "C1", "Is today Sunday?");
+        video.Host.SetChart("Chart 1", "Preroll");
+        video.Host.StopRecording();
+
+        video.WaitForLog("bookmarks to sidecar file");
+        string sidecar = Directory.GetFiles(folder, "*.bookmarks.json").Single();
+        using var json = JsonDocument.Parse(File.ReadAllText(sidecar));
+        Assert.Equal("Chart 1", json.RootElement.GetProperty("Bookmarks").EnumerateArray().Single().GetProperty("text").GetString());
+    }
+
+    [Fact]
+    public void RecordingIntoAFolderThatCannotBeWrittenNotifiesTheParent()
+    {
+        using var video = new VideoProcess();
+        string plainFile = Path.Combine(video.Dir, "plain-file");
+        File.WriteAllText(plainFile, "");
+        video.Host.SetVideoPath(Path.Combine(plainFile, "videos")); // a folder under a file: not even root can make it
+
+        video.Host.StartRecording();
+
+        video.WaitFor(">notify:err|i18n:prinonia_video_process_cannot_record_dir_error");
+        Assert.False(video.Host.IsRecording);
+    }
+
+    /// <summary>A small Mono program opens the options dialog on a settings file, changes it, confirms, then saves
+    /// and reads the settings back, as MainForm does with the dialog.</summary>
+    [Fact]
+    public void OptionsDialogSettingsAreSavedAndReadBack()
+    {
+        string dir = Directory.CreateTempSubdirectory("prinonia-options-").FullName;
+        File.WriteAllText(Path.Combine(dir, "options.cs"), """
+            using System; using System.Reflection; using System.Windows.Forms; using Prinonia.Video;
+            static class Options
+            {
+                static T Field<T>(object o, string name) => (T)o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);
+                [STAThread] static void Main(string[] args)
+                {
+                    var config = new ConfigurationWrapper(args[0]);
+                    config.Load();
+                    var dialog = new OptionsDialog(config);
+                    dialog.Shown += (s, e) =>
+                    {
+                        Field<ComboBox>(dialog, "comboBoxQuality").SelectedIndex = 2;
+                        Field<CheckBox>(dialog, "checkBoxDateStamp").Checked = false;
+                        Field<ComboBox>(dialog, "comboBoxBookmarkHotkey").SelectedIndex = 3;
+                        Field<TextBox>(dialog, "textBoxCam1Name").Text = "Front";
+                        Field<Button>(dialog, "buttonConfirm").PerformClick();
+                    };
+                    dialog.ShowDialog();
+                    if (dialog.UserConfirmed) config.Save();
+                    var read = new ConfigurationWrapper(args[0]);
+                    read.Load();
+                    Console.WriteLine(string.Join("|", read.VideoQuality, read.ShowDate, read.ShowTime, read.BookmarkHotkey, read.TextCam1Label));
+                }
+            }
+            """);
+        string exe = Path.Combine(VideoProcess.BinDir, "Prinonia.Video.exe");
+        var build = VideoProcess.Run("mcs", $"-out:{dir}/options.exe -r:System.Windows.Forms -r:System.Drawing -r:\"{exe}\" {dir}/options.cs");
+        Assert.True(build.ExitCode == 0, build.Output);
+
+        var run = VideoProcess.Run("xvfb-run", $"-a mono {dir}/options.exe {dir}/VideoCaptureSettings.config", monoPath: VideoProcess.BinDir);
+
+        Assert.True(run.ExitCode == 0, run.Output);
+        Assert.Contains("2|False|True|F5|Front", run.Output);
+        Assert.Contains("key=\"VideoQuality\" value=\"2\"", File.ReadAllText(Path.Combine(dir, "VideoCaptureSettings.config")));
+        Directory.Delete(dir, true);
+    }
+}
