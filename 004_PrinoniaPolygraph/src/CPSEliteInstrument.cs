@@ -33,7 +33,8 @@ namespace Prinonia.Polygraph
         private static TimeSpan ONE_DAY = TimeSpan.FromDays(1);
 
         // the watchdog and underlying communications systems (CPS-ELITE-BKG thread)
-        private static ISerialPortFactory spFactory = new VASTRemote.Providers.FtdiProvider();
+        // FTDI is the instrument's USB link; the setting CPS_ELITE_CONNECTOR=pipe talks to the "elite-simulator" named pipe instead.
+        private static ISerialPortFactory spFactory = Environment.GetEnvironmentVariable("CPS_ELITE_CONNECTOR") == "pipe" ? new VASTRemote.Providers.NamedPipeProvider() : (ISerialPortFactory)new VASTRemote.Providers.FtdiProvider();
         private static ITimerFactory tmrFactory = new VASTRemote.Providers.TimerProvider();
         private static RemoteCommunicationWatchdog watchdog;
         private static HashSet<string> detectedRemotes = new HashSet<string>();
@@ -94,7 +95,7 @@ namespace Prinonia.Polygraph
             }
         }
 
-        internal CPSEliteInstrument(IPolygraphDeviceSource source, Core.ILogger logger) : base(source, logger)
+        internal CPSEliteInstrument(IPolygraphDeviceSource source, ILogger logger) : base(source, logger)
         {
             // Every instance makes sure the shared watchdog exists, since Connect and Disconnect
             // use it directly.
@@ -257,10 +258,9 @@ namespace Prinonia.Polygraph
                     logger.Info("stopped watchdog");
                     lock (_syncRoot)
                     {
-                        // The listener opens the first detected port, not the source's location.
-                        // With several units attached this can differ from the one asked for, and
-                        // an empty set gives a null port.
-                        var port = detectedRemotes.FirstOrDefault();
+                        // The listener opens the source's port, which the check above found among
+                        // the watchdog's ports.
+                        var port = Source.Location;
                         if (_listener == null)
                         {
                             logger.Info("creating new serial port listener (port = {0})", port);
@@ -287,12 +287,12 @@ namespace Prinonia.Polygraph
                     if (_listener?.IsConnected == true)
                     {
                         logger.Info("done awaiting connect task: CONNECTED/{0}, refreshing firmware information",OperatingMode);
-                        await GetFirmwareInfo(CommandTarget.MainBoard);
+                        await GetFirmwareInfo(CommandTarget.Remote);
 
                         // if not in an operating mode, do not refresh display
                         if (OperatingMode == PolygraphDeviceOperatingMode.Idle)
                         {
-                            await GetFirmwareInfo(CommandTarget.DisplayBoard);
+                            await GetFirmwareInfo(CommandTarget.Display);
 
                             try
                             {
@@ -712,7 +712,7 @@ namespace Prinonia.Polygraph
         {
             if (IsConnected)
             {
-                return ResetInstrumentCommand.Execute(_listener, CommandTarget.MainBoard);
+                return ResetInstrumentCommand.Execute(_listener, CommandTarget.Remote);
             }
 
             return Task.FromResult(false);
@@ -835,18 +835,18 @@ namespace Prinonia.Polygraph
                     var info = await GetFirmwareInfoCommand.Execute(_listener, target);
                     if (info != null)
                     {
-                        if (target == CommandTarget.MainBoard)
+                        if (target == CommandTarget.Remote)
                         {
                             // The main board details are replaced only when the reported version
                             // differs.
                             if (_firmwareInfo == null || _firmwareInfo.MainVersion != info.Version)
                             {
-                                _firmwareInfo = new EliteInstrumentFirmwareInfo(_firmwareInfo?.Version,info, _firmwareInfo?.MainBootloaderVersion, _firmwareInfo?.DisplayFirmwareInfo, _firmwareInfo?.DisplayBootloaderVersion);
+                                _firmwareInfo = new EliteInstrumentFirmwareInfo(_firmwareInfo?.Version ?? FactoryParams?.FirmwareBundleVersion,info, _firmwareInfo?.MainBootloaderVersion, _firmwareInfo?.DisplayFirmwareInfo, _firmwareInfo?.DisplayBootloaderVersion);
                             }
                         }
                         else if (_firmwareInfo == null || _firmwareInfo.DisplayVersion != info.Version)
                         {
-                            _firmwareInfo = new EliteInstrumentFirmwareInfo(_firmwareInfo?.Version,_firmwareInfo?.MainFirmwareInfo, _firmwareInfo?.MainBootloaderVersion, info,_firmwareInfo?.DisplayBootloaderVersion);                        
+                            _firmwareInfo = new EliteInstrumentFirmwareInfo(_firmwareInfo?.Version ?? FactoryParams?.FirmwareBundleVersion,_firmwareInfo?.MainFirmwareInfo, _firmwareInfo?.MainBootloaderVersion, info,_firmwareInfo?.DisplayBootloaderVersion);                        
                         }
                     }
 
@@ -952,7 +952,7 @@ namespace Prinonia.Polygraph
             {
                 byte[] data = calibrationData.ToBytes();
                 // Calibration lives in external flash block 256 on the main board.
-                return await WriteExternalFlashCommand.Execute(_listener, 256, data, CommandTarget.MainBoard);
+                return await WriteExternalFlashCommand.Execute(_listener, 256, data, CommandTarget.Remote);
             }
             return false;
         }
@@ -960,7 +960,7 @@ namespace Prinonia.Polygraph
         public async Task<CPSEliteCalibrationData> LoadCalibration()
         {
             // Unlike the other flash reads, this has no connection check.
-            var data = await ReadExternalFlashCommand.Execute(_listener, 256, CommandTarget.MainBoard);
+            var data = await ReadExternalFlashCommand.Execute(_listener, 256, CommandTarget.Remote);
             return new CPSEliteCalibrationData(data);
         }
 
@@ -1101,14 +1101,14 @@ namespace Prinonia.Polygraph
             if (firmwarePath == "")
             {
                 String commonPath = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData);
-                firmwarePath = Path.Combine(commonPath, @"Prinonia\CPS\devices\");
+                firmwarePath = Path.Combine(commonPath, "Prinonia", "CPS", "devices");
                 firmwarePath = Path.Combine(firmwarePath, "CPSEliteDevice");
                 firmwarePath = Path.Combine(firmwarePath, "firmware");
             }
             return firmwarePath;
         }
 
-        internal static IEnumerable<Version> EnumerateAvailableFirmwareVersions(IFileSystem fileSystem, Core.ILogger iLogger)
+        internal static IEnumerable<Version> EnumerateAvailableFirmwareVersions(IFileSystem fileSystem, ILogger iLogger)
         {
             var versions = new List<Version>();
             var path = GetFirmwarePath();
@@ -1129,7 +1129,7 @@ namespace Prinonia.Polygraph
                     }
                     catch (Exception ex)
                     {
-                        iLogger.Log(LogLevels.Error, "CPSEliteInstrument", "An error occurred while reading firmware information: " + ex.Message);
+                        iLogger.Log(LogLevel.Error, "CPSEliteInstrument", "An error occurred while reading firmware information: " + ex.Message);
                     }
                 }
             }
@@ -1140,7 +1140,7 @@ namespace Prinonia.Polygraph
             return versions;
         }
 
-        internal static IEnumerable<IPolygraphDeviceSource> EnumerateSources(Core.ILogger iLogger)
+        internal static IEnumerable<IPolygraphDeviceSource> EnumerateSources(ILogger iLogger)
         {
             var list = new List<IPolygraphDeviceSource>();
 
@@ -1207,7 +1207,7 @@ namespace Prinonia.Polygraph
                 }
                 catch (Exception ex)
                 {
-                    Logger?.LogException(LogLevels.Error, "PolygraphDevice", "Error raising event. This error will be silently ignored. (handler: " + eventHandler.Method, ex);
+                    Logger?.LogException(LogLevel.Error, "PolygraphDevice", "Error raising event. This error will be silently ignored. (handler: " + eventHandler.Method, ex);
                 }
             }
         }

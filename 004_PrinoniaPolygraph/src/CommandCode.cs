@@ -11,5 +11,7 @@ namespace Prinonia.Polygraph
         Status = 3,
         ConfigureChannels = 4,
         ConfigureDigitalOut = 5,
+        // Elite display command id (display commands use 0x22-0x28).
+        CalibrateDisplay = 0x25,
     }
 }

@@ -12,7 +12,7 @@ namespace Prinonia.Polygraph
 	/// </summary>
 	public class AudioRefClock : IRefClock, IDisposable
 	{
-		private static readonly ILogger logger = LogManager.GetCurrentClassLogger();
+		private static readonly NLog.ILogger logger = LogManager.GetCurrentClassLogger();
 		private readonly WaveInEvent _sourceStream;
 		private long _totalSamples;
 		private readonly string _name;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Threading;
 using System.Threading.Tasks;
 using Prinonia.Core.IO;
-using Prinonia.Polygraph.Calibration;
 using Prinonia.Polygraph.MUSTREVIEW;
 using VASTRemote.Communication;
 using VASTRemote.Interfaces;

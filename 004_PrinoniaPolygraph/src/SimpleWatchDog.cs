@@ -153,7 +153,7 @@ namespace Prinonia.Polygraph
         {
             if (_isDisposed)
             {
-                _logger?.Log(LogLevelEnum.LogError, _loggerSource, "An attempt was made to START a disposed watch dog instance.");
+                _logger?.Log(LogLevel.Error, _loggerSource, "An attempt was made to START a disposed watch dog instance.");
                 throw new ObjectDisposedException("SimpleWatchDog", "Cannot start a disposed watch dog!");
             }
 
@@ -175,7 +175,7 @@ namespace Prinonia.Polygraph
         {
             if (_isDisposed)
             {
-                _logger?.Log(LogLevelEnum.LogError, _loggerSource, "An attempt was made to STOP a disposed watch dog instance.");
+                _logger?.Log(LogLevel.Error, _loggerSource, "An attempt was made to STOP a disposed watch dog instance.");
                 throw new ObjectDisposedException("SimpleWatchDog", "Cannot stop a disposed watch dog!");
             }
 
@@ -191,7 +191,7 @@ namespace Prinonia.Polygraph
         {
             if (_isDisposed)
             {
-                _logger?.Log(LogLevelEnum.LogError, _loggerSource, "An attempt was made to KICK a disposed watch dog instance.");
+                _logger?.Log(LogLevel.Error, _loggerSource, "An attempt was made to KICK a disposed watch dog instance.");
                 throw new ObjectDisposedException("SimpleWatchDog", "Cannot kick a disposed watch dog!");
             }
 
@@ -225,7 +225,7 @@ namespace Prinonia.Polygraph
             {
                 if (_isDisposed)
                 {
-                    _logger?.Log(LogLevelEnum.LogError, _loggerSource, "An attempt was made to query status of a disposed watch dog instance.");
+                    _logger?.Log(LogLevel.Error, _loggerSource, "An attempt was made to query status of a disposed watch dog instance.");
                     throw new ObjectDisposedException("SimpleWatchDog", "Cannot access a disposed watch dog's members!");
                 }
 

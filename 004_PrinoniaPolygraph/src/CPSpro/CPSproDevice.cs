@@ -593,7 +593,7 @@ namespace Prinonia.Polygraph.CPSpro {
                     Path.Combine(
                         Path.Combine(
                             Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData),
-                            @"Prinonia\CPS\devices\"),
+                            "Prinonia", "CPS", "devices"),
                         "CPSproDevice");
 
                 pFirmwarePath = Path.Combine(pFirmwarePath, "firmware");

@@ -1,6 +1,5 @@
 using VASTRemote.Commands;
 using VASTRemote.Communication;
-using USB = Usb;
 
 namespace Prinonia.Polygraph.CPSpro
 {
@@ -9,6 +8,6 @@ namespace Prinonia.Polygraph.CPSpro
     /// </summary>
     public interface ICPSproDevice
     {
-        USB.Hid Hid { get; }
+        Usb.Hid Hid { get; }
     }
 }

@@ -7,12 +7,12 @@ using VASTRemote.Interfaces;
 
 namespace Prinonia.Polygraph.Elite {
 	/// <summary>Calibrates the display on the instrument.</summary>
-	[CommandSpec(CommandCode.CalibrateDisplay)]
+	[CommandSpec((int)CommandCode.CalibrateDisplay)]
 	[SuppressMessage("ReSharper", "UnusedMember.Global")]
 	public class CalibrateDisplayCommand : VASTRemote.Commands.Command {
 		/// <summary>Initialize an instance of the command.</summary>
 		internal CalibrateDisplayCommand()
-			: base(CommandTarget.Unknown) { }
+			: base(CommandTarget.Display) { }
 
 		/// <summary>Executes this instance as a command on a remote device.</summary>
 		/// <param name="remote">The remote device over which to execute.</param>

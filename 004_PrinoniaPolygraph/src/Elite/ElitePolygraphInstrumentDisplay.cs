@@ -325,7 +325,7 @@ namespace Prinonia.Polygraph.Elite
             {
                 var remote = poly.GetRemote();
                 // A null remote skips registration, yet the handler is still stored.
-                remote?.RegisterScope(this, CPSCommunication: true);
+                remote?.RegisterScope(this, inheritSyncContext: true);
                 eventHandlerRef = eventHandler;
             }
         }

@@ -32,7 +32,7 @@ namespace Prinonia.Polygraph.Elite
 
         }
 
-        public GetDisplayStatusCommand() : this(CommandTarget.Instrument)
+        public GetDisplayStatusCommand() : this(CommandTarget.Display)
         {
         }
 
@@ -124,7 +124,7 @@ namespace Prinonia.Polygraph.Elite
         /// </summary>
         public static Task<PolygraphInstrumentDisplayStatus> Execute(IRemote remote)
         {
-            return Execute(remote, CommandTarget.Controller);
+            return Execute(remote, CommandTarget.Display);
         }
 
         public static Task<PolygraphInstrumentDisplayStatus> Execute(IRemote remote, CommandTarget target)

@@ -14,7 +14,7 @@ namespace Prinonia.Polygraph.Elite
         {
         }
 
-        internal GotoScreenCommand(int screenId) : base(CommandTarget.Controller)
+        internal GotoScreenCommand(int screenId) : base(CommandTarget.Display)
         {
             // Screen ids wrap to 0-255; 256 becomes screen 0.
             ScreenId = screenId & 0xFF;

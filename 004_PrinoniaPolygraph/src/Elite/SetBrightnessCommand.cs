@@ -15,7 +15,7 @@ namespace Prinonia.Polygraph.Elite
         {
         }
 
-        internal SetBrightnessCommand(int brightness) : base(CommandTarget.Controller)
+        internal SetBrightnessCommand(int brightness) : base(CommandTarget.Display)
         {
             // Brightness is kept to seven bits, 0-127; values outside wrap, so 128 sends 0 and -1
             // sends 127.

@@ -16,7 +16,7 @@ namespace Prinonia.Polygraph.Elite
         {
         }
 
-        internal UpdateUserInterfaceGraphicalElementsCommand(IGraphicalElementKey graphicalElementKey, IGraphicalElementState state) : base(CommandTarget.Controller)
+        internal UpdateUserInterfaceGraphicalElementsCommand(IGraphicalElementKey graphicalElementKey, IGraphicalElementState state) : base(CommandTarget.Display)
         {
             // Single-element update; sends one key/state pair.
             Updates = new List<UserInterfaceGraphicalElementSnapshot>()
@@ -25,7 +25,7 @@ namespace Prinonia.Polygraph.Elite
                 };
         }
 
-        internal UpdateUserInterfaceGraphicalElementsCommand(IEnumerable<UserInterfaceGraphicalElementSnapshot> stateUpdates) : base(CommandTarget.Controller)
+        internal UpdateUserInterfaceGraphicalElementsCommand(IEnumerable<UserInterfaceGraphicalElementSnapshot> stateUpdates) : base(CommandTarget.Display)
         {
             // Null input becomes an empty list, which Execute completes as success without sending
             // anything.

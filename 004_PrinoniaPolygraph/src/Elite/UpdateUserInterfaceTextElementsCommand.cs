@@ -31,13 +31,13 @@ namespace Prinonia.Polygraph.Elite
             }
         }
 
-        internal UpdateUserInterfaceTextElementsCommand(ITextElementKey textElementKey, string text) : base(CommandTarget.Controller)
+        internal UpdateUserInterfaceTextElementsCommand(ITextElementKey textElementKey, string text) : base(CommandTarget.Display)
         {
             Updates = new List<UserInterfaceTextElementSnapshot>() {new UserInterfaceTextElementSnapshot(textElementKey, text)};
         }
 
 
-        internal UpdateUserInterfaceTextElementsCommand(IEnumerable<UserInterfaceTextElementSnapshot> updates) : base(CommandTarget.Controller)
+        internal UpdateUserInterfaceTextElementsCommand(IEnumerable<UserInterfaceTextElementSnapshot> updates) : base(CommandTarget.Display)
         {
             if(updates is null)
             {

@@ -3,9 +3,9 @@ using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
 using Prinonia.Core.IO;
-using Prinonia.Core.IO.Compression;
 using Prinonia.Polygraph.MUSTREVIEW;
 
 namespace Prinonia.Polygraph.Simulators
@@ -891,7 +891,7 @@ namespace Prinonia.Polygraph.Simulators
                         {
                             _inputStream.Close();
                             _inputStream = null;
-                            this.Logger?.Log(LogLevel.Warn, "CPSproSimulator", string.Format("[CPSUsb] Simulator/{0}: Attempted to seek past the end of file (prevented)", _degiceGUID));
+                            this.Logger?.Log(LogLevel.Warning, "CPSproSimulator", string.Format("[CPSUsb] Simulator/{0}: Attempted to seek past the end of file (prevented)", _degiceGUID));
                             break;
                         }
                     }
@@ -1006,7 +1006,7 @@ namespace Prinonia.Polygraph.Simulators
         {
             // Recordings are the *.cpsraw files in this common application data folder.
             // Directory.EnumerateFiles throws if the folder does not exist.
-            String path = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), @"Prinonia\CPS\devices\CPSproSimulator\sources");
+            String path = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Prinonia", "CPS", "devices", "CPSproSimulator", "sources");
             List<IPolygraphDeviceSource> list = new List<IPolygraphDeviceSource>();
 
             foreach (var item in Directory.EnumerateFiles(path, "*.cpsraw"))
@@ -1035,7 +1035,7 @@ namespace Prinonia.Polygraph.Simulators
                 }
                 catch
                 {
-                    iLogger.Log(LogLevel.Warn, "CPSproSimulator", "An error occurred while reading the source raw file: " + item);
+                    iLogger.Log(LogLevel.Warning, "CPSproSimulator", "An error occurred while reading the source raw file: " + item);
                 }
 
                 // Files whose header could not be read are still listed; their path serves as both
@@ -1052,11 +1052,6 @@ namespace Prinonia.Polygraph.Simulators
         /// <seealso cref="System.IDisposable" />
         private class MultiMediaTimer : IDisposable
         {
-            /// <summary>
-            /// 
-            /// </summary>
-            public delegate void TimerEventHandler(uint id, uint msg, ref uint userCtx, uint rsv1, uint rsv2);
-
             /// <summary>
             /// 
             /// </summary>
@@ -1106,7 +1101,7 @@ namespace Prinonia.Polygraph.Simulators
             /// <summary>
             /// Timer event handler as delegate
             /// </summary>
-            private TimerEventHandler _timerDelegate;
+            private Native.Multimedia.TimerEventHandler _timerDelegate;
 
             /// <summary>
             /// 
@@ -1131,15 +1126,13 @@ namespace Prinonia.Polygraph.Simulators
             /// <param name="userCtx"></param>
             /// <param name="eventType"></param>
             /// <returns></returns>
-            [System.Runtime.InteropServices.DllImport("winmm.dll", SetLastError = true)]
-            private static extern uint timeSetEvent(uint msDelay, uint msResolution, TimerEventHandler handler,
-                                                     ref uint userCtx, uint eventType);
+            private static uint timeSetEvent(uint msDelay, uint msResolution, Native.Multimedia.TimerEventHandler handler,
+                                                     ref uint userCtx, uint eventType) => Native.Multimedia.TimeSetEvent(msDelay, msResolution, handler, ref userCtx, eventType);
 
             /// <summary>
             /// Remove timer function
             /// </summary>
-            [System.Runtime.InteropServices.DllImport("winmm.dll", SetLastError = true)]
-            private static extern void timeKillEvent(uint uTimerID);
+            private static void timeKillEvent(uint uTimerID) => Native.Multimedia.TimeKillEvent(uTimerID);
 
             /// <summary>
             /// Constructs a new timer object and starts it
@@ -1153,7 +1146,7 @@ namespace Prinonia.Polygraph.Simulators
             public MultiMediaTimer(Int32 msDelay, TimerCallback handler, Object state)
             {
                 _tickEvent = handler;
-                _timerDelegate = new TimerEventHandler(Tick);
+                _timerDelegate = new Native.Multimedia.TimerEventHandler(Tick);
 
                 // Resolution 0 asks for the finest timing available. The delegate is held in a
                 // field so that the garbage collector cannot collect it while native code still

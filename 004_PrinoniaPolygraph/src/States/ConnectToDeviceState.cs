@@ -8,7 +8,7 @@ namespace Prinonia.Polygraph.States
         {
             if (BurnableDevice != null)
             {
-                Logger.Log(LogLevelEnum.LogInfo, "ConnectToDevice", "Connecting to Device....");
+                Logger.Log(LogLevel.Info, "ConnectToDevice", "Connecting to Device....");
                 // Success is reported right after Connect returns; the connection state is not
                 // checked here.
                 BurnableDevice.Connect();

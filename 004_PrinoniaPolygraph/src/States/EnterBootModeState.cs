@@ -16,12 +16,12 @@ namespace Prinonia.Polygraph.States
                 {
                     if (await IsBootloaderMode())
                     {
-                        Logger.Log(LogLevelEnum.LogInfo, "EnterBootModeState", "Already in Boot Mode....");
+                        Logger.Log(LogLevel.Info, "EnterBootModeState", "Already in Boot Mode....");
                         isSuccess = true;
                     }
                     else
                     {
-                        Logger.Log(LogLevelEnum.LogInfo, "EnterBootModeState", "Entering Boot Mode....");
+                        Logger.Log(LogLevel.Info, "EnterBootModeState", "Entering Boot Mode....");
                         //send the command
                         try
                         {
@@ -44,7 +44,7 @@ namespace Prinonia.Polygraph.States
                 }
                 else
                 {
-                    Logger.Log(LogLevelEnum.LogInfo, "EnterBootModeState", "Device is Disconnected!");
+                    Logger.Log(LogLevel.Info, "EnterBootModeState", "Device is Disconnected!");
                 }
 
             }
@@ -61,7 +61,7 @@ namespace Prinonia.Polygraph.States
         {
             // The device reports its mode directly, while the display is queried through the
             // remote; any query failure counts as not in boot mode.
-            if (Target == CommandTarget.Device)
+            if (Target == CommandTarget.Remote)
             {
                 //check the boot mode status
                 return (BurnableDevice.OperatingMode.Mode == (int)PolygraphDeviceOperatingMode.Boot || BurnableDevice.OperatingMode.Mode == (int)PolygraphDeviceOperatingMode.BootFail);

@@ -13,7 +13,7 @@ namespace Prinonia.Polygraph.States
         /// </summary>
         public async Task<int> GetBootMode()
         {
-            if (Target == CommandTarget.Device)
+            if (Target == CommandTarget.Remote)
             {
                 return BurnableDevice.OperatingMode.Mode;
             }
@@ -41,14 +41,14 @@ namespace Prinonia.Polygraph.States
         }
         public override async Task<StateExecuteResultEnum> Execute()
         {
-            Logger.Log(LogLevelEnum.LogInfo, "ExitBootModeState", "Begin Exiting Boot Mode....");
+            Logger.Log(LogLevel.Info, "ExitBootModeState", "Begin Exiting Boot Mode....");
             bool isSuccess = false;
             if (BurnableDevice != null)
             {
                 int bootMode = await GetBootMode();
                 if (bootMode == (int)PolygraphDeviceOperatingMode.Boot || bootMode == (int)PolygraphDeviceOperatingMode.BootFail)
                 {
-                    Logger.Log(LogLevelEnum.LogInfo, "ExitBootModeState", "Exiting Boot Mode....");
+                    Logger.Log(LogLevel.Info, "ExitBootModeState", "Exiting Boot Mode....");
                     await BurnableDevice.ExitBootLoaderMode(Target);
                     int numSeconds = 0;
 
@@ -57,7 +57,7 @@ namespace Prinonia.Polygraph.States
                     bootMode = await GetBootMode();
                     while ((bootMode == (int)PolygraphDeviceOperatingMode.Boot || bootMode == (int)PolygraphDeviceOperatingMode.BootFail) && numSeconds < 5)
                     {
-                        Logger.Log(LogLevelEnum.LogInfo, "ExitBootModeState", "....");
+                        Logger.Log(LogLevel.Info, "ExitBootModeState", "....");
                         await Task.Delay(TimeSpan.FromSeconds(1));
                         bootMode = await GetBootMode();
                         numSeconds += 1;
@@ -68,7 +68,7 @@ namespace Prinonia.Polygraph.States
                     // Unreachable as written, because BootFail is handled by the branch above.
                     if (bootMode == (int)PolygraphDeviceOperatingMode.BootFail)
                     {
-                        Logger.Log(LogLevelEnum.LogInfo, "ExitBootModeState", "Firmware Update Failed. Cannot Exit Bootloader ....");
+                        Logger.Log(LogLevel.Info, "ExitBootModeState", "Firmware Update Failed. Cannot Exit Bootloader ....");
                     }
                 }
 

@@ -14,7 +14,7 @@ namespace Prinonia.Polygraph.States
 
         public override async Task<StateExecuteResultEnum> Execute()
         {
-            Logger.Log(LogLevelEnum.LogInfo, "LoadAssetsState", "Beginning to load assets...");
+            Logger.Log(LogLevel.Info, "LoadAssetsState", "Beginning to load assets...");
 
             int currentScreenNumber = 0;
 
@@ -25,7 +25,7 @@ namespace Prinonia.Polygraph.States
                 // meta must have at least SizeInBlocks entries.
                 var meta = await this.BurnableDevice.GetExternalFlashChecksum(CommandTarget.Display, screenAsset.Metadata.StartAddress, screenAsset.Metadata.SizeInBlocks, 3);
 
-                Logger.Log(LogLevelEnum.LogInfo, "LoadAssetsState", String.Format("loading asset \"{0}\"", screenAsset.Metadata.Name));
+                Logger.Log(LogLevel.Info, "LoadAssetsState", String.Format("loading asset \"{0}\"", screenAsset.Metadata.Name));
 
                 // Update the checksums on the device
                 for (int i = 0; i < screenAsset.Metadata.SizeInBlocks; i++)
@@ -36,7 +36,7 @@ namespace Prinonia.Polygraph.States
 
                     if (HexEncoder.GetString(meta[i].MD5Checksum) != HexEncoder.GetString(screenAsset.MemoryBlocks[i].MD5Checksum))
                     {
-                        Logger.Log(LogLevelEnum.LogInfo, "LoadAssetsState", "block #" + i.ToString() + " checksum mismatch - writing to address: " + screenAsset.MemoryBlocks[i].Index);
+                        Logger.Log(LogLevel.Info, "LoadAssetsState", "block #" + i.ToString() + " checksum mismatch - writing to address: " + screenAsset.MemoryBlocks[i].Index);
 
                         // Up to 3 tries per block; a block that still fails is logged and skipped,
                         // and the state still reports success.
@@ -52,7 +52,7 @@ namespace Prinonia.Polygraph.States
                             }
                             catch (Exception ex)
                             {
-                                Logger.Log(LogLevelEnum.LogInfo, "LoadAssetsState", "  error: " + ex.Message + "; retrying..");
+                                Logger.Log(LogLevel.Info, "LoadAssetsState", "  error: " + ex.Message + "; retrying..");
                                 status = false;
                             }
 
@@ -68,7 +68,7 @@ namespace Prinonia.Polygraph.States
                 OnStateProgress(currentScreenNumber * 1.0 / ScreenAssets.Count, screenAsset.Metadata.Name);
             }
 
-            Logger.Log(LogLevelEnum.LogInfo, "LoadAssetsState", "done");
+            Logger.Log(LogLevel.Info, "LoadAssetsState", "done");
 
             return StateExecuteResultEnum.LoadAssetsSuccess;
         }

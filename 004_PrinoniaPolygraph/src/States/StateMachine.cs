@@ -81,7 +81,7 @@ namespace Prinonia.Polygraph.States
             {
                 _maxSteps++;
 
-                _currentTarget = CommandTarget.ProTracer;
+                _currentTarget = CommandTarget.Remote;
             }
 
             // Counts as a step even when the list is empty. The state loop only reaches asset
@@ -99,7 +99,7 @@ namespace Prinonia.Polygraph.States
                 OnProgress(5, ConnectingText);
                 // Always connects through the main target, even when only display firmware is
                 // given. The target to flash is kept in _currentTarget.
-                _currentState = StateProvider.GetConnectToDeviceState(CommandTarget.ProTracer);
+                _currentState = StateProvider.GetConnectToDeviceState(CommandTarget.Remote);
             }
             else
             {
@@ -170,7 +170,7 @@ namespace Prinonia.Polygraph.States
                             OnProgress(UpdatingDisplayFirmwareText);
                             _currentState = StateProvider.GetWriteFirmwareState(_currentTarget, DisplayFirmware);
                         }
-                        else if (_currentTarget == CommandTarget.ProTracer)
+                        else if (_currentTarget == CommandTarget.Remote)
                         {
                             _currentStep++;
                             OnProgress(UpdatingMainFirmwareText);
@@ -194,7 +194,7 @@ namespace Prinonia.Polygraph.States
                             // Main firmware is finished at this point. The same loop is used again
                             // for the display by switching the target and entering the bootloader
                             // once more.
-                            if (_currentTarget == CommandTarget.ProTracer && DisplayFirmware != null)
+                            if (_currentTarget == CommandTarget.Remote && DisplayFirmware != null)
                             {
                                 _currentTarget = CommandTarget.Display;
                                 Logger.Log(LogLevel.Debug, "StateMachine", "Get Enter Boot Mode State for Display");

@@ -7,12 +7,12 @@ namespace Prinonia.Polygraph.Elite.UserInterface
     /// Unsolicited event from the device, delivered to the "UserInterface" scope the display
     /// registers for.
     /// </summary>
-    [CommandSpec(66, Behavior = Behavior.Ignore, Scope ="UserInterface")]
+    [CommandSpec(66, Behavior = Behavior.Event, Scope ="UserInterface")]
     public class UserInterfaceElementPressedMessage : Command
     {
         public int ElementKeyId { get; private set; }
         public int ElementStatus { get; private set; }
-        public UserInterfaceElementPressedMessage() : this(CommandTarget.Instrument, 0)
+        public UserInterfaceElementPressedMessage() : this(CommandTarget.Display, 0)
         {
         }
 
