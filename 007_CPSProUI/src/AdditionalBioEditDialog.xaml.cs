@@ -7,7 +7,6 @@ using DragCanvas;
 using System.Windows.Controls;
 using CPSProUI.DialogControls;
 using CPSProUI.Providers;
-using Prinonia.Polygraph.Core;
 
 namespace CPSProUI
 {

@@ -4,7 +4,6 @@ using System.Windows;
 using System.Windows.Controls;
 using CPSProUI.Providers;
 using System.Windows.Threading;
-using CPSProUI.Views;
 using WpfChart;
 using CPSCore.CPS;
 using CPSProUI.Controls;
@@ -165,7 +164,7 @@ namespace CPSProUI
                             if (!m_ContextChartObject.RequiresNewerSoftware)
                             {
                                 // save everything to disk since we have editted the chart..
-                                m_ContextChartObject.Save(Prinonia.Core.IO.SerializerKind.Xml);
+                                m_ContextChartObject.Save(Prinonia.Core.IO.SerializerKind.CPSpro2010);
                             }
                             else
                             {

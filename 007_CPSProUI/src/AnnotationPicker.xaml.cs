@@ -1,10 +1,8 @@
 using Prinonia.Core.Config;
 using CPSCore.CPS;
 using CPSProUI.ChartController.Wpf;
-using CPSProUI.Helpers;
 using CPSProUI.i18n;
 using CPSProUI.Providers;
-using CPSProUI.Views;
 using System;
 using System.CodeDom.Compiler;
 using System.Diagnostics;
@@ -13,6 +11,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using Annotation = CPSCore.CPS.Annotation;
+using Prinonia.Core;
 
 namespace CPSProUI
 {
@@ -273,7 +272,7 @@ namespace CPSProUI
                             if (!theChartView.Model.RequiresNewerSoftware)
                             {
                                 // save everything to disk since we have editted the chart..
-                                theChartView.Model.Save();
+                                theChartView.Model.Save(Prinonia.Core.IO.SerializerKind.CPSpro2010);
                             }
                             else
                             {

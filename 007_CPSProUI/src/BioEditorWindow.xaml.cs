@@ -199,7 +199,7 @@ namespace CPSProUI
             {
                 try
                 {
-                    SubjectProvider subject = SubjectProvider.CreateNewSubject(txtID.Text);
+                    SubjectProvider subject = SubjectProvider.CreateNewSubject(txtID.Text, false);
                     m_subjectProvider = subject;
                 }
                 catch (Exception)

@@ -7,7 +7,6 @@ using System.Runtime.InteropServices;
 using System.Threading;
 using System.Windows;
 using System.Windows.Controls;
-using CPSCore.Properties;
 using CPSProUI.i18n;
 using CPSProUI.Properties;
 using IMAPI2;
@@ -54,7 +53,7 @@ namespace CPSProUI
                 CPSCore.CPS.Subject[] subjectList = new CPSCore.CPS.Subject[0];
                 try
                 {
-                    subjectList = CPSCore.CPS.Subject.GetSubjects(_serialization.GetSerializer<CPSCore.CPS.Subject>(Prinonia.Core.IO.SerializerKind.Xml), _profileManager.CurrentProfile.Config);
+                    subjectList = CPSCore.CPS.Subject.GetSubjects(_serialization.GetSerializer<CPSCore.CPS.Subject>(Prinonia.Core.IO.SerializerKind.CPSpro2010), _profileManager.CurrentProfile.Config);
                 }
                 catch (Exception ex)
                 {
@@ -78,7 +77,7 @@ namespace CPSProUI
             theSubjectTree.ShowChartOptions = false;
             theSubjectTree.ShowSubjectProfileOptions = false;
             theSubjectTree.Subjects = theSubjectList;
-            theSubjectTree.IncludedItemsChanged += new EventHandler<EventArgs.RoutedItemsChangedEventArgs>(theSubjectTree_IncludedItemsChanged);
+            theSubjectTree.IncludedItemsChanged += new EventHandler<EventArguments.RoutedItemsChangedEventArgs>(theSubjectTree_IncludedItemsChanged);
             RefreshFileList();
 
             cmdDevices.DisplayMemberPath = "ProductId";
@@ -110,7 +109,7 @@ namespace CPSProUI
             }
             finally
             {
-                if (discMaster != null)
+                if (discMaster != null && Marshal.IsComObject(discMaster))
                     Marshal.ReleaseComObject(discMaster);
             }
             DateTime date = DateTime.Now;
@@ -132,7 +131,7 @@ namespace CPSProUI
         /// </summary>
         public void Destroy()
         {
-            theSubjectTree.IncludedItemsChanged -= new EventHandler<EventArgs.RoutedItemsChangedEventArgs>(theSubjectTree_IncludedItemsChanged);
+            theSubjectTree.IncludedItemsChanged -= new EventHandler<EventArguments.RoutedItemsChangedEventArgs>(theSubjectTree_IncludedItemsChanged);
 
             if (m_backgroundBurnWorker != null)
             {
@@ -142,7 +141,7 @@ namespace CPSProUI
             }
             foreach (MsftDiscRecorder2 discRecorder in cmdDevices.Items)
             {
-                if (discRecorder != null)
+                if (discRecorder != null && Marshal.IsComObject(discRecorder))
                     Marshal.ReleaseComObject(discRecorder);
             }
         }
@@ -188,10 +187,10 @@ namespace CPSProUI
             }
             finally
             {
-                if (writeTest != null)
+                if (writeTest != null && Marshal.IsComObject(writeTest))
                     Marshal.ReleaseComObject(writeTest);
 
-                if (fileSystemImage != null)
+                if (fileSystemImage != null && Marshal.IsComObject(fileSystemImage))
                     Marshal.ReleaseComObject(fileSystemImage);
             }
             UpdateCapacity();
@@ -498,7 +497,7 @@ namespace CPSProUI
             }
             finally
             {
-                if (fileSystemImage != null)
+                if (fileSystemImage != null && Marshal.IsComObject(fileSystemImage))
                     Marshal.ReleaseComObject(fileSystemImage);
             }
             return true;
@@ -657,7 +656,7 @@ namespace CPSProUI
         /// </summary>
         /// <param name="sender">Sender data.</param>
         /// <param name="e">Event arguments.</param>
-        private void theSubjectTree_IncludedItemsChanged(object sender, EventArgs.RoutedItemsChangedEventArgs e)
+        private void theSubjectTree_IncludedItemsChanged(object sender, EventArguments.RoutedItemsChangedEventArgs e)
         {
             RefreshFileList();
             UpdateCapacity();
@@ -707,7 +706,7 @@ namespace CPSProUI
             catch (COMException) { /* ignored */ }
             finally
             {
-                if (writeTest != null)
+                if (writeTest != null && Marshal.IsComObject(writeTest))
                     Marshal.ReleaseComObject(writeTest);
             }
         }
@@ -811,7 +810,7 @@ namespace CPSProUI
                 }
                 finally
                 {
-                    if (dataStream != null)
+                    if (dataStream != null && Marshal.IsComObject(dataStream))
                         Marshal.FinalReleaseComObject(dataStream);
                 }
 
@@ -832,9 +831,9 @@ namespace CPSProUI
             }
             finally
             {
-                if (discRecorder != null)
+                if (discRecorder != null && Marshal.IsComObject(discRecorder))
                     Marshal.ReleaseComObject(discRecorder);
-                if (discFormatData != null)
+                if (discFormatData != null && Marshal.IsComObject(discFormatData))
                     Marshal.ReleaseComObject(discFormatData);
             }
         }

@@ -13,6 +13,7 @@ using System.Threading;
 using CPSProUI.Providers;
 
 using CPSProUI.DialogControls;
+using Prinonia.Core;
 
 namespace CPSProUI {
 	/// <summary>

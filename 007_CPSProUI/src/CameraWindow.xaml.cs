@@ -25,7 +25,7 @@ using Screen = System.Windows.Forms.Screen;
 using CPSProUI.Controls;
 using CPSProUI.Providers;
 using CPSProUI.i18n;
-using CPSProUI.EventArgs;
+using CPSProUI.EventArguments;
 
 namespace CPSProUI
 {

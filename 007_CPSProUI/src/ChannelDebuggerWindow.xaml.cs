@@ -1,5 +1,4 @@
 using CPSProUI.Providers;
-using Prinonia.Controls.ChanneledStripChartWPF;
 using System;
 using System.Linq;
 using System.Collections.Generic;

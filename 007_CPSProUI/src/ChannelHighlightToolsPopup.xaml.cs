@@ -2,7 +2,6 @@ using System;
 using CPSProUI.ChartController.Wpf;
 using System.Windows.Controls;
 using System.Windows;
-using Prinonia.Polygraph.Core;
 using System.Windows.Controls.Primitives;
 
 namespace CPSProUI

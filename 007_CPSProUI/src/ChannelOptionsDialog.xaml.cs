@@ -1,7 +1,5 @@
-using CPSProUI.Helpers;
 using CPSProUI.i18n;
 using CPSProUI.Providers;
-using CPSProUI.Views;
 using Prinonia.Controls;
 using System;
 using System.CodeDom.Compiler;

@@ -5,13 +5,11 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Data;
 using System.Windows.Media;
 using System.Windows.Media.Animation;
-using Prinonia.Core.UI.Converters;
 using CPSCore.CPS;
 using WpfChart;
 using CPSProUI.ChartController;
 using CPSProUI.ChartController.Wpf;
 using Prinonia.Core;
-using Prinonia.Core.UI;
 using Prinonia.Controls;
 using System.Collections.ObjectModel;
 using Prinonia.Core.Config;
@@ -44,34 +42,33 @@ namespace CPSProUI
             m_sharesConfigPath = null;
             switch(sigMoniker)
             {
-                case SignalDescriptor.CPSMoniker.ABDOMINAL_RESPIRATION:
+                case SignalDescriptor.CPSMoniker.AbdominalRespiration:
                     m_sharesConfigPath = "channels_abdominal-respiration_shares";
                     break;
-                case SignalDescriptor.CPSMoniker.THORACIC_RESPIRATION:
+                case SignalDescriptor.CPSMoniker.ThoracicRespiration:
                     m_sharesConfigPath = "channels_thoracic-respiration_shares";
                     break;
-                case SignalDescriptor.CPSMoniker.TYPE2_GSR:
+                case SignalDescriptor.CPSMoniker.SkinConductance:
                     m_sharesConfigPath = "channels_electrodermal_shares";
                     break;
-                case SignalDescriptor.CPSMoniker.TYPE2:
+                case SignalDescriptor.CPSMoniker.SkinResistance:
                     m_sharesConfigPath = "channels_electrodermal_shares";
                     break;
-                case SignalDescriptor.CPSMoniker.CUFF_PRESSURE:
+                case SignalDescriptor.CPSMoniker.BloodPressure:
                     m_sharesConfigPath = "channels_cuff-pressure_shares";
                     break;
-                case SignalDescriptor.CPSMoniker.PLETHYSMOGRAPH:
+                case SignalDescriptor.CPSMoniker.Plethysmograph:
                     m_sharesConfigPath = "channels_plethysmograph_shares";
                     break;
-                case SignalDescriptor.CPSMoniker.ACTIVITY_MONITOR:
+                case SignalDescriptor.CPSMoniker.ActivityMonitor:
                     m_sharesConfigPath = "channels_activity-monitor_shares";
                     break;
-                case SignalDescriptor.CPSMoniker.VOICE:
+                case SignalDescriptor.CPSMoniker.Aux1:
                     m_sharesConfigPath = "channels_aux_shares";
                     break;
-                case SignalDescriptor.CPSMoniker.ACTIVITY_MONITOR_2:
+                case SignalDescriptor.CPSMoniker.ActivityMonitor2:
                     m_sharesConfigPath = "channels_activity-monitor2_shares";
                     break;
-                case SignalDescriptor.CPSMoniker.UNKNOWN:
                 default:
                     break;
             }
@@ -126,8 +123,8 @@ namespace CPSProUI
                 LoadEdits(m_model, m_visual);
                 m_model.EditCollectionChanged += new EditCollectionChangedHandler(chanModel_EditCollectionChanged);
 
-                this.Detrend = (m_model.FilterMask & DataFilterType.DETREND) != 0;
-                this.Filter = (m_model.FilterMask & DataFilterType.FILTER) != 0;
+                this.Detrend = (m_model.FilterMask & DataFilterType.Detrend) != 0;
+                this.Filter = (m_model.FilterMask & DataFilterType.Highpass) != 0;
                 this.ActiveFormatting = ((m_model.ActiveTimeRegion != TimeRange.Whole) && (m_model.ActiveTimeRegion != TimeRange.Unspecified));
             }
             #endregion
@@ -142,41 +139,41 @@ namespace CPSProUI
 
         private string GetTranslatedSignalTypeFromDescriptor(SignalDescriptor signalDescriptor)
         {
-            if (signalDescriptor.Type == CPSCore.CPS.SignalDescriptor.DescriptorType.CARDIO)
+            if (signalDescriptor.Type == CPSCore.CPS.SignalDescriptor.DescriptorType.Cardiovascular)
             {
-                if (signalDescriptor.Method == CPSCore.CPS.SignalDescriptor.DescriptorMethod.BLOOD_PRESSURE)
+                if (signalDescriptor.Method == CPSCore.CPS.SignalDescriptor.DescriptorMethod.Pneumatic)
                 {
                     return i18n.I18n.tr("cpsproi18n_chaninfo_cardio_blood_pressure");
                 }
-                if (signalDescriptor.Method == CPSCore.CPS.SignalDescriptor.DescriptorMethod.PLETHYSMOGRAPH)
+                if (signalDescriptor.Method == CPSCore.CPS.SignalDescriptor.DescriptorMethod.Photoplethysmography)
                 {
                     return i18n.I18n.tr("cpsproi18n_chaninfo_cardio_plethysmograph");
                 }
                 return i18n.I18n.tr("");
             }
 
-            if (signalDescriptor.Type == CPSCore.CPS.SignalDescriptor.DescriptorType.RESPIRATION)
+            if (signalDescriptor.Type == CPSCore.CPS.SignalDescriptor.DescriptorType.Respiration)
             {
-                if (signalDescriptor.Area == SignalDescriptor.DescriptorArea.THORACIC_PNEUMO_CHEST)
+                if (signalDescriptor.Area == SignalDescriptor.DescriptorArea.Thoracic)
                 {
                     return i18n.I18n.tr("cpsproi18n_chaninfo_thoracic_respiration");
                 }
-                if (signalDescriptor.Area == SignalDescriptor.DescriptorArea.ABDOMINAL_PNEUMO)
+                if (signalDescriptor.Area == SignalDescriptor.DescriptorArea.Abdominal)
                 {
                     return i18n.I18n.tr("cpsproi18n_chaninfo_abdominal_respiration");
                 }
                 return i18n.I18n.tr("cpsproi18n_chaninfo_respiration");
             }
 
-            if (signalDescriptor.Type == CPSCore.CPS.SignalDescriptor.DescriptorType.ACTIVITY)
+            if (signalDescriptor.Type == CPSCore.CPS.SignalDescriptor.DescriptorType.Movement)
             {
                 return i18n.I18n.tr("cpsproi18n_chaninfo_activitymonitor");
             }
-            if (signalDescriptor.Type == CPSCore.CPS.SignalDescriptor.DescriptorType.EDA)
+            if (signalDescriptor.Type == CPSCore.CPS.SignalDescriptor.DescriptorType.Electrodermal)
             {
                 return i18n.I18n.tr("cpsproi18n_chaninfo_electrodermal_response");
             }
-            if (signalDescriptor.Type == CPSCore.CPS.SignalDescriptor.DescriptorType.AUDIO)
+            if (signalDescriptor.Type == CPSCore.CPS.SignalDescriptor.DescriptorType.Audio)
             {
                 return i18n.I18n.tr("cpsproi18n_chaninfo_voice");
             }
@@ -186,74 +183,74 @@ namespace CPSProUI
         
         private string GetTranslatedSignalSourceFromDescriptor(SignalDescriptor signalDescriptor)
         {
-            if (signalDescriptor.Type == CPSCore.CPS.SignalDescriptor.DescriptorType.CARDIO)
+            if (signalDescriptor.Type == CPSCore.CPS.SignalDescriptor.DescriptorType.Cardiovascular)
             {
-                if (signalDescriptor.Method == CPSCore.CPS.SignalDescriptor.DescriptorMethod.PLETHYSMOGRAPH)
+                if (signalDescriptor.Method == CPSCore.CPS.SignalDescriptor.DescriptorMethod.Photoplethysmography)
                 {
                     return i18n.I18n.tr("cpsproi18n_chaninfo_cardio_plethysmograph_source_finger");
                 }
-                else if (signalDescriptor.Method == CPSCore.CPS.SignalDescriptor.DescriptorMethod.BLOOD_PRESSURE)
+                else if (signalDescriptor.Method == CPSCore.CPS.SignalDescriptor.DescriptorMethod.Pneumatic)
                 {
-                    if (signalDescriptor.Area == SignalDescriptor.DescriptorArea.CARDIO_FINGER)
+                    if (signalDescriptor.Area == SignalDescriptor.DescriptorArea.Finger)
                     {
                         return i18n.I18n.tr("cpsproi18n_chaninfo_cardio_blood_pressure_source_finger");
                     }
-                    else if (signalDescriptor.Area == SignalDescriptor.DescriptorArea.CARDIO_ARM)
+                    else if (signalDescriptor.Area == SignalDescriptor.DescriptorArea.Arm)
                     {
                         return i18n.I18n.tr("cpsproi18n_chaninfo_cardio_blood_pressure_source_arm");
                     }
                 }
             }
-            else if (signalDescriptor.Type == CPSCore.CPS.SignalDescriptor.DescriptorType.RESPIRATION)
+            else if (signalDescriptor.Type == CPSCore.CPS.SignalDescriptor.DescriptorType.Respiration)
             {
-                if (signalDescriptor.Method == SignalDescriptor.DescriptorMethod.PNEUMO)
+                if (signalDescriptor.Method == SignalDescriptor.DescriptorMethod.Pneumatic)
                 {
                     return i18n.I18n.tr("cpsproi18n_chaninfo_respiration_source_pneumo");
                 }
-                else if (signalDescriptor.Method == SignalDescriptor.DescriptorMethod.PIEZO)
+                else if (signalDescriptor.Method == SignalDescriptor.DescriptorMethod.Piezoelectric)
                 {
                     return i18n.I18n.tr("cpsproi18n_chaninfo_respiration_source_piezo");
                 }
                 return i18n.I18n.tr("cpsproi18n_chaninfo_respiration");
             }
-            else if (signalDescriptor.Type == CPSCore.CPS.SignalDescriptor.DescriptorType.ACTIVITY)
+            else if (signalDescriptor.Type == CPSCore.CPS.SignalDescriptor.DescriptorType.Movement)
             {
-                if (signalDescriptor.Area == SignalDescriptor.DescriptorArea.ACTIVITY_SEAT)
+                if (signalDescriptor.Area == SignalDescriptor.DescriptorArea.Seat)
                 {
                     return i18n.I18n.tr("cpsproi18n_chaninfo_activitymonitor_area_seat");
                 }
-                else if (signalDescriptor.Area == SignalDescriptor.DescriptorArea.ACTIVITY_FOOT)
+                else if (signalDescriptor.Area == SignalDescriptor.DescriptorArea.Foot)
                 {
                     return i18n.I18n.tr("cpsproi18n_chaninfo_activitymonitor_area_foot");
                 }
-                else if (signalDescriptor.Area == SignalDescriptor.DescriptorArea.ACTIVITY_ARM)
+                else if (signalDescriptor.Area == SignalDescriptor.DescriptorArea.Arm)
                 {
                     return i18n.I18n.tr("cpsproi18n_chaninfo_activitymonitor_area_arm");
                 }
                 return i18n.I18n.tr("cpsproi18n_chaninfo_activitymonitor_source_movementsensor");
             }
-            else if (signalDescriptor.Type == CPSCore.CPS.SignalDescriptor.DescriptorType.EDA)
+            else if (signalDescriptor.Type == CPSCore.CPS.SignalDescriptor.DescriptorType.Electrodermal)
             {
-                if (signalDescriptor.Method == SignalDescriptor.DescriptorMethod.ELECTRODERMAL_RESISTANCE)
+                if (signalDescriptor.Method == SignalDescriptor.DescriptorMethod.Resistance)
                 {
                     return i18n.I18n.tr("cpsproi18n_chaninfo_eda_source_resistance");
                 }
-                else if (signalDescriptor.Method == SignalDescriptor.DescriptorMethod.ELECTRODERMAL_CONDUCTANCE)
+                else if (signalDescriptor.Method == SignalDescriptor.DescriptorMethod.Conductance)
                 {
                     return i18n.I18n.tr("cpsproi18n_chaninfo_eda_source_conductance");
                 }
-                else if (signalDescriptor.Method == SignalDescriptor.DescriptorMethod.ELECTRODERMAL_POTENTIAL)
+                else if (signalDescriptor.Method == SignalDescriptor.DescriptorMethod.Potential)
                 {
                     return i18n.I18n.tr("cpsproi18n_chaninfo_eda_source_potential");
                 }
             }
-            else if (signalDescriptor.Type == CPSCore.CPS.SignalDescriptor.DescriptorType.AUDIO)
+            else if (signalDescriptor.Type == CPSCore.CPS.SignalDescriptor.DescriptorType.Audio)
             {
-                if (signalDescriptor.Area == SignalDescriptor.DescriptorArea.VOICE_SUBJECT)
+                if (signalDescriptor.Area == SignalDescriptor.DescriptorArea.Subject)
                 {
                     return i18n.I18n.tr("cpsproi18n_chaninfo_voice_source_subject");
                 }
-                else if (signalDescriptor.Area == SignalDescriptor.DescriptorArea.VOICE_EXAMINER)
+                else if (signalDescriptor.Area == SignalDescriptor.DescriptorArea.Examiner)
                 {
                     return i18n.I18n.tr("cpsproi18n_chaninfo_voice_source_examiner");
                 }
@@ -403,11 +400,11 @@ namespace CPSProUI
             var n = (bool)e.NewValue;
             if (n)
             {
-                obj.m_model.FilterMask |= DataFilterType.DETREND;
+                obj.m_model.FilterMask |= DataFilterType.Detrend;
             }
             else
             {
-                obj.m_model.FilterMask ^= (obj.m_model.FilterMask & DataFilterType.DETREND);
+                obj.m_model.FilterMask ^= (obj.m_model.FilterMask & DataFilterType.Detrend);
             }
         }
         public static DependencyProperty DetrendProperty =
@@ -425,11 +422,11 @@ namespace CPSProUI
             var n = (bool)e.NewValue;
             if (n)
             {
-                obj.m_model.FilterMask |= DataFilterType.FILTER;
+                obj.m_model.FilterMask |= DataFilterType.Highpass;
             }
             else
             {
-                obj.m_model.FilterMask ^= (obj.m_model.FilterMask & DataFilterType.FILTER);
+                obj.m_model.FilterMask ^= (obj.m_model.FilterMask & DataFilterType.Highpass);
             }
         }
         public static DependencyProperty FilterProperty =
@@ -551,7 +548,7 @@ namespace CPSProUI
             {
                 obj.IsEnabled = false;
                 channel.RemoveEdit(obj.Edit);
-                chart.Model.Save(Prinonia.Core.IO.SerializerKind.BINARY);
+                chart.Model.Save(Prinonia.Core.IO.SerializerKind.CPSpro2010);
             }
 
         }

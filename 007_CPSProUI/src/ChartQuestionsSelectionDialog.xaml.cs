@@ -8,12 +8,12 @@ using System.Windows.Markup;
 using Prinonia.Polygraph.Analysis;
 using CPSCore.CPS;
 using Prinonia.Polygraph;
-using Prinonia.Polygraph.Analysis.Ui;
 using CPSProUI.SequenceManagement;
-using Prinonia.Polygraph.Analysis.Scoring;
 using Prinonia.Core.IO;
 using CPSProUI.DialogControls;
 using CPSProUI.i18n;
+using Chart = Prinonia.Polygraph.Analysis.Chart;
+using Question = Prinonia.Polygraph.Analysis.Question;
 
 namespace CPSProUI
 {
@@ -323,7 +323,7 @@ namespace CPSProUI
 
 			if (hasControlQuestions)
 			{
-				NavigationManager.ShowProbabilitiesDialog(ScoringManager.Manager.CreateProbabilityScore(SerializerKind.Json, m_Scoresheet));
+				NavigationManager.ShowProbabilitiesDialog(ScoringManager.Manager.CreateProbabilityScore(SerializerKind.CPSpro2010, m_Scoresheet));
 			}
 			else
 			{
@@ -333,17 +333,17 @@ namespace CPSProUI
 
 		private void btnObjectiveScoring_Click(object sender, RoutedEventArgs e)
 		{
-			NavigationManager.ShowObjectiveScoringDialog(ScoringManager.Manager.CreateOssScore(SerializerKind.Json, m_Scoresheet));
+			NavigationManager.ShowObjectiveScoringDialog(ScoringManager.Manager.CreateOssScore(SerializerKind.CPSpro2010, m_Scoresheet));
 		}
 
         private void btnEmpiricalScoring_Click(object sender, RoutedEventArgs e)
         {
-            NavigationManager.ShowEmpiricalScoringDialog(ScoringManager.Manager.CreateEssScore(SerializerKind.Json, m_Scoresheet));
+            NavigationManager.ShowEmpiricalScoringDialog(ScoringManager.Manager.CreateEssScore(SerializerKind.CPSpro2010, m_Scoresheet));
         }
 
 		private void btnResponseMagnitude_Click(object sender, RoutedEventArgs e)
 		{
-			NavigationManager.ShowResponseMagnitudes(ScoringManager.Manager.CreateResponseMagnitudesScoresheet(SerializerKind.Json, m_Scoresheet));
+			NavigationManager.ShowResponseMagnitudes(ScoringManager.Manager.CreateResponseMagnitudesScoresheet(SerializerKind.CPSpro2010, m_Scoresheet));
 		}
 
 		public bool IsStandaloneMode

@@ -1,5 +1,4 @@
 using CPSProUI.DialogControls;
-using Prinonia.Core.Controls;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;

@@ -16,16 +16,17 @@ using System.Collections.ObjectModel;
 using System.Windows.Media.Animation;
 using CPSProUI.DialogControls;
 using CPSProUI.Providers;
-using CPSProUI.EventArgs;
+using CPSProUI.EventArguments;
 using NLog;
+using SimpleMapi;
 
 using Prinonia.Core.IO;
 using Prinonia.Core.Config;
-using Prinonia.Core.Logging;
 using Prinonia.Core;
 using CPSCore.CPS;
 
 using Ionic.Zip;
+using FileInfo = System.IO.FileInfo;
 
 namespace CPSProUI
 {
@@ -92,7 +93,7 @@ namespace CPSProUI
             {
                 subjects = new ObservableCollection<Subject>();
 
-                foreach (Subject subject in Subject.GetSubjects(_serialization.GetSerializer<Subject>(SerializerKind.Json), _profileManager.CurrentProfile.Config))
+                foreach (Subject subject in Subject.GetSubjects(_serialization.GetSerializer<Subject>(SerializerKind.CPSpro2010), _profileManager.CurrentProfile.Config))
                 {
                     if (subject.Id.IndexOf('.') == -1)
                         subjects.Add(subject);
@@ -233,7 +234,7 @@ namespace CPSProUI
                                 lblZipProgress.Text = string.Empty;
                             }));
                         });
-                        waitFunction.BeginInvoke((ar) => { waitFunction.EndInvoke(ar); }, null);
+                        System.Threading.Tasks.Task.Run(waitFunction);
                         break;
                 }
             }));
@@ -346,17 +347,17 @@ namespace CPSProUI
                 }
             });
 
-            zipThreadFunction.BeginInvoke((ar) =>
+            System.Threading.Tasks.Task.Run(zipThreadFunction).ContinueWith((ar) =>
             {
                 try
                 {
-                    zipThreadFunction.EndInvoke(ar);
+                    ar.Wait();
                     if (savedCallback != null)
                         this.Dispatcher.Invoke(savedCallback);
 
                 }
                 catch { }
-            }, null);
+            });
 
         }
 
@@ -378,10 +379,10 @@ namespace CPSProUI
                 if (!_zipFile.ContainsEntry(parentPath))
                     _zipFile.AddDirectoryByName(parentPath);
 
-                localName = string.Format(@"{0}{1}", parentPath, subject.GetFileName(SerializerKind.Json));
+                localName = string.Format(@"{0}{1}", parentPath, subject.GetFileName(SerializerKind.CPSpro2010));
                 if (includeSubjectProfile && !_zipFile.ContainsEntry(localName))
                 {
-                    _zipFile.AddFile(subject.GetFullPath(SerializerKind.Json), parentPath);
+                    _zipFile.AddFile(subject.GetFullPath(SerializerKind.CPSpro2010), parentPath);
                 }
                 else if (!includeSubjectProfile && _zipFile.ContainsEntry(localName))
                 {
@@ -793,15 +794,14 @@ namespace CPSProUI
                             System.Runtime.InteropServices.Marshal.ReleaseComObject(mailer);
                     }
                 });
-                sendAction.BeginInvoke((ar) =>
+                System.Threading.Tasks.Task.Run(sendAction).ContinueWith((ar) =>
                 {
-                    Action a = (ar as System.Runtime.Remoting.Messaging.AsyncResult).AsyncDelegate as Action;
                     try
                     {
-                        a.EndInvoke(ar);
+                        ar.Wait();
                     }
                     catch { }
-                }, null);
+                });
                 return true;
             }
             NavigationManager.ShowError(i18n.I18n.tr("cpsproi18n_emaildia__you_must_select_items_to_email"), i18n.I18n.tr("cpsproi18n_emaildia__incomplete_email"));

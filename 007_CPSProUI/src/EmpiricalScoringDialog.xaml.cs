@@ -1,7 +1,6 @@
 using CPSProUI;
 using CPSProUI.i18n;
 using Prinonia.Controls;
-using Prinonia.Core.Encryption;
 using Prinonia.Polygraph.Analysis;
 using Prinonia.Polygraph.Analysis.IO.EssScore;
 using System;
@@ -255,7 +254,7 @@ namespace CPSProUI
             var scoreSheets = Providers.SubjectProvider.ActiveSubject.Subject.GetObjectsFileInfo<EssScore>();
             var control = new Controls.NewSerializableObject(m_essScore);
             control.SetItems(scoreSheets);
-            control.FileName = m_essScore.GetNewName(Prinonia.Core.IO.SerializerKind.Json);
+            control.FileName = m_essScore.GetNewName(Prinonia.Core.IO.SerializerKind.CPSpro2010);
             var dialog = new ModalDialogDelegate(I18n.tr("cpsproi18n_ess_scoring_save_dialog_title"), (modalDialog, ev) => HandleSave(modalDialog, ev), (modalDialog, ev) => { });
             NavigationManager.ShowModalDialog(control, dialog);
         }
@@ -267,7 +266,7 @@ namespace CPSProUI
             var fileName = control.FileName;
 
             essScore.SetFileNameWithoutExtension(fileName);
-            if (System.IO.File.Exists(essScore.GetFullPath(Prinonia.Core.IO.SerializerKind.Json)))
+            if (System.IO.File.Exists(essScore.GetFullPath(Prinonia.Core.IO.SerializerKind.CPSpro2010)))
             {
                 var useIt = NavigationManager.ShowConfirmation(I18n.tr("cpsproi18n_ess_scoring_confirm_existing_ss"), I18n.tr("cpsproi18n_overwrite_existing_scoresheet_error_dialog_title"));
                 if (useIt == MessageBoxResult.No)
@@ -277,7 +276,7 @@ namespace CPSProUI
             }
             try
             {
-                essScore.Save(Prinonia.Core.IO.SerializerKind.Json);
+                essScore.Save(Prinonia.Core.IO.SerializerKind.CPSpro2010);
             }
             catch (Exception ex)
             {

@@ -1,20 +1,15 @@
 using CPSCore.CPS;
 using CPSCore.IO.Chart;
-using CPSProUI.EventArgs;
+using CPSProUI.EventArguments;
 using CPSProUI.i18n;
 using CPSProUI.Properties;
 using CPSProUI.Providers;
-using DNQ.Linq;
 using Ionic.Zip;
-using log4net.Appender;
 using Prinonia;
 using Prinonia.Converters;
 using Prinonia.Core;
 using Prinonia.Core.Config;
 using Prinonia.Core.IO;
-using Prinonia.Core.Text;
-using Prinonia.Media.Display;
-using Prinonia.Polygraph.Input;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -62,7 +57,7 @@ namespace CPSProUI
             {
                 // Any exception from loading subjects is swallowed, so an unreadable store looks
                 // the same as having no subjects at all.
-                subjects = Subject.GetSubjects(_serialization.GetSerializer<Subject>(SerializerKind.Local), _profileManager.CurrentProfile.Config);
+                subjects = Subject.GetSubjects(_serialization.GetSerializer<Subject>(SerializerKind.CPSpro2010), _profileManager.CurrentProfile.Config);
             }
             catch (Exception)
             {
@@ -348,9 +343,9 @@ namespace CPSProUI
                                 // Charts are matched by full local path against the ticked chart
                                 // paths, so the output follows the subject's stored order, not the
                                 // tree's order. The HashSet writes each matching chart once.
-                                foreach (Chart dbChart in subject.GetObjects<Chart>(SerializerKind.Local))
+                                foreach (Chart dbChart in subject.GetObjects<Chart>(SerializerKind.CPSpro2010))
                                 {
-                                    if (chartFilepaths.Contains(dbChart.GetFullPath(SerializerKind.Local)))
+                                    if (chartFilepaths.Contains(dbChart.GetFullPath(SerializerKind.CPSpro2010)))
                                     {
                                         Chart chart = dbChart;
                                         count++;

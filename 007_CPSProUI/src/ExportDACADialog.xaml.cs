@@ -62,7 +62,7 @@ namespace CPSProUI {
             var subs  = new Subject[0]; 
             // Any load failure leaves subs empty, so the tree just shows no subjects.
             try {
-                subs = Subject.GetSubjects(_serialization.GetSerializer<Subject>(Prinonia.Core.IO.SerializerKind.Json),
+                subs = Subject.GetSubjects(_serialization.GetSerializer<Subject>(Prinonia.Core.IO.SerializerKind.CPSpro2010),
                     _profileManager.CurrentProfile.Config);
             } catch (Exception ex) { }
 
@@ -189,12 +189,12 @@ namespace CPSProUI {
                     foreach (var chartItem in subItem.IncludedCharts) {
                         if (chartItem.IsChecked) {
                             // Load Chart
-                            var allCharts = subject.GetObjects<Chart>(Prinonia.Core.IO.SerializerKind.Json);
+                            var allCharts = subject.GetObjects<Chart>(Prinonia.Core.IO.SerializerKind.CPSpro2010);
                             foreach (var sujChart in allCharts) {
                                 var chartChart = chartItem.FilePath;
                                 // Paths are compared case-insensitively, as Windows file paths
                                 // are; only the first match is taken.
-                                if (String.Compare(sujChart.GetFullPath(Prinonia.Core.IO.SerializerKind.Json), chartChart, true) == 0) {
+                                if (String.Compare(sujChart.GetFullPath(Prinonia.Core.IO.SerializerKind.CPSpro2010), chartChart, true) == 0) {
                                     var chart = sujChart;
 
                                     // Add the item to be exported
@@ -236,7 +236,7 @@ namespace CPSProUI {
                             chart.ApplyEdits(applyEdits);
 
                             //Serialize as binary
-                            var serializerCPS = chart.GetSerializer(SerializerKind.Binary);
+                            var serializerCPS = chart.GetSerializer(SerializerKind.DACA);
                             // The file name is the subject folder name plus the two-digit chart
                             // index and "A", e.g. subject 7, index 3 gives D#-7-X.03A. Charts with
                             // the same Index overwrite each other, since FileMode.Create replaces

@@ -1,14 +1,12 @@
 using CPSCore.CPS;
 using CPSProUI.Controls;
 using CPSProUI.DialogControls;
-using CPSProUI.DialogControls.NavigationMenu;
 using CPSProUI.Providers;
 using Ionic.Zip;
 using Prinonia.Controls;
 using Prinonia.Core;
 using Prinonia.Core.Config;
 using Prinonia.Core.IO;
-using Prinonia.Polygraph.Analysis.Algorithms.CPS;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -16,6 +14,7 @@ using System.Text;
 using System.Windows;
 using System.Windows.Controls;
 using FolderBrowserDialog = System.Windows.Forms.FolderBrowserDialog;
+using FileInfo = System.IO.FileInfo;
 
 namespace CPSProUI
 {
@@ -37,7 +36,7 @@ namespace CPSProUI
         public static readonly DependencyProperty CreateOneArchivePerFunctionalityCheckProperty = DependencyProperty.Register(
             nameof(CreateOneArchivePerFunctionalityCheck),
             typeof(bool),
-            typeof(ExportDialog),
+            typeof(ExportFnCheckDialog),
             new PropertyMetadata(false, CreateOneArchivePerFunctionalityCheckPropertyChanged));
 
         public bool CreateOneArchivePerFunctionalityCheck
@@ -54,7 +53,7 @@ namespace CPSProUI
 
         private static void CreateOneArchivePerFunctionalityCheckPropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            if (d is ExportDialog exportDialog)
+            if (d is ExportFnCheckDialog exportDialog)
             {
                 if ((bool)e.NewValue)
                 {
@@ -237,7 +236,7 @@ namespace CPSProUI
                     //<id>
                     ZipEntry idDirectory = zipFile.AddDirectoryByName($"{subject.Id}");
 
-                    zipFile.AddFile($"{subjectDir}{subject.GetFileName(SerializerKind.Xml)}", idDirectory.FileName);
+                    zipFile.AddFile($"{subjectDir}{subject.GetFileName(SerializerKind.CPSpro2010)}", idDirectory.FileName);
 
                     //<charts>
                     List<FileInfo> filesToExport = new List<FileInfo>();
@@ -252,7 +251,7 @@ namespace CPSProUI
                 catch (Exception e)
                 {
                     Log.Debug("Exception", $"Error Occured: \n\n{e.Message}" +
-                    $"\n\nOn File: {subjectDir}{subject.GetFileName(SerializerKind.Xml)}");
+                    $"\n\nOn File: {subjectDir}{subject.GetFileName(SerializerKind.CPSpro2010)}");
 
                     throw;
                 }
@@ -260,7 +259,7 @@ namespace CPSProUI
                 //finish zip file
                 zipFile.SaveProgress += thezipfile_SaveProgress;
                 Action saveAction = zipFile.Save;
-                saveAction.BeginInvoke(OnSaveCompleted, null);
+                System.Threading.Tasks.Task.Run(saveAction).ContinueWith(t => OnSaveCompleted(t, null));
 
                 NavigationManager.Navigate();
             }
@@ -325,7 +324,7 @@ namespace CPSProUI
                     ZipEntry idDirectory = zipFile.AddDirectoryByName($"{subjectID}");
 
                     //functionality check xml
-                    zipFile.AddFile($"{subjectDir}{subject.GetFileName(SerializerKind.Xml)}", idDirectory.FileName);
+                    zipFile.AddFile($"{subjectDir}{subject.GetFileName(SerializerKind.CPSpro2010)}", idDirectory.FileName);
 
                     //<charts>
                     zipFile.AddFile(chart.FullName, $"{idDirectory.FileName}charts/");
@@ -333,7 +332,7 @@ namespace CPSProUI
                     //finish zip file
                     zipFile.SaveProgress += thezipfile_SaveProgress;
                     Action saveAction = zipFile.Save;
-                    saveAction.BeginInvoke(OnSaveCompleted, tracker);
+                    System.Threading.Tasks.Task.Run(saveAction).ContinueWith(t => OnSaveCompleted(t, tracker));
                 }
                 catch(Exception ex)
                 {
@@ -346,19 +345,12 @@ namespace CPSProUI
          
         }       
 
-        private void OnSaveCompleted(IAsyncResult ar)
+        private void OnSaveCompleted(System.Threading.Tasks.Task ar, OperationTracker tracker)
         {
-            // retrieve the delegate
-            var fromWho = (System.Runtime.Remoting.Messaging.AsyncResult)ar;
-            var @delegate = fromWho.AsyncDelegate as Action;
-            var tracker = ar.AsyncState as OperationTracker;
-
             try
             {
-                // call EndInvoke on the delegate;
-                // you need to do this within a try/catch because any exceptions raised during the asynchronous 
-                // execution are re-thrown here.
-                @delegate.EndInvoke(ar);
+                // Wait rethrows any exception raised while saving.
+                ar.Wait();
                 
                 if (tracker != null)
                 {

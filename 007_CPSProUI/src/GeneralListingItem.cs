@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
 using CPSCore.CPS;
-using EventHandlerDelegates;
+using static CPSProUI.EventHandlerDelegates;
 
 namespace CPSProUI
 {

@@ -6,7 +6,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Media;
-using VASTRemote.Model;
 using System.Linq;
 using System.Threading;
 using System.Reflection;
@@ -22,20 +21,14 @@ using CPS = CPSProUI.QuestionEditor.Model;
 using Prinonia.Core;
 using Prinonia.Core.IO;
 using System.Text.RegularExpressions;
-using CPSCore.PolygraphInstrument;
 using System.Windows.Threading;
-using VASTRemote.Model.EventTags;
-using CPSProUI.Investigation;
 using CPSProUI.Providers;
 using CPSProUI.Services;
 using System.Diagnostics;
-using VASTRemote.Exceptions;
-using CPSProUI.Subjects.Scoruiz;
-using CPSProUI.Subjects;
 using CPSProUI.i18n;
 using System.Windows.Controls.Primitives;
 using Prinonia.Media;
-using CPSProUI.EventArgs;
+using CPSProUI.EventArguments;
 using System.Windows.Media.Animation;
 using CPSProUI.ChartController.Wpf;
 using CPSCore.CPS;
@@ -49,6 +42,8 @@ using Prinonia.Polygraph.Analysis.NumericalScoresheetSerialization;
 using VASTRemote;
 using CPSCore.IO.Chart;
 using CPSCore.IO.Subject;
+using Chart = CPSCore.CPS.Chart;
+using LogLevel = NLog.LogLevel;
 
 namespace CPSProUI
 {
@@ -108,6 +103,7 @@ namespace CPSProUI
 
         private static void EnsurePersonalDataFoldersExist()
         {
+            m_fileSystem = new DefaultFileSystem();
             var commonAppDataDir = System.IO.Path.Combine(GetCommonAppDataDirectory(false), "default-content");
             if (!Directory.Exists(commonAppDataDir))
             {
@@ -147,7 +143,6 @@ namespace CPSProUI
             }
 
             // Pin all templates
-            m_fileSystem = new DefaultFileSystem();
             m_fileSystem.RecursivelyPinFiles(personalTemplatesDir, null);
 
             // OpenOffice Settings
@@ -402,9 +397,6 @@ namespace CPSProUI
 
             LogManager.Configuration = cfg;
 
-            // Init log4net output to work with NLog
-            log4net.NLogAppender.Initialize();
-
             logger.Info("---");
             logger.Info("---");
             logger.Info("---");
@@ -593,18 +585,18 @@ namespace CPSProUI
         {
             var serialization = new Serialization(GetCommonAppDataDirectory(true), userProfileManager, fileSystem);
             serialization.Register(typeof(CPSCore.CPS.Subject), SerializerKind.Legacy, typeof(CPSCore.IO.Subject.LegacySerializer));
-            serialization.Register(typeof(CPSCore.CPS.Subject), SerializerKind.Xml, typeof(CPSCore.IO.Subject.XMLSerializer));
+            serialization.Register(typeof(CPSCore.CPS.Subject), SerializerKind.CPSpro2010, typeof(CPSCore.IO.Subject.XMLSerializer));
             serialization.Register(typeof(CPSCore.CPS.Chart), SerializerKind.Legacy, typeof(CPSCore.IO.Chart.LegacySerializer));
-            serialization.Register(typeof(CPSCore.CPS.Chart), SerializerKind.Xml, typeof(CPSCore.IO.Chart.XMLSerializer));
-            serialization.Register(typeof(CPSCore.CPS.Chart), SerializerKind.Daca, typeof(CPSCore.IO.Chart.DACASerializer));
+            serialization.Register(typeof(CPSCore.CPS.Chart), SerializerKind.CPSpro2010, typeof(CPSCore.IO.Chart.XMLSerializer));
+            serialization.Register(typeof(CPSCore.CPS.Chart), SerializerKind.DACA, typeof(CPSCore.IO.Chart.DACASerializer));
             serialization.Register(typeof(CPSCore.CPS.Chart), SerializerKind.Llm, typeof(CPSCore.IO.Chart.LlmSerializer));
             serialization.Register(typeof(Prinonia.Polygraph.Analysis.NumericalScore), SerializerKind.Legacy, typeof(Prinonia.Polygraph.Analysis.NumericalScoresheetSerialization.LegacySerializer));
-            serialization.Register(typeof(Prinonia.Polygraph.Analysis.NumericalScore), SerializerKind.Xml, typeof(Prinonia.Polygraph.Analysis.NumericalScoresheetSerialization.XMLSerializer));
-            serialization.Register(typeof(Prinonia.Polygraph.Analysis.OssScore), SerializerKind.Xml, typeof(Prinonia.Polygraph.Analysis.OssScoreSerialization.XMLSerializer));
-            serialization.Register(typeof(Prinonia.Polygraph.Analysis.EssScore), SerializerKind.Xml, typeof(Prinonia.Polygraph.Analysis.EssScoreSerialization.XMLSerializer));
-            serialization.Register(typeof(Prinonia.Polygraph.Analysis.ProbabilityScore), SerializerKind.Xml, typeof(Prinonia.Polygraph.Analysis.ProbabilityScoreSerialization.XMLSerializer));
-            serialization.Register(typeof(Prinonia.Polygraph.Analysis.ResponseMagnitudeScore), SerializerKind.Xml, typeof(Prinonia.Polygraph.Analysis.ResponseMagnitudeScoreSerialization.XMLSerializer));
-            serialization.Register(typeof(Prinonia.Polygraph.Analysis.UserMeasurementsCollection), SerializerKind.Xml, typeof(Prinonia.Polygraph.Analysis.UserMeasurementsSerialization.XMLSerializer));
+            serialization.Register(typeof(Prinonia.Polygraph.Analysis.NumericalScore), SerializerKind.CPSpro2010, typeof(Prinonia.Polygraph.Analysis.NumericalScoresheetSerialization.XMLSerializer));
+            serialization.Register(typeof(Prinonia.Polygraph.Analysis.OssScore), SerializerKind.CPSpro2010, typeof(Prinonia.Polygraph.Analysis.OssScoreSerialization.XMLSerializer));
+            serialization.Register(typeof(Prinonia.Polygraph.Analysis.EssScore), SerializerKind.CPSpro2010, typeof(Prinonia.Polygraph.Analysis.EssScoreSerialization.XMLSerializer));
+            serialization.Register(typeof(Prinonia.Polygraph.Analysis.ProbabilityScore), SerializerKind.CPSpro2010, typeof(Prinonia.Polygraph.Analysis.ProbabilityScoreSerialization.XMLSerializer));
+            serialization.Register(typeof(Prinonia.Polygraph.Analysis.ResponseMagnitudeScore), SerializerKind.CPSpro2010, typeof(Prinonia.Polygraph.Analysis.ResponseMagnitudeScoreSerialization.XMLSerializer));
+            serialization.Register(typeof(Prinonia.Polygraph.Analysis.UserMeasurementsCollection), SerializerKind.CPSpro2010, typeof(Prinonia.Polygraph.Analysis.UserMeasurementsSerialization.XMLSerializer));
             return serialization;
         }
 
@@ -1121,7 +1113,7 @@ namespace CPSProUI
                     {
                         while (ruf.Children.Length > 4)
                             ruf.RemoveNode(ruf.Children[0]);
-                        IConfigNode newPath = ruf.InsertNode(string.Format("{0}", Guid.NewGuid()), ConfigNodeValueType.XmlNString);
+                        IConfigNode newPath = ruf.InsertNode(string.Format("{0}", Guid.NewGuid()), ConfigNodeValueType.Path);
                         newPath.Value = path;
                         configChanged = true;
                     }
@@ -1852,7 +1844,7 @@ namespace CPSProUI
                 }
                 else if (NavigationManager.CurrentContentIsRunChart)
                 {
-                    NavigationManager.CurrentContentPage.Focus();
+                    ((UIElement)NavigationManager.CurrentContentPage).Focus();
                 }
                 else if (NavigationManager.CurrentContentIsQuestionEditor)
                 {

@@ -187,7 +187,7 @@ namespace CPSProUI
                                     ExtractZipFile(filepath, extractPath);
 
                                     Global.AddPathToRUF(extractPath);
-                                    Global.AddPathToRUF(Subject.GetSubjectsDirectory(m_serialization, SerializerKind.Disk, m_config));
+                                    Global.AddPathToRUF(Subject.GetSubjectsDirectory(m_serialization, SerializerKind.CPSpro2010, m_config));
 
                                     Subject.SetSubjectsDirectoryOverride(extractPath);
 
@@ -196,7 +196,7 @@ namespace CPSProUI
 
                                     //new subjects workspace and not readonly.
                                     CommandBroadcaster.WorkspaceNotReadonly.RefreshCommands();
-                                    NavigationManager.ShowSubjectList();
+                                    NavigationManager.ShowSubjectList(null);
 
                                     break;
                                 }
@@ -233,7 +233,7 @@ namespace CPSProUI
                                     else
                                     {
                                         subject = Subject.CreateNewSubject(m_serialization, m_config, subjectId, true);
-                                        subject.Save(SerializerKind.Disk);
+                                        subject.Save(SerializerKind.CPSpro2010);
                                     }
                                 }
 
@@ -242,7 +242,7 @@ namespace CPSProUI
                                 if (subjectIDsInExtractPath.Length == 1)
                                     NavigationManager.ShowSubjectList(subjectIDsInExtractPath[0]);
                                 else
-                                    NavigationManager.ShowSubjectList();
+                                    NavigationManager.ShowSubjectList(null);
                             }
                             else if (options.OptionCurrentWorkspace)
                             {
@@ -261,7 +261,7 @@ namespace CPSProUI
                                 var currentSubjectDir = Subject.GetSubjectsDirectory(m_serialization, m_config);
                                 var currentSubjectIDsInWorkspace = new List<string>();
 
-                                var subjectsSerializer = m_serialization.GetSerializer<Subject>(SerializerKind.Disk);
+                                var subjectsSerializer = m_serialization.GetSerializer<Subject>(SerializerKind.CPSpro2010);
 
                                 foreach (var currentLocalSubject in Subject.GetSubjects(subjectsSerializer, m_config))
                                 {
@@ -284,7 +284,7 @@ namespace CPSProUI
                                     if (!subject.RequiresNewerSoftware)
                                     {
                                         subject.RequiresReview = true;
-                                        subject.Save(SerializerKind.Disk);
+                                        subject.Save(SerializerKind.CPSpro2010);
                                     }
                                 }
 
@@ -340,7 +340,7 @@ namespace CPSProUI
                                 else
                                 {
                                     //All moved, let's go.
-                                    NavigationManager.ShowSubjectList();
+                                    NavigationManager.ShowSubjectList(null);
                                 }
                             }
                         },
@@ -361,7 +361,7 @@ namespace CPSProUI
             }
         }
 
-        private void ExtractZipFile(string zipFilePath, string extractPath)
+        internal void ExtractZipFile(string zipFilePath, string extractPath)
         {
             var anyFileRenamed = false;
             using (StringWriter zipOpenLogStringWriter = new StringWriter())
@@ -418,9 +418,9 @@ namespace CPSProUI
             //naming verification happens here as well
             if (String.Compare(subject.FileNameWithoutExtension, subject.Id) != 0)
             {
-                string newSubjectFullFilePath = string.Format(@"{0}\{1}.{2}", folder, subject.Id, subject.GetFileNameExtension(SerializerKind.Disk));
+                string newSubjectFullFilePath = string.Format(@"{0}\{1}.{2}", folder, subject.Id, subject.GetFileNameExtension(SerializerKind.CPSpro2010));
                 newSubjectFullFilePath = System.IO.Path.Combine(directoryPath, newSubjectFullFilePath);
-                System.IO.File.Move(System.IO.Path.Combine(path, subject.GetFileName(SerializerKind.Disk)), newSubjectFullFilePath);
+                System.IO.File.Move(System.IO.Path.Combine(path, subject.GetFileName(SerializerKind.CPSpro2010)), newSubjectFullFilePath);
             }
 
             if (String.Compare(subject.Id, folder) != 0)
@@ -439,7 +439,7 @@ namespace CPSProUI
             }
         }
 
-        private void EnsureAllChartFoldersHaveSubjectFiles(string extractPath)
+        internal void EnsureAllChartFoldersHaveSubjectFiles(string extractPath)
         {
             //Get ALL of the subjects and add a valid subject file in any directories that are missing one.
             //This DOES mean orphaned charts will come back under the new subject id as a newly created subject.
@@ -460,7 +460,7 @@ namespace CPSProUI
                     subject.AddDataSection("importInfo", "Import Information").
                         AddItem(DateTime.Now, "application/rtf", "{\\rtf1\\ansi\\ansicpg1252\\uc1\\htmautsp\\deff2{\\fonttbl{\\f0\\fcharset0 Times New Roman;}{\\f2\\fcharset0 Arial;}{\\f3\\fcharset0 Tahoma;}}{\\colortbl\\red0\\green0\\blue0;\\red255\\green255\\blue255;\\red255\\green0\\blue0;\\red128\\green0\\blue0;}\\loch\\hich\\dbch\\pard\\plain\\ltrpar\\itap0{\\lang1033\\fs24\\f3\\cf0 \\cf0\\ql{\\f3 {\\b\\cf2\\ltrch NOTICE}\\li0\\ri0\\sa0\\sb0\\fi0\\ql\\par}{\\f3 {\\i\\cf3\\ltrch This subject file was automatically created when importing charts from an archive without subject information!}\\li0\\ri0\\sa0\\sb0\\fi0\\ql\\par}}}");
 
-                    subject.Save(SerializerKind.Disk);
+                    subject.Save(SerializerKind.CPSpro2010);
                 }
             }
         }
@@ -628,7 +628,7 @@ namespace CPSProUI
         #region Event Handlers
         void unableDialog_CompleteAccept(object sender, RoutedEventArgs e)
         {
-            NavigationManager.ShowSubjectList();
+            NavigationManager.ShowSubjectList(null);
         }
 
         void ImportSubjectProfileFolder_CompleteAccept(object sender, RoutedEventArgs e)
@@ -673,7 +673,7 @@ namespace CPSProUI
                         if (subj != null)
                         {
                             subj.RequiresReview = true;
-                            subj.Save(SerializerKind.Disk);
+                            subj.Save(SerializerKind.CPSpro2010);
 
                             SubjectProvider.ClearCache();
                             NavigationManager.ShowSubjectProfile(SubjectProvider.Create(subj), true);
@@ -919,8 +919,8 @@ namespace CPSProUI
         {
             if (theSubject != null && theSubject.Id != null && theSubject.Id != "") //recent subject
             { //overwrites existing
-                Serializer<Subject> serializer = m_serialization.GetSerializer<Subject>(SerializerKind.Disk);
-                serializer.Serialize(theSubject, Subject.GetSubjectsDirectory(m_serialization, SerializerKind.Disk, m_config) + theSubject.Id + @"\" + theSubject.GetFileName(SerializerKind.Disk));
+                Serializer<Subject> serializer = m_serialization.GetSerializer<Subject>(SerializerKind.CPSpro2010);
+                serializer.Serialize(theSubject, Subject.GetSubjectsDirectory(m_serialization, SerializerKind.CPSpro2010, m_config) + theSubject.Id + @"\" + theSubject.GetFileName(SerializerKind.CPSpro2010));
                 Subject fromFile = Subject.GetSubject(m_serialization, m_config, theSubject.Id);
                 if (fromFile != null && removeOriginal) //delete original
                 {
@@ -951,14 +951,14 @@ namespace CPSProUI
         {
             if (dirToCopy != null && !String.IsNullOrEmpty(theSubjectId))
             { //overwrites existing
-                string destDirectory = System.IO.Path.Combine(Subject.GetSubjectsDirectory(m_serialization, SerializerKind.Disk, m_config), theSubjectId);
+                string destDirectory = System.IO.Path.Combine(Subject.GetSubjectsDirectory(m_serialization, SerializerKind.CPSpro2010, m_config), theSubjectId);
                 try
                 {
                     //Unload active subject cause there maybe a file lock somewhere
                     if(UIContext.CurrentContext.HasSubject)
                     {
                         NavigationManager.CloseOutAllContent();
-                        NavigationManager.ShowSubjectList();
+                        NavigationManager.ShowSubjectList(null);
                         SubjectProvider.ActiveSubject = null;
 
                         m_fileSystem.FileSystemMonitor.Purge();
@@ -1010,9 +1010,9 @@ namespace CPSProUI
         {
             if (theChart != null && !String.IsNullOrEmpty(theChart.SubjectId))
             {
-                Serializer<Chart> serializer = m_serialization.GetSerializer<Chart>(SerializerKind.Disk);
+                Serializer<Chart> serializer = m_serialization.GetSerializer<Chart>(SerializerKind.CPSpro2010);
                 Subject subject = Subject.GetSubject(m_serialization, m_config, theChart.SubjectId);
-                serializer.Serialize(theChart, subject.GetSubjectDirectory() + @"charts\" + theChart.GetFileName(SerializerKind.Disk));
+                serializer.Serialize(theChart, subject.GetSubjectDirectory() + @"charts\" + theChart.GetFileName(SerializerKind.CPSpro2010));
                 return subject;
             }
             return null;
@@ -1023,11 +1023,11 @@ namespace CPSProUI
             //create new subject if the subject doesn't exist,
             if (theChart != null && subjectID != null)
             {
-                Serializer<Chart> serializer = m_serialization.GetSerializer<Chart>(SerializerKind.Disk);
+                Serializer<Chart> serializer = m_serialization.GetSerializer<Chart>(SerializerKind.CPSpro2010);
                 Subject subject = Subject.GetSubject(m_serialization, m_config, subjectID);
                 if (subject != null)
                 {
-                    serializer.Serialize(theChart, subject.GetSubjectDirectory() + @"charts\" + theChart.GetFileName(SerializerKind.Disk));
+                    serializer.Serialize(theChart, subject.GetSubjectDirectory() + @"charts\" + theChart.GetFileName(SerializerKind.CPSpro2010));
                     return subject;
                 }
                 else //create brand new subject
@@ -1036,8 +1036,8 @@ namespace CPSProUI
 
                     if (subject != null)
                     {
-                        subject.Save(SerializerKind.Disk);
-                        serializer.Serialize(theChart, subject.GetSubjectDirectory() + @"charts\" + theChart.GetFileName(SerializerKind.Disk));
+                        subject.Save(SerializerKind.CPSpro2010);
+                        serializer.Serialize(theChart, subject.GetSubjectDirectory() + @"charts\" + theChart.GetFileName(SerializerKind.CPSpro2010));
                         return subject;
                     }
                 }

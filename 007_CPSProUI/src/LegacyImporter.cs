@@ -8,16 +8,18 @@ using System.Xml.Serialization;
 using CPSCore;
 using CPSCore.CPS;
 using Prinonia.Polygraph.Analysis;
+using Chart = CPSCore.CPS.Chart;
 
 namespace CPSProUI {
     class LegacyImporter {
         /// <summary>
         /// Converts one legacy subject folder into destSubjectPath and returns the subject, or null
-        /// when no .bio file is found; a null encoding falls back to Encoding.Default.
+        /// when no .bio file is found; a null encoding falls back to the system ANSI code page.
         /// </summary>
         public static Subject ConvertLegacySubject(string srcSubjectPath, string destSubjectPath, Encoding encoding, bool ignoreValidationErrors) {
             if (encoding == null) {
-                encoding = Encoding.Default;
+                Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
+                encoding = Encoding.GetEncoding(0);
             }
 
             if (!Directory.Exists(srcSubjectPath)) {
@@ -28,10 +30,10 @@ namespace CPSProUI {
 
             var replacedVideoFiles = new List<string>();
 
-            var legacySubjectSerializer = Global.Serialization.GetSerializer<Subject>(Prinonia.Core.IO.SerializerKind.XML);
+            var legacySubjectSerializer = Global.Serialization.GetSerializer<Subject>(Prinonia.Core.IO.SerializerKind.Legacy);
             legacySubjectSerializer.IgnoreValidationErrors = ignoreValidationErrors;
 
-            var cpsSubjectSerializer = Global.Serialization.GetSerializer<Subject>(Prinonia.Core.IO.SerializerKind.Binary);
+            var cpsSubjectSerializer = Global.Serialization.GetSerializer<Subject>(Prinonia.Core.IO.SerializerKind.CPSpro2010);
 
             if (!destSubjectPath.EndsWith("\\")) {
                 destSubjectPath = destSubjectPath + "\\";
@@ -74,8 +76,8 @@ namespace CPSProUI {
                     var charts = new List<Chart>();
                     var dir = new DirectoryInfo(srcSubjectPath);
                     FileInfo[] chartFiles = dir.GetFiles(convertedSubject.Id + ".c*", SearchOption.TopDirectoryOnly);
-                    var legacyChartSerializer = Global.Serialization.GetSerializer<Chart>(Prinonia.Core.IO.SerializerKind.XML);
-                    var cpsChartSerializer = Global.Serialization.GetSerializer<Chart>(Prinonia.Core.IO.SerializerKind.Binary);
+                    var legacyChartSerializer = Global.Serialization.GetSerializer<Chart>(Prinonia.Core.IO.SerializerKind.Legacy);
+                    var cpsChartSerializer = Global.Serialization.GetSerializer<Chart>(Prinonia.Core.IO.SerializerKind.CPSpro2010);
                     foreach (FileInfo chartFile in chartFiles) {
                         //  make sure we're not dealing with any other file containing the 
                         //  subject ID followed by the .c character
@@ -169,8 +171,8 @@ namespace CPSProUI {
                     var dir2 = new DirectoryInfo(srcSubjectPath);
                     FileInfo[] scoreFiles2 = dir2.GetFiles("*.ss*", SearchOption.TopDirectoryOnly);
 
-                    var legacyScoreSerializer = Global.Serialization.GetSerializer<NumericalScore>(Prinonia.Core.IO.SerializerKind.XML);
-                    var cpsScoreSerializer = Global.Serialization.GetSerializer<NumericalScore>(Prinonia.Core.IO.SerializerKind.Binary);
+                    var legacyScoreSerializer = Global.Serialization.GetSerializer<NumericalScore>(Prinonia.Core.IO.SerializerKind.Legacy);
+                    var cpsScoreSerializer = Global.Serialization.GetSerializer<NumericalScore>(Prinonia.Core.IO.SerializerKind.CPSpro2010);
 
                     //  serialize numerical scores with CPS 3 serializer
                     foreach (FileInfo scoreFile in scoreFiles2) {
@@ -243,7 +245,8 @@ namespace CPSProUI {
         /// </summary>
         public static Subject PreviewConvertLegacySubject(string srcSubjectPath, Encoding encoding, bool ignoreValidationErrors) {
             if (encoding == null) {
-                encoding = Encoding.Default;
+                Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
+                encoding = Encoding.GetEncoding(0);
             }
 
             if (!Directory.Exists(srcSubjectPath)) {
@@ -252,7 +255,7 @@ namespace CPSProUI {
 
             Subject convertedSubject = null;
 
-            var legacySubjectSerializer = Global.Serialization.GetSerializer<Subject>(Prinonia.Core.IO.SerializerKind.XML);
+            var legacySubjectSerializer = Global.Serialization.GetSerializer<Subject>(Prinonia.Core.IO.SerializerKind.Legacy);
             legacySubjectSerializer.IgnoreValidationErrors = ignoreValidationErrors;
 
             string[] subjectPath = srcSubjectPath.Split(Path.DirectorySeparatorChar);

@@ -9,7 +9,6 @@ using Prinonia.Core;
 using CPSCore;
 using CPSCore.CPS;
 using Prinonia.Core.Config;
-using Prinonia.Core.Main;
 
 namespace CPSProUI {
     public static class Log {
@@ -31,7 +30,7 @@ namespace CPSProUI {
         private static PolygraphMediaLogger _loggerAdapter;
 
         static Log() {
-            ASSEMBLY_VERSION_CACHED = typeof(App).Assembly.GetName().Version;
+            ASSEMBLY_VERSION_CACHED = typeof(Log).Assembly.GetName().Version;
 
             // Logs go into a folder keyed by the assembly's major version, so each major version
             // keeps its own logs.

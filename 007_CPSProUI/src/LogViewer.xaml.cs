@@ -11,7 +11,6 @@ using System.Threading;
 using System.IO;
 using Prinonia.Core.Config;
 using CPSProUI.ReportControls;
-using Prinonia.Core.Logging;
 
 namespace CPSProUI
 {

@@ -17,7 +17,6 @@ using CPSCore.CPS;
 using Prinonia.Core.Config;
 using Prinonia.Core;
 using CPSProUI.ChartController.Wpf;
-using CPSCore.Charts;
 using CPSCore;
 using CPSProUI.PageControls;
 using static CPSProUI.i18n.I18n;
@@ -115,7 +114,7 @@ namespace CPSProUI
 
             if (configNode != null)
             {
-                if (configNode.Type == ConfigNodeValueType.Collection)
+                if (configNode.Type == ConfigNodeValueType.List)
                 {
                     configNode = configNode.Parent;
                 }
@@ -183,7 +182,7 @@ namespace CPSProUI
 
         public void InvalidateSubjectWorkspaceMenuItems()
         {
-            string currentSubjectsDir = NormalizePath(CPSCore.CPS.Subject.GetSubjectsDirectory(_serialization, Prinonia.Core.IO.SerializerKind.Json, (Prinonia.Core.Config.IReadOnlyConfig)_profileManager.CurrentProfile.Config));
+            string currentSubjectsDir = NormalizePath(CPSCore.CPS.Subject.GetSubjectsDirectory(_serialization, Prinonia.Core.IO.SerializerKind.CPSpro2010, (Prinonia.Core.Config.IReadOnlyConfig)_profileManager.CurrentProfile.Config));
             foreach (Control item in this.SubjectsWorkspaceItems)
             {
                 MenuItem mItem = item as MenuItem;

@@ -241,7 +241,7 @@ namespace CPSProUI
                 Prinonia.Core.UserProfile newUserProfile = m_profileManager.CreateNewProfile();
 
                 _profiles.Add(new ManageProfilesListItemProvider(newUserProfile));
-                NavigationManager.ShowToast(I18n.tr("cpsproi18n_new_user_profile_notification"));
+                NavigationManager.ShowToast(I18n.tr("cpsproi18n_new_user_profile_notification"), Prinonia.Controls.NotificationType.Information);
             }
             catch (Exception ex)
             {
@@ -261,7 +261,7 @@ namespace CPSProUI
                 {
                     Directory.Delete(System.IO.Path.Combine(m_profileManager.GetProfilesDir(), profileProvider.ProfileID), true);
                     _profiles.Remove(profileProvider);
-                    NavigationManager.ShowToast(I18n.tr("cpsproi18n_user_profile_deleted_notification"));
+                    NavigationManager.ShowToast(I18n.tr("cpsproi18n_user_profile_deleted_notification"), Prinonia.Controls.NotificationType.Information);
                 }
                 catch (Exception ex)
                 {
@@ -284,7 +284,7 @@ namespace CPSProUI
             if (profileProvider != null)
             {
                 ControlsEnabled = false;   // Disable the controls
-                NavigationManager.ShowToast(I18n.tr("cpsproi18n_manage_profiles_active_profile_changed_message"));
+                NavigationManager.ShowToast(I18n.tr("cpsproi18n_manage_profiles_active_profile_changed_message"), Prinonia.Controls.NotificationType.Information);
 
                 // Give the toast time to appear
                 await Task.Delay(TimeSpan.FromMilliseconds(200));

@@ -13,7 +13,7 @@ using System.Windows.Interop;
 using System.Windows.Shapes;
 using System.Windows.Xps;
 using System.Xml;
-using Log = Prinonia.Log;
+using Log = CPSProUI.Log;
 using CPSProUI;
 using Prinonia.Core.Config;
 using CPSProUI.PrintControls;
@@ -245,7 +245,7 @@ namespace CPSProUI
             if (cfg.GetNode(preferenceKey + ".orientation") == null)
             {
                 IConfigNode orientation = cfg.CreateNewConfigNode(preferenceKey + ".orientation");
-                orientation.Type = ConfigNodeValueType.Choice;
+                orientation.Type = ConfigNodeValueType.Enum;
                 orientation.AddChoice("Portrait");
                 orientation.AddChoice("Landscape");
                 orientation.Value = defaultOrientation;
@@ -512,10 +512,62 @@ namespace CPSProUI
             GenerateTicketAndPrintNextPlugin();
         }
 
+        /// <summary>
+        /// Prints the next plugin of the chain: charts go to the charts printer with the charts
+        /// page setup, copies and collation, everything else to the general ones. The progress
+        /// dialog shows while the XPS writer runs; its completion (or an error) moves on to the
+        /// next plugin. Past the last plugin the chain ends.
+        /// </summary>
+        private void GenerateTicketAndPrintNextPlugin()
+        {
+            this._currentPluginIndex++;
+            if (this._pluginsList == null || this._currentPluginIndex >= this._pluginsList.Count)
+            {
+                this._currentPluginIndex = -1;
+                return;
+            }
+
+            PrintDialogPlugin plugin = this._pluginsList[this._currentPluginIndex];
+            bool charts = plugin.PreferenceKey == PREFERENCEKEY_CHARTS;
+            try
+            {
+                PrintQueue queue = charts ? this.SelectedPrintQueue_Charts : this.SelectedPrintQueue_General;
+                ActiveConfigProvider.Instance.SetValue((charts ? PREFERENCEKEY_CHARTS : PREFERENCEKEY_GENERAL) + ".printer", queue.FullName);
+                string printingFolder = System.IO.Path.Combine(this._profileManager.CurrentProfile.ProfileDir, "printing");
+                this._currentPrintTickerContainer = new PrintTicketContainer(
+                    charts ? PREFERENCEKEY_CHARTS : PREFERENCEKEY_GENERAL,
+                    queue,
+                    charts ? "chart-print-settings.xml" : "general-print-settings.xml",
+                    printingFolder,
+                    charts ? this.npCopies_Charts.Number : this.npCopies_General.Number,
+                    (charts ? this.chkCollate_Charts : this.chkCollate_General).IsChecked == true);
+
+                XpsDocumentWriter writer = this._currentPrintTickerContainer.XdocWriter;
+                if (writer == null)
+                {
+                    throw new InvalidOperationException(I18n.tr("cpsproi18n_general_printing_no_queue"));
+                }
+                writer.WritingProgressChanged += xdocWriter_WritingProgressChanged;
+                writer.WritingCompleted += xdocWriter_WritingCompleted;
+
+                PrintingProgressDialog progress = NavigationManager.ShowPrintingProgressDialog(plugin.InterstitialMessage, "");
+                if (progress != null)
+                {
+                    progress.UserState = writer;
+                    progress.CompleteCancel += printProgressDlg_CompleteCancel;
+                }
+                this._currentPrintTickerContainer.Execute(plugin);
+            }
+            catch (Exception exc)
+            {
+                HandlePrintingError(exc);
+            }
+        }
+
         private void HandlePrintingError(Exception exc)
         {
             this._pluginsList[this._currentPluginIndex].OnError(exc);
-            Prinonia.Log.LogError("Print Error", exc);
+            Log.LogError("Print Error", exc);
             NavigationManager.ShowError(I18n.tr("cpsproi18n_printing_masterprintdialog__errorprintingdocument") + exc.Message, I18n.tr("cpsproi18n_general_printing_error_title"));
 
             NavigationManager.Navigate();

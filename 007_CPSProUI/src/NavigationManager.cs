@@ -1,4 +1,3 @@
-using CPSPolygraphBaseTypes;
 using Prinonia.Controls;
 using Prinonia.Core;
 using Prinonia.Core.Config;
@@ -6,7 +5,6 @@ using Prinonia.Core.IO;
 using Prinonia.Polygraph;
 using Prinonia.Polygraph.Analysis;
 using Prinonia.Polygraph.Elite.UserInterface;
-using CPSProUI.Animation;
 using CPSProUI.Services;
 using Prinonia.Polygraph.Inputs;
 using CPSProUI.ChartController.Wpf;
@@ -28,7 +26,6 @@ using System.Windows.Input;
 using System.Windows.Navigation;
 using CPSProUI.DialogControls;
 using System.Threading.Tasks;
-using Prinonia.Polygraph.Elite.UserInterface.Processing;
 using Prinonia.Polygraph.UserInterface;
 using CPSProUI.Providers;
 using CPSProUI.PolygraphReports;
@@ -1907,7 +1904,7 @@ namespace CPSProUI
             if (CommandBroadcaster.WorkspaceNotReadonly.CanExecute(null))
             {
                 // Make sure disk space is still available before opening the run chart
-                var subjectsFolder = CPSCore.CPS.Subject.GetSubjectsDirectory(Global.Serialization, SerializerKind.Xml, Global.UserProfileManager.CurrentProfile.Config);
+                var subjectsFolder = CPSCore.CPS.Subject.GetSubjectsDirectory(Global.Serialization, SerializerKind.CPSpro2010, Global.UserProfileManager.CurrentProfile.Config);
                 if (!Global.FileSystem.HasEnoughSpace(subjectsFolder, 1024 * 1024 * 100))
                 {
                     ShowToast(CPSProUI.i18n.I18n.tr("cpsproi18n_notification_low_disk_space") + " " + CPSProUI.i18n.I18n.tr("cpsproi18n_notification_chart_may_not_be_saved"), NotificationType.Warning, true);
@@ -2015,7 +2012,7 @@ namespace CPSProUI
 
             var config = Global.UserProfileManager.CurrentProfile.Config;
             var serialization = Global.Serialization;
-            var subjects = CPSCore.CPS.Subject.GetSubjects(serialization.GetSerializer<CPSCore.CPS.Subject>(SerializerKind.Xml), config, (subjectId, path, e) =>
+            var subjects = CPSCore.CPS.Subject.GetSubjects(serialization.GetSerializer<CPSCore.CPS.Subject>(SerializerKind.CPSpro2010), config, (subjectId, path, e) =>
             {
                 Log.LogError( $"Subject: {subjectId}, Path: {path}\r\n", e);
                 error.Add(subjectId);
@@ -2023,7 +2020,7 @@ namespace CPSProUI
             });
             
             bool showAdd = true;
-            if (CPSCore.CPS.Subject.IsSubjectsDirectoryOverride && CPSCore.CPS.Subject.GetSubjectsDirectory(serialization, SerializerKind.Xml, config).StartsWith(Path.GetTempPath(), StringComparison.InvariantCultureIgnoreCase))
+            if (CPSCore.CPS.Subject.IsSubjectsDirectoryOverride && CPSCore.CPS.Subject.GetSubjectsDirectory(serialization, SerializerKind.CPSpro2010, config).StartsWith(Path.GetTempPath(), StringComparison.InvariantCultureIgnoreCase))
             {
                 showAdd = false;
             }
@@ -2055,7 +2052,7 @@ namespace CPSProUI
                 foreach (string subject in dlg.Subjects)
                 {
                     // Create an empty hidden .ignore file in the subject folder so that GetSubjects() skips it
-                    string ignoreIndicatorFilePath = System.IO.Path.Combine(CPSCore.CPS.Subject.GetSubjectsDirectory(Global.Serialization, Prinonia.Core.IO.SerializerKind.Xml, Global.UserProfileManager.CurrentProfile.Config), subject, ".ignore");
+                    string ignoreIndicatorFilePath = System.IO.Path.Combine(CPSCore.CPS.Subject.GetSubjectsDirectory(Global.Serialization, Prinonia.Core.IO.SerializerKind.CPSpro2010, Global.UserProfileManager.CurrentProfile.Config), subject, ".ignore");
                     try
                     {
                         System.IO.File.Create(ignoreIndicatorFilePath).Close();
@@ -2080,7 +2077,7 @@ namespace CPSProUI
             logger.Info("Navigating to show subject profile page");
             try
             {
-                var subjectsFolder = CPSCore.CPS.Subject.GetSubjectsDirectory(Global.Serialization, SerializerKind.Xml, Global.UserProfileManager.CurrentProfile.Config);
+                var subjectsFolder = CPSCore.CPS.Subject.GetSubjectsDirectory(Global.Serialization, SerializerKind.CPSpro2010, Global.UserProfileManager.CurrentProfile.Config);
                 if (!Global.FileSystem.HasEnoughSpace(subjectsFolder, 1024 * 1024 * 100))
                 {
                     ShowToast(CPSProUI.i18n.I18n.tr("cpsproi18n_notification_low_disk_space") + " " + CPSProUI.i18n.I18n.tr("cpsproi18n_notification_subject_file_may_not_be_saved"), NotificationType.Warning, true);

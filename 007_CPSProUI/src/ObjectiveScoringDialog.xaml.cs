@@ -92,7 +92,7 @@ namespace CPSProUI
             // Existing score sheet files for the active subject are offered as choices, while the
             // proposed name comes from the score itself.
             saveOSSScoreSheet.SetItems(possibleFileNames);
-            saveOSSScoreSheet.FileName = m_ossScore.GetNewName();
+            saveOSSScoreSheet.FileName = m_ossScore.GetNewName(Prinonia.Core.IO.SerializerKind.CPSpro2010);
 
             // Create a new delegate to modally show the control
             ModalDialogDelegate modalDialogDelegate = new ModalDialogDelegate(I18n.tr("cpsproi18n_oss_scoring_save_dialog_title"),
@@ -118,7 +118,7 @@ namespace CPSProUI
             serializableObject.SetFileNameWithoutExtension(fileName);
 
             // Check to see if the file already exists
-            if (System.IO.File.Exists(serializableObject.GetFullPath()))
+            if (System.IO.File.Exists(serializableObject.GetFullPath(Prinonia.Core.IO.SerializerKind.CPSpro2010)))
             {
                 // Give the user a chance to cancel the save; Yes = Confirm, No = Cancel
                 if (NavigationManager.ShowConfirmation(I18n.tr("cpsproi18n_oss_scoring_confirm_existing_ss"), I18n.tr("cpsproi18n_overwrite_existing_scoresheet_error_dialog_title")) == MessageBoxResult.No)
@@ -131,7 +131,7 @@ namespace CPSProUI
             // Save the scores sheet
             try
             {
-                serializableObject.Save();
+                serializableObject.Save(Prinonia.Core.IO.SerializerKind.CPSpro2010);
             }
             catch (Exception ex)
             {

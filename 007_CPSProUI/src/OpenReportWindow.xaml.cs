@@ -19,6 +19,8 @@ namespace CPSProUI
             // Throws if there is no active subject; templates are read from that subject's
             // "reports" folder.
             string folder = System.IO.Path.Combine(CPSProUI.Providers.SubjectProvider.ActiveSubject.Subject.GetSubjectDirectory(), "reports");
+            // The wizard saves its reports as ".odt".
+            templatesList.Extension = "*.odt";
             templatesList.TemplatesFolder = folder;
             templatesList.TemplateItemSelected += new RoutedEventHandler(templatesList_TemplateItemSelected);
         }

@@ -1,4 +1,4 @@
-using CPSProUI.EventArgs;
+using CPSProUI.EventArguments;
 using Prinonia;
 using System;
 using System.Threading.Tasks;

@@ -15,7 +15,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
-using ColorSettings = Prinonia.Controls.ColorSettings;
 using OpenFileDialog = Microsoft.Win32.OpenFileDialog;
 using SaveFileDialog = Microsoft.Win32.SaveFileDialog;
 
@@ -36,7 +35,7 @@ namespace CPSProUI
         private CancellationTokenSource _cancellationTokenSource;
 
         public static readonly DependencyProperty HeaderProperty =
-            DependencyProperty.Register("Header", typeof(string), typeof(PolygraphReportsReportStatusDialog), new FrameworkPropertyMetadata(I18n.tr(I18n.TranslationKey.cpsproi18n_polygraphreports_create_report), FrameworkPropertyMetadataOptions.None));
+            DependencyProperty.Register("Header", typeof(string), typeof(PolygraphReportsReportStatusDialog), new FrameworkPropertyMetadata(I18n.tr("cpsproi18n_polygraphreports_create_report"), FrameworkPropertyMetadataOptions.None));
 
         public static readonly DependencyProperty ReportNameProperty =
             DependencyProperty.Register("ReportName", typeof(string), typeof(PolygraphReportsReportStatusDialog), new FrameworkPropertyMetadata(String.Empty, FrameworkPropertyMetadataOptions.None));
@@ -48,7 +47,7 @@ namespace CPSProUI
             DependencyProperty.Register("ReportDetails", typeof(Report), typeof(PolygraphReportsReportStatusDialog), new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.None));
 
         public static readonly DependencyProperty CurrentReportStatusProperty =
-            DependencyProperty.Register("CurrentReportStatus", typeof(string), typeof(PolygraphReportsReportStatusDialog), new FrameworkPropertyMetadata(I18n.tr(I18n.TranslationKey.cpsproi18n_polygraphreports_please_wait_for_report_processing), FrameworkPropertyMetadataOptions.None));
+            DependencyProperty.Register("CurrentReportStatus", typeof(string), typeof(PolygraphReportsReportStatusDialog), new FrameworkPropertyMetadata(I18n.tr("cpsproi18n_polygraphreports_please_wait_for_report_processing"), FrameworkPropertyMetadataOptions.None));
 
         public static readonly DependencyProperty IsReportReadyProperty =
             DependencyProperty.Register("IsReportReady", typeof(bool), typeof(PolygraphReportsReportStatusDialog), new FrameworkPropertyMetadata(false, FrameworkPropertyMetadataOptions.None));
@@ -165,10 +164,10 @@ DependencyProperty.RegisterReadOnly("IsBusy", typeof(bool), typeof(PolygraphRepo
             {
                 okToCancel = false;
 
-                string confirmationMessage = I18n.tr(I18n.TranslationKey.cpsproi18n_polygraphreports_cancel_download_confirmation_still_processing);
+                string confirmationMessage = I18n.tr("cpsproi18n_polygraphreports_cancel_download_confirmation_still_processing");
                 if (IsReportReady)
                 {
-                    confirmationMessage = I18n.tr(I18n.TranslationKey.cpsproi18n_polygraphreports_cancel_download_confirmation_ready_to_download);
+                    confirmationMessage = I18n.tr("cpsproi18n_polygraphreports_cancel_download_confirmation_ready_to_download");
                 }
 
                 if (await NavigationManager.ShowConfirmationDialogAsync(confirmationMessage))
@@ -304,7 +303,7 @@ DependencyProperty.RegisterReadOnly("IsBusy", typeof(bool), typeof(PolygraphRepo
                     switch (response.Status.ToLower())
                     {
                         case "completed":
-                            NavigationManager.ShowToast(I18n.tr(I18n.TranslationKey.cpsproi18n_polygraphreports_report_processing_complete), NotificationType.OK, true);
+                            NavigationManager.ShowToast(I18n.tr("cpsproi18n_polygraphreports_report_processing_complete"), NotificationType.OK, true);
                             // Setting this shows the download buttons. Polling stops because a
                             // completed report will not change again.
                             IsReportReady = true;
@@ -313,7 +312,7 @@ DependencyProperty.RegisterReadOnly("IsBusy", typeof(bool), typeof(PolygraphRepo
                             break;
                         case "failed":
                         case "error":
-                            NavigationManager.ShowToast(I18n.tr(I18n.TranslationKey.cpsproi18n_polygraphreports_report_processing_error), NotificationType.Error, true);
+                            NavigationManager.ShowToast(I18n.tr("cpsproi18n_polygraphreports_report_processing_error"), NotificationType.Error, true);
 
                             // A failed report only gets the toast and the service's status
                             // message. IsReportReady stays false, so no download buttons appear.
@@ -328,7 +327,7 @@ DependencyProperty.RegisterReadOnly("IsBusy", typeof(bool), typeof(PolygraphRepo
             }
             catch(Exception)
             {
-                NavigationManager.ShowToast(I18n.tr(I18n.TranslationKey.cpsproi18n_polygraphreports_report_processing_cannot_get_status), NotificationType.Error, false);
+                NavigationManager.ShowToast(I18n.tr("cpsproi18n_polygraphreports_report_processing_cannot_get_status"), NotificationType.Error, false);
             }
 
         }
@@ -351,7 +350,7 @@ DependencyProperty.RegisterReadOnly("IsBusy", typeof(bool), typeof(PolygraphRepo
             }
             catch (Exception ex)
             {
-                NavigationManager.ShowToast(I18n.tr(I18n.TranslationKey.cpsproi18n_polygraphreports__failed_open_browser), NotificationType.Error, true);
+                NavigationManager.ShowToast(I18n.tr("cpsproi18n_polygraphreports__failed_open_browser"), NotificationType.Error, true);
                 Log.LogError("Failed to open report in browser", ex);
             }
         }
@@ -371,7 +370,7 @@ DependencyProperty.RegisterReadOnly("IsBusy", typeof(bool), typeof(PolygraphRepo
             try
             {
                 this.IsBusy = true;
-                this.lblStatusMessage.Content = I18n.tr(I18n.TranslationKey.cpsproi18n_polygraphreports_report_downloading, format.ToUpper());
+                this.lblStatusMessage.Content = I18n.tr("cpsproi18n_polygraphreports_report_downloading", format.ToUpper());
 
                 // Reports are saved under the subject's directory in an attachments folder, which
                 // is created if it is missing.
@@ -416,8 +415,8 @@ DependencyProperty.RegisterReadOnly("IsBusy", typeof(bool), typeof(PolygraphRepo
                     // written in one call, so an existing file is replaced.
                     byte[] report = await _apiClient.DownloadReport(_authDetails, ReportDetails.Id, format);
                     File.WriteAllBytes(saveDialog.FileName, report);
-                    this.lblStatusMessage.Content = I18n.tr(I18n.TranslationKey.cpsproi18n_polygraphreports_report_download_successful);
-                    NavigationManager.ShowToast(I18n.tr(I18n.TranslationKey.cpsproi18n_polygraphreports_report_download_successful), NotificationType.OK, false);
+                    this.lblStatusMessage.Content = I18n.tr("cpsproi18n_polygraphreports_report_download_successful");
+                    NavigationManager.ShowToast(I18n.tr("cpsproi18n_polygraphreports_report_download_successful"), NotificationType.OK, false);
 
                     // This flag lets Cancel skip its confirmation and lets OK be used.
                     _hasDownloadedReport = true;
@@ -430,9 +429,9 @@ DependencyProperty.RegisterReadOnly("IsBusy", typeof(bool), typeof(PolygraphRepo
             }
             catch (Exception ex)
             {
-                this.lblStatusMessage.Content = I18n.tr(I18n.TranslationKey.cpsproi18n_polygraphreports_report_download_failed);
+                this.lblStatusMessage.Content = I18n.tr("cpsproi18n_polygraphreports_report_download_failed");
                 Log.LogError("Report download faled", ex);
-                NavigationManager.ShowToast(I18n.tr(I18n.TranslationKey.cpsproi18n_polygraphreports_report_download_failed), NotificationType.Error, true);
+                NavigationManager.ShowToast(I18n.tr("cpsproi18n_polygraphreports_report_download_failed"), NotificationType.Error, true);
             }
             finally
             {

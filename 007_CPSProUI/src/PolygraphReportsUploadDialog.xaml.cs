@@ -1,22 +1,14 @@
 using CPSCore.CPS;
-using CPSProUI.Behaviors;
 using CPSProUI.DialogControls;
 using CPSProUI.i18n;
 using CPSProUI.PolygraphReports;
 using CPSProUI.PolygraphReports.Models;
-using CPSProUI.PolygraphReports.ViewModels;
-using CPSProUI.PolygraphReports.Windows;
 using CPSProUI.Providers;
-using CPSProUI.Widgets;
 using NLog;
 using Microsoft.Win32;
 using Prinonia.Core;
 using Prinonia.Core.IO;
-using Prinonia.Core.Media;
-using Prinonia.Core.SharedMemory;
-using Prinonia.Core.Utilities;
 using Prinonia.Polygraph.Analysis;
-using Prinonia.Polygraph.IO.Monitor;
 using UEHandling;
 using System;
 using System.Collections.Generic;
@@ -31,7 +23,6 @@ using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Text.RegularExpressions;
 using static CPSProUI.PolygraphReports.ApiClient;
-using CPSProUI.ChildWindows;
 
 
 namespace CPSProUI
@@ -200,7 +191,7 @@ namespace CPSProUI
                 try
                 {
                     await _apiClient.DeleteReportAsync(_authDetails, ReportDetails.Id);
-                    NavigationManager.ShowToast(I18n.tr("cpsproi18n_polygraphreports_report_deleted"));
+                    NavigationManager.ShowToast(I18n.tr("cpsproi18n_polygraphreports_report_deleted"), Prinonia.Controls.NotificationType.Success);
                 }
                 catch (Exception ex)
                 {
@@ -418,12 +409,12 @@ namespace CPSProUI
                 }
                 else
                 {
-                    NavigationManager.ShowToast(I18n.tr("cpsproi18n_polygraphreports__all_docs_uploaded"));
+                    NavigationManager.ShowToast(I18n.tr("cpsproi18n_polygraphreports__all_docs_uploaded"), Prinonia.Controls.NotificationType.Success);
                 }
 
                 // Step 3: Start processing
                 var startReportResult = await _apiClient.StartProcessingReportAsync(this._authDetails, ReportDetails.Id);
-                NavigationManager.ShowToast(string.Format(I18n.tr("cpsproi18n_polygraphreports__report_status"), startReportResult.StatusMessage));
+                NavigationManager.ShowToast(string.Format(I18n.tr("cpsproi18n_polygraphreports__report_status"), startReportResult.StatusMessage), Prinonia.Controls.NotificationType.Info);
 
                 var event2 = Telemetry.Event.FromApp("PolygraphReports.ReportCreated");
                 event2.Params.Add("Language", I18n.GetCurrentLanguageCode());

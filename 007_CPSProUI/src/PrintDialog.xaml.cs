@@ -5,14 +5,12 @@ using CPSProUI.i18n;
 using CPSProUI.PrintControls;
 using CPSProUI.Providers;
 using Ionic.Zip;
-using log4net;
 using NLog;
 using Prinonia;
 using Prinonia.Converters;
 using Prinonia.Core;
 using Prinonia.Core.Config;
 using Prinonia.Polygraph.Analysis;
-using Prinonia.UserProfile;
 using System;
 using System.Collections.ObjectModel;
 using System.IO;
@@ -158,26 +156,26 @@ namespace CPSProUI
             if (config.GetNode(_plugin.PreferenceKey + ".margin-left") == null)
             {
                 IConfigNode margin = config.CreateNewConfigNode(_plugin.PreferenceKey + ".margin-left");
-                margin.Type = ConfigNodeValueType.Float;
+                margin.Type = ConfigNodeValueType.Number;
                 margin.Value = 0.0;
             }
             if (config.GetNode(_plugin.PreferenceKey + ".margin-top") == null)
             {
                 IConfigNode margin = config.CreateNewConfigNode(_plugin.PreferenceKey + ".margin-top");
-                margin.Type = ConfigNodeValueType.Float;
+                margin.Type = ConfigNodeValueType.Number;
                 margin.Value = 0.0;
             }
 
             if (config.GetNode(_plugin.PreferenceKey + ".margin-right") == null)
             {
                 IConfigNode margin = config.CreateNewConfigNode(_plugin.PreferenceKey + ".margin-right");
-                margin.Type = ConfigNodeValueType.Float;
+                margin.Type = ConfigNodeValueType.Number;
                 margin.Value = 0.0;
             }
             if (config.GetNode(_plugin.PreferenceKey + ".margin-bottom") == null)
             {
                 IConfigNode margin = config.CreateNewConfigNode(_plugin.PreferenceKey + ".margin-bottom");
-                margin.Type = ConfigNodeValueType.Float;
+                margin.Type = ConfigNodeValueType.Number;
                 margin.Value = 0.0;
             }
             if (config.GetNode(_plugin.PreferenceKey + ".orientation") == null)
@@ -297,6 +295,43 @@ namespace CPSProUI
         #endregion
 
         #region Events
+        /// <summary>
+        /// Starts the print job: remembers the chosen printer, builds the ticket for the plugin's
+        /// preferences and this dialog's copies and collation, shows the progress dialog (which can
+        /// cancel the write) and hands the plugin's pages to the XPS writer.
+        /// </summary>
+        private void btnAccept_Click(object sender, RoutedEventArgs e)
+        {
+            try
+            {
+                ActiveConfigProvider.Instance.SetValue(_plugin.PreferenceKey + ".printer", SelectedPrintQueue.FullName);
+                Global.SaveConfiguration(true);
+
+                string directory = System.IO.Path.Combine(_profileManager.CurrentProfile.ProfileDir, "printing");
+                var container = new PrintTicketContainer(_plugin.PreferenceKey, SelectedPrintQueue, _plugin.SettingsFilename, directory, npCopies.Number, chkCollate.IsChecked == true);
+                XpsDocumentWriter writer = container.XdocWriter;
+                if (writer == null)
+                {
+                    throw new InvalidOperationException(I18n.tr("cpsproi18n_general_printing_no_queue"));
+                }
+                writer.WritingProgressChanged += xdocWriter_WritingProgressChanged;
+                writer.WritingCompleted += xdocWriter_WritingCompleted;
+
+                PrintingProgressDialog progress = NavigationManager.ShowPrintingProgressDialog(_plugin.InterstitialMessage, "");
+                if (progress != null)
+                {
+                    progress.UserState = writer;
+                    progress.CompleteCancel += printProgressDlg_CompleteCancel;
+                }
+                container.Execute(_plugin);
+                RaiseCompleteAcceptEvent();
+            }
+            catch (Exception exc)
+            {
+                HandlePrintingError(exc);
+            }
+        }
+
         /// <summary>
         /// Navigation happens before the plugin and listeners learn of the cancel.
         /// </summary>

@@ -172,7 +172,7 @@ namespace CPSProUI
                     }
                     else
                     {
-                        Log.LogError(String.Format("The selected print queue: \"{0}\" does not provide oriented page height: the height was set to 0!", SelectedPrintQueue.FullName));
+                        Log.LogError(String.Format("The selected print queue: \"{0}\" does not provide oriented page height: the height was set to 0!", SelectedPrintQueue.FullName), null);
                         throw new Exception(String.Format("An attempt to get the page size for the selected printer (\"{0}\") failed!", SelectedPrintQueue.FullName));
                     }
 
@@ -183,13 +183,13 @@ namespace CPSProUI
                     }
                     else
                     {
-                        Log.LogError(String.Format("The selected print queue: \"{0}\" does not provide oriented page width: the width was set to 0!", SelectedPrintQueue.FullName));
+                        Log.LogError(String.Format("The selected print queue: \"{0}\" does not provide oriented page width: the width was set to 0!", SelectedPrintQueue.FullName), null);
                         throw new Exception(String.Format("An attempt to get the page size for the selected printer (\"{0}\") failed!", SelectedPrintQueue.FullName));
                     }
                 }
                 else
                 {
-                    Log.LogError(String.Format("The selected print queue: \"{0}\" does not provide print capabilities! (returned NULL)", SelectedPrintQueue.FullName));
+                    Log.LogError(String.Format("The selected print queue: \"{0}\" does not provide print capabilities! (returned NULL)", SelectedPrintQueue.FullName), null);
                     throw new Exception(String.Format("An attempt to get print capabilities for the selected printer (\"{0}\") failed!", SelectedPrintQueue.FullName));
                 }
 
@@ -270,7 +270,7 @@ namespace CPSProUI
             }
             else
             {
-                Log.LogError("Attempted to create a print ticket container but the selected print queue was NULL");
+                Log.LogError("Attempted to create a print ticket container but the selected print queue was NULL", null);
             }
         }
 

@@ -198,7 +198,7 @@ namespace CPSProUI
 			var fileList = SubjectProvider.ActiveSubject.Subject.GetObjectsFileInfo<ProbabilityScore>();
 			NewSerializableObject theNewSerializableObject = new NewSerializableObject(m_probScore);
 			theNewSerializableObject.SetItems(fileList);
-			var defaultFilename = m_probScore.GetNewName(SerializerKind.Json);
+			var defaultFilename = m_probScore.GetNewName(SerializerKind.CPSpro2010);
 
 			theNewSerializableObject.FileName = defaultFilename;
 
@@ -225,7 +225,7 @@ namespace CPSProUI
 			serializableObject.SetFileNameWithoutExtension(fileName);
 
 			// update the filename so save will update the correct file.
-			if( System.IO.File.Exists(serializableObject.GetFullPath(SerializerKind.Json)))
+			if( System.IO.File.Exists(serializableObject.GetFullPath(SerializerKind.CPSpro2010)))
 			{
 				// File is already saved.  Confirm we want to overwrite it.
 				MessageBoxResult replace = NavigationManager.ShowConfirmation(I18n.tr("cpsproi18n_probability_scoring_confirm_existing_ss"), I18n.tr("cpsproi18n_overwrite_existing_scoresheet_error_dialog_title"));
@@ -235,7 +235,7 @@ namespace CPSProUI
 
 			try
 			{
-				serializableObject.Save(SerializerKind.Json);
+				serializableObject.Save(SerializerKind.CPSpro2010);
 			}
 			catch (Exception e)
 			{

@@ -1,10 +1,3 @@
-using CPSProUI.Actions;
-using CPSProUI.Drawing;
-using CPSProUI.Inputs;
-using CPSProUI.Media;
-using CPSProUI.Polygraph;
-using CPSProUI.Preferences;
-using LegacyWrappers;
 using Prinonia.Core;
 using Prinonia.Core.Config;
 using Prinonia.Media;
@@ -16,7 +9,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media.Animation;
 using System.Windows.Shapes;
-using static CPSProUI.Actions.SettingsNavigationAction;
 
 namespace CPSProUI
 {
@@ -59,6 +51,7 @@ namespace CPSProUI
             var templatesPlugin = new ReportControls.ReportTemplatesSectionPlugin(profileManager);
 
             _plugins = this.TryFindResource("pluginStack") as ReportControls.PluginStack;
+            _plugins.CurrentPluginChanged += _plugins_CurrentPluginChanged;
             _plugins.Add(new ReportControls.PluginStackItem(templatesPlugin));
             _pluginsMap.Add("report.templates", templatesPlugin);
 
@@ -298,7 +291,7 @@ namespace CPSProUI
                 loadProps[2].Value = new uno.Any(Providers.SubjectProvider.ActiveSubject.Subject.RootDirectoryPath);
                 loadProps[3] = new unoidl.com.sun.star.beans.PropertyValue();
                 loadProps[3].Name = "SuggestedSaveAsName";
-                loadProps[3].Value = new uno.Any("My Report.doc");
+                loadProps[3].Value = new uno.Any("My Report.odt");
 
                 var path = "file:///" + templateFile;
                 unoidl.com.sun.star.frame.XComponentLoader componentLoader = (_ooContext.Desktop as unoidl.com.sun.star.frame.XComponentLoader);
@@ -431,7 +424,7 @@ namespace CPSProUI
                             }
                         }
                     }
-                    var fromDir = System.IO.Path.GetDirectoryName(Providers.SubjectProvider.ActiveSubject.Subject.GetFullPath(Prinonia.Core.IO.SerializerKind.XML));
+                    var fromDir = System.IO.Path.GetDirectoryName(Providers.SubjectProvider.ActiveSubject.Subject.GetFullPath(Prinonia.Core.IO.SerializerKind.CPSpro2010));
                     fromDir = System.IO.Path.Combine(fromDir, "reports");
                     if (!System.IO.Directory.Exists(fromDir))
                     {
@@ -442,8 +435,8 @@ namespace CPSProUI
                     unoidl.com.sun.star.beans.PropertyValue[] saveProps = new unoidl.com.sun.star.beans.PropertyValue[1];
                     saveProps[0] = new unoidl.com.sun.star.beans.PropertyValue();
                     saveProps[0].Name = "FilterName";
-                    saveProps[0].Value = new uno.Any("MS Word 97");
-                    (_ooContext.Document as unoidl.com.sun.star.frame.XStorable).storeToURL(uri, null);
+                    saveProps[0].Value = new uno.Any("writer8");
+                    (_ooContext.Document as unoidl.com.sun.star.frame.XStorable).storeToURL(uri, saveProps);
                     if (System.IO.File.Exists(toFile))
                     {
                         filename = toFile;
@@ -462,7 +455,7 @@ namespace CPSProUI
                     var wordProcessor = (string)Providers.ActiveConfigProvider.Instance.GetValue("reporting.wordprocessor");
                     if(string.IsNullOrWhiteSpace(wordProcessor) || string.Equals(wordProcessor, CPSProUI.i18n.I18n.tr(""), StringComparison.InvariantCultureIgnoreCase))
                     {
-                        System.Diagnostics.Process.Start(filename);
+                        System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(filename) { UseShellExecute = true });
                     }
                     else
                     {

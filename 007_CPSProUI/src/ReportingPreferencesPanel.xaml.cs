@@ -10,6 +10,7 @@ using System.Windows;
 using System.Windows.Navigation;
 using CPSProUI.PolygraphReports;
 using CPSProUI.PolygraphReports.Models;
+using UserProfile = CPSProUI.PolygraphReports.Models.UserProfile;
 
 namespace CPSProUI
 {

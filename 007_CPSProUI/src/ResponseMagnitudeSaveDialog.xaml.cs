@@ -1,6 +1,5 @@
 using System.Windows;
 using CPSProUI.DialogControls;
-using Prinonia.Polygraph.Core;
 
 namespace CPSProUI
 {
@@ -31,6 +30,12 @@ namespace CPSProUI
         #endregion // Fields
 
         #region Public Events
+
+        public static readonly RoutedEvent CompleteAcceptEvent = EventManager.RegisterRoutedEvent(
+            "CompleteAccept", RoutingStrategy.Bubble, typeof(RoutedEventHandler), typeof(ResponseMagnitudeSaveDialog));
+
+        public static readonly RoutedEvent CompleteCancelEvent = EventManager.RegisterRoutedEvent(
+            "CompleteCancel", RoutingStrategy.Bubble, typeof(RoutedEventHandler), typeof(ResponseMagnitudeSaveDialog));
 
         /// <summary>
         /// Raised when the "accept" is completed

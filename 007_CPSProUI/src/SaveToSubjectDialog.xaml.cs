@@ -2,7 +2,6 @@ using CPSProUI.i18n;
 using CPSProUI.QuestionEditor.Model;
 using System.Windows;
 using System.Windows.Controls;
-using Prinonia.Polygraph.Questions;
 using CPSProUI.Providers;
 using CPSProUI.DialogControls;
 

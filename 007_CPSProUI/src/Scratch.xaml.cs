@@ -4,7 +4,6 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Security.Cryptography.X509Certificates;
 using System.Collections.ObjectModel;
-using Prinonia.WPF.Core;
 
 namespace CPSProUI
 {

@@ -1,7 +1,4 @@
 using CPSProUI.i18n;
-using Prinonia.Core.Controls;
-using Prinonia.Core.DataModel;
-using Prinonia.Core.Dialogs;
 using System;
 using System.Windows;
 using System.Windows.Controls;

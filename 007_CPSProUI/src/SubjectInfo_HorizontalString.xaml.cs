@@ -1,6 +1,3 @@
-using Prinonia.Core.Controls;
-using Prinonia.Core.DataModel;
-using Prinonia.Core.Dialogs;
 using Prinonia.Core;
 using System;
 using System.Windows;

@@ -5,8 +5,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Threading;
 using Prinonia;
-using Prinonia.SharedMem;
-using Prinonia.Widgets;
 using CPSCore.CPS;
 
 namespace CPSProUI

@@ -11,6 +11,8 @@ using Prinonia.Controls;
 using CPSCore.CPS;
 
 using Prinonia.Polygraph.Analysis;
+using Chart = CPSCore.CPS.Chart;
+using FileInfo = System.IO.FileInfo;
 
 
 namespace CPSProUI
@@ -94,7 +96,7 @@ namespace CPSProUI
             this.ContainingFolderPath = theSubject.RootDirectoryPath;
 			// FilePath always points at the XmlDotNet form of the subject, whatever serializer the
 			// caller passes in.
-			this.FilePath = theSubject.GetFullPath(SerializerKind.XmlDotNet);
+			this.FilePath = theSubject.GetFullPath(SerializerKind.CPSpro2010);
 
             //determine what the user can select
             m_ShowSubjectProfileOptions = showSubjectOptions;
@@ -158,7 +160,7 @@ namespace CPSProUI
                 NavigationManager.ShowToast(CPSProUI.i18n.I18n.tr("cpsproi18n_toast_export_profile_not_added_ioerrors", theSubject.Id), NotificationType.Error, true);
 
                 // log the error
-                this.Log.LogError("Error adding the subject profile: " + theSubject.Id + " to the export list", ex);
+                CPSProUI.Log.LogError("Error adding the subject profile: " + theSubject.Id + " to the export list", ex);
 
                 // ensure that the user can view this error
                 this.HasErrors = true;
@@ -469,7 +471,7 @@ namespace CPSProUI
             {
                 // The serializer supplies both the folder name under the subject directory and the
                 // file extension. Scores are listed only from that folder, at its top level.
-                Serializer<ResponseMagnitudeScore> rmSerializer = m_serialization.GetSerializer<ResponseMagnitudeScore>(SerializerKind.XmlDotNet);
+                Serializer<ResponseMagnitudeScore> rmSerializer = m_serialization.GetSerializer<ResponseMagnitudeScore>(SerializerKind.CPSpro2010);
                 // The list is created when the type is requested, even if its folder is missing.
                 // ResponseMags is then empty rather than null, and it stays null when the type is
                 // not requested.
@@ -487,7 +489,7 @@ namespace CPSProUI
             
             if (showOSS)
             {
-                Serializer<OssScore> ossSerializer = m_serialization.GetSerializer<OssScore>(SerializerKind.XmlDotNet);
+                Serializer<OssScore> ossSerializer = m_serialization.GetSerializer<OssScore>(SerializerKind.CPSpro2010);
                 m_OSSScorings = new List<OSSListingItem>();
                 //OSS
                 string ossScoringPath = System.IO.Path.Combine(theSubject.GetSubjectDirectory(), ossSerializer.GetSerializationDirectoryName());
@@ -500,7 +502,7 @@ namespace CPSProUI
 
             if (showESS)
             {
-                Serializer<EssScore> essSerializer = m_serialization.GetSerializer<EssScore>(SerializerKind.XmlDotNet);
+                Serializer<EssScore> essSerializer = m_serialization.GetSerializer<EssScore>(SerializerKind.CPSpro2010);
                 m_ESSScorings = new List<ESSListingItem>();
                 //Ess
                 string essScoringPath = System.IO.Path.Combine(theSubject.GetSubjectDirectory(), essSerializer.GetSerializationDirectoryName());
@@ -513,7 +515,7 @@ namespace CPSProUI
 
             if (showProbabilities)
             {
-                Serializer<ProbabilityScore> probSerializer = m_serialization.GetSerializer<ProbabilityScore>(SerializerKind.XmlDotNet);
+                Serializer<ProbabilityScore> probSerializer = m_serialization.GetSerializer<ProbabilityScore>(SerializerKind.CPSpro2010);
                 m_Probabilities = new List<ProbabilitiesListingItem>();
                 //Probabilities
                 string probScoringPath = System.IO.Path.Combine(theSubject.GetSubjectDirectory(), probSerializer.GetSerializationDirectoryName());
@@ -1048,10 +1050,10 @@ namespace CPSProUI
         {
             Contents = theChart;
 
-            string chartDirectoryName = theChart.GetDirectoryName(SerializerKind.XmlDotNet);
+            string chartDirectoryName = theChart.GetDirectoryName(SerializerKind.CPSpro2010);
 
             ContainingFolderPath = theChart.RootDirectoryPath + chartDirectoryName + "\\";
-            FilePath = theChart.RootDirectoryPath + chartDirectoryName + "\\" + theChart.GetFileName(SerializerKind.XmlDotNet);
+            FilePath = theChart.RootDirectoryPath + chartDirectoryName + "\\" + theChart.GetFileName(SerializerKind.CPSpro2010);
 
             m_ShowChartOptions = showChartOptions;
             // With options shown, the chart gets two child items, "include chart" and "include

@@ -2,7 +2,6 @@ using System.Windows;
 using System.Windows.Controls;
 using Prinonia;
 
-using Prinonia.WPF.Core;
 using System.Collections.ObjectModel;
 using CPSProUI.DialogControls;
 

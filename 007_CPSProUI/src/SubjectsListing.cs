@@ -8,10 +8,8 @@ using System.Windows.Media;
 using Prinonia.Controls;
 using CPSCore.CPS;
 using CPSProUI.i18n;
-using CPSProUI.Exports;
-using CPSProUI.UIContexts;
 using CPSProUI.Providers;
-using CPSProUI.EventArgs;
+using CPSProUI.EventArguments;
 
 namespace CPSProUI
 {
@@ -782,7 +780,7 @@ namespace CPSProUI
         private System.Collections.ArrayList _capturedItemsAdded = new System.Collections.ArrayList();
         private System.Collections.ArrayList _capturedItemsRemoved = new System.Collections.ArrayList();
 
-        public event EventHandler<EventArgs.RoutedItemsChangedEventArgs> IncludedItemsChanged
+        public event EventHandler<EventArguments.RoutedItemsChangedEventArgs> IncludedItemsChanged
         {
             add { AddHandler(IncludedItemsChangedEvent, value); }
             remove { RemoveHandler(IncludedItemsChangedEvent, value); }
@@ -792,7 +790,7 @@ namespace CPSProUI
         /// This is set up to provide UI automation of changes, do not remove.
         /// </summary>
         public static readonly RoutedEvent IncludedItemsChangedEvent = EventManager.RegisterRoutedEvent(
-        "IncludedItemsChanged", RoutingStrategy.Bubble, typeof(EventHandler<EventArgs.RoutedItemsChangedEventArgs>), typeof(SubjectsListing));
+        "IncludedItemsChanged", RoutingStrategy.Bubble, typeof(EventHandler<EventArguments.RoutedItemsChangedEventArgs>), typeof(SubjectsListing));
 
 
         private void RaiseIncludedItemsChangedEvent(ListingItem theItem)

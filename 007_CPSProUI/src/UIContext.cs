@@ -3,22 +3,13 @@ using CPSCore.CPS;
 using CPSProUI.ChartController;
 using CPSProUI.Commands;
 using CPSProUI.Controls;
-using CPSProUI.Converters;
-using CPSProUI.EventArgs;
+using CPSProUI.EventArguments;
 using CPSProUI.i18n;
-using CPSProUI.Media;
-using CPSProUI.MenuSequence;
-using CPSProUI.Panels;
 using CPSProUI.Providers;
 using CPSProUI.QuestionEditor;
 using CPSProUI.QuestionEditor.Model;
-using CPSProUI.QuestionEditor.View;
 using CPSProUI.Reporting;
-using CPSProUI.ReportViewer;
-using CPSProUI.Sequencing;
 using CPSProUI.SequenceManagement;
-using CPSProUI.Threading;
-using CPSProUI.Validation;
 using NLog;
 using NLog.Fluent;
 using Prinonia;
@@ -28,8 +19,6 @@ using Prinonia.Core.IO;
 using Prinonia.Media;
 using Prinonia.Polygraph;
 using Prinonia.Polygraph.Analysis;
-using Prinonia.Polygraph.Sensors;
-using Prinonia.Polygraph.Sequence;
 using System;
 using System.CodeDom;
 using System.Collections;
@@ -48,9 +37,9 @@ namespace CPSProUI
     /// </summary>
     public class UIContext : INotifyPropertyChanged
     {
-        public event EventHandler<EventArgs.MutationEventArgs> ActiveNumericalScoresheetChanged;
-        public event EventHandler<EventArgs.MutationEventArgs> ActiveChannelChanged;
-        public event EventHandler<EventArgs.MutationEventArgs> ActiveChartChanged;
+        public event EventHandler<EventArguments.MutationEventArgs> ActiveNumericalScoresheetChanged;
+        public event EventHandler<EventArguments.MutationEventArgs> ActiveChannelChanged;
+        public event EventHandler<EventArguments.MutationEventArgs> ActiveChartChanged;
         public event EventHandler<System.EventArgs> ChartSelectionChanged;
 
         public QuestionStageManager QuestionStageManager { get; private set; }
@@ -82,7 +71,7 @@ namespace CPSProUI
                 {
                     var oldValue = m_ActiveChannel;
                     m_ActiveChannel = value;
-                    Global.SafeRaiseEvent(ActiveChannelChanged, null, new EventArgs.MutationEventArgs(oldValue, m_ActiveChannel));
+                    Global.SafeRaiseEvent(ActiveChannelChanged, null, new EventArguments.MutationEventArgs(oldValue, m_ActiveChannel));
                 }
             }
         }
@@ -147,7 +136,7 @@ namespace CPSProUI
             {
                 CPSCore.CPS.Chart oldChart = m_activeChart;
                 m_activeChart = newChart;
-                Global.SafeRaiseEvent(ActiveChartChanged, this, new CPSProUI.EventArgs.MutationEventArgs(oldChart, m_activeChart));
+                Global.SafeRaiseEvent(ActiveChartChanged, this, new CPSProUI.EventArguments.MutationEventArgs(oldChart, m_activeChart));
                 Global.SetStatus();
             }
         }
@@ -295,10 +284,10 @@ namespace CPSProUI
                 var renamedSheet = default(NumericalScore);
 
                 // Nothing happens unless the binary file already exists on disk.
-                if (System.IO.File.Exists(activeScoresheet.GetFullPath(SerializerKind.Binary)))
+                if (System.IO.File.Exists(activeScoresheet.GetFullPath(SerializerKind.CPSpro2010)))
                 {
                     //ensure the new name ends with the correct extension...
-                    string fileExtension = System.IO.Path.GetExtension(activeScoresheet.GetFullPath(SerializerKind.Binary));
+                    string fileExtension = System.IO.Path.GetExtension(activeScoresheet.GetFullPath(SerializerKind.CPSpro2010));
                     // A name already ending in the extension is not given it twice. For example,
                     // "Final" plus the extension and plain "Final" both produce the same file.
                     if (newName.EndsWith(fileExtension))
@@ -306,15 +295,15 @@ namespace CPSProUI
                         newName = newName.Substring(0, newName.Length - fileExtension.Length);
                     }
                     //and that we don't have weird path issues...
-                    string newPath = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(activeScoresheet.GetFullPath(SerializerKind.Binary)), newName);
+                    string newPath = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(activeScoresheet.GetFullPath(SerializerKind.CPSpro2010)), newName);
                     newPath += fileExtension;
 
                     //move the file..
-                    System.IO.File.Move(activeScoresheet.GetFullPath(SerializerKind.Binary), newPath);
+                    System.IO.File.Move(activeScoresheet.GetFullPath(SerializerKind.CPSpro2010), newPath);
 
                     //re-read the saved model. This is really stupid,
                     //but the model instance will become invalidated after the save operation below.
-                    renamedSheet = activeScoresheet.GetSerializer(SerializerKind.Binary).Deserialize(newPath);
+                    renamedSheet = activeScoresheet.GetSerializer(SerializerKind.CPSpro2010).Deserialize(newPath);
                     // The deserialized copy is not yet bound to this subject, so it is reattached
                     // before it is saved.
                     renamedSheet.AssignToContainerObject(_serialization, _profileManager.CurrentProfile.Config, _activeSubjectProvider.Subject);
@@ -323,7 +312,7 @@ namespace CPSProUI
                     renamedSheet.Name = System.IO.Path.GetFileNameWithoutExtension(newName);
                     // The sheet is marked dirty so that Save actually writes the new name.
                     renamedSheet.IsDirty = true;
-                    renamedSheet.Save(SerializerKind.Binary);
+                    renamedSheet.Save(SerializerKind.CPSpro2010);
 
                     //reload the scoresheet
                     SelectNumericalScoresheet(renamedSheet);
@@ -591,7 +580,7 @@ namespace CPSProUI
                 return string.Empty;
         }
 
-        private void GlobalFocusedElementChangedHandler(object sender, CPSProUI.EventArgs.MutationEventArgs e)
+        private void GlobalFocusedElementChangedHandler(object sender, CPSProUI.EventArguments.MutationEventArgs e)
         {
             if (e.OldValue is IViewChart)
             {
@@ -681,11 +670,11 @@ namespace CPSProUI
                 // This records the new sheet as the subject's active scoresheet and saves it if it
                 // is dirty, before listeners are told about the change.
                 CheckScoresheetIsDirty();
-                subjectProvider_ActiveNumericalScoresheetChanged(this, new EventArgs.MutationEventArgs(oldsheet, m_numericalScoresheet));
+                subjectProvider_ActiveNumericalScoresheetChanged(this, new EventArguments.MutationEventArgs(oldsheet, m_numericalScoresheet));
             }
         }
 
-        private void subjectProvider_ActiveNumericalScoresheetChanged(object sender, EventArgs.MutationEventArgs e)
+        private void subjectProvider_ActiveNumericalScoresheetChanged(object sender, EventArguments.MutationEventArgs e)
         {
             Global.SafeRaiseEvent(ActiveNumericalScoresheetChanged, sender, e);
             Global.SetStatus();
@@ -742,7 +731,7 @@ namespace CPSProUI
                     var userWantsToRemoveBadSheet = NavigationManager.ShowConfirmation("There was an error loading the active numerical score sheet for this subject. Do you want to remove it from the subject?", "Numerical Score Sheet Load Error");
                     if (userWantsToRemoveBadSheet == System.Windows.MessageBoxResult.Yes)
                     {
-                        string scoreSheetPath = ScoringManager.Manager.GetNumericalScorePath(SerializerKind.Binary, _activeSubjectProvider.Subject, scoresheetName);
+                        string scoreSheetPath = ScoringManager.Manager.GetNumericalScorePath(SerializerKind.CPSpro2010, _activeSubjectProvider.Subject, scoresheetName);
                         try
                         {
                             if (System.IO.File.Exists(scoreSheetPath))
@@ -769,10 +758,10 @@ namespace CPSProUI
                     Log.LogMessage("Warning: " + missingCharts + " of the charts referenced by the " + scoresheetName + " scoresheet don't exist in the subject.");
                     NavigationManager.ShowToast(string.Format(I18n.tr("cpsproi18n_uicontext__scoresheet_charts_missing"), missingCharts, scoresheetName), NotificationType.Warning, true);
 
-                    string existingScoresheetPath = ScoringManager.Manager.GetNumericalScorePath(SerializerKind.Binary, _activeSubjectProvider.Subject, scoresheetName);
+                    string existingScoresheetPath = ScoringManager.Manager.GetNumericalScorePath(SerializerKind.CPSpro2010, _activeSubjectProvider.Subject, scoresheetName);
 
                     // Create local copy of scoresheet that only includes valid charts.
-                    string newName = ScoringManager.Manager.GetNewLocalNumericalScoreFileNameFrom(SerializerKind.Binary, _activeSubjectProvider.Subject, scoresheetName);
+                    string newName = ScoringManager.Manager.GetNewLocalNumericalScoreFileNameFrom(SerializerKind.CPSpro2010, _activeSubjectProvider.Subject, scoresheetName);
                     System.IO.File.Copy(existingScoresheetPath, newName);
 
                     // The copy is reloaded by file name without extension, the form
@@ -781,7 +770,7 @@ namespace CPSProUI
 
                     IEnumerable<Prinonia.Polygraph.Analysis.Chart> chartsToRemove = FindMissingCharts(nScore, _activeSubjectProvider);
                     nScore.RemoveCharts(chartsToRemove);
-                    nScore.Save(SerializerKind.Binary);
+                    nScore.Save(SerializerKind.CPSpro2010);
                 }
             }
 
@@ -858,7 +847,7 @@ namespace CPSProUI
                 // are only logged, so callers continue regardless.
                 _activeSubjectProvider.SetActiveNumericalScoresheetName(scoresheet.Name);
                 if (!scoresheet.IsDirty) return;
-                try { scoresheet.Save(SerializerKind.Binary); }
+                try { scoresheet.Save(SerializerKind.CPSpro2010); }
                 catch (Exception ex)
                 {
                     Log.LogError("Error Saving Scoresheet", ex);

@@ -12,7 +12,6 @@ using CPSProUI.PrintControls;
 using CPSProUI.Providers;
 using Prinonia.Core;
 using Prinonia.Core.IO;
-using Prinonia.Core.Utility;
 using Prinonia.Polygraph.Analysis;
 using System.Windows.Threading;
 using CPSProUI.ChartController;
@@ -62,7 +61,7 @@ namespace CPSProUI
                 SerializableObjectList<UserMeasurementsCollection> list = null;
                 try
                 {
-                    list = subject.GetObjects<UserMeasurementsCollection>(SerializerKind.Database);
+                    list = subject.GetObjects<UserMeasurementsCollection>(SerializerKind.CPSpro2010);
 
                     if (list.Count > 0)
                     {
@@ -77,7 +76,7 @@ namespace CPSProUI
                 if (m_userMeasurementsCollection == null)
                 {
                     m_userMeasurementsCollection = new UserMeasurementsCollection(serialization, config, subject, "usermeasurements");
-                    m_userMeasurementsCollection.Save(SerializerKind.Database);
+                    m_userMeasurementsCollection.Save(SerializerKind.CPSpro2010);
 
                     list.Add(m_userMeasurementsCollection);
                 }
@@ -94,7 +93,7 @@ namespace CPSProUI
 
                 if (m_userMeasurementsCollection.IsDirty)
                 {
-                    m_userMeasurementsCollection.Save(SerializerKind.Database);
+                    m_userMeasurementsCollection.Save(SerializerKind.CPSpro2010);
                 }
             }
 
@@ -196,7 +195,7 @@ namespace CPSProUI
             lblDuration.Content = measurement.Duration.ToString("0.000");
             lblMagnitude.Content = measurement.Magnitude.ToString("0.000");
 
-            if (measurement.ChannelDescriptor.Type == SignalDescriptor.DescriptorType.RespPneumo)
+            if (measurement.ChannelDescriptor.Type == SignalDescriptor.DescriptorType.Respiration)
             {
                 lblPeakLabel.Visibility = Visibility.Visible;
                 lblPeak.Visibility = Visibility.Visible;
@@ -242,7 +241,7 @@ namespace CPSProUI
                 lblAreaLabel.Visibility = Visibility.Collapsed;
                 lblArea.Visibility = Visibility.Collapsed;
 
-                if (measurement.ChannelDescriptor.Area == SignalDescriptor.DescriptorArea.BR)
+                if (measurement.ChannelDescriptor.Area == SignalDescriptor.DescriptorArea.Thoracic)
                 {
                     Title = I18n.tr("");
                 }
@@ -251,7 +250,7 @@ namespace CPSProUI
                     Title = I18n.tr("cpsproi18n_umwin__ar__measurements");
                 }
             }
-            else if (measurement.ChannelDescriptor.Type == SignalDescriptor.DescriptorType.EDA)
+            else if (measurement.ChannelDescriptor.Type == SignalDescriptor.DescriptorType.Electrodermal)
             {
                 lblPeakLabel.Visibility = Visibility.Visible;
                 lblPeak.Visibility = Visibility.Visible;
@@ -300,9 +299,9 @@ namespace CPSProUI
 
                 Title = I18n.tr("cpsproi18n_umwin__eda__measurements");
             }
-            else if (measurement.ChannelDescriptor.Type == SignalDescriptor.DescriptorType.BP)
+            else if (measurement.ChannelDescriptor.Type == SignalDescriptor.DescriptorType.Cardiovascular)
             {
-                if (measurement.ChannelDescriptor.Method == SignalDescriptor.DescriptorMethod.Photo)
+                if (measurement.ChannelDescriptor.Method == SignalDescriptor.DescriptorMethod.Photoplethysmography)
                 {
                     lblPeakLabel.Visibility = Visibility.Visible;
                     lblPeak.Visibility = Visibility.Visible;
@@ -401,7 +400,7 @@ namespace CPSProUI
                     Title = I18n.tr("");
                 }
             }
-            else if (measurement.ChannelDescriptor.Type == SignalDescriptor.DescriptorType.ActivityMonitor)
+            else if (measurement.ChannelDescriptor.Type == SignalDescriptor.DescriptorType.Movement)
             {
                 lblPeakLabel.Visibility = Visibility.Visible;
                 lblPeak.Visibility = Visibility.Visible;
@@ -529,7 +528,7 @@ namespace CPSProUI
 
                 if (m_userMeasurementsCollection.IsDirty)
                 {
-                    m_userMeasurementsCollection.Save(SerializerKind.Database);
+                    m_userMeasurementsCollection.Save(SerializerKind.CPSpro2010);
                 }
 
                 UserMeasurements.Remove(measurement);
@@ -547,7 +546,7 @@ namespace CPSProUI
                     m_userMeasurementsCollection.Add(m_measurement);
                 }
 
-                m_userMeasurementsCollection.Save(SerializerKind.Database);
+                m_userMeasurementsCollection.Save(SerializerKind.CPSpro2010);
                 UserMeasurements.Insert(0, new UserMeasurementsProvider(m_measurement) { IsEnabled = true });
             }
         }
@@ -633,21 +632,21 @@ namespace CPSProUI
                 builder.Append(measurement.Magnitude < 0 ? "--" : measurement.Magnitude.ToString("0.000"));
                 builder.AppendLine();
 
-                if (measurement.ChannelDescriptor.Type == SignalDescriptor.DescriptorType.RespPneumo)
+                if (measurement.ChannelDescriptor.Type == SignalDescriptor.DescriptorType.Respiration)
                 {
                     builder.Append(String.Format("{0} {1}", I18n.tr(""), measurement.PeakAmplitude < 0 ? "--" : measurement.PeakAmplitude.ToString("0.000")));
                     builder.Append(String.Format(", {0} {1}", I18n.tr(""), measurement.Length < 0 ? "--" : measurement.Length.ToString("0.000")));
                     builder.Append(String.Format(", {0} {1}", I18n.tr(""), measurement.Rate < 0 ? "--" : measurement.Rate.ToString("0.000")));
                 }
-                else if (measurement.ChannelDescriptor.Type == SignalDescriptor.DescriptorType.EDA)
+                else if (measurement.ChannelDescriptor.Type == SignalDescriptor.DescriptorType.Electrodermal)
                 {
                     builder.Append(String.Format("{0} {1}", I18n.tr(""), measurement.PeakAmplitude < 0 ? "--" : measurement.PeakAmplitude.ToString("0.000")));
                     builder.Append(String.Format(", {0} {1}", I18n.tr(""), measurement.Rate < 0 ? "--" : measurement.Rate.ToString("0.000")));
                     builder.Append(String.Format(", {0} {1}", I18n.tr(""), measurement.Level == -1 ? "--" : measurement.Level.ToString("0.000")));
                 }
-                else if (measurement.ChannelDescriptor.Type == SignalDescriptor.DescriptorType.BP)
+                else if (measurement.ChannelDescriptor.Type == SignalDescriptor.DescriptorType.Cardiovascular)
                 {
-                    if (measurement.ChannelDescriptor.Method == SignalDescriptor.DescriptorMethod.Photo)
+                    if (measurement.ChannelDescriptor.Method == SignalDescriptor.DescriptorMethod.Photoplethysmography)
                     {
                         builder.Append(String.Format("{0} {1}", I18n.tr(""), measurement.PeakAmplitude < 0 ? "--" : measurement.PeakAmplitude.ToString("0.000")));
                         builder.Append(String.Format(", {0} {1}", I18n.tr(""), measurement.Rate < 0 ? "--" : measurement.Rate.ToString("0.000")));
@@ -660,7 +659,7 @@ namespace CPSProUI
                         builder.Append(String.Format(", {0} {1}", I18n.tr(""), measurement.Level == -1 ? "--" : measurement.Level.ToString("0.000")));
                     }
                 }
-                else if (measurement.ChannelDescriptor.Type == SignalDescriptor.DescriptorType.ActivityMonitor)
+                else if (measurement.ChannelDescriptor.Type == SignalDescriptor.DescriptorType.Movement)
                 {
                     builder.Append(String.Format("{0} {1}", I18n.tr(""), measurement.PeakAmplitude < 0 ? "--" : measurement.PeakAmplitude.ToString("0.000")));
                     builder.Append(String.Format(", {0} {1}", I18n.tr(""), measurement.Length < 0 ? "--" : measurement.Length.ToString("0.000")));
@@ -672,13 +671,13 @@ namespace CPSProUI
             private void ProcessListHeader(UserMeasurement measurement)
             {
                 string channel = string.Empty;
-                if (measurement.ChannelDescriptor.Type == SignalDescriptor.DescriptorType.RespPneumo)
+                if (measurement.ChannelDescriptor.Type == SignalDescriptor.DescriptorType.Respiration)
                 {
-                    if (measurement.ChannelDescriptor.Area == SignalDescriptor.DescriptorArea.BR)
+                    if (measurement.ChannelDescriptor.Area == SignalDescriptor.DescriptorArea.Thoracic)
                     {
                         channel = "TR";
                     }
-                    else if (measurement.ChannelDescriptor.Area == SignalDescriptor.DescriptorArea.AR)
+                    else if (measurement.ChannelDescriptor.Area == SignalDescriptor.DescriptorArea.Abdominal)
                     {
                         channel = "AR";
                     }
@@ -687,13 +686,13 @@ namespace CPSProUI
                         channel = "RS";
                     }
                 }
-                else if (measurement.ChannelDescriptor.Type == SignalDescriptor.DescriptorType.EDA)
+                else if (measurement.ChannelDescriptor.Type == SignalDescriptor.DescriptorType.Electrodermal)
                 {
                     channel = "EDA";
                 }
-                else if (measurement.ChannelDescriptor.Type == SignalDescriptor.DescriptorType.BP)
+                else if (measurement.ChannelDescriptor.Type == SignalDescriptor.DescriptorType.Cardiovascular)
                 {
-                    if (measurement.ChannelDescriptor.Method == SignalDescriptor.DescriptorMethod.Photo)
+                    if (measurement.ChannelDescriptor.Method == SignalDescriptor.DescriptorMethod.Photoplethysmography)
                     {
                         channel = "PLE";
                     }
@@ -702,9 +701,9 @@ namespace CPSProUI
                         channel = "BP";
                     }
                 }
-                else if (measurement.ChannelDescriptor.Type == SignalDescriptor.DescriptorType.ActivityMonitor)
+                else if (measurement.ChannelDescriptor.Type == SignalDescriptor.DescriptorType.Movement)
                 {
-                    if (measurement.ChannelDescriptor.Area == SignalDescriptor.DescriptorArea.AM1)
+                    if (measurement.ChannelDescriptor.Area == SignalDescriptor.DescriptorArea.Seat)
                     {
                         channel = "AM1";
                     }

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Text;
 using Prinonia.Core.Config;
 using System.IO;
-using Prinonia.Core.Managers;
 using Prinonia.Polygraph;
 using System.Windows.Media;
 using Prinonia.Controls;
@@ -71,7 +70,7 @@ namespace CPSProUI
                                 ann.InsertNode("shortcut", ConfigNodeValueType.String);
 
                             if (ann.GetNode("toolbar") == null)
-                                ann.InsertNode("toolbar", ConfigNodeValueType.Bool).Value = true;
+                                ann.InsertNode("toolbar", ConfigNodeValueType.Boolean).Value = true;
 
                             // The memo entry counts as present only if it is also a well-formed
                             // annotation; an "annotation-memo" node missing its label or note
@@ -87,14 +86,14 @@ namespace CPSProUI
                 // defaulting to plain text.
                 if(!memoExists)
                 {
-                    IConfigNode createdMemo = annotations.InsertNode("annotation-memo", ConfigNodeValueType.Group);
+                    IConfigNode createdMemo = annotations.InsertNode("annotation-memo", ConfigNodeValueType.List);
 
                     createdMemo.InsertNode("label", ConfigNodeValueType.String).Value = "MEMO";
                     createdMemo.InsertNode("note", ConfigNodeValueType.String);
                     createdMemo.InsertNode("shortcut", ConfigNodeValueType.String);
-                    createdMemo.InsertNode("toolbar", ConfigNodeValueType.Bool).Value = true;
+                    createdMemo.InsertNode("toolbar", ConfigNodeValueType.Boolean).Value = true;
 
-                    IConfigNode type = createdMemo.InsertNode("type", ConfigNodeValueType.Enumeration);
+                    IConfigNode type = createdMemo.InsertNode("type", ConfigNodeValueType.Enum);
                     List<string> enumerations = new List<string>();
 
                     enumerations.Add("text/plain");
@@ -119,7 +118,7 @@ namespace CPSProUI
                 // UI, so users can only toggle it from elsewhere in the application.
                 if (config.GetNode("ui-flags.display-annotation-toolbar") == null)
                 {
-                    var displayannotationNode = config.InsertNode("ui-flags.display-annotation-toolbar", ConfigNodeValueType.Bool);
+                    var displayannotationNode = config.InsertNode("ui-flags.display-annotation-toolbar", ConfigNodeValueType.Boolean);
                     displayannotationNode.Value = true;
                     displayannotationNode.Visible = false;
                 }
@@ -135,7 +134,7 @@ namespace CPSProUI
                 // overwritten.
                 if (config.GetNode("ui-flags.use-hardware-acceleration") == null)
                 {
-                    var hardware = config.InsertNode("ui-flags.use-hardware-acceleration", ConfigNodeValueType.Bool);
+                    var hardware = config.InsertNode("ui-flags.use-hardware-acceleration", ConfigNodeValueType.Boolean);
                     hardware.Value = true;
                 }
             }
@@ -150,7 +149,7 @@ namespace CPSProUI
 				// editing the profile directly.
 				if (config.GetNode("ui-flags.allow-raw-data-recording") == null)
 				{
-					var canSaveRaw = config.InsertNode("ui-flags.allow-raw-data-recording", ConfigNodeValueType.Bool);
+					var canSaveRaw = config.InsertNode("ui-flags.allow-raw-data-recording", ConfigNodeValueType.Boolean);
 					canSaveRaw.Visible = false;
 					canSaveRaw.Value = false;
 				}
@@ -171,7 +170,7 @@ namespace CPSProUI
                 // recorded; no language node is created here.
                 var languageNode = config.GetNode("ui-flags.language");
 
-                languageNode.Type = ConfigNodeValueType.Enumeration;
+                languageNode.Type = ConfigNodeValueType.Enum;
                 languageNode.ClearChoices();
                 foreach (String language in announcement)
                 {
@@ -199,7 +198,7 @@ namespace CPSProUI
                 var chartSynchronizedReplayMode = config.GetNode("audio-video.chart-synchronized-replay-mode");
                 if (chartSynchronizedReplayMode == null)
                 {
-                    chartSynchronizedReplayMode = config.InsertNode("audio-video.chart-synchronized-replay-mode", ConfigNodeValueType.Enumeration);
+                    chartSynchronizedReplayMode = config.InsertNode("audio-video.chart-synchronized-replay-mode", ConfigNodeValueType.Enum);
                     chartSynchronizedReplayMode.SetChoices(new string[] { "disabled", "audio", "video" });
 
                     // An old "replay-with-chart" value of true maps to "video" and anything else
@@ -228,7 +227,7 @@ namespace CPSProUI
                 var automaticRecordingMode = config.GetNode("audio-video.automatic-recording-mode");
                 if(automaticRecordingMode == null)
                 {
-                    automaticRecordingMode = config.InsertNode("audio-video.automatic-recording-mode", ConfigNodeValueType.Enumeration);
+                    automaticRecordingMode = config.InsertNode("audio-video.automatic-recording-mode", ConfigNodeValueType.Enum);
                     automaticRecordingMode.SetChoices(new string[] { "disabled", "audio", "video" });
 
                     // An old recording value of "automatic", compared case-insensitively, becomes
@@ -289,7 +288,7 @@ namespace CPSProUI
                 var videoRecodingQuality = config.GetNode("audio-video.video-recording-quality");
                 if (videoRecodingQuality == null)
                 {
-                    videoRecodingQuality = config.InsertNode("audio-video.video-recording-quality", ConfigNodeValueType.Enumeration);
+                    videoRecodingQuality = config.InsertNode("audio-video.video-recording-quality", ConfigNodeValueType.Enum);
                     videoRecodingQuality.SetChoices(new string[] { "low", "medium", "high" });
                     videoRecodingQuality.Value = "low";
                 }
@@ -318,7 +317,7 @@ namespace CPSProUI
                 // The font is stored as a ClassStorage string in "family, size" form, which
                 // another part of the code must be able to parse.
                 if (config.GetNode("questions-sequences.default-editor-font") == null)
-                    config.InsertNode("questions-sequences.default-editor-font", ConfigNodeValueType.ClassStorage).Value = "Segoe UI, 12pt";
+                    config.InsertNode("questions-sequences.default-editor-font", ConfigNodeValueType.Font).Value = "Segoe UI, 12pt";
             }
             catch (Exception e)
             {
@@ -328,7 +327,7 @@ namespace CPSProUI
             try
             {
                 if (config.GetNode("questions-sequences.auto-show-question-editor-toolbar-popup") == null)
-                    config.InsertNode("questions-sequences.auto-show-question-editor-toolbar-popup", ConfigNodeValueType.Bool).Value = true;
+                    config.InsertNode("questions-sequences.auto-show-question-editor-toolbar-popup", ConfigNodeValueType.Boolean).Value = true;
             }
             catch (Exception e)
             {
@@ -372,7 +371,7 @@ namespace CPSProUI
 
 
                 if (config.GetNode("questions-sequences.tts.use-tts-for-questions") == null)
-                    config.SetValueCreate("questions-sequences.tts.use-tts-for-questions", false, ConfigNodeValueType.Bool);
+                    config.SetValueCreate("questions-sequences.tts.use-tts-for-questions", false, ConfigNodeValueType.Boolean);
 
                 if (config.GetNode("questions-sequences.tts.voice-name") == null)
                     config.SetValueCreate("questions-sequences.tts.voice-name", "", ConfigNodeValueType.String);
@@ -381,13 +380,13 @@ namespace CPSProUI
                 {
                     // Rate and volume get defaults of 0 and 90 but are hidden from the preferences
                     // UI.
-                    config.SetValueCreate("questions-sequences.tts.voice-rate", 0, ConfigNodeValueType.Int);
+                    config.SetValueCreate("questions-sequences.tts.voice-rate", 0, ConfigNodeValueType.Number);
                     config.GetNode("questions-sequences.tts.voice-rate").Visible = false;
                 }
 
                 if (config.GetNode("questions-sequences.tts.voice-volume") == null)
                 {
-                    config.SetValueCreate("questions-sequences.tts.voice-volume", 90, ConfigNodeValueType.Int);
+                    config.SetValueCreate("questions-sequences.tts.voice-volume", 90, ConfigNodeValueType.Number);
                     config.GetNode("questions-sequences.tts.voice-volume").Visible = false;
                 }
             }
@@ -409,12 +408,12 @@ namespace CPSProUI
 
                 voicerecording = config.GetNode("channels.voice.response-automark.use-response-automark");
                 if (voicerecording == null)
-                    config.SetValueCreate("channels.voice.response-automark.use-response-automark", false, ConfigNodeValueType.Bool);
+                    config.SetValueCreate("channels.voice.response-automark.use-response-automark", false, ConfigNodeValueType.Boolean);
 
                 voicerecording = config.GetNode("channels.voice.response-automark.automark-sensitivity");
                 if (voicerecording == null)
                 {
-                    voicerecording = config.InsertNode("channels.voice.response-automark.automark-sensitivity", ConfigNodeValueType.Enumeration);
+                    voicerecording = config.InsertNode("channels.voice.response-automark.automark-sensitivity", ConfigNodeValueType.Enum);
                     // The "Extra High" label includes a space, so any code matching on it must use
                     // the same text.
                     voicerecording.SetChoices(new string[] { "Low", "Medium", "High", "Extra High" });
@@ -432,16 +431,16 @@ namespace CPSProUI
                 // profile that already has the group never gets missing children added here.
                 if (config.GetNode("confirmation-dialogs") == null)
                 {
-                    var confirmationDiagsGroup = config.InsertNode("confirmation-dialogs", ConfigNodeValueType.Group);
+                    var confirmationDiagsGroup = config.InsertNode("confirmation-dialogs", ConfigNodeValueType.List);
 
-                    var closeApp = confirmationDiagsGroup.InsertNode("close-application", ConfigNodeValueType.Group);
-                    var closeAppRecording = confirmationDiagsGroup.InsertNode("close-application-rc", ConfigNodeValueType.Group);
-                    var resetPref = confirmationDiagsGroup.InsertNode("reset-preference-panel", ConfigNodeValueType.Group);
+                    var closeApp = confirmationDiagsGroup.InsertNode("close-application", ConfigNodeValueType.List);
+                    var closeAppRecording = confirmationDiagsGroup.InsertNode("close-application-rc", ConfigNodeValueType.List);
+                    var resetPref = confirmationDiagsGroup.InsertNode("reset-preference-panel", ConfigNodeValueType.List);
                     // Only "reset-preference-panel" receives stored flags here; the other three
                     // groups are created empty.
-                    resetPref.InsertNode("dont-show-again", ConfigNodeValueType.Bool).Value = false;
-                    resetPref.InsertNode("default", ConfigNodeValueType.Bool).Value = true;
-                    var resetAllPref = confirmationDiagsGroup.InsertNode("reset-all-preferences", ConfigNodeValueType.Group);
+                    resetPref.InsertNode("dont-show-again", ConfigNodeValueType.Boolean).Value = false;
+                    resetPref.InsertNode("default", ConfigNodeValueType.Boolean).Value = true;
+                    var resetAllPref = confirmationDiagsGroup.InsertNode("reset-all-preferences", ConfigNodeValueType.List);
 
                 }
             }
@@ -537,7 +536,7 @@ namespace CPSProUI
                 var accountNode = config.GetNode("account");
                 if (accountNode == null)
                 {
-                    accountNode = config.InsertNode("account", ConfigNodeValueType.Group);
+                    accountNode = config.InsertNode("account", ConfigNodeValueType.List);
                 }
 
                 if (config.GetNode("account.examiner-name") == null)
@@ -580,11 +579,11 @@ namespace CPSProUI
                     config.InsertNode("channels.activity-hub.left-foot");                                     //left-foot group
 
                 if (config.GetNode("channels.activity-hub.left-foot.collect") == null)
-                    config.InsertNode("channels.activity-hub.left-foot.collect", ConfigNodeValueType.Bool).Value = false;
+                    config.InsertNode("channels.activity-hub.left-foot.collect", ConfigNodeValueType.Boolean).Value = false;
 
                 if (config.GetNode("channels.activity-hub.left-foot.sensitivity") == null)
                 {
-                    var node = config.InsertNode("channels.activity-hub.left-foot.sensitivity", ConfigNodeValueType.Enumeration);
+                    var node = config.InsertNode("channels.activity-hub.left-foot.sensitivity", ConfigNodeValueType.Enum);
                     node.SetChoices(new string[] { "0.5", "0.75", "1.0", "2.0", "3.0", "4.0", "5.0", "6.0", "7.0", "8.0", "9.0" });
                     node.Value = "4.0";
                 }
@@ -593,11 +592,11 @@ namespace CPSProUI
                     config.InsertNode("channels.activity-hub.right-foot");                                     //right-foot group
 
                 if (config.GetNode("channels.activity-hub.right-foot.collect") == null)
-                    config.InsertNode("channels.activity-hub.right-foot.collect", ConfigNodeValueType.Bool).Value = false;
+                    config.InsertNode("channels.activity-hub.right-foot.collect", ConfigNodeValueType.Boolean).Value = false;
 
                 if (config.GetNode("channels.activity-hub.right-foot.sensitivity") == null)
                 {
-                    var node = config.InsertNode("channels.activity-hub.right-foot.sensitivity", ConfigNodeValueType.Enumeration);
+                    var node = config.InsertNode("channels.activity-hub.right-foot.sensitivity", ConfigNodeValueType.Enum);
                     node.SetChoices(new string[] { "0.5", "0.75", "1.0", "2.0", "3.0", "4.0", "5.0", "6.0", "7.0", "8.0", "9.0" });
                     node.Value = "4.0";
                 }
@@ -606,11 +605,11 @@ namespace CPSProUI
                     config.InsertNode("channels.activity-hub.right-arm");                                      //right-arm group
 
                 if (config.GetNode("channels.activity-hub.right-arm.collect") == null)
-                    config.InsertNode("channels.activity-hub.right-arm.collect", ConfigNodeValueType.Bool).Value = false;
+                    config.InsertNode("channels.activity-hub.right-arm.collect", ConfigNodeValueType.Boolean).Value = false;
 
                 if (config.GetNode("channels.activity-hub.right-arm.sensitivity") == null)
                 {
-                    var node = config.InsertNode("channels.activity-hub.right-arm.sensitivity", ConfigNodeValueType.Enumeration);
+                    var node = config.InsertNode("channels.activity-hub.right-arm.sensitivity", ConfigNodeValueType.Enum);
                     node.SetChoices(new string[] { "0.5", "0.75", "1.0", "2.0", "3.0", "4.0", "5.0", "6.0", "7.0", "8.0", "9.0" });
                     node.Value = "4.0";
                 }
@@ -619,11 +618,11 @@ namespace CPSProUI
                     config.InsertNode("channels.activity-hub.left-arm");                                       //left-arm group
 
                 if (config.GetNode("channels.activity-hub.left-arm.collect") == null)
-                    config.InsertNode("channels.activity-hub.left-arm.collect", ConfigNodeValueType.Bool).Value = false;
+                    config.InsertNode("channels.activity-hub.left-arm.collect", ConfigNodeValueType.Boolean).Value = false;
 
                 if (config.GetNode("channels.activity-hub.left-arm.sensitivity") == null)
                 {
-                    var node = config.InsertNode("channels.activity-hub.left-arm.sensitivity", ConfigNodeValueType.Enumeration);
+                    var node = config.InsertNode("channels.activity-hub.left-arm.sensitivity", ConfigNodeValueType.Enum);
                     node.SetChoices(new string[] { "0.5", "0.75", "1.0", "2.0", "3.0", "4.0", "5.0", "6.0", "7.0", "8.0", "9.0" });
                     node.Value = "4.0";
                 }
@@ -632,11 +631,11 @@ namespace CPSProUI
                     config.InsertNode("channels.activity-hub.headset");                                        //headset group
 
                 if (config.GetNode("channels.activity-hub.headset.collect") == null)
-                    config.InsertNode("channels.activity-hub.headset.collect", ConfigNodeValueType.Bool).Value = false;
+                    config.InsertNode("channels.activity-hub.headset.collect", ConfigNodeValueType.Boolean).Value = false;
 
                 if (config.GetNode("channels.activity-hub.headset.sensitivity") == null)
                 {
-                    var node = config.InsertNode("channels.activity-hub.headset.sensitivity", ConfigNodeValueType.Enumeration);
+                    var node = config.InsertNode("channels.activity-hub.headset.sensitivity", ConfigNodeValueType.Enum);
                     node.SetChoices(new string[] { "0.5", "0.75", "1.0", "2.0", "3.0", "4.0", "5.0", "6.0", "7.0", "8.0", "9.0" });
                     node.Value = "4.0";
                 }
@@ -645,11 +644,11 @@ namespace CPSProUI
                     config.InsertNode("channels.activity-hub.seat");                                           //seat group
 
                 if (config.GetNode("channels.activity-hub.seat.collect") == null)
-                    config.InsertNode("channels.activity-hub.seat.collect", ConfigNodeValueType.Bool).Value = false;
+                    config.InsertNode("channels.activity-hub.seat.collect", ConfigNodeValueType.Boolean).Value = false;
 
                 if (config.GetNode("channels.activity-hub.seat.sensitivity") == null)
                 {
-                    var node = config.InsertNode("channels.activity-hub.seat.sensitivity", ConfigNodeValueType.Enumeration);
+                    var node = config.InsertNode("channels.activity-hub.seat.sensitivity", ConfigNodeValueType.Enum);
                     node.SetChoices(new string[] { "0.5", "0.75", "1.0", "2.0", "3.0", "4.0", "5.0", "6.0", "7.0", "8.0", "9.0" });
                     node.Value = "0.5";
                 }
@@ -688,7 +687,7 @@ namespace CPSProUI
                 nodeActivityMonitor2 = config.GetNode("channels.activity-monitor2.area");
                 if (nodeActivityMonitor2 == null)
                 {
-                    nodeActivityMonitor2 = config.InsertNode("channels.activity-monitor2.area", ConfigNodeValueType.Enumeration);
+                    nodeActivityMonitor2 = config.InsertNode("channels.activity-monitor2.area", ConfigNodeValueType.Enum);
                     nodeActivityMonitor2.SetChoices(new string[] { "Arm", "Foot", "Seat", "Hub" });
                     nodeActivityMonitor2.Value = "Hub";
                 }
@@ -697,19 +696,19 @@ namespace CPSProUI
 
                 nodeActivityMonitor2 = config.GetNode("channels.activity-monitor2.collect");
                 if (nodeActivityMonitor2 == null)
-                    config.InsertNode("channels.activity-monitor2.collect", ConfigNodeValueType.Bool).Value = false;
+                    config.InsertNode("channels.activity-monitor2.collect", ConfigNodeValueType.Boolean).Value = false;
 
                 nodeActivityMonitor2 = config.GetNode("channels.activity-monitor2.automark");
                 if (nodeActivityMonitor2 == null)
                 {
-                    nodeActivityMonitor2 = config.InsertNode("channels.activity-monitor2.automark", ConfigNodeValueType.Enumeration);
+                    nodeActivityMonitor2 = config.InsertNode("channels.activity-monitor2.automark", ConfigNodeValueType.Enum);
                     nodeActivityMonitor2.SetChoices(new string[] { "Disabled", "Low", "Medium", "High" });
                     nodeActivityMonitor2.Value = "Low";
                 }
 
                 nodeActivityMonitor2 = config.GetNode("channels.activity-monitor2.autocenter");
                 if (nodeActivityMonitor2 == null)
-                    config.InsertNode("channels.activity-monitor2.autocenter", ConfigNodeValueType.Bool).Value = false;
+                    config.InsertNode("channels.activity-monitor2.autocenter", ConfigNodeValueType.Boolean).Value = false;
 
                 nodeActivityMonitor2 = config.GetNode("channels.activity-monitor2.color");
                 if (nodeActivityMonitor2 == null)
@@ -717,7 +716,7 @@ namespace CPSProUI
 
                 nodeActivityMonitor2 = config.GetNode("channels.activity-monitor2.line-thickness");
                 if (nodeActivityMonitor2 == null)
-                    config.InsertNode("channels.activity-monitor2.line-thickness", ConfigNodeValueType.Int).Value = 2;
+                    config.InsertNode("channels.activity-monitor2.line-thickness", ConfigNodeValueType.Number).Value = 2;
 
                 nodeActivityMonitor2 = config.GetNode("channels.activity-monitor2.display-name");
                 // The display name is set to "AM2" here and then renamed to "HUB" by the rename
@@ -727,11 +726,11 @@ namespace CPSProUI
 
                 nodeActivityMonitor2 = config.GetNode("channels.activity-monitor2.shares");
                 if (nodeActivityMonitor2 == null)
-                    config.InsertNode("channels.activity-monitor2.shares", ConfigNodeValueType.Int).Value = 3;
+                    config.InsertNode("channels.activity-monitor2.shares", ConfigNodeValueType.Number).Value = 3;
 
                 nodeActivityMonitor2 = config.GetNode("channels.activity-monitor2.activeformatting-on-save");
                 if (nodeActivityMonitor2 == null)
-                    config.InsertNode("channels.activity-monitor2.activeformatting-on-save", ConfigNodeValueType.Bool).Value = false;
+                    config.InsertNode("channels.activity-monitor2.activeformatting-on-save", ConfigNodeValueType.Boolean).Value = false;
                 
             }
             catch (Exception e)
@@ -745,7 +744,7 @@ namespace CPSProUI
                 var nodeActivityMonitorArea = config.GetNode("channels.activity-monitor.area");
                 if (nodeActivityMonitorArea == null)
                 {
-                    nodeActivityMonitorArea = config.InsertNode("channels.activity-monitor.area", ConfigNodeValueType.Enumeration);
+                    nodeActivityMonitorArea = config.InsertNode("channels.activity-monitor.area", ConfigNodeValueType.Enum);
                     nodeActivityMonitorArea.SetChoices(new string[] { "Arm", "Foot", "Seat" });
                     // The new area node is moved from the end to the first position among the
                     // activity-monitor children.
@@ -817,19 +816,19 @@ namespace CPSProUI
             try
             {
                 if (config.GetNode("channels.thoracic-respiration.detrend-on-save") == null)
-                    config.InsertNode("channels.thoracic-respiration.detrend-on-save", ConfigNodeValueType.Bool).Value = false;
+                    config.InsertNode("channels.thoracic-respiration.detrend-on-save", ConfigNodeValueType.Boolean).Value = false;
 
                 if (config.GetNode("channels.abdominal-respiration.detrend-on-save") == null)
-                    config.InsertNode("channels.abdominal-respiration.detrend-on-save", ConfigNodeValueType.Bool).Value = false;
+                    config.InsertNode("channels.abdominal-respiration.detrend-on-save", ConfigNodeValueType.Boolean).Value = false;
 
                 if (config.GetNode("channels.electrodermal.detrend-on-save") == null)
-                    config.InsertNode("channels.electrodermal.detrend-on-save", ConfigNodeValueType.Bool).Value = false;
+                    config.InsertNode("channels.electrodermal.detrend-on-save", ConfigNodeValueType.Boolean).Value = false;
 
                 if (config.GetNode("channels.cuff-pressure.detrend-on-save") == null)
-                    config.InsertNode("channels.cuff-pressure.detrend-on-save", ConfigNodeValueType.Bool).Value = false;
+                    config.InsertNode("channels.cuff-pressure.detrend-on-save", ConfigNodeValueType.Boolean).Value = false;
 
                 if (config.GetNode("channels.aux.detrend-on-save") == null)
-                    config.InsertNode("channels.aux.detrend-on-save", ConfigNodeValueType.Bool).Value = false;
+                    config.InsertNode("channels.aux.detrend-on-save", ConfigNodeValueType.Boolean).Value = false;
             }
             catch (Exception e)
             {
@@ -860,25 +859,25 @@ namespace CPSProUI
             try
             {
                 if (config.GetNode("channels.thoracic-respiration.activeformatting-on-save") == null)
-                    config.InsertNode("channels.thoracic-respiration.activeformatting-on-save", ConfigNodeValueType.Bool).Value = false;
+                    config.InsertNode("channels.thoracic-respiration.activeformatting-on-save", ConfigNodeValueType.Boolean).Value = false;
 
                 if (config.GetNode("channels.abdominal-respiration.activeformatting-on-save") == null)
-                    config.InsertNode("channels.abdominal-respiration.activeformatting-on-save", ConfigNodeValueType.Bool).Value = false;
+                    config.InsertNode("channels.abdominal-respiration.activeformatting-on-save", ConfigNodeValueType.Boolean).Value = false;
 
                 if (config.GetNode("channels.electrodermal.activeformatting-on-save") == null)
-                    config.InsertNode("channels.electrodermal.activeformatting-on-save", ConfigNodeValueType.Bool).Value = false;
+                    config.InsertNode("channels.electrodermal.activeformatting-on-save", ConfigNodeValueType.Boolean).Value = false;
 
                 if (config.GetNode("channels.cuff-pressure.activeformatting-on-save") == null)
-                    config.InsertNode("channels.cuff-pressure.activeformatting-on-save", ConfigNodeValueType.Bool).Value = false;
+                    config.InsertNode("channels.cuff-pressure.activeformatting-on-save", ConfigNodeValueType.Boolean).Value = false;
 
                 if (config.GetNode("channels.aux.activeformatting-on-save") == null)
-                    config.InsertNode("channels.aux.activeformatting-on-save", ConfigNodeValueType.Bool).Value = false;
+                    config.InsertNode("channels.aux.activeformatting-on-save", ConfigNodeValueType.Boolean).Value = false;
 
                 if (config.GetNode("channels.plethysmograph.activeformatting-on-save") == null)
-                    config.InsertNode("channels.plethysmograph.activeformatting-on-save", ConfigNodeValueType.Bool).Value = false;
+                    config.InsertNode("channels.plethysmograph.activeformatting-on-save", ConfigNodeValueType.Boolean).Value = false;
 
                 if (config.GetNode("channels.activity-monitor.activeformatting-on-save") == null)
-                    config.InsertNode("channels.activity-monitor.activeformatting-on-save", ConfigNodeValueType.Bool).Value = false;
+                    config.InsertNode("channels.activity-monitor.activeformatting-on-save", ConfigNodeValueType.Boolean).Value = false;
             }
             catch (Exception e)
             {
@@ -892,7 +891,7 @@ namespace CPSProUI
                 IConfigNode edaSensitivityConfig = config.GetNode("channels.electrodermal.sensitivity");
                 if (edaSensitivityConfig == null)
                 {
-                    edaSensitivityConfig = config.InsertNode("channels.electrodermal.sensitivity", ConfigNodeValueType.Enumeration);
+                    edaSensitivityConfig = config.InsertNode("channels.electrodermal.sensitivity", ConfigNodeValueType.Enum);
                     edaSensitivityConfig.SetChoices(new string[] { "0.5", "0.75", "1.0", "1.5", "2.0", "2.5", "3.0", "4.0", "5.0", "7.5", "10" });
                     edaSensitivityConfig.Value = "1.0";
                 }else
@@ -989,7 +988,7 @@ namespace CPSProUI
                 {
                     try
                     {
-                        var sources = PolygraphDevice.EnumerateSources(PolygraphDeviceType.Prinonia, Log.GetPolygraphLogger());
+                        var sources = PolygraphDevice.EnumerateSources(PolygraphDeviceType.CPSproSimulator, Log.GetPolygraphLogger());
                         var deviceSource = sources.Where<IPolygraphDeviceSource>(i => i.DisplayName == "All Sensors").FirstOrDefault() ?? sources.FirstOrDefault();
                         // With no sources found, this becomes null rather than empty, and that
                         // null is what gets stored as the simulator source.
@@ -1006,7 +1005,7 @@ namespace CPSProUI
                 // we removed this node when checking the recording-device, so now we need to restore it
                 if (simulatorNode == null)
                 {
-                    simulatorNode = config.InsertNode("devices", ConfigNodeValueType.Group);
+                    simulatorNode = config.InsertNode("devices", ConfigNodeValueType.List);
 
                     try
                     {
@@ -1049,7 +1048,7 @@ namespace CPSProUI
                 // create the device list and include it in the config if it doesn't already exist
                 var devices = simulatorNode.GetNode("device-list");
                 if (devices == null)
-                    devices = simulatorNode.InsertNode("device-list", ConfigNodeValueType.Group);
+                    devices = simulatorNode.InsertNode("device-list", ConfigNodeValueType.List);
 
                 // The visibility flag is reapplied on every run, so the device list stays hidden
                 // even if it was already present.
@@ -1058,16 +1057,16 @@ namespace CPSProUI
                 // add the CPSElite device entry
                 if (devices.GetNode("CPSElite") == null)
                 {
-                    var device = devices.InsertNode("CPSElite", ConfigNodeValueType.Group);
-                    device.InsertNode("multisource", ConfigNodeValueType.Bool).Value = false;
+                    var device = devices.InsertNode("CPSElite", ConfigNodeValueType.List);
+                    device.InsertNode("multisource", ConfigNodeValueType.Boolean).Value = false;
                     device.InsertNode("source", ConfigNodeValueType.String).Value = "";
                 }
 
                 // add the CPSproSimulator device entry
                 if (devices.GetNode("CPSproSimulator") == null)
                 {
-                    var device = devices.InsertNode("CPSproSimulator", ConfigNodeValueType.Group);
-                    device.InsertNode("multisource", ConfigNodeValueType.Bool).Value = true;
+                    var device = devices.InsertNode("CPSproSimulator", ConfigNodeValueType.List);
+                    device.InsertNode("multisource", ConfigNodeValueType.Boolean).Value = true;
                     device.InsertNode("source", ConfigNodeValueType.String).Value = defaultSimulationSource;
                 }
 
@@ -1124,7 +1123,7 @@ namespace CPSProUI
                 IConfigNode questionEditor = config.GetNode("questioneditor");
                 if (questionEditor == null)
                 {
-                    questionEditor = config.InsertNode("questioneditor", ConfigNodeValueType.Group);
+                    questionEditor = config.InsertNode("questioneditor", ConfigNodeValueType.List);
                 }
                 // The Enumeration nodes below are fetched again after InsertNode instead of using
                 // its return value; the null checks guard that second lookup.
@@ -1133,7 +1132,7 @@ namespace CPSProUI
                     IConfigNode questionEditor_newQuestionAction = questionEditor.GetNode("newquestionaction");
                     if (questionEditor_newQuestionAction == null)
                     {
-                        questionEditor.InsertNode("newquestionaction", ConfigNodeValueType.Enumeration);
+                        questionEditor.InsertNode("newquestionaction", ConfigNodeValueType.Enum);
                         questionEditor_newQuestionAction = questionEditor.GetNode("newquestionaction");
                         if (questionEditor_newQuestionAction != null)
                         {
@@ -1148,7 +1147,7 @@ namespace CPSProUI
                     IConfigNode questionEditor_newSequenceAction = questionEditor.GetNode("newsequenceaction");
                     if (questionEditor_newSequenceAction == null)
                     {
-                        questionEditor.InsertNode("newsequenceaction", ConfigNodeValueType.Enumeration);
+                        questionEditor.InsertNode("newsequenceaction", ConfigNodeValueType.Enum);
                         questionEditor_newSequenceAction = questionEditor.GetNode("newsequenceaction");
                         if (questionEditor_newSequenceAction != null)
                         {
@@ -1161,7 +1160,7 @@ namespace CPSProUI
                     IConfigNode questionEditor_newQuestionListAction = questionEditor.GetNode("newquestionlistaction");
                     if (questionEditor_newQuestionListAction == null)
                     {
-                        questionEditor.InsertNode("newquestionlistaction", ConfigNodeValueType.Enumeration);
+                        questionEditor.InsertNode("newquestionlistaction", ConfigNodeValueType.Enum);
                         questionEditor_newQuestionListAction = questionEditor.GetNode("newquestionlistaction");
                         if (questionEditor_newQuestionListAction != null)
                         {
@@ -1176,7 +1175,7 @@ namespace CPSProUI
                     IConfigNode questionEditor_saveQuestionListAction = questionEditor.GetNode("saveactivelistaction");
                     if (questionEditor_saveQuestionListAction == null)
                     {
-                        questionEditor.InsertNode("saveactivelistaction", ConfigNodeValueType.Enumeration);
+                        questionEditor.InsertNode("saveactivelistaction", ConfigNodeValueType.Enum);
                         questionEditor_saveQuestionListAction = questionEditor.GetNode("saveactivelistaction");
                         if (questionEditor_saveQuestionListAction != null)
                         {
@@ -1202,10 +1201,10 @@ namespace CPSProUI
                 // check if the parent node exists and the child node does NOT
                 if (config.GetNode("scoring") != null && config.GetNode("scoring.scoring-window") == null)
                 {
-                    config.InsertNode("scoring.scoring-window.enabled", ConfigNodeValueType.Bool).Value = true;
-                    config.InsertNode("scoring.scoring-window.offset-seconds", ConfigNodeValueType.Int).Value = 5;
+                    config.InsertNode("scoring.scoring-window.enabled", ConfigNodeValueType.Boolean).Value = true;
+                    config.InsertNode("scoring.scoring-window.offset-seconds", ConfigNodeValueType.Number).Value = 5;
                     config.InsertNode("scoring.scoring-window.label", ConfigNodeValueType.String).Value = "SW";
-                    IConfigNode lineStyle = config.InsertNode("scoring.scoring-window.line-style", ConfigNodeValueType.Enumeration);
+                    IConfigNode lineStyle = config.InsertNode("scoring.scoring-window.line-style", ConfigNodeValueType.Enum);
                     lineStyle.SetChoices(new string[] { "Dotted", "Solid" });
                     lineStyle.Value = "Dotted";
                     config.InsertNode("scoring.scoring-window.line-color", ConfigNodeValueType.Color).Value = "#FF003366";
@@ -1221,7 +1220,7 @@ namespace CPSProUI
                 // check if the parent node exists and the child node does NOT
                 if (config.GetNode("scoring.scoring-window") != null && config.GetNode("scoring.scoring-window.use-on-questions") == null)
                 {
-                    IConfigNode useOnQuestions = config.InsertNode("scoring.scoring-window.use-on-questions", ConfigNodeValueType.Enumeration);
+                    IConfigNode useOnQuestions = config.InsertNode("scoring.scoring-window.use-on-questions", ConfigNodeValueType.Enum);
                     useOnQuestions.SetChoices(new string[] { "All", "Scorable" });
                     useOnQuestions.Value = "Scorable";
                 }
@@ -1240,14 +1239,14 @@ namespace CPSProUI
                 // check if the parent node exists and the child node does NOT
                 if (config.GetNode("scoring") != null && config.GetNode("scoring.eda-offset") == null)
                 {
-                    config.InsertNode("scoring.eda-offset.enabled", ConfigNodeValueType.Bool).Value = true;
+                    config.InsertNode("scoring.eda-offset.enabled", ConfigNodeValueType.Boolean).Value = true;
 
-                    IConfigNode useOnQuestions = config.InsertNode("scoring.eda-offset.use-on-questions", ConfigNodeValueType.Enumeration);
+                    IConfigNode useOnQuestions = config.InsertNode("scoring.eda-offset.use-on-questions", ConfigNodeValueType.Enum);
                     useOnQuestions.SetChoices(new string[] { "All", "Scorable" });
                     useOnQuestions.Value = "Scorable";
 
                     // The node is typed Int, but the value stored in it is a double such as 0.5.
-                    IConfigNode edaOffset = config.InsertNode("scoring.eda-offset.offset-seconds", ConfigNodeValueType.Int);
+                    IConfigNode edaOffset = config.InsertNode("scoring.eda-offset.offset-seconds", ConfigNodeValueType.Number);
                     double dOffset = 0.5;
                     //convert value from 'milliseconds' to 'seconds'
                     try
@@ -1267,7 +1266,7 @@ namespace CPSProUI
 
                     config.InsertNode("scoring.eda-offset.label", ConfigNodeValueType.String).Value = "EO";
 
-                    IConfigNode lineStyle = config.InsertNode("scoring.eda-offset.line-style", ConfigNodeValueType.Enumeration);
+                    IConfigNode lineStyle = config.InsertNode("scoring.eda-offset.line-style", ConfigNodeValueType.Enum);
                     lineStyle.SetChoices(new string[] { "Dotted", "Solid" });
                     lineStyle.Value = "Dotted";
 

@@ -17,14 +17,8 @@ using System.Linq.Expressions;
 using Prinonia.Media;
 using Prinonia.Polygraph;
 using Prinonia.Polygraph.Analysis;
-using Prinonia.Polygraph.DataCollectionDevice;
-using Prinonia.Polygraph.External;
 using Prinonia.Polygraph.Inputs;
-using Prinonia.Polygraph.Settings;
-using Prinonia.Polygraph.TestManager;
 using static CPSCore.CPS;
-using CPSSharedMemoryWCFServiceStreaming;
-using CPSPersistenceFramework.Entities;
 
 namespace CPSProUI
 {

@@ -1,7 +1,6 @@
 using CPSProUI;
 using CPSProUI.Commands.Users;
 using CPSProUI.Controls;
-using CPSProUI.Diagnostics;
 using CPSProUI.i18n;
 using CPSProUI.PageControls;
 using CPSProUI.Providers;
@@ -28,7 +27,8 @@ using System.Windows.Interop;
 using System.Windows.Navigation;
 using System.Windows.Threading;
 using UEHandling;
-using UEHandling.Updater;
+using ILogger = NLog.ILogger;
+using Prinonia.Core;
 namespace CPSProUI
 {
     public partial class Window1 : NavigationWindow, IWeakEventTarget

@@ -1,5 +1,4 @@
 using Prinonia.Polygraph.Analysis;
-using Prinonia.Polygraph.Qualification;
 using Prinonia.Polygraph;
 using System;
 using System.Linq;
@@ -20,7 +19,7 @@ namespace CPSProUI {
         /// </summary>
         public static void Launch(CPSCore.CPS.Chart chart) {
             string subjectId = chart.SubjectId;
-            string subjectStartupPath = Path.Combine(CPSCore.CPS.Subject.GetSubjectsDirectory(Global.Serialization, Prinonia.Core.IO.SerializerKind.Binary, Global.UserProfileManager.CurrentProfile.Config), subjectId);
+            string subjectStartupPath = Path.Combine(CPSCore.CPS.Subject.GetSubjectsDirectory(Global.Serialization, Prinonia.Core.IO.SerializerKind.CPSpro2010, Global.UserProfileManager.CurrentProfile.Config), subjectId);
 
             //  validate the subject's existence
             if (!Directory.Exists(subjectStartupPath)) {
@@ -28,7 +27,7 @@ namespace CPSProUI {
             }
 
             //  prepare the rapid opening directory
-            var cpsChartSerializer = chart.GetSerializer(Prinonia.Core.IO.SerializerKind.Preview);
+            var cpsChartSerializer = chart.GetSerializer(Prinonia.Core.IO.SerializerKind.Legacy);
 
             //  prepare the export path for the current chart
             string chartPath = string.Format("D#-{0}-X.{1}A", subjectId, chart.Index.ToString("00"));

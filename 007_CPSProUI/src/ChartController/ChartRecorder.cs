@@ -16,6 +16,7 @@ using Prinonia.Polygraph.Inputs;
 using WpfChart;
 using DataMonitor = Prinonia.Polygraph.Inputs.DataMonitor;
 using Timer = System.Timers.Timer;
+using HighPassFilter = Prinonia.Polygraph.Inputs.HighPassFilter;
 
 #endregion
 
@@ -144,21 +145,21 @@ public class ChartRecorder : ChartRecorderBase
         else if (e.Exception is InstrumentFactoryCalibrationException ifce)
         {
             // A factory calibration problem not listed here is logged but shows no dialog.
-            if (ifce.ProblemType == InstrumentFactoryCalibrationException.CalibrationProblem.PressureCoefficientsOOR)
+            if (ifce.ProblemType == InstrumentFactoryCalibrationException.CalibrationProblem.PressureCoefficientsOutOfRange)
             {
                 NavigationManager.ShowError(
                     I18n.tr("cpsproi18n_general_error_instrument_factory_calibration_pressure_coefficients_oor"),
                     I18n.tr("cpsproi18n_general_error_instrument_factory_calibration_error")
                 );
             }
-            else if (ifce.ProblemType == InstrumentFactoryCalibrationException.CalibrationProblem.NotFound)
+            else if (ifce.ProblemType == InstrumentFactoryCalibrationException.CalibrationProblem.CalibrationMissing)
             {
                 NavigationManager.ShowError(
                     I18n.tr("cpsproi18n_general_error_instrument_factory_calibration_missing"),
                     I18n.tr("cpsproi18n_general_error_instrument_factory_calibration_error")
                 );
             }
-            else if (ifce.ProblemType == InstrumentFactoryCalibrationException.CalibrationProblem.Incomplete)
+            else if (ifce.ProblemType == InstrumentFactoryCalibrationException.CalibrationProblem.CalibrationIncomplete)
             {
                 NavigationManager.ShowError(
                     I18n.tr("cpsproi18n_general_error_instrument_factory_calibration_incomplete"),
@@ -264,9 +265,9 @@ public class ChartRecorder : ChartRecorderBase
                 Log.LogMessage("ARz --> calibration data: " + data.AR.Debug);
 
                 InputSource bpLPF = null;
-                if (PolygraphDeviceType == PolygraphDeviceType.Legacy2_2_8kHz)
+                if (PolygraphDeviceType == PolygraphDeviceType.CPSElite)
                 {
-                    var resp_lpf = new EliteLowPassFilter(phy, EliteLowPassFilter.Corner.Four);
+                    var resp_lpf = new EliteLowPassFilter(phy, EliteLowPassFilter.Corner.Hz5);
                     // 27 * 6 = 162 samples of rolling average on the legacy device, against 3 * 6
                     // = 18 on newer devices; the calibration chain uses 27 and 3, so recording
                     // smooths six times wider than calibration did.
@@ -274,7 +275,7 @@ public class ChartRecorder : ChartRecorderBase
                 }
                 else
                 {
-                    var resp_lpf = new TwoPoleBiquadFilter(TwoPoleBiquadFilter.Type.LowPass_1Hz, phy);
+                    var resp_lpf = new TwoPoleBiquadFilter(TwoPoleBiquadFilter.Type.TwoPole_1Hz, phy);
                     bpLPF = new RollingAverageSmoothingFilter(3 * BASE_SAMPLE_RATE, resp_lpf);
                 }
 
@@ -295,7 +296,7 @@ public class ChartRecorder : ChartRecorderBase
                 // crossings at gain 2 marks it flat, 15 crossings does not.
                 isFlatLine = data.AR == null || (data.AR.ZeroCrossingCount > 15 && data.AR.Gain >= 2);
 
-                if (PolygraphDeviceType == PolygraphDeviceType.Legacy2_2_8kHz)
+                if (PolygraphDeviceType == PolygraphDeviceType.CPSElite)
                 {
                     // On the legacy device the final gain is negative, so the trace is drawn
                     // inverted; a flat-line channel gets -0.1 instead of -0.66, shrinking it to
@@ -321,18 +322,18 @@ public class ChartRecorder : ChartRecorderBase
                 Log.LogMessage("ARp --> calibration data: " + data.AR.Debug);
 
                 InputSource bpLPF = null;
-                if (PolygraphDeviceType == PolygraphDeviceType.Legacy2_2_8kHz)
+                if (PolygraphDeviceType == PolygraphDeviceType.CPSElite)
                 {
                     var resp_lpf = new EliteLowPassFilter(
                         new PsiToMmhgConverter(new CalibratedInputSource(phy,
                             data.EliteCalibrationData.ARData.RegressionCoefficients)),
-                        EliteLowPassFilter.Corner.Four
+                        EliteLowPassFilter.Corner.Hz5
                     );
                     bpLPF = new RollingAverageSmoothingFilter(27 * BASE_SAMPLE_RATE, resp_lpf);
                 }
                 else
                 {
-                    var resp_lpf = new TwoPoleBiquadFilter(TwoPoleBiquadFilter.Type.LowPass_1Hz, phy);
+                    var resp_lpf = new TwoPoleBiquadFilter(TwoPoleBiquadFilter.Type.TwoPole_1Hz, phy);
                     bpLPF = new RollingAverageSmoothingFilter(3 * BASE_SAMPLE_RATE, resp_lpf);
                 }
 
@@ -354,7 +355,7 @@ public class ChartRecorder : ChartRecorderBase
                               data.AR.ZeroCrossingCount > 8 && data.AR.Gain > 200 ||
                               Math.Abs(data.AR.Average) < 3 && data.AR.Gain > 1000);
 
-                if (PolygraphDeviceType == PolygraphDeviceType.Legacy2_2_8kHz)
+                if (PolygraphDeviceType == PolygraphDeviceType.CPSElite)
                 {
                     filteredSource = new GainFilter(0, isFlatLine ? -0.1 : -0.66, bpGain);
                 }
@@ -375,14 +376,14 @@ public class ChartRecorder : ChartRecorderBase
                 Log.LogMessage("TRz --> calibration data: " + data.TR.Debug);
 
                 InputSource bpLPF = null;
-                if (PolygraphDeviceType == PolygraphDeviceType.Legacy2_2_8kHz)
+                if (PolygraphDeviceType == PolygraphDeviceType.CPSElite)
                 {
-                    var resp_lpf = new EliteLowPassFilter(phy, EliteLowPassFilter.Corner.Four);
+                    var resp_lpf = new EliteLowPassFilter(phy, EliteLowPassFilter.Corner.Hz5);
                     bpLPF = new RollingAverageSmoothingFilter(27 * BASE_SAMPLE_RATE, resp_lpf);
                 }
                 else
                 {
-                    var resp_lpf = new TwoPoleBiquadFilter(TwoPoleBiquadFilter.Type.LowPass_1Hz, phy);
+                    var resp_lpf = new TwoPoleBiquadFilter(TwoPoleBiquadFilter.Type.TwoPole_1Hz, phy);
                     bpLPF = new RollingAverageSmoothingFilter(3 * BASE_SAMPLE_RATE, resp_lpf);
                 }
 
@@ -398,7 +399,7 @@ public class ChartRecorder : ChartRecorderBase
 
                 isFlatLine = data.TR == null || (data.TR.ZeroCrossingCount > 15 && data.TR.Gain >= 2);
 
-                if (PolygraphDeviceType == PolygraphDeviceType.Legacy2_2_8kHz)
+                if (PolygraphDeviceType == PolygraphDeviceType.CPSElite)
                 {
                     filteredSource = new GainFilter(0, isFlatLine ? -0.1 : -0.66, bpGain);
                 }
@@ -419,18 +420,18 @@ public class ChartRecorder : ChartRecorderBase
                 Log.LogMessage("TRp --> calibration data: " + data.TR.Debug);
 
                 RollingAverageSmoothingFilter bpLPF = null;
-                if (PolygraphDeviceType == PolygraphDeviceType.Legacy2_2_8kHz)
+                if (PolygraphDeviceType == PolygraphDeviceType.CPSElite)
                 {
                     var resp_lpf = new EliteLowPassFilter(
                         new PsiToMmhgConverter(new CalibratedInputSource(phy,
                             data.EliteCalibrationData.TRData.RegressionCoefficients)),
-                        EliteLowPassFilter.Corner.Four
+                        EliteLowPassFilter.Corner.Hz5
                     );
                     bpLPF = new RollingAverageSmoothingFilter(27 * BASE_SAMPLE_RATE, resp_lpf);
                 }
                 else
                 {
-                    var resp_lpf = new TwoPoleBiquadFilter(TwoPoleBiquadFilter.Type.LowPass_1Hz, phy);
+                    var resp_lpf = new TwoPoleBiquadFilter(TwoPoleBiquadFilter.Type.TwoPole_1Hz, phy);
                     bpLPF = new RollingAverageSmoothingFilter(3 * BASE_SAMPLE_RATE, resp_lpf);
                 }
 
@@ -449,7 +450,7 @@ public class ChartRecorder : ChartRecorderBase
                               data.TR.ZeroCrossingCount > 8 && data.TR.Gain > 200 ||
                               Math.Abs(data.TR.Average) < 3 && data.TR.Gain > 1000);
 
-                if (PolygraphDeviceType == PolygraphDeviceType.Legacy2_2_8kHz)
+                if (PolygraphDeviceType == PolygraphDeviceType.CPSElite)
                 {
                     filteredSource = new GainFilter(0, isFlatLine ? -0.1 : -0.66, bpGain);
                 }
@@ -467,12 +468,12 @@ public class ChartRecorder : ChartRecorderBase
             }
             case CollectChannelTypes.ActivityMonitor:
             {
-                if (PolygraphDeviceType == PolygraphDeviceType.Legacy2_2_8kHz)
+                if (PolygraphDeviceType == PolygraphDeviceType.CPSElite)
                 {
-                    var activity_lp = new EliteLowPassFilter(phy, EliteLowPassFilter.Corner.Four);
+                    var activity_lp = new EliteLowPassFilter(phy, EliteLowPassFilter.Corner.Hz5);
                     var activity_hp = new EliteHiPassFilter(
                         new RollingAverageSmoothingFilter(24 * (BASE_SAMPLE_RATE / 3), activity_lp),
-                        EliteHiPassFilter.Corner.Two
+                        EliteHiPassFilter.Corner.Hz2
                     );
                     var activityGain = new GainFilter(data.AM.Offset, data.AM.Gain, activity_hp);
                     isFlatLine = false;
@@ -480,10 +481,10 @@ public class ChartRecorder : ChartRecorderBase
                 }
                 else
                 {
-                    var activity_lp = new LowPassFilter(LowPassFilter.Type.LowPass_100Hz, phy);
+                    var activity_lp = new LowPassFilter(LowPassFilter.Type.PassThru, phy);
                     var activity_smooth = new RollingAverageSmoothingFilter(8 * (BASE_SAMPLE_RATE / 3), activity_lp);
                     var activity_hp =
-                        new HighPassFilter(HighPassFilter.Type.Notch_60Hz, activity_smooth);
+                        new HighPassFilter(HighPassFilter.Type.PassThru, activity_smooth, 0);
                     var activityGain = new GainFilter(data.AM.Offset, data.AM.Gain, activity_hp);
                     isFlatLine = false;
                     filteredSource = activityGain;
@@ -495,7 +496,7 @@ public class ChartRecorder : ChartRecorderBase
             }
             case CollectChannelTypes.Aux1:
             {
-                var bm_lp = new LowPassFilter(LowPassFilter.Type.LowPass_100Hz, phy);
+                var bm_lp = new LowPassFilter(LowPassFilter.Type.PassThru, phy);
                 var bm_smooth = new RollingAverageSmoothingFilter(3, bm_lp);
                 // The stored gain is scaled to a tenth, and the offset is minus the calibration
                 // average times that gain; e.g. a gain of 20 and an average of 5 give a gain of 2
@@ -529,10 +530,10 @@ public class ChartRecorder : ChartRecorderBase
                 }
                 else
                 {
-                    var bm_lp = new LowPassFilter(LowPassFilter.Type.LowPass_100Hz, phy);
+                    var bm_lp = new LowPassFilter(LowPassFilter.Type.PassThru, phy);
                     var bm_smooth = new RollingAverageSmoothingFilter(8 * (BASE_SAMPLE_RATE / 3), bm_lp);
                     var bm_hp =
-                        new HighPassFilter(HighPassFilter.Type.Notch_60Hz, bm_smooth);
+                        new HighPassFilter(HighPassFilter.Type.PassThru, bm_smooth, 0);
                     var bmGain = new GainFilter(data.AM2.Offset, data.AM2.Gain, bm_hp);
                     isFlatLine = false;
                     filteredSource = bmGain;
@@ -544,7 +545,7 @@ public class ChartRecorder : ChartRecorderBase
             }
             case CollectChannelTypes.BloodPressure:
             {
-                if (PolygraphDeviceType == PolygraphDeviceType.Legacy2_2_8kHz)
+                if (PolygraphDeviceType == PolygraphDeviceType.CPSElite)
                 {
                     // On the legacy device the raw signal is averaged over 36 samples before the
                     // regression coefficients are applied, whereas the calibration chain applies
@@ -554,7 +555,7 @@ public class ChartRecorder : ChartRecorderBase
                         data.EliteCalibrationData.BPData.RegressionCoefficients
                     );
                     var bpLPF = new EliteLowPassFilter(bpCalibrated,
-                        EliteLowPassFilter.Corner.Twelve);
+                        EliteLowPassFilter.Corner.Hz10);
                     // Pressures below 3 are clamped up to 3 with no upper limit; the calculator
                     // and the saved original data both read this limited signal.
                     var bpLimiter = new InputLimiter(3, double.MaxValue, new PsiToMmhgConverter(bpLPF));
@@ -576,12 +577,12 @@ public class ChartRecorder : ChartRecorderBase
                     isFlatLine = false;
                     // The signal is scaled by 0.01, high-passed, then scaled by 20000, a net gain
                     // of 200 around the filter.
-                    var bp_hp = new EliteHiPassFilter(new GainFilter(0, .01, bpLimiter), EliteHiPassFilter.Corner.Four);
+                    var bp_hp = new EliteHiPassFilter(new GainFilter(0, .01, bpLimiter), EliteHiPassFilter.Corner.Hz3_6);
                     filteredSource = new GainFilter(0, 20000, bp_hp);
                 }
                 else
                 {
-                    var bpLPF = new LowPassFilter(LowPassFilter.Type.LowPass_10Hz, phy);
+                    var bpLPF = new LowPassFilter(LowPassFilter.Type.TwoPole_12Hz, phy);
                     var bpSmoothed = new RollingAverageSmoothingFilter(4, bpLPF);
                     m_OriginalBPData = new DataMonitor(bpSmoothed);
                     m_bpCalculator = new BloodPressureAndPulseCalculator(
@@ -615,7 +616,7 @@ public class ChartRecorder : ChartRecorderBase
             }
             case CollectChannelTypes.FingerCuff:
             {
-                if (PolygraphDeviceType == PolygraphDeviceType.Legacy2_2_8kHz)
+                if (PolygraphDeviceType == PolygraphDeviceType.CPSElite)
                 {
                     var bpCalibrated = new CalibratedInputSource(
                         new RollingAverageSmoothingFilter(36, phy),
@@ -625,7 +626,7 @@ public class ChartRecorder : ChartRecorderBase
                     // the converted pressure unclamped.
                     var bpLPF = new PsiToMmhgConverter(
                         new EliteLowPassFilter(bpCalibrated,
-                            EliteLowPassFilter.Corner.Twelve));
+                            EliteLowPassFilter.Corner.Hz10));
                     m_OriginalBPData = new DataMonitor(bpLPF);
                     m_bpCalculator = new BloodPressureAndPulseCalculator(
                         bpLPF,
@@ -636,13 +637,13 @@ public class ChartRecorder : ChartRecorderBase
                     m_bpCalculator.GDX0 = data.BPGDX0;
                     isFlatLine = false;
                     var bp_hp = new EliteHiPassFilter(new GainFilter(0, .01, bpLPF),
-                        EliteHiPassFilter.Corner.Four);
+                        EliteHiPassFilter.Corner.Hz3_6);
                     filteredSource = new GainFilter(0, 20000, bp_hp);
                     isFlatLine = false;
                 }
                 else
                 {
-                    var bpLPF = new LowPassFilter(LowPassFilter.Type.LowPass_10Hz, phy);
+                    var bpLPF = new LowPassFilter(LowPassFilter.Type.TwoPole_12Hz, phy);
                     var bpSmoothed = new RollingAverageSmoothingFilter(4, bpLPF);
                     m_bpCalculator = new BloodPressureAndPulseCalculator(
                         bpSmoothed, // input
@@ -663,7 +664,7 @@ public class ChartRecorder : ChartRecorderBase
             }
             case CollectChannelTypes.Plethysmograph:
             {
-                if (PolygraphDeviceType == PolygraphDeviceType.Legacy2_2_8kHz)
+                if (PolygraphDeviceType == PolygraphDeviceType.CPSElite)
                 {
                     // Gain is cut a hundredfold, to .000002, when calibration showed a standard
                     // deviation above 300 and more than 80 zero crossings.
@@ -673,7 +674,7 @@ public class ChartRecorder : ChartRecorderBase
 
                     // This smoother is built but its output is not part of the chain passed on.
                     var _ = new RollingAverageSmoothingFilter(18, preplethGain);
-                    var plthyHp = new EliteHiPassFilter(preplethGain, EliteHiPassFilter.Corner.Two);
+                    var plthyHp = new EliteHiPassFilter(preplethGain, EliteHiPassFilter.Corner.Hz2);
                     var plethysmographSmoothedFilter = new RollingAverageSmoothingFilter(1, plthyHp);
 
                     Log.LogMessage("PLE --> calibration data: " + data.PL.Debug);
@@ -686,9 +687,9 @@ public class ChartRecorder : ChartRecorderBase
                 }
                 else
                 {
-                    var plthyLp = new LowPassFilter(LowPassFilter.Type.LowPass_1Hz, phy);
+                    var plthyLp = new LowPassFilter(LowPassFilter.Type.TwoPole_1Hz, phy);
                     var pleth_gain = new GainFilter(data.PL.Offset, data.PL.Gain, plthyLp);
-                    filteredSource = new HighPassFilter(HighPassFilter.Type.LowPass_1Hz_5, pleth_gain);
+                    filteredSource = new HighPassFilter(HighPassFilter.Type.TwoPole_46Hz_1Fc, pleth_gain, 0);
                     isFlatLine = false;
                 }
 
@@ -707,7 +708,7 @@ public class ChartRecorder : ChartRecorderBase
                 double.TryParse(sensitivity, out sensitivityMultiplier);
 
                 InputSource scLimited = null;
-                if (PolygraphDeviceType == PolygraphDeviceType.Legacy2_2_8kHz)
+                if (PolygraphDeviceType == PolygraphDeviceType.CPSElite)
                 {
                     // Readings are raised to at least 1 before scaling, so the later 1000 / x
                     // conversions never divide by zero; e.g. a raw 0 becomes 1 / 100000.
@@ -723,7 +724,7 @@ public class ChartRecorder : ChartRecorderBase
                     // limited signal, not the smoothed one.
                     scLimited = new InputLimiter(0.5, 80, sc_calib);
 
-                    var sc_lp = new EliteLowPassFilter(scLimited, EliteLowPassFilter.Corner.One);
+                    var sc_lp = new EliteLowPassFilter(scLimited, EliteLowPassFilter.Corner.Hz1);
                     var sc_avg = new RollingAverageSmoothingFilter(90, sc_lp);
                     m_OriginalEDAData = new DataMonitor(sc_avg);
                     // This writes into the shared calibration data; the skin resistance case
@@ -741,7 +742,7 @@ public class ChartRecorder : ChartRecorderBase
                     if ((bool)ActiveConfigProvider.Instance.GetValue("channels.filter-electrodermal") &&
                         !LocalApplicationSettingsProvider.Instance.SoftwareAnalogMode)
                     {
-                        eda_hp = new EliteHiPassFilter(edaGain, EliteHiPassFilter.Corner.One);
+                        eda_hp = new EliteHiPassFilter(edaGain, EliteHiPassFilter.Corner.Hz1);
                     }
 
                     // The legacy conductance channel is marked flat-line when the calibration
@@ -755,7 +756,7 @@ public class ChartRecorder : ChartRecorderBase
                     // feeds the live conductance value below.
                     scLimited = new MicroSiemensProvider(1.349634e+07, 1176, phy);
 
-                    var sc_lp = new LowPassFilter(LowPassFilter.Type.LowPass_100Hz, scLimited);
+                    var sc_lp = new LowPassFilter(LowPassFilter.Type.PassThru, scLimited);
                     var sc_avg = new RollingAverageSmoothingFilter(5 * BASE_SAMPLE_RATE, sc_lp);
                     m_OriginalEDAData = new DataMonitor(sc_avg);
                     data.EDA.Gain = 100 * sensitivityMultiplier;
@@ -765,7 +766,7 @@ public class ChartRecorder : ChartRecorderBase
                     if ((bool)ActiveConfigProvider.Instance.GetValue("channels.filter-electrodermal") &&
                         !LocalApplicationSettingsProvider.Instance.SoftwareAnalogMode)
                     {
-                        eda_hp = new HighPassFilter(HighPassFilter.Type.HighPass_0_05Hz, edaGain);
+                        eda_hp = new HighPassFilter(HighPassFilter.Type.TwoPole_10Hz_016Fc, edaGain, 0);
                     }
 
                     filteredSource = eda_hp;
@@ -790,7 +791,7 @@ public class ChartRecorder : ChartRecorderBase
             case CollectChannelTypes.SkinResistance:
             {
                 LowPassFilter skinResLPF = null;
-                if (PolygraphDeviceType == PolygraphDeviceType.Legacy2_2_8kHz)
+                if (PolygraphDeviceType == PolygraphDeviceType.CPSElite)
                 {
                     // Readings are raised to at least 0 before scaling, and the two conversions
                     // multiply and divide by 100, one the inverse of the other.
@@ -804,7 +805,7 @@ public class ChartRecorder : ChartRecorderBase
                     // Resistance is held between 4 and 1600; the live value reads the low-passed
                     // limited signal.
                     var skinLimiter = new InputLimiter(4.0, 1_600, sensor_calib);
-                    skinResLPF = new LowPassFilter(LowPassFilter.Type.LowPass_100Hz, skinLimiter);
+                    skinResLPF = new LowPassFilter(LowPassFilter.Type.PassThru, skinLimiter);
                     m_skinResistanceProvider = new InstantValueProvider(skinResLPF);
                     isFlatLine = (data.EDA.Average < -1000 && data.EDA.ZeroCrossingCount > 100);
                 }
@@ -814,7 +815,7 @@ public class ChartRecorder : ChartRecorderBase
                     // On newer devices the live value reads the linear conversion directly, before
                     // the low-pass.
                     m_skinResistanceProvider = new InstantValueProvider(resCalib);
-                    skinResLPF = new LowPassFilter(LowPassFilter.Type.LowPass_100Hz, resCalib);
+                    skinResLPF = new LowPassFilter(LowPassFilter.Type.PassThru, resCalib);
                     isFlatLine = false;
                 }
 
@@ -831,8 +832,8 @@ public class ChartRecorder : ChartRecorderBase
                 // Unlike skin conductance, this high-pass ignores software analog mode.
                 if ((bool)ActiveConfigProvider.Instance.GetValue("channels.filter-electrodermal"))
                 {
-                    skin_resistance_hp = new HighPassFilter(HighPassFilter.Type.HighPass_0_05Hz,
-                        skin_resistance_gain);
+                    skin_resistance_hp = new HighPassFilter(HighPassFilter.Type.TwoPole_10Hz_016Fc,
+                        skin_resistance_gain, 0);
                 }
 
                 // The original data captures the inverted, smoothed resistance before gain and
@@ -903,16 +904,16 @@ public class ChartRecorder : ChartRecorderBase
         {
             case CollectChannelTypes.AbdominalRespirationPiezo:
             {
-                if (PolygraphDeviceType == PolygraphDeviceType.Legacy2_2_8kHz)
+                if (PolygraphDeviceType == PolygraphDeviceType.CPSElite)
                 {
-                    var resp_lpf = new EliteLowPassFilter(phy, EliteLowPassFilter.Corner.Four);
+                    var resp_lpf = new EliteLowPassFilter(phy, EliteLowPassFilter.Corner.Hz5);
                     // 27 samples here versus 162 when recording on the legacy device; calibration
                     // statistics are taken at this narrower smoothing.
                     ret = new RollingAverageSmoothingFilter(27, resp_lpf);
                 }
                 else
                 {
-                    var resp_lpf = new TwoPoleBiquadFilter(TwoPoleBiquadFilter.Type.LowPass_1Hz, phy);
+                    var resp_lpf = new TwoPoleBiquadFilter(TwoPoleBiquadFilter.Type.TwoPole_1Hz, phy);
                     ret = new RollingAverageSmoothingFilter(3, resp_lpf);
                 }
 
@@ -920,19 +921,19 @@ public class ChartRecorder : ChartRecorderBase
             }
             case CollectChannelTypes.AbdominalRespirationPneumatic:
             {
-                if (PolygraphDeviceType == PolygraphDeviceType.Legacy2_2_8kHz)
+                if (PolygraphDeviceType == PolygraphDeviceType.CPSElite)
                 {
                     var resp_lpf = new EliteLowPassFilter(
                         new PsiToMmhgConverter(
                             new CalibratedInputSource(phy,
                                 calibrationDataBuilder.EliteCalibrationData.ARData.RegressionCoefficients)),
-                        EliteLowPassFilter.Corner.Four
+                        EliteLowPassFilter.Corner.Hz5
                     );
                     ret = new RollingAverageSmoothingFilter(27, resp_lpf);
                 }
                 else
                 {
-                    var resp_lpf = new TwoPoleBiquadFilter(TwoPoleBiquadFilter.Type.LowPass_1Hz, phy);
+                    var resp_lpf = new TwoPoleBiquadFilter(TwoPoleBiquadFilter.Type.TwoPole_1Hz, phy);
                     ret = new RollingAverageSmoothingFilter(3, resp_lpf);
                 }
 
@@ -940,14 +941,14 @@ public class ChartRecorder : ChartRecorderBase
             }
             case CollectChannelTypes.ThoracicRespirationPiezo:
             {
-                if (PolygraphDeviceType == PolygraphDeviceType.Legacy2_2_8kHz)
+                if (PolygraphDeviceType == PolygraphDeviceType.CPSElite)
                 {
-                    var resp_lpf = new EliteLowPassFilter(phy, EliteLowPassFilter.Corner.Four);
+                    var resp_lpf = new EliteLowPassFilter(phy, EliteLowPassFilter.Corner.Hz5);
                     ret = new RollingAverageSmoothingFilter(27, resp_lpf);
                 }
                 else
                 {
-                    var resp_lpf = new TwoPoleBiquadFilter(TwoPoleBiquadFilter.Type.LowPass_1Hz, phy);
+                    var resp_lpf = new TwoPoleBiquadFilter(TwoPoleBiquadFilter.Type.TwoPole_1Hz, phy);
                     ret = new RollingAverageSmoothingFilter(3, resp_lpf);
                 }
 
@@ -955,19 +956,19 @@ public class ChartRecorder : ChartRecorderBase
             }
             case CollectChannelTypes.ThoracicRespirationPneumatic:
             {
-                if (PolygraphDeviceType == PolygraphDeviceType.Legacy2_2_8kHz)
+                if (PolygraphDeviceType == PolygraphDeviceType.CPSElite)
                 {
                     var resp_lpf = new EliteLowPassFilter(
                         new PsiToMmhgConverter(
                             new CalibratedInputSource(phy,
                                 calibrationDataBuilder.EliteCalibrationData.TRData.RegressionCoefficients)),
-                        EliteLowPassFilter.Corner.Four
+                        EliteLowPassFilter.Corner.Hz5
                     );
                     ret = new RollingAverageSmoothingFilter(27, resp_lpf);
                 }
                 else
                 {
-                    var resp_lpf = new TwoPoleBiquadFilter(TwoPoleBiquadFilter.Type.LowPass_1Hz, phy);
+                    var resp_lpf = new TwoPoleBiquadFilter(TwoPoleBiquadFilter.Type.TwoPole_1Hz, phy);
                     ret = new RollingAverageSmoothingFilter(3, resp_lpf);
                 }
 
@@ -975,45 +976,45 @@ public class ChartRecorder : ChartRecorderBase
             }
             case CollectChannelTypes.ActivityMonitor:
             {
-                if (PolygraphDeviceType == PolygraphDeviceType.Legacy2_2_8kHz)
+                if (PolygraphDeviceType == PolygraphDeviceType.CPSElite)
                 {
-                    var activity_lp = new EliteLowPassFilter(phy, EliteLowPassFilter.Corner.Three);
+                    var activity_lp = new EliteLowPassFilter(phy, EliteLowPassFilter.Corner.Hz2);
                     ret = new EliteHiPassFilter(
                         new RollingAverageSmoothingFilter(24, activity_lp),
-                        EliteHiPassFilter.Corner.Three
+                        EliteHiPassFilter.Corner.Hz3_6
                     );
                 }
                 else
                 {
-                    var activity_lp = new LowPassFilter(LowPassFilter.Type.LowPass_30Hz, phy);
+                    var activity_lp = new LowPassFilter(LowPassFilter.Type.TwoPole_12Hz, phy);
                     var activity_smooth = new RollingAverageSmoothingFilter(8, activity_lp);
-                    ret = new HighPassFilter(HighPassFilter.Type.Notch_60Hz, activity_smooth);
+                    ret = new HighPassFilter(HighPassFilter.Type.PassThru, activity_smooth, 0);
                 }
 
                 break;
             }
             case CollectChannelTypes.Aux1:
             {
-                var bm_lp = new LowPassFilter(LowPassFilter.Type.LowPass_100Hz, phy);
+                var bm_lp = new LowPassFilter(LowPassFilter.Type.PassThru, phy);
                 var bm_smooth = new RollingAverageSmoothingFilter(3, bm_lp);
                 ret = bm_smooth;
                 break;
             }
             case CollectChannelTypes.BloodPressure:
             {
-                if (PolygraphDeviceType == PolygraphDeviceType.Legacy2_2_8kHz)
+                if (PolygraphDeviceType == PolygraphDeviceType.CPSElite)
                 {
                     var bpLpf = new EliteLowPassFilter(
                         new PsiToMmhgConverter(
                             new CalibratedInputSource(phy,
                                 calibrationDataBuilder.EliteCalibrationData.BPData.RegressionCoefficients)),
-                        EliteLowPassFilter.Corner.Twelve
+                        EliteLowPassFilter.Corner.Hz10
                     );
                     ret = new RollingAverageSmoothingFilter(36, bpLpf);
                 }
                 else
                 {
-                    var bpLpf = new LowPassFilter(LowPassFilter.Type.LowPass_10Hz, phy);
+                    var bpLpf = new LowPassFilter(LowPassFilter.Type.TwoPole_12Hz, phy);
                     ret = new RollingAverageSmoothingFilter(4, bpLpf);
                 }
 
@@ -1021,19 +1022,19 @@ public class ChartRecorder : ChartRecorderBase
             }
             case CollectChannelTypes.FingerCuff:
             {
-                if (PolygraphDeviceType == PolygraphDeviceType.Legacy2_2_8kHz)
+                if (PolygraphDeviceType == PolygraphDeviceType.CPSElite)
                 {
                     var bpLpf = new EliteLowPassFilter(
                         new PsiToMmhgConverter(
                             new CalibratedInputSource(phy,
                                 calibrationDataBuilder.EliteCalibrationData.BPData.RegressionCoefficients)),
-                        EliteLowPassFilter.Corner.Twelve
+                        EliteLowPassFilter.Corner.Hz10
                     );
                     ret = new RollingAverageSmoothingFilter(36, bpLpf);
                 }
                 else
                 {
-                    var bpLpf = new LowPassFilter(LowPassFilter.Type.LowPass_10Hz, phy);
+                    var bpLpf = new LowPassFilter(LowPassFilter.Type.TwoPole_12Hz, phy);
                     ret = new RollingAverageSmoothingFilter(4, bpLpf);
                 }
 
@@ -1041,7 +1042,7 @@ public class ChartRecorder : ChartRecorderBase
             }
             case CollectChannelTypes.SkinConductance:
             {
-                if (PolygraphDeviceType == PolygraphDeviceType.Legacy2_2_8kHz)
+                if (PolygraphDeviceType == PolygraphDeviceType.CPSElite)
                 {
                     var scConv = new KOhmMicroSiemensConverter(new CalibratedInputSource(
                         phy,
@@ -1056,14 +1057,14 @@ public class ChartRecorder : ChartRecorderBase
                 {
                     var scConv = new MicroSiemensProvider(1.349634e+07, 1176,
                         phy);
-                    ret = new LowPassFilter(LowPassFilter.Type.LowPass_100Hz, scConv);
+                    ret = new LowPassFilter(LowPassFilter.Type.PassThru, scConv);
                 }
 
                 break;
             }
             case CollectChannelTypes.SkinResistance:
             {
-                if (m_polygraphDevice.DeviceType == PolygraphDeviceType.Legacy2_2_8kHz)
+                if (m_polygraphDevice.DeviceType == PolygraphDeviceType.CPSElite)
                 {
                     var sensor_calib = new CalibratedInputSource(
                         phy,
@@ -1094,7 +1095,7 @@ public class ChartRecorder : ChartRecorderBase
             case CollectChannelTypes.Aux2_ArmMotionSensor:
             case CollectChannelTypes.Aux2_ActivityHub:
             {
-                if (PolygraphDeviceType == PolygraphDeviceType.Legacy2_2_8kHz)
+                if (PolygraphDeviceType == PolygraphDeviceType.CPSElite)
                 {
                     // The legacy device calibrates auxiliary motion channels on the raw input with
                     // no filtering.
@@ -1102,9 +1103,9 @@ public class ChartRecorder : ChartRecorderBase
                 }
                 else
                 {
-                    var bm_lp = new LowPassFilter(LowPassFilter.Type.LowPass_30Hz, phy);
+                    var bm_lp = new LowPassFilter(LowPassFilter.Type.TwoPole_12Hz, phy);
                     var bm_smooth = new RollingAverageSmoothingFilter(8, bm_lp);
-                    ret = new HighPassFilter(HighPassFilter.Type.Notch_60Hz, bm_smooth);
+                    ret = new HighPassFilter(HighPassFilter.Type.PassThru, bm_smooth, 0);
                 }
 
                 break;
@@ -1113,7 +1114,7 @@ public class ChartRecorder : ChartRecorderBase
             {
                 // Only the legacy device gets a plethysmograph calibration chain; on other devices
                 // this returns null.
-                if (m_polygraphDevice.DeviceType == PolygraphDeviceType.Legacy2_2_8kHz)
+                if (m_polygraphDevice.DeviceType == PolygraphDeviceType.CPSElite)
                 {
                     ret = new GainFilter(0, 0.0002, phy);
                 }

@@ -1,12 +1,6 @@
 using CPSCore.CPS;
-using CPSProUI.Chart.Markings;
 using CPSProUI.Providers;
-using CPSProUI.QuestionTemplates;
 using CPSProUI.Services;
-using CPSProUI.Services.Preferences;
-using CPSProUI.Utility;
-using CPSProUI.Utility.WPF;
-using log4net;
 using NLog;
 using Prinonia.Polygraph;
 using Prinonia.Polygraph.Elite.Inputs;
@@ -56,12 +50,12 @@ namespace CPSProUI.ChartController
             PolygraphDeviceType  = m_polygraphDevice.DeviceType;
             m_polygraphDeviceService = polygraphSvc;
 
-            View.ZoomLevel       = (PolygraphDeviceType == PolygraphDeviceType.ELITEpro) ? 0.089 : 0.8;
+            View.ZoomLevel       = (PolygraphDeviceType == PolygraphDeviceType.CPSElite) ? 0.089 : 0.8;
 
             View.ClearAnnotations();
             View.ClearChannels();
             View.ClearQuestions();
-            View.IsSimulation    = m_polygraphDevice.DeviceType == PolygraphDeviceType.Virtual;
+            View.IsSimulation    = m_polygraphDevice.DeviceType == PolygraphDeviceType.CPSproSimulator;
 
             IsCalibrating = false;
         }
@@ -116,11 +110,11 @@ namespace CPSProUI.ChartController
                 {
                     Log.LogMessage("Loading calibration data");
                     try { calibrationDataBuilder.SetEliteCalibrationData(await elite.LoadCalibration()); }
-                    catch (Exception exx) { throw new InstrumentFactoryCalibrationException("Unable to read, or parse instrument factory calibration data", InstrumentFactoryCalibrationException.CalibrationProblem.ReadParseError, exx); }
+                    catch (Exception exx) { throw new InstrumentFactoryCalibrationException("Unable to read, or parse instrument factory calibration data", InstrumentFactoryCalibrationException.CalibrationProblem.CalibrationMissing, exx); }
 
                     if (calibrationDataBuilder.EliteCalibrationData == null || !calibrationDataBuilder.EliteCalibrationData.AllSensorsCalibrated)
                     {
-                        throw new InstrumentFactoryCalibrationException("This instrument requires factory calibration.", InstrumentFactoryCalibrationException.CalibrationProblem.CoefficientIssues);
+                        throw new InstrumentFactoryCalibrationException("This instrument requires factory calibration.", InstrumentFactoryCalibrationException.CalibrationProblem.PressureCoefficientsOutOfRange);
                     }
                     elite.VerifyPressureCoefficients(calibrationDataBuilder.EliteCalibrationData, true);
                     Log.LogMessage("Calibration data loaded and verified: version " + calibrationDataBuilder.EliteCalibrationData.CurrentVersion + ", last calibrated: " + calibrationDataBuilder.EliteCalibrationData.CalibrationDate);
@@ -252,14 +246,14 @@ namespace CPSProUI.ChartController
                 {
                     case CollectChannelTypes.AbdominalRespirationPiezo:
                         {
-                            signalDescriptor = new SignalDescriptor(SignalDescriptor.DescriptorType.Velocity, SignalDescriptor.DescriptorMethod.Piezo, SignalDescriptor.DescriptorArea.Abdominal); // piezo
-                            if (PolygraphDeviceType == PolygraphDeviceType.ELITEpro)
+                            signalDescriptor = new SignalDescriptor(SignalDescriptor.DescriptorType.Respiration, SignalDescriptor.DescriptorMethod.Piezoelectric, SignalDescriptor.DescriptorArea.Abdominal); // piezo
+                            if (PolygraphDeviceType == PolygraphDeviceType.CPSElite)
                             {
-                                physicalSource = new PhysicalChannelSource(PhysicalChannelType.Piezo8);
+                                physicalSource = new PhysicalChannelSource(PhysicalChannelType.ARz);
                             }
                             else
                             {
-                                physicalSource = new PhysicalChannelSource(PhysicalChannelType.AbdominalRespiration);
+                                physicalSource = new PhysicalChannelSource(PhysicalChannelType.AR);
                             }
                             numberOfChannelsToBeAdded++;
                             break;
@@ -272,69 +266,69 @@ namespace CPSProUI.ChartController
                             // 4, Aux2 bit 5. Piezo respiration, blood pressure, skin conductance
                             // and plethysmograph set no bit.
                             digitalPortMask |= 0b0001;
-                            signalDescriptor = new SignalDescriptor(SignalDescriptor.DescriptorType.Velocity, SignalDescriptor.DescriptorMethod.Pneumatic, SignalDescriptor.DescriptorArea.Abdominal); // pneumatic
-                            if (PolygraphDeviceType == PolygraphDeviceType.ELITEpro)
+                            signalDescriptor = new SignalDescriptor(SignalDescriptor.DescriptorType.Respiration, SignalDescriptor.DescriptorMethod.Pneumatic, SignalDescriptor.DescriptorArea.Abdominal); // pneumatic
+                            if (PolygraphDeviceType == PolygraphDeviceType.CPSElite)
                             {
                                 // On ELITEpro the raw pressure sensor is registered as a separate
                                 // physical channel, so the device streams it, and the charted
                                 // channel is a temperature-corrected view built on top of it.
-                                var press_phy = new PressureSensorTemperatureSource(PhysicalChannelType.Pressure1, sig_source.ARData.Coefficients);
+                                var press_phy = new PressureSensorTemperatureSource(PhysicalChannelType.ARTemperature, sig_source.ARData.Coefficients);
                                 m_physicalChannels.Add(press_phy.PhysicalType, press_phy);
-                                physicalSource = new TemperatureCorrectedPressureProvider(PhysicalChannelType.AbdominalRespiration, press_phy);
+                                physicalSource = new TemperatureCorrectedPressureProvider(PhysicalChannelType.AR, press_phy);
                             }
                             else
                             {
-                                physicalSource = new PhysicalChannelSource(PhysicalChannelType.AbdominalRespiration);
+                                physicalSource = new PhysicalChannelSource(PhysicalChannelType.AR);
                             }
                             numberOfChannelsToBeAdded++;
                             break;
                         }
                     case CollectChannelTypes.ThoracicRespirationPiezo:
                         // piezo
-                        signalDescriptor = new SignalDescriptor(SignalDescriptor.DescriptorType.Velocity, SignalDescriptor.DescriptorMethod.Piezo, SignalDescriptor.DescriptorArea.Thoracic);
-                        if (PolygraphDeviceType == PolygraphDeviceType.ELITEpro)
+                        signalDescriptor = new SignalDescriptor(SignalDescriptor.DescriptorType.Respiration, SignalDescriptor.DescriptorMethod.Piezoelectric, SignalDescriptor.DescriptorArea.Thoracic);
+                        if (PolygraphDeviceType == PolygraphDeviceType.CPSElite)
                         {
-                            physicalSource = new PhysicalChannelSource(PhysicalChannelType.Piezo16);
+                            physicalSource = new PhysicalChannelSource(PhysicalChannelType.TRz);
                         }
                         else
                         {
-                            physicalSource = new PhysicalChannelSource(PhysicalChannelType.ThoracicRespiration);
+                            physicalSource = new PhysicalChannelSource(PhysicalChannelType.TR);
                         }
                         numberOfChannelsToBeAdded++;
                         break;
                     case CollectChannelTypes.ThoracicRespirationPneumatic:
                         digitalPortMask |= 0b0010;
                         // pneumatic
-                        signalDescriptor = new SignalDescriptor(SignalDescriptor.DescriptorType.Velocity, SignalDescriptor.DescriptorMethod.Pneumatic, SignalDescriptor.DescriptorArea.Thoracic);
-                        if (PolygraphDeviceType == PolygraphDeviceType.ELITEpro)
+                        signalDescriptor = new SignalDescriptor(SignalDescriptor.DescriptorType.Respiration, SignalDescriptor.DescriptorMethod.Pneumatic, SignalDescriptor.DescriptorArea.Thoracic);
+                        if (PolygraphDeviceType == PolygraphDeviceType.CPSElite)
                         {
-                            var press_phy = new PressureSensorTemperatureSource(PhysicalChannelType.Pressure2, sig_source.TRData.Coefficients);
+                            var press_phy = new PressureSensorTemperatureSource(PhysicalChannelType.TRTemperature, sig_source.TRData.Coefficients);
                             m_physicalChannels.Add(press_phy.PhysicalType, press_phy);
-                            physicalSource = new TemperatureCorrectedPressureProvider(PhysicalChannelType.ThoracicRespiration, press_phy);
+                            physicalSource = new TemperatureCorrectedPressureProvider(PhysicalChannelType.TR, press_phy);
                         }
                         else
                         {
-                            physicalSource = new PhysicalChannelSource(PhysicalChannelType.ThoracicRespiration);
+                            physicalSource = new PhysicalChannelSource(PhysicalChannelType.TR);
                         }
                         numberOfChannelsToBeAdded++;
 
                         break;
                     case CollectChannelTypes.ActivityMonitor:
-                        signalDescriptor = new SignalDescriptor(SignalDescriptor.DescriptorType.Acceleration, SignalDescriptor.DescriptorMethod.Piezo, SignalDescriptor.DescriptorArea.Seat);
+                        signalDescriptor = new SignalDescriptor(SignalDescriptor.DescriptorType.Movement, SignalDescriptor.DescriptorMethod.Piezoelectric, SignalDescriptor.DescriptorArea.Seat);
                         // Reuses any existing ActivityMonitor source, because the activity hub's
                         // seat component can also register this physical type.
-                        if (!m_physicalChannels.ContainsKey(PhysicalChannelType.ActivityMonitor))
+                        if (!m_physicalChannels.ContainsKey(PhysicalChannelType.AM))
                         {
-                            m_physicalChannels[PhysicalChannelType.ActivityMonitor] = new PhysicalChannelSource(PhysicalChannelType.ActivityMonitor);
+                            m_physicalChannels[PhysicalChannelType.AM] = new PhysicalChannelSource(PhysicalChannelType.AM);
                         }
-                        physicalSource = m_physicalChannels[PhysicalChannelType.ActivityMonitor];
+                        physicalSource = m_physicalChannels[PhysicalChannelType.AM];
                         numberOfChannelsToBeAdded++;
 
                         break;
                     case CollectChannelTypes.Aux1:
                         digitalPortMask |= 0b1000;
-                        signalDescriptor = new SignalDescriptor(SignalDescriptor.DescriptorType.Resistance, SignalDescriptor.DescriptorMethod.OtherSensorMethod, SignalDescriptor.DescriptorArea.Fingers);
-                        physicalSource = new PhysicalChannelSource(PhysicalChannelType.ExternalSensor1);
+                        signalDescriptor = new SignalDescriptor(SignalDescriptor.DescriptorType.Electrodermal, SignalDescriptor.DescriptorMethod.Potential, SignalDescriptor.DescriptorArea.Skin);
+                        physicalSource = new PhysicalChannelSource(PhysicalChannelType.AUX1);
                         numberOfChannelsToBeAdded++;
 
                         break;
@@ -345,57 +339,57 @@ namespace CPSProUI.ChartController
                     case CollectChannelTypes.Aux2_ActivityHub:
                         // 0b0000100000 is bit 5 (0x20). Every Aux2 variant sets the same bit.
                         digitalPortMask |= 0b0000100000;
-                        if (PolygraphDeviceType == PolygraphDeviceType.ELITEpro)
+                        if (PolygraphDeviceType == PolygraphDeviceType.CPSElite)
                         {
-                            physicalSource = new PhysicalChannelSource(PhysicalChannelType.ActivityMonitor2);
-                            signalDescriptor = new SignalDescriptor(SignalDescriptor.DescriptorType.Acceleration, SignalDescriptor.DescriptorMethod.Piezo, SignalDescriptor.DescriptorArea.MultipleBody);
+                            physicalSource = new PhysicalChannelSource(PhysicalChannelType.LeftArmMovement);
+                            signalDescriptor = new SignalDescriptor(SignalDescriptor.DescriptorType.Movement, SignalDescriptor.DescriptorMethod.Piezoelectric, SignalDescriptor.DescriptorArea.Multiplexed);
                         }
                         else
                         {
                             if (configuredType == CollectChannelTypes.Aux2_SeatMotionSensor)
                             {
-                                signalDescriptor = new SignalDescriptor(SignalDescriptor.DescriptorType.Acceleration, SignalDescriptor.DescriptorMethod.Piezo, SignalDescriptor.DescriptorArea.Seat);
+                                signalDescriptor = new SignalDescriptor(SignalDescriptor.DescriptorType.Movement, SignalDescriptor.DescriptorMethod.Piezoelectric, SignalDescriptor.DescriptorArea.Seat);
                             }
                             else if (configuredType == CollectChannelTypes.Aux2_FootMotionSensor)
                             {
-                                signalDescriptor = new SignalDescriptor(SignalDescriptor.DescriptorType.Acceleration, SignalDescriptor.DescriptorMethod.Piezo, SignalDescriptor.DescriptorArea.Foot);
+                                signalDescriptor = new SignalDescriptor(SignalDescriptor.DescriptorType.Movement, SignalDescriptor.DescriptorMethod.Piezoelectric, SignalDescriptor.DescriptorArea.Foot);
                             }
                             else if (configuredType == CollectChannelTypes.Aux2_ArmMotionSensor)
                             {
-                                signalDescriptor = new SignalDescriptor(SignalDescriptor.DescriptorType.Acceleration, SignalDescriptor.DescriptorMethod.Piezo, SignalDescriptor.DescriptorArea.Arm);
+                                signalDescriptor = new SignalDescriptor(SignalDescriptor.DescriptorType.Movement, SignalDescriptor.DescriptorMethod.Piezoelectric, SignalDescriptor.DescriptorArea.Arm);
                             }
                             else
                             {
-                                signalDescriptor = new SignalDescriptor(SignalDescriptor.DescriptorType.Undefined, SignalDescriptor.DescriptorMethod.Undefined, SignalDescriptor.DescriptorArea.Undefined);
+                                signalDescriptor = new SignalDescriptor(SignalDescriptor.DescriptorType.None, SignalDescriptor.DescriptorMethod.None, SignalDescriptor.DescriptorArea.None);
                             }
                             // external sensor 2 (digital port)
 
-                            physicalSource = new PhysicalChannelSource(PhysicalChannelType.ExternalSensor2);
+                            physicalSource = new PhysicalChannelSource(PhysicalChannelType.AUX2);
                         }
                         numberOfChannelsToBeAdded++;
                         break;
                     case CollectChannelTypes.BloodPressure:
                         // blood pressure
-                        signalDescriptor = new SignalDescriptor(SignalDescriptor.DescriptorType.Transducer, SignalDescriptor.DescriptorMethod.Pneumatic, SignalDescriptor.DescriptorArea.Arm); // pneumatic
-                        if (PolygraphDeviceType == PolygraphDeviceType.ELITEpro)
+                        signalDescriptor = new SignalDescriptor(SignalDescriptor.DescriptorType.Cardiovascular, SignalDescriptor.DescriptorMethod.Pneumatic, SignalDescriptor.DescriptorArea.Arm); // pneumatic
+                        if (PolygraphDeviceType == PolygraphDeviceType.CPSElite)
                         {
-                            var press_phy = new PressureSensorTemperatureSource(PhysicalChannelType.GaugePressure, sig_source.BPData.Coefficients);
+                            var press_phy = new PressureSensorTemperatureSource(PhysicalChannelType.BPTemperature, sig_source.BPData.Coefficients);
                             m_physicalChannels.Add(press_phy.PhysicalType, press_phy);
-                            physicalSource = new TemperatureCorrectedPressureProvider(PhysicalChannelType.Cardiovascular, press_phy); // cardiovascular
+                            physicalSource = new TemperatureCorrectedPressureProvider(PhysicalChannelType.BP, press_phy); // cardiovascular
                         }
                         else
                         {
-                            physicalSource = new PhysicalChannelSource(PhysicalChannelType.Cardiovascular); // cardiovascular
+                            physicalSource = new PhysicalChannelSource(PhysicalChannelType.BP); // cardiovascular
                         }
                         numberOfChannelsToBeAdded++;
 
                         break;
                     case CollectChannelTypes.ExaminerVoice:
                         // examiner voice
-                        if (PolygraphDeviceType != PolygraphDeviceType.ELITEpro)
+                        if (PolygraphDeviceType != PolygraphDeviceType.CPSElite)
                         {
-                            signalDescriptor = new SignalDescriptor(SignalDescriptor.DescriptorType.Speech, SignalDescriptor.DescriptorMethod.Microphone, SignalDescriptor.DescriptorArea.Microphone);
-                            physicalSource = new PhysicalChannelSource(PhysicalChannelType.Voice);
+                            signalDescriptor = new SignalDescriptor(SignalDescriptor.DescriptorType.Audio, SignalDescriptor.DescriptorMethod.Microphone, SignalDescriptor.DescriptorArea.Examiner);
+                            physicalSource = new PhysicalChannelSource(PhysicalChannelType.ExaminerVoice);
                             numberOfChannelsToBeAdded++;
                         }
 
@@ -403,46 +397,46 @@ namespace CPSProUI.ChartController
                     case CollectChannelTypes.FingerCuff:
                         digitalPortMask |= 0b00010000;
                         // finger cuff pressure
-                        signalDescriptor = new SignalDescriptor(SignalDescriptor.DescriptorType.Transducer, SignalDescriptor.DescriptorMethod.Pneumatic, SignalDescriptor.DescriptorArea.Finger); // pneumatic
-                        if (PolygraphDeviceType == PolygraphDeviceType.ELITEpro)
+                        signalDescriptor = new SignalDescriptor(SignalDescriptor.DescriptorType.Cardiovascular, SignalDescriptor.DescriptorMethod.Pneumatic, SignalDescriptor.DescriptorArea.Finger); // pneumatic
+                        if (PolygraphDeviceType == PolygraphDeviceType.CPSElite)
                         {
                             // Blood pressure and finger cuff both register GaugePressure with Add.
                             // If both flags are enabled on ELITEpro, the second Add throws
                             // ArgumentException because the key already exists.
-                            var press_phy = new PressureSensorTemperatureSource(PhysicalChannelType.GaugePressure, sig_source.BPData.Coefficients);
+                            var press_phy = new PressureSensorTemperatureSource(PhysicalChannelType.BPTemperature, sig_source.BPData.Coefficients);
                             m_physicalChannels.Add(press_phy.PhysicalType, press_phy);
-                            physicalSource = new TemperatureCorrectedPressureProvider(PhysicalChannelType.PhotoPlethysmograph, press_phy);
+                            physicalSource = new TemperatureCorrectedPressureProvider(PhysicalChannelType.FC, press_phy);
                         }
                         else
                         {
-                            physicalSource = new PhysicalChannelSource(PhysicalChannelType.PhotoPlethysmograph);
+                            physicalSource = new PhysicalChannelSource(PhysicalChannelType.FC);
                         }
                         numberOfChannelsToBeAdded++;
 
                         break;
                     case CollectChannelTypes.Plethysmograph:
-                        signalDescriptor = new SignalDescriptor(SignalDescriptor.DescriptorType.Transducer, SignalDescriptor.DescriptorMethod.OpticalPhotoElectric, SignalDescriptor.DescriptorArea.Finger);
-                        physicalSource = new PhysicalChannelSource(PhysicalChannelType.Plethisomograph);
+                        signalDescriptor = new SignalDescriptor(SignalDescriptor.DescriptorType.Cardiovascular, SignalDescriptor.DescriptorMethod.Photoplethysmography, SignalDescriptor.DescriptorArea.Finger);
+                        physicalSource = new PhysicalChannelSource(PhysicalChannelType.PL);
                         numberOfChannelsToBeAdded++;
 
                         break;
                     case CollectChannelTypes.SkinConductance:
                         // skin conductance
-                        signalDescriptor = new SignalDescriptor(SignalDescriptor.DescriptorType.Resistance, SignalDescriptor.DescriptorMethod.ElectricConductance, SignalDescriptor.DescriptorArea.Fingers);
-                        physicalSource = new PhysicalChannelSource(PhysicalChannelType.SkinConductance);
+                        signalDescriptor = new SignalDescriptor(SignalDescriptor.DescriptorType.Electrodermal, SignalDescriptor.DescriptorMethod.Conductance, SignalDescriptor.DescriptorArea.Skin);
+                        physicalSource = new PhysicalChannelSource(PhysicalChannelType.SC);
                         numberOfChannelsToBeAdded++;
 
                         break;
                     case CollectChannelTypes.SkinResistance:
                         digitalPortMask |= 0b0100;
                         // skin resistance
-                        signalDescriptor = new SignalDescriptor(SignalDescriptor.DescriptorType.Resistance, SignalDescriptor.DescriptorMethod.ElectricResistance, SignalDescriptor.DescriptorArea.Fingers);
-                        physicalSource = new PhysicalChannelSource(PhysicalChannelType.SkinResistance);
+                        signalDescriptor = new SignalDescriptor(SignalDescriptor.DescriptorType.Electrodermal, SignalDescriptor.DescriptorMethod.Resistance, SignalDescriptor.DescriptorArea.Skin);
+                        physicalSource = new PhysicalChannelSource(PhysicalChannelType.SR);
                         numberOfChannelsToBeAdded++;
                         break;
                     case CollectChannelTypes.SubjectVoice:
                         // subject voice
-                        signalDescriptor = new SignalDescriptor(SignalDescriptor.DescriptorType.Speech, SignalDescriptor.DescriptorMethod.Microphone, SignalDescriptor.DescriptorArea.Head);
+                        signalDescriptor = new SignalDescriptor(SignalDescriptor.DescriptorType.Audio, SignalDescriptor.DescriptorMethod.Microphone, SignalDescriptor.DescriptorArea.Subject);
                         physicalSource = new PhysicalChannelSource(PhysicalChannelType.SubjectVoice);
                         // The subject voice source is stored under its type right away, so the
                         // ELITEpro microphone branch below can look it up by
@@ -466,7 +460,7 @@ namespace CPSProUI.ChartController
                         // Piezo, MultipleBody). Each hub component that is enabled in preferences
                         // becomes its own physical channel, and the components are then merged
                         // into one charted signal.
-                        if (PolygraphDeviceType == PolygraphDeviceType.ELITEpro && signalDescriptor.Type == SignalDescriptor.DescriptorType.Acceleration && signalDescriptor.Method == SignalDescriptor.DescriptorMethod.Piezo && signalDescriptor.Area == SignalDescriptor.DescriptorArea.MultipleBody) // Aux2 hub
+                        if (PolygraphDeviceType == PolygraphDeviceType.CPSElite && signalDescriptor.Type == SignalDescriptor.DescriptorType.Movement && signalDescriptor.Method == SignalDescriptor.DescriptorMethod.Piezoelectric && signalDescriptor.Area == SignalDescriptor.DescriptorArea.Multiplexed) // Aux2 hub
                         {
                             var source_collection = new Dictionary<string, InputSource>();
 
@@ -476,7 +470,7 @@ namespace CPSProUI.ChartController
                                 // component below checks for an existing entry first.
                                 m_physicalChannels.Add(physicalSource.PhysicalType, physicalSource);
                                 var hub_input = ValueProviderForActivitySensor(physicalSource, "left-arm");
-                                source_collection.Add(new SignalDescriptor(SignalDescriptor.DescriptorType.Acceleration, SignalDescriptor.DescriptorMethod.Piezo, SignalDescriptor.DescriptorArea.LeftArm).ToString(), hub_input);
+                                source_collection.Add(new SignalDescriptor(SignalDescriptor.DescriptorType.Movement, SignalDescriptor.DescriptorMethod.Piezoelectric, SignalDescriptor.DescriptorArea.LeftArm).ToString(), hub_input);
                                 // Every component is also fed to the motion automarker under a
                                 // two-letter label. The marker must already exist, which Record
                                 // makes sure of before it calls this method.
@@ -484,42 +478,42 @@ namespace CPSProUI.ChartController
                             }
                             if (IsHubComponentEnabled("right-arm"))
                             {
-                                var astims = new PhysicalChannelSource(PhysicalChannelType.ActivityMonitor3);
+                                var astims = new PhysicalChannelSource(PhysicalChannelType.RightArmMovement);
                                 m_physicalChannels.Add(astims.PhysicalType, astims);
                                 var hub_input = ValueProviderForActivitySensor(astims, "right-arm");
-                                source_collection.Add(new SignalDescriptor(SignalDescriptor.DescriptorType.Acceleration, SignalDescriptor.DescriptorMethod.Piezo, SignalDescriptor.DescriptorArea.RightArm).ToString(), hub_input);
+                                source_collection.Add(new SignalDescriptor(SignalDescriptor.DescriptorType.Movement, SignalDescriptor.DescriptorMethod.Piezoelectric, SignalDescriptor.DescriptorArea.RightArm).ToString(), hub_input);
                                 m_autoMotionMarker.Observe(hub_input, "RA", signalDescriptor);
                             }
                             if (IsHubComponentEnabled("left-foot"))
                             {
-                                var alefts = new PhysicalChannelSource(PhysicalChannelType.ActivityMonitor5);
+                                var alefts = new PhysicalChannelSource(PhysicalChannelType.LeftFootMovement);
                                 m_physicalChannels.Add(alefts.PhysicalType, alefts);
                                 var hub_input = ValueProviderForActivitySensor(alefts, "left-foot");
-                                source_collection.Add(new SignalDescriptor(SignalDescriptor.DescriptorType.Acceleration, SignalDescriptor.DescriptorMethod.Piezo, SignalDescriptor.DescriptorArea.LeftFoot).ToString(), hub_input);
+                                source_collection.Add(new SignalDescriptor(SignalDescriptor.DescriptorType.Movement, SignalDescriptor.DescriptorMethod.Piezoelectric, SignalDescriptor.DescriptorArea.LeftFoot).ToString(), hub_input);
                                 m_autoMotionMarker.Observe(hub_input, "LF", signalDescriptor);
                             }
                             if (IsHubComponentEnabled("right-foot"))
                             {
-                                var arights = new PhysicalChannelSource(PhysicalChannelType.ActivityMonitor4);
+                                var arights = new PhysicalChannelSource(PhysicalChannelType.RightFootMovement);
                                 m_physicalChannels.Add(arights.PhysicalType, arights);
                                 var hub_input = ValueProviderForActivitySensor(arights, "right-foot");
-                                source_collection.Add(new SignalDescriptor(SignalDescriptor.DescriptorType.Acceleration, SignalDescriptor.DescriptorMethod.Piezo, SignalDescriptor.DescriptorArea.RightFoot).ToString(), hub_input);
+                                source_collection.Add(new SignalDescriptor(SignalDescriptor.DescriptorType.Movement, SignalDescriptor.DescriptorMethod.Piezoelectric, SignalDescriptor.DescriptorArea.RightFoot).ToString(), hub_input);
                                 m_autoMotionMarker.Observe(hub_input, "RF", signalDescriptor);
                             }
                             if (IsHubComponentEnabled("headset"))
                             {
-                                var ahead = new PhysicalChannelSource(PhysicalChannelType.ActivityMonitor6);
+                                var ahead = new PhysicalChannelSource(PhysicalChannelType.HeadMovement);
                                 m_physicalChannels.Add(ahead.PhysicalType, ahead);
                                 var hub_input = ValueProviderForActivitySensor(ahead, "headset");
-                                source_collection.Add(new SignalDescriptor(SignalDescriptor.DescriptorType.Acceleration, SignalDescriptor.DescriptorMethod.Piezo, SignalDescriptor.DescriptorArea.Headset).ToString(), hub_input);
+                                source_collection.Add(new SignalDescriptor(SignalDescriptor.DescriptorType.Movement, SignalDescriptor.DescriptorMethod.Piezoelectric, SignalDescriptor.DescriptorArea.Head).ToString(), hub_input);
                                 m_autoMotionMarker.Observe(hub_input, "HE", signalDescriptor);
                             }
                             if (IsHubComponentEnabled("seat"))
                             {
-                                if (!m_physicalChannels.ContainsKey(PhysicalChannelType.ActivityMonitor)) m_physicalChannels.Add(PhysicalChannelType.ActivityMonitor, new PhysicalChannelSource(PhysicalChannelType.ActivityMonitor));
-                                var aseat = m_physicalChannels[PhysicalChannelType.ActivityMonitor];
+                                if (!m_physicalChannels.ContainsKey(PhysicalChannelType.AM)) m_physicalChannels.Add(PhysicalChannelType.AM, new PhysicalChannelSource(PhysicalChannelType.AM));
+                                var aseat = m_physicalChannels[PhysicalChannelType.AM];
                                 var hub_input = ValueProviderForActivitySensor(aseat, "seat");
-                                source_collection.Add(new SignalDescriptor(SignalDescriptor.DescriptorType.Acceleration, SignalDescriptor.DescriptorMethod.Piezo, SignalDescriptor.DescriptorArea.Seat).ToString(), hub_input);
+                                source_collection.Add(new SignalDescriptor(SignalDescriptor.DescriptorType.Movement, SignalDescriptor.DescriptorMethod.Piezoelectric, SignalDescriptor.DescriptorArea.Seat).ToString(), hub_input);
                                 m_autoMotionMarker.Observe(hub_input, "SE", signalDescriptor);
                             }
                             Log.LogMessage("Adding multiplexed input source for activity hub with " + source_collection.Count + " component(s) enabled for recording");
@@ -529,7 +523,7 @@ namespace CPSProUI.ChartController
                             var hub_source = new SignalMultiplexer(source_collection, SignalMultiplexer.Maximum);
                             chart_channel = ConfigureChannelForRecording(hub_source, signalDescriptor, configuredType, calibrationData);
                         }
-                        else if (PolygraphDeviceType == PolygraphDeviceType.ELITEpro && signalDescriptor.Type == SignalDescriptor.DescriptorType.Speech && signalDescriptor.Method == SignalDescriptor.DescriptorMethod.Microphone && signalDescriptor.Area == SignalDescriptor.DescriptorArea.Head) // mic
+                        else if (PolygraphDeviceType == PolygraphDeviceType.CPSElite && signalDescriptor.Type == SignalDescriptor.DescriptorType.Audio && signalDescriptor.Method == SignalDescriptor.DescriptorMethod.Microphone && signalDescriptor.Area == SignalDescriptor.DescriptorArea.Subject) // mic
                         {
                             // Needs the SubjectVoice entry that the SubjectVoice case stored
                             // earlier in this same pass.
@@ -567,7 +561,7 @@ namespace CPSProUI.ChartController
             {
                 int blockSize = 320;
                 // Example: 320 samples, or 320 * 9 = 2880 on ELITEpro.
-                if (PolygraphDeviceType == PolygraphDeviceType.ELITEpro) blockSize *= 9;
+                if (PolygraphDeviceType == PolygraphDeviceType.CPSElite) blockSize *= 9;
 
                 new DataSampleCounter(blockSize, false, () =>
                 {
@@ -609,7 +603,7 @@ namespace CPSProUI.ChartController
 
             // Chain, innermost first: raw value scaled by 1/1024 with a -0.5 offset, a 20 Hz
             // low-pass, a signal power filter (9), then a peak envelope (36).
-            var activity_monitor = new PeakEnvelopeTransformer(new SignalPowerFilter(new EliteLowPassFilter(new GainFilter(-0.5, 1.0 / 1024.0, phy), EliteLowPassFilter.Corner.Corner_20_hz), 9), 36);
+            var activity_monitor = new PeakEnvelopeTransformer(new SignalPowerFilter(new EliteLowPassFilter(new GainFilter(-0.5, 1.0 / 1024.0, phy), EliteLowPassFilter.Corner.Hz20), 9), 36);
             Log.LogMessage("Adding activity hub component for " + channelPreferencesLabel + " with sensitivity set to " + myGain.ToString() + " (config was " + hs_slider_value + ")");
             return new GainFilter(0, myGain, activity_monitor);
         }
@@ -619,7 +613,7 @@ namespace CPSProUI.ChartController
         /// <param name="phy">Physical channel source for the previously chosen subject microphone</param>
         public InputSource ValueProviderForSubjectMicrophone(PhysicalChannelSource phy)
         {
-            var mic_filter_high_pass = new EliteHiPassFilter(new GainFilter(-650, 1, phy), EliteHiPassFilter.Corner.Corner_400_hertz);
+            var mic_filter_high_pass = new EliteHiPassFilter(new GainFilter(-650, 1, phy), EliteHiPassFilter.Corner.Hz66);
             // m_autoSubjectVoiceMarker must already exist. Record creates it before channels are
             // processed.
             m_autoSubjectVoiceMarker.EnabledByUser = (bool)ActiveConfigProvider.Instance.GetValue("channels.voice.response-automark.use-response-automark");
@@ -789,7 +783,7 @@ namespace CPSProUI.ChartController
                     calibrationDataBuilder.SetAM2Aggregator(new GainAggregate(0.05, 0.5, 1, 1000, 100, raw_source)); // Aux2
                     break;
                 case CollectChannelTypes.Plethysmograph:
-                    if (m_polygraphDevice.DeviceType == PolygraphDeviceType.ELITEpro)
+                    if (m_polygraphDevice.DeviceType == PolygraphDeviceType.CPSElite)
                     {
                         calibrationDataBuilder.SetPLEAggregator(new GainAggregate(0.1, 0.1, 1, 100.0, 100.0, raw_source));
                     }
@@ -940,7 +934,7 @@ namespace CPSProUI.ChartController
         {
             // Only completion of the status command starts collecting, using whatever physical
             // channels are registered at that moment.
-            if (e.Command.OutCode == Prinonia.Polygraph.CommandCode.StatusInformation)
+            if (e.Command.OutCode == Prinonia.Polygraph.CommandCode.ConfigureChannels)
             {
                 m_polygraphDevice.StartCollecting(m_physicalChannels.Values);
 
@@ -1020,26 +1014,26 @@ namespace CPSProUI.ChartController
 
         /// <summary>
         /// Maps a physical type to its preferences key fragment. Types without one, such as
-        /// CERPool, return null.
+        /// Digital, return null.
         /// </summary>
         protected string GetChannelNomenclatureInConfig(PhysicalChannelType type)
         {
             switch (type)
             {
-                case PhysicalChannelType.ActivityMonitor: return "activity-monitor";
+                case PhysicalChannelType.AM: return "activity-monitor";
 
-                case PhysicalChannelType.AbdominalRespiration: return "abdominal-respiration";
-                case PhysicalChannelType.ExternalSensor1:
-                case PhysicalChannelType.ExternalSensor2: return "aux";
-                case PhysicalChannelType.Cardiovascular:
-                case PhysicalChannelType.PhotoPlethysmograph: return "cuff-pressure";
-                case PhysicalChannelType.CERPool: return null;
-                case PhysicalChannelType.Voice: return "examiner-voice";
-                case PhysicalChannelType.Plethisomograph: return "plethysmograph";
-                case PhysicalChannelType.SkinConductance:
-                case PhysicalChannelType.SkinResistance: return "electrodermal";
+                case PhysicalChannelType.AR: return "abdominal-respiration";
+                case PhysicalChannelType.AUX1:
+                case PhysicalChannelType.AUX2: return "aux";
+                case PhysicalChannelType.BP:
+                case PhysicalChannelType.FC: return "cuff-pressure";
+                case PhysicalChannelType.Digital: return null;
+                case PhysicalChannelType.ExaminerVoice: return "examiner-voice";
+                case PhysicalChannelType.PL: return "plethysmograph";
+                case PhysicalChannelType.SC:
+                case PhysicalChannelType.SR: return "electrodermal";
                 case PhysicalChannelType.SubjectVoice: return "voice";
-                case PhysicalChannelType.ThoracicRespiration: return "thoracic-respiration";
+                case PhysicalChannelType.TR: return "thoracic-respiration";
                 default: return null;
             }
         }

@@ -6,6 +6,7 @@ using CPSProUI.Providers;
 using Prinonia.Polygraph;
 using Prinonia.Polygraph.Inputs;
 using Prinonia.Polygraph.CpsPro.Inputs;
+using HighPassFilter = Prinonia.Polygraph.Inputs.HighPassFilter;
 
 namespace CPSProUI.ChartController
 {
@@ -118,7 +119,7 @@ namespace CPSProUI.ChartController
         /// </summary>
         protected override void OnDeviceError(CPSErrorEventArgs e)
         {
-            Log.LogError("The following CPS Instrument error was detected while tring to communicate with the hardware: " + e.Message);
+            Log.LogError("The following CPS Instrument error was detected while tring to communicate with the hardware: " + e.Message, null);
 
             NavigationManager.ShowError(I18n.tr("cpsproi18n_runchart_instrument_not_responding_error"), I18n.tr("cpsproi18n_general_error_instrument_lost_title"));
         }
@@ -131,7 +132,7 @@ namespace CPSProUI.ChartController
         {
             this.AddWaypoint("Timedout");
 
-            Log.LogError("The CPS Instrument timed out while the software was trying to communicate with it.");
+            Log.LogError("The CPS Instrument timed out while the software was trying to communicate with it.", null);
 
             NavigationManager.ShowError(I18n.tr("cpsproi18n_runchart_instrument_not_responding_error2"), I18n.tr("cpsproi18n_general_error_instrument_malfunction_title"));
         }
@@ -202,9 +203,9 @@ namespace CPSProUI.ChartController
             switch (collectType)
             {
                 case CollectChannelTypes.AbdominalRespirationPiezo:
-                    if (this.PolygraphDeviceType == PolygraphDeviceType.Elite)
+                    if (this.PolygraphDeviceType == PolygraphDeviceType.CPSElite)
                     {
-                        EliteLowPassFilter filter = new EliteLowPassFilter(phy, EliteLowPassFilter.Corner.Corner25Hz);
+                        EliteLowPassFilter filter = new EliteLowPassFilter(phy, EliteLowPassFilter.Corner.Hz20);
 
                         // The window is 162 samples, compared with 27 in the calibration chain for
                         // the same channel.
@@ -216,7 +217,7 @@ namespace CPSProUI.ChartController
                     }
                     else
                     {
-                        TwoPoleBiquadFilter filter = new TwoPoleBiquadFilter(TwoPoleBiquadFilter.Type.Type1000mmLP, phy);
+                        TwoPoleBiquadFilter filter = new TwoPoleBiquadFilter(TwoPoleBiquadFilter.Type.TwoPole_1Hz, phy);
 
                         RollingAverageSmoothingFilter smoothingFilter = new RollingAverageSmoothingFilter(newScaleX200 * 3, filter);
 
@@ -237,20 +238,20 @@ namespace CPSProUI.ChartController
                     break;
 
                 case CollectChannelTypes.AbdominalRespirationPneumatic:
-                    if (this.PolygraphDeviceType == PolygraphDeviceType.Elite)
+                    if (this.PolygraphDeviceType == PolygraphDeviceType.CPSElite)
                     {
                         // This needs EliteCalibrationData.ARData to be present. There is no null
                         // fallback on this path.
                         var stage1 = new CalibratedInputSource(phy, data.EliteCalibrationData.ARData.RegressionCoefficients);
                         var stage2 = new PsiToMmhgConverter(stage1);
-                        var filter = new EliteLowPassFilter(stage2, EliteLowPassFilter.Corner.Corner25Hz);
+                        var filter = new EliteLowPassFilter(stage2, EliteLowPassFilter.Corner.Hz20);
                         var smoothingFilter = new RollingAverageSmoothingFilter(newScaleX200 * 27, filter);
 
                         source = new GainFilter(0, -0.66, smoothingFilter);
                     }
                     else
                     {
-                        TwoPoleBiquadFilter filter = new TwoPoleBiquadFilter(TwoPoleBiquadFilter.Type.Type1000mmLP, phy);
+                        TwoPoleBiquadFilter filter = new TwoPoleBiquadFilter(TwoPoleBiquadFilter.Type.TwoPole_1Hz, phy);
                         RollingAverageSmoothingFilter smoothingFilter = new RollingAverageSmoothingFilter(newScaleX200 * 3, filter);
 
                         if (data.AR != null)
@@ -268,9 +269,9 @@ namespace CPSProUI.ChartController
                     break;
 
                 case CollectChannelTypes.ThoracicRespirationPiezo:
-                    if (this.PolygraphDeviceType == PolygraphDeviceType.Elite)
+                    if (this.PolygraphDeviceType == PolygraphDeviceType.CPSElite)
                     {
-                        EliteLowPassFilter filter = new EliteLowPassFilter(phy, EliteLowPassFilter.Corner.Corner25Hz);
+                        EliteLowPassFilter filter = new EliteLowPassFilter(phy, EliteLowPassFilter.Corner.Hz20);
 
                         RollingAverageSmoothingFilter smoothingFilter = new RollingAverageSmoothingFilter(newScaleX200 * 27, filter);
 
@@ -278,7 +279,7 @@ namespace CPSProUI.ChartController
                     }
                     else
                     {
-                        TwoPoleBiquadFilter filter = new TwoPoleBiquadFilter(TwoPoleBiquadFilter.Type.Type1000mmLP, phy);
+                        TwoPoleBiquadFilter filter = new TwoPoleBiquadFilter(TwoPoleBiquadFilter.Type.TwoPole_1Hz, phy);
 
                         RollingAverageSmoothingFilter smoothingFilter = new RollingAverageSmoothingFilter(newScaleX200 * 3, filter);
 
@@ -297,11 +298,11 @@ namespace CPSProUI.ChartController
                     break;
 
                 case CollectChannelTypes.ThoracicRespirationPneumatic:
-                    if (this.PolygraphDeviceType == PolygraphDeviceType.Elite)
+                    if (this.PolygraphDeviceType == PolygraphDeviceType.CPSElite)
                     {
                         var stage1 = new CalibratedInputSource(phy, data.EliteCalibrationData.TRData.RegressionCoefficients);
                         var stage2 = new PsiToMmhgConverter(stage1);
-                        var filter = new EliteLowPassFilter(stage2, EliteLowPassFilter.Corner.Corner25Hz);
+                        var filter = new EliteLowPassFilter(stage2, EliteLowPassFilter.Corner.Hz20);
                         var smoothingFilter = new RollingAverageSmoothingFilter(newScaleX200 * 27, filter);
 
                         source = new GainFilter(0, -0.66, smoothingFilter);
@@ -309,7 +310,7 @@ namespace CPSProUI.ChartController
                     }
                     else
                     {
-                        TwoPoleBiquadFilter filter = new TwoPoleBiquadFilter(TwoPoleBiquadFilter.Type.Type1000mmLP, phy);
+                        TwoPoleBiquadFilter filter = new TwoPoleBiquadFilter(TwoPoleBiquadFilter.Type.TwoPole_1Hz, phy);
 
                         RollingAverageSmoothingFilter smoothingFilter = new RollingAverageSmoothingFilter(newScaleX200 * 3, filter);
 
@@ -332,19 +333,19 @@ namespace CPSProUI.ChartController
                 case CollectChannelTypes.ActivityMonitor:
                     // Motion channels are drawn as flatline visuals.
                     isFlatline = true;
-                    if (this.PolygraphDeviceType == PolygraphDeviceType.Elite)
+                    if (this.PolygraphDeviceType == PolygraphDeviceType.CPSElite)
                     {
-                        var eliteLowPass = new EliteLowPassFilter(phy, EliteLowPassFilter.Corner.Corner2Hz);
+                        var eliteLowPass = new EliteLowPassFilter(phy, EliteLowPassFilter.Corner.Hz2);
                         var smoothingFilter = new RollingAverageSmoothingFilter(24, eliteLowPass);
-                        source = new EliteHiPassFilter(smoothingFilter, EliteHiPassFilter.Corner.Corner2Hz);
+                        source = new EliteHiPassFilter(smoothingFilter, EliteHiPassFilter.Corner.Hz2);
                     }
                     else
                     {
-                        LowPassFilter filter = new LowPassFilter(LowPassFilter.Type.Type10Hz, phy);
+                        LowPassFilter filter = new LowPassFilter(LowPassFilter.Type.TwoPole_12Hz, phy);
                         // 6 / 3 is integer division, so the window is 8 * 2 = 16 samples. Changing
                         // newScaleX200 to a value that is not a multiple of 3 truncates this.
                         RollingAverageSmoothingFilter smoothingFilter = new RollingAverageSmoothingFilter(8 * (newScaleX200 / 3), filter);
-                        HighPassFilter highPassFilter = new HighPassFilter(HighPassFilter.Type.Type1Hz, smoothingFilter, 0);
+                        HighPassFilter highPassFilter = new HighPassFilter(HighPassFilter.Type.TwoPole_46Hz_1Fc, smoothingFilter, 0);
 
                         // Unlike the respiration channels, this reads data.AM without a null
                         // check.
@@ -354,7 +355,7 @@ namespace CPSProUI.ChartController
 
                 case CollectChannelTypes.Aux1:
                     {
-                        LowPassFilter filter = new LowPassFilter(LowPassFilter.Type.Type10Hz, phy);
+                        LowPassFilter filter = new LowPassFilter(LowPassFilter.Type.TwoPole_12Hz, phy);
                         RollingAverageSmoothingFilter rAvg = new RollingAverageSmoothingFilter(3, filter);
                         // yOffset and yGain hold the same value, one tenth of the SP gain. For
                         // example, SP.Gain 20 gives 2, and SP.Average 50 then gives a first
@@ -371,16 +372,16 @@ namespace CPSProUI.ChartController
                 case CollectChannelTypes.Aux2_FootMotionSensor:
                 case CollectChannelTypes.Aux2_ArmMotionSensor:
                 case CollectChannelTypes.Aux2_ActivityHub:
-                    if (this.PolygraphDeviceType == PolygraphDeviceType.Elite)
+                    if (this.PolygraphDeviceType == PolygraphDeviceType.CPSElite)
                     {
                         // Elite aux motion uses a fixed gain of 500 and no filtering.
                         source = new GainFilter(0, 500, phy);
                     }
                     else
                     {
-                        LowPassFilter filter = new LowPassFilter(LowPassFilter.Type.Type10Hz, phy);
+                        LowPassFilter filter = new LowPassFilter(LowPassFilter.Type.TwoPole_12Hz, phy);
                         RollingAverageSmoothingFilter smoothingFilter = new RollingAverageSmoothingFilter(8 * (newScaleX200 / 3), filter);
-                        HighPassFilter highPassFilter = new HighPassFilter(HighPassFilter.Type.Type1Hz, smoothingFilter, 0);
+                        HighPassFilter highPassFilter = new HighPassFilter(HighPassFilter.Type.TwoPole_46Hz_1Fc, smoothingFilter, 0);
 
                         source = new GainFilter(data.AM2.Offset, data.AM2.Gain, highPassFilter);
                     }
@@ -389,7 +390,7 @@ namespace CPSProUI.ChartController
                     break;
 
                 case CollectChannelTypes.BloodPressure:
-                    if (this.PolygraphDeviceType == PolygraphDeviceType.Elite)
+                    if (this.PolygraphDeviceType == PolygraphDeviceType.CPSElite)
                     {
                         // The calculator is given 360 samples per second over a 2 second span, so
                         // it works on 720 samples.
@@ -410,7 +411,7 @@ namespace CPSProUI.ChartController
                     }
                     else
                     {
-                        LowPassFilter filter = new LowPassFilter(LowPassFilter.Type.Type0_5Hz, phy);
+                        LowPassFilter filter = new LowPassFilter(LowPassFilter.Type.TwoPole_1Hz, phy);
                         RollingAverageSmoothingFilter smoothingFilter = new RollingAverageSmoothingFilter(4, filter);
                         m_OriginalBPData = new DataMonitor(smoothingFilter);
                         m_bpCalculator = new Prinonia.Polygraph.Inputs.BloodPressureAndPulseCalculator(smoothingFilter);
@@ -437,7 +438,7 @@ namespace CPSProUI.ChartController
 
                 // The Elite path matches BloodPressure and uses the BP calibration coefficients.
                 case CollectChannelTypes.FingerCuff:
-                    if (this.PolygraphDeviceType == PolygraphDeviceType.Elite)
+                    if (this.PolygraphDeviceType == PolygraphDeviceType.CPSElite)
                     {
                         int secondsToCalculateOver = 2;
                         int dataRate = 360;
@@ -452,7 +453,7 @@ namespace CPSProUI.ChartController
                     }
                     else
                     {
-                        LowPassFilter filter = new LowPassFilter(LowPassFilter.Type.Type0_5Hz, phy);
+                        LowPassFilter filter = new LowPassFilter(LowPassFilter.Type.TwoPole_1Hz, phy);
                         RollingAverageSmoothingFilter smoothingFilter = new RollingAverageSmoothingFilter(4, filter);
                         m_OriginalBPData = new DataMonitor(smoothingFilter);
                         m_bpCalculator = new Prinonia.Polygraph.Inputs.BloodPressureAndPulseCalculator(smoothingFilter);
@@ -469,20 +470,20 @@ namespace CPSProUI.ChartController
                     break;
 
                 case CollectChannelTypes.Plethysmograph:
-                    if (this.PolygraphDeviceType == PolygraphDeviceType.Elite)
+                    if (this.PolygraphDeviceType == PolygraphDeviceType.CPSElite)
                     {
                         // The gain is applied before the high-pass filter here, while the
                         // non-Elite path filters and then applies gain.
-                        source = new EliteHiPassFilter(new GainFilter(0, 0.000002, phy), EliteHiPassFilter.Corner.Corner1000Hz);
+                        source = new EliteHiPassFilter(new GainFilter(0, 0.000002, phy), EliteHiPassFilter.Corner.Hz66);
                         isFlatline = false;
                     }
                     else
                     {
-                        LowPassFilter filter = new LowPassFilter(LowPassFilter.Type.Type100Hz, phy);
+                        LowPassFilter filter = new LowPassFilter(LowPassFilter.Type.PassThru, phy);
                         // The calibration chain builds no non-Elite plethysmograph source, so
                         // data.PL comes from elsewhere.
                         GainFilter gain = new GainFilter(data.PL.Offset, data.PL.Gain, filter);
-                        HighPassFilter highPassFilter = new HighPassFilter(HighPassFilter.Type.Type0_01Hz, gain, 0);
+                        HighPassFilter highPassFilter = new HighPassFilter(HighPassFilter.Type.TwoPole_56Hz_016Fc, gain, 0);
 
                         isFlatline = true;
                         source = highPassFilter;
@@ -495,7 +496,7 @@ namespace CPSProUI.ChartController
                         double ratio3Vto7Buffer = 0.042;
                         InputSource stage1Source = null;
 
-                        if (this.PolygraphDeviceType == PolygraphDeviceType.Elite)
+                        if (this.PolygraphDeviceType == PolygraphDeviceType.CPSElite)
                         {
                             // more or less our buffer is linear 1-8,000,000 Ohms
                             var calibratedInputSource = new CalibratedInputSource(new InputLimiter(1, 8000000, phy), data.EliteCalibrationData.SCData, x => x / 100000D, x => 1000D / x, x => 1000D / x);
@@ -506,7 +507,7 @@ namespace CPSProUI.ChartController
                             // taken here, before the 1 Hz low-pass and the 90-sample smoothing.
                             var hardCapSource = new InputLimiter(0.5, 80, stage1Source);
                             m_skinConductanceProvider = new InstantValueProvider(hardCapSource);
-                            var smoothingFilter2 = new EliteLowPassFilter(hardCapSource, EliteLowPassFilter.Corner.Corner1Hz);
+                            var smoothingFilter2 = new EliteLowPassFilter(hardCapSource, EliteLowPassFilter.Corner.Hz1);
 
                             var smoothingFilter = new RollingAverageSmoothingFilter(90, smoothingFilter2);
                             m_OriginalEDAData = new DataMonitor(smoothingFilter);
@@ -525,7 +526,7 @@ namespace CPSProUI.ChartController
                             // microsiemens, before any smoothing.
                             stage1Source = new MicroSiemensProvider(13496340, 1176, inputLimit);
                             m_skinConductanceProvider = new InstantValueProvider(stage1Source);
-                            var smoothingFilter2 = new LowPassFilter(LowPassFilter.Type.Type10Hz, stage1Source);
+                            var smoothingFilter2 = new LowPassFilter(LowPassFilter.Type.TwoPole_12Hz, stage1Source);
                             var smoothingFilter = new RollingAverageSmoothingFilter(5 * newScaleX200, smoothingFilter2);
                             m_OriginalEDAData = new DataMonitor(smoothingFilter);
 
@@ -545,14 +546,14 @@ namespace CPSProUI.ChartController
 
                 case CollectChannelTypes.SkinResistance:
                     {
-                        if (this.PolygraphDeviceType == PolygraphDeviceType.Elite)
+                        if (this.PolygraphDeviceType == PolygraphDeviceType.CPSElite)
                         {
                             var inputLimit = new InputLimiter(0, 8000000, phy);
                             // The 180-sample smoothing runs on the raw input before calibration,
                             // and the result is capped at 4..1800.
                             var calibratedSource = new CalibratedInputSource(new RollingAverageSmoothingFilter(180, inputLimit), data.EliteCalibrationData.SRData, x => x / 100000D, x => x * 100D, x => x / 100D);
                             var outputLimit = new InputLimiter(4, 1800, calibratedSource);
-                            var filter = new LowPassFilter(LowPassFilter.Type.Type10Hz, outputLimit);
+                            var filter = new LowPassFilter(LowPassFilter.Type.TwoPole_12Hz, outputLimit);
 
                             // The live value is taken after the 10 Hz low-pass and before the
                             // 30-sample smoothing.
@@ -578,7 +579,7 @@ namespace CPSProUI.ChartController
 
                             m_skinResistanceProvider = new InstantValueProvider(filter);
 
-                            var stage2OutputFilter = new LowPassFilter(LowPassFilter.Type.Type10Hz, filter);
+                            var stage2OutputFilter = new LowPassFilter(LowPassFilter.Type.TwoPole_12Hz, filter);
                             var ratioToSC = 0.014;
                             var smoothingFilter = new RollingAverageSmoothingFilter(5 * newScaleX200, stage2OutputFilter);
 
@@ -633,25 +634,25 @@ namespace CPSProUI.ChartController
             switch (collectType)
             {
                 case CollectChannelTypes.AbdominalRespirationPiezo:
-                    if (this.PolygraphDeviceType == PolygraphDeviceType.Elite)
+                    if (this.PolygraphDeviceType == PolygraphDeviceType.CPSElite)
                     {
-                        var filter = new EliteLowPassFilter(phy, EliteLowPassFilter.Corner.Corner25Hz);
+                        var filter = new EliteLowPassFilter(phy, EliteLowPassFilter.Corner.Hz20);
                         source = new RollingAverageSmoothingFilter(27, filter);
                     }
                     else
                     {
-                        TwoPoleBiquadFilter filter = new TwoPoleBiquadFilter(TwoPoleBiquadFilter.Type.Type1000mmLP, phy);
+                        TwoPoleBiquadFilter filter = new TwoPoleBiquadFilter(TwoPoleBiquadFilter.Type.TwoPole_1Hz, phy);
                         source = new RollingAverageSmoothingFilter(3, filter);
                     }
 
                     break;
 
                 case CollectChannelTypes.AbdominalRespirationPneumatic:
-                    if (this.PolygraphDeviceType == PolygraphDeviceType.Elite)
+                    if (this.PolygraphDeviceType == PolygraphDeviceType.CPSElite)
                     {
                         var stage1 = new CalibratedInputSource(phy, calibrationDataBuilder.EliteCalibrationData.ARData.RegressionCoefficients);
                         var stage2 = new PsiToMmhgConverter(stage1);
-                        var filter = new EliteLowPassFilter(stage2, EliteLowPassFilter.Corner.Corner25Hz);
+                        var filter = new EliteLowPassFilter(stage2, EliteLowPassFilter.Corner.Hz20);
                         // The calibration chain applies the -0.66 gain before smoothing, while the
                         // recording chain applies it after. Both steps are linear.
                         var gain = new GainFilter(0, -0.66, filter);
@@ -659,98 +660,98 @@ namespace CPSProUI.ChartController
                     }
                     else
                     {
-                        TwoPoleBiquadFilter filter = new TwoPoleBiquadFilter(TwoPoleBiquadFilter.Type.Type1000mmLP, phy);
+                        TwoPoleBiquadFilter filter = new TwoPoleBiquadFilter(TwoPoleBiquadFilter.Type.TwoPole_1Hz, phy);
                         source = new RollingAverageSmoothingFilter(3, filter);
                     }
 
                     break;
 
                 case CollectChannelTypes.ThoracicRespirationPiezo:
-                    if (this.PolygraphDeviceType == PolygraphDeviceType.Elite)
+                    if (this.PolygraphDeviceType == PolygraphDeviceType.CPSElite)
                     {
-                        var filter = new EliteLowPassFilter(phy, EliteLowPassFilter.Corner.Corner25Hz);
+                        var filter = new EliteLowPassFilter(phy, EliteLowPassFilter.Corner.Hz20);
                         source = new RollingAverageSmoothingFilter(27, filter);
                     }
                     else
                     {
-                        TwoPoleBiquadFilter filter = new TwoPoleBiquadFilter(TwoPoleBiquadFilter.Type.Type1000mmLP, phy);
+                        TwoPoleBiquadFilter filter = new TwoPoleBiquadFilter(TwoPoleBiquadFilter.Type.TwoPole_1Hz, phy);
                         source = new RollingAverageSmoothingFilter(3, filter);
                     }
 
                     break;
 
                 case CollectChannelTypes.ThoracicRespirationPneumatic:
-                    if (this.PolygraphDeviceType == PolygraphDeviceType.Elite)
+                    if (this.PolygraphDeviceType == PolygraphDeviceType.CPSElite)
                     {
                         var stage1 = new CalibratedInputSource(phy, calibrationDataBuilder.EliteCalibrationData.TRData.RegressionCoefficients);
                         var stage2 = new PsiToMmhgConverter(stage1);
-                        var filter = new EliteLowPassFilter(stage2, EliteLowPassFilter.Corner.Corner25Hz);
+                        var filter = new EliteLowPassFilter(stage2, EliteLowPassFilter.Corner.Hz20);
                         var gain = new GainFilter(0, -0.66, filter);
                         source = new RollingAverageSmoothingFilter(27, gain);
                     }
                     else
                     {
-                        TwoPoleBiquadFilter filter = new TwoPoleBiquadFilter(TwoPoleBiquadFilter.Type.Type1000mmLP, phy);
+                        TwoPoleBiquadFilter filter = new TwoPoleBiquadFilter(TwoPoleBiquadFilter.Type.TwoPole_1Hz, phy);
                         source = new RollingAverageSmoothingFilter(3, filter);
                     }
 
                     break;
 
                 case CollectChannelTypes.ActivityMonitor:
-                    if (this.PolygraphDeviceType == PolygraphDeviceType.Elite)
+                    if (this.PolygraphDeviceType == PolygraphDeviceType.CPSElite)
                     {
-                        var eliteLowpass = new EliteLowPassFilter(phy, EliteLowPassFilter.Corner.Corner2Hz);
+                        var eliteLowpass = new EliteLowPassFilter(phy, EliteLowPassFilter.Corner.Hz2);
                         var smoothingFilter = new RollingAverageSmoothingFilter(24, eliteLowpass);
-                        source = new EliteHiPassFilter(smoothingFilter, EliteHiPassFilter.Corner.Corner2Hz);
+                        source = new EliteHiPassFilter(smoothingFilter, EliteHiPassFilter.Corner.Hz2);
                     }
                     else
                     {
                         // Calibration uses a 2 Hz low-pass with an 8-sample window, while
                         // recording uses 10 Hz with 16 samples.
-                        LowPassFilter filter = new LowPassFilter(LowPassFilter.Type.Type2Hz, phy);
+                        LowPassFilter filter = new LowPassFilter(LowPassFilter.Type.TwoPole_2Hz, phy);
                         RollingAverageSmoothingFilter smoothingFilter = new RollingAverageSmoothingFilter(8, filter);
-                        source = new HighPassFilter(HighPassFilter.Type.Type1Hz, smoothingFilter, 0);
+                        source = new HighPassFilter(HighPassFilter.Type.TwoPole_46Hz_1Fc, smoothingFilter, 0);
                     }
 
                     break;
 
                 case CollectChannelTypes.Aux1:
                     {
-                        LowPassFilter filter = new LowPassFilter(LowPassFilter.Type.Type10Hz, phy);
+                        LowPassFilter filter = new LowPassFilter(LowPassFilter.Type.TwoPole_12Hz, phy);
                         source = new RollingAverageSmoothingFilter(3, filter);
                         break;
                     }
 
                 case CollectChannelTypes.BloodPressure:
-                    if (this.PolygraphDeviceType == PolygraphDeviceType.Elite)
+                    if (this.PolygraphDeviceType == PolygraphDeviceType.CPSElite)
                     {
-                        var filter = new EliteLowPassFilter(new PsiToMmhgConverter(new CalibratedInputSource(phy, calibrationDataBuilder.EliteCalibrationData.BPData.RegressionCoefficients)), EliteLowPassFilter.Corner.Corner5Hz);
+                        var filter = new EliteLowPassFilter(new PsiToMmhgConverter(new CalibratedInputSource(phy, calibrationDataBuilder.EliteCalibrationData.BPData.RegressionCoefficients)), EliteLowPassFilter.Corner.Hz5);
                         source = new RollingAverageSmoothingFilter(36, filter);
                     }
                     else
                     {
-                        LowPassFilter filter = new LowPassFilter(LowPassFilter.Type.Type0_5Hz, phy);
+                        LowPassFilter filter = new LowPassFilter(LowPassFilter.Type.TwoPole_1Hz, phy);
                         source = new RollingAverageSmoothingFilter(4, filter);
                     }
 
                     break;
 
                 case CollectChannelTypes.FingerCuff:
-                    if (this.PolygraphDeviceType == PolygraphDeviceType.Elite)
+                    if (this.PolygraphDeviceType == PolygraphDeviceType.CPSElite)
                     {
-                        var filter = new EliteLowPassFilter(new PsiToMmhgConverter(new CalibratedInputSource(phy, calibrationDataBuilder.EliteCalibrationData.BPData.RegressionCoefficients)), EliteLowPassFilter.Corner.Corner5Hz);
+                        var filter = new EliteLowPassFilter(new PsiToMmhgConverter(new CalibratedInputSource(phy, calibrationDataBuilder.EliteCalibrationData.BPData.RegressionCoefficients)), EliteLowPassFilter.Corner.Hz5);
                         source = new RollingAverageSmoothingFilter(36, filter);
                     }
                     else
                     {
-                        LowPassFilter filter = new LowPassFilter(LowPassFilter.Type.Type0_5Hz, phy);
+                        LowPassFilter filter = new LowPassFilter(LowPassFilter.Type.TwoPole_1Hz, phy);
                         source = new RollingAverageSmoothingFilter(4, filter);
                     }
 
                     break;
 
                 case CollectChannelTypes.SkinConductance:
-                    if (this.PolygraphDeviceType == PolygraphDeviceType.Elite)
+                    if (this.PolygraphDeviceType == PolygraphDeviceType.CPSElite)
                     {
                         // more or less our buffer is linear 1-8,000,000 Ohms
                         var calibratedSource = new CalibratedInputSource(new InputLimiter(1, 8000000, phy),
@@ -774,7 +775,7 @@ namespace CPSProUI.ChartController
                 case CollectChannelTypes.SkinResistance:
                     // This reads the device type from the device object, whereas the other cases
                     // use PolygraphDeviceType.
-                    if (this.m_polygraphDevice.DeviceType == PolygraphDeviceType.Elite)
+                    if (this.m_polygraphDevice.DeviceType == PolygraphDeviceType.CPSElite)
                     {
                         // Negative raw values are clamped to 0 before scaling.
                         var calibratedSource = new CalibratedInputSource(phy, calibrationDataBuilder.EliteCalibrationData.SRData, x => Math.Max(0, x) / 100000D, x => x * 100D, x => x / 100D);
@@ -796,23 +797,23 @@ namespace CPSProUI.ChartController
                 case CollectChannelTypes.Aux2_FootMotionSensor:
                 case CollectChannelTypes.Aux2_ArmMotionSensor:
                 case CollectChannelTypes.Aux2_ActivityHub:
-                    if (this.PolygraphDeviceType == PolygraphDeviceType.Elite)
+                    if (this.PolygraphDeviceType == PolygraphDeviceType.CPSElite)
                     {
                         source = phy;
                     }
                     else
                     {
-                        LowPassFilter filter = new LowPassFilter(LowPassFilter.Type.Type2Hz, phy);
+                        LowPassFilter filter = new LowPassFilter(LowPassFilter.Type.TwoPole_2Hz, phy);
 
                         RollingAverageSmoothingFilter smoothingFilter = new RollingAverageSmoothingFilter(8, filter);
 
-                        source = new HighPassFilter(HighPassFilter.Type.Type1Hz, smoothingFilter, 0);
+                        source = new HighPassFilter(HighPassFilter.Type.TwoPole_46Hz_1Fc, smoothingFilter, 0);
                     }
 
                     break;
 
                 case CollectChannelTypes.Plethysmograph:
-                    if (this.PolygraphDeviceType == PolygraphDeviceType.Elite)
+                    if (this.PolygraphDeviceType == PolygraphDeviceType.CPSElite)
                     {
                         source = new GainFilter(0, 0.000002, phy);
                     }

@@ -246,7 +246,7 @@ namespace CPSProUI.Commands
                     // Compares the path strings, so a directory under temp reached through a
                     // different spelling or link is not treated as read-only.
                     if (CPSCore.CPS.Subject.IsSubjectsDirectoryOverride
-                        && CPSCore.CPS.Subject.GetSubjectsDirectory(Global.Serialization, Prinonia.Core.IO.SerializerKind.XML, Global.UserProfileManager.CurrentProfile.Config).StartsWith(System.IO.Path.GetTempPath(), StringComparison.InvariantCultureIgnoreCase))
+                        && CPSCore.CPS.Subject.GetSubjectsDirectory(Global.Serialization, Prinonia.Core.IO.SerializerKind.CPSpro2010, Global.UserProfileManager.CurrentProfile.Config).StartsWith(System.IO.Path.GetTempPath(), StringComparison.InvariantCultureIgnoreCase))
                     {
                         ret = false;
                     }
@@ -409,7 +409,7 @@ namespace CPSProUI.Commands
                 // that moment is picked up here rather than waiting for the first change.
                 if (UIContext.CurrentContext.HasSubject)
                 {
-                    m_list = CPSProUI.Providers.SubjectProvider.ActiveSubject.Subject.GetObjects<T>(Prinonia.Core.IO.SerializerKind.XML, HandleSerializationErrors);
+                    m_list = CPSProUI.Providers.SubjectProvider.ActiveSubject.Subject.GetObjects<T>(Prinonia.Core.IO.SerializerKind.CPSpro2010, HandleSerializationErrors);
                     if (m_list != null)
                     {
                         m_list.ListChanged += HandleSubjectSchoresheetsChanged;
@@ -431,7 +431,7 @@ namespace CPSProUI.Commands
                 RefreshCommands();
             }
 
-            void HandleActiveSubjectChanged(object sender, CPSProUI.EventArgs.MutationEventArgs e)
+            void HandleActiveSubjectChanged(object sender, CPSProUI.EventArguments.MutationEventArgs e)
             {
                 // Detach from the previous subject's list before replacing it so its changes no
                 // longer refresh these commands.
@@ -442,7 +442,7 @@ namespace CPSProUI.Commands
                 }
                 if (UIContext.CurrentContext.HasSubject)
                 {
-                    m_list = CPSProUI.Providers.SubjectProvider.ActiveSubject.Subject.GetObjects<T>(Prinonia.Core.IO.SerializerKind.XML, HandleSerializationErrors);
+                    m_list = CPSProUI.Providers.SubjectProvider.ActiveSubject.Subject.GetObjects<T>(Prinonia.Core.IO.SerializerKind.CPSpro2010, HandleSerializationErrors);
                     if (m_list != null)
                     {
                         m_list.ListChanged += HandleSubjectSchoresheetsChanged;
@@ -617,7 +617,7 @@ namespace CPSProUI.Commands
                 Global.FocusedElementChanged += Global_FocusedElementChanged;
             }
 
-            void Global_FocusedElementChanged(object sender, CPSProUI.EventArgs.MutationEventArgs e)
+            void Global_FocusedElementChanged(object sender, CPSProUI.EventArguments.MutationEventArgs e)
             {
                 if(m_chart != null)
                 {

@@ -57,7 +57,7 @@ namespace CPSProUI.Commands
                     }
                     else
                     {
-                        Process.Start(chosenTemplate.FileName);
+                        Process.Start(new ProcessStartInfo(chosenTemplate.FileName) { UseShellExecute = true });
                     }
                     
                 }

@@ -3,7 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Windows;
-using Log = Prinonia.Core.ApplicationLogger;
+using Log = CPSProUI.Log;
 
 
 namespace CPSProUI.Commands

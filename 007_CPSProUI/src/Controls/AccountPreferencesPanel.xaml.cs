@@ -100,6 +100,23 @@ namespace CPSProUI.Controls
 
         protected override void OnNodeChanged(DependencyPropertyChangedEventArgs e)
         {
+            if (this.Node == null)
+                return;
+
+            // The examiner fields edit the account node's settings directly.
+            BindToNode(txtExaminerName, "examiner-name");
+            BindToNode(txtExaminerEmail, "examiner-email");
+            BindToNode(txtExaminerPhone, "examiner-phone");
+            BindToNode(txtExaminerOrganization, "examiner-organization");
+        }
+
+        private void BindToNode(TextBox textBox, string nodeName)
+        {
+            var node = this.Node.GetNode(nodeName);
+            if (node != null)
+            {
+                textBox.SetBinding(TextBox.TextProperty, new System.Windows.Data.Binding("Value") { Source = node, Mode = System.Windows.Data.BindingMode.TwoWay });
+            }
         }
 
         private void root_Loaded(object sender, RoutedEventArgs e)

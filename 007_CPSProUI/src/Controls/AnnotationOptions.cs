@@ -1,7 +1,5 @@
-using CPSProUI.Common;
 using CPSProUI.Providers;
 using Prinonia.Core.Config;
-using Prinonia.Core.Logging;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -112,7 +110,7 @@ namespace CPSProUI.Controls
             noteNode.Value = "";
 
             IConfigNode toolbarNode = newNode.InsertNode("toolbar");
-            toolbarNode.Type = ConfigNodeValueType.Bool;
+            toolbarNode.Type = ConfigNodeValueType.Boolean;
             toolbarNode.Value = true;
 
             IConfigNode shortcutNode = newNode.InsertNode("shortcut");
@@ -120,7 +118,7 @@ namespace CPSProUI.Controls
             shortcutNode.Value = "";
 
             IConfigNode typeNode = newNode.InsertNode("type");
-            typeNode.Type = ConfigNodeValueType.Choice;
+            typeNode.Type = ConfigNodeValueType.Enum;
             typeNode.SetChoices(new List<string>() { "text/plain", "application/rtf" });
             typeNode.Value = "text/plain";
 

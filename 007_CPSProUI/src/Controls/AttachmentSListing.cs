@@ -17,6 +17,8 @@ using System.Windows.Media;
 using System.Windows.Media.Effects;
 using System.Windows.Media.Imaging;
 using System.Windows.Shapes;
+using MarshalAs = System.Runtime.InteropServices.MarshalAsAttribute;
+using UnmanagedType = System.Runtime.InteropServices.UnmanagedType;
 
 namespace CPSProUI.Controls
 {
@@ -227,12 +229,12 @@ namespace CPSProUI.Controls
                 {
                     // Opens the file with its shell association. A failure is logged and shown as
                     // a toast instead of being thrown out of a UI handler.
-                    System.Diagnostics.Process.Start(item.FullPath);
+                    System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(item.FullPath) { UseShellExecute = true });
                 }
                 catch (System.Exception e)
                 {
                     Log.LogError("Error opening attachment: " + item.FullPath, e);
-                    NavigationManager.ShowToast(String.Format(I18n.tr("cpsproi18n_attachmentslisting_error_opening_attachment"), item.Name));
+                    NavigationManager.ShowToast(String.Format(I18n.tr("cpsproi18n_attachmentslisting_error_opening_attachment"), item.Name), Prinonia.Controls.NotificationType.Error);
                 }
             }
         }
@@ -389,7 +391,7 @@ namespace CPSProUI.Controls
 
                 try
                 {
-                    Win32.SHGetFileInfo(fileName, 0, ref shfi, (uint)Marshal.SizeOf(shfi), Win32.SHGFI_ICON | flags);
+                    Win32.SHGetFileInfo(fileName, 0, ref shfi, (uint)System.Runtime.InteropServices.Marshal.SizeOf(shfi), Win32.SHGFI_ICON | flags);
                     // Clone detaches the bitmap from the native icon handle, so the handle can be
                     // destroyed right after.
                     bitmap = (System.Drawing.Bitmap)System.Drawing.Bitmap.FromHicon(shfi.hIcon).Clone();
@@ -536,7 +538,7 @@ namespace CPSProUI.Controls
             }
             try
             {
-                var files = NavigationManager.ShowOpenFileDialogMultiSelect(Path, I18n.tr("cpsproi18n_attachmentslisting_select_attachments"));
+                var files = NavigationManager.ShowOpenFileDialogMultiSelect(Path, I18n.tr("cpsproi18n_attachmentslisting_select_attachments"), "All Files (*.*)|*.*");
 
                 if (files != null)
                 {
@@ -627,7 +629,7 @@ namespace CPSProUI.Controls
                 return;
 
             // Open the folder that contains the file
-            System.Diagnostics.Process.Start(System.IO.Path.GetDirectoryName(item.FullPath));
+            System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(System.IO.Path.GetDirectoryName(item.FullPath)) { UseShellExecute = true });
         }
 
         private void btnDelete_Click(object sender, RoutedEventArgs e)

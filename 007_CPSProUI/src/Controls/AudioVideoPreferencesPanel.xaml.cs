@@ -174,7 +174,7 @@ namespace CPSProUI.Controls
       }
       catch(Exception ex)
       {
-        UE.Logging.Log.LogError("An error occured while attempting to populate comboboxes with audio recording devices and codecs information in the Preferences panel.", ex);
+        CPSProUI.Log.LogError("An error occured while attempting to populate comboboxes with audio recording devices and codecs information in the Preferences panel.", ex);
       }
 
       return combobox;
@@ -234,7 +234,7 @@ namespace CPSProUI.Controls
           }
           catch (Exception ex)
           {
-            UE.Logging.Log.LogError("An error occured while attempting to populate comboboxes with audio recording devices and codecs information in the Preferences panel.", ex);
+            CPSProUI.Log.LogError("An error occured while attempting to populate comboboxes with audio recording devices and codecs information in the Preferences panel.", ex);
           }
           finally
           {

@@ -16,6 +16,10 @@ namespace CPSProUI.Controls
         Color _LowColor = Colors.Red;
         Color _HighColor = Colors.Blue;
 
+        // The storyboard lives in the border's resources, where XAML names make no fields.
+        Storyboard BPAnim => (Storyboard)bdrMmhg.Resources["BPAnim"];
+        ColorAnimation BpInAnim => (ColorAnimation)BPAnim.Children[0];
+
         public BPSpinnerContent()
         {
             InitializeComponent();

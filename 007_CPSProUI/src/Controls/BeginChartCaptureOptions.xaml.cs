@@ -55,7 +55,7 @@ namespace CPSProUI.Controls
       foreach (IConfigNode node in allNodes)
       {
         // Only object nodes are channels, so scalar children are skipped.
-        if (node.Type != ConfigNodeValueType.Object)
+        if (node.Type != ConfigNodeValueType.List)
         {
           continue;
         }

@@ -16,7 +16,6 @@ namespace CPSProUI.Controls
     using Prinonia.Core.Config;
     using Prinonia.Polygraph;
 
-    using CPSProUI.Helpers;
 
     using Prinonia.Polygraph.Analysis;
 
@@ -25,6 +24,12 @@ namespace CPSProUI.Controls
     /// </summary>
     public partial class ChannelsPreferencesPanel : PreferencesPanelBase, IDisposable
     {
+        // i18n keys of the boolean choices
+        private readonly Dictionary<string, string> translationPath = new Dictionary<string, string>
+        {
+            { "True", "cpsproi18n_chanoptrow__true" },
+            { "False", "cpsproi18n_chanoptrow__false" }
+        };
 
         #region Dependency Properties
 
@@ -216,6 +221,12 @@ namespace CPSProUI.Controls
             // VOICE
             node = ActiveConfigProvider.Instance.GetNode("channels.voice.collect");
             CreateBooleanProperty(cbxVoiceCollect, node);
+
+            node = ActiveConfigProvider.Instance.GetNode("channels.voice.response-automark.use-response-automark");
+            CreateBooleanProperty(cboUseAutomarkAnswers, node);
+
+            node = ActiveConfigProvider.Instance.GetNode("channels.voice.response-automark.automark-sensitivity");
+            CreateEnumeratedProperty(cboAutomarkSensitivity, node);
 
 
             // AM Hub properties

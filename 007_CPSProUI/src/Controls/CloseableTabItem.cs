@@ -2,7 +2,6 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using CPSCore.CPS;
-using CPSProUI.Utility;
 using WpfChart;
 
 namespace CPSProUI.Controls

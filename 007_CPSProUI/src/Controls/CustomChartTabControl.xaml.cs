@@ -60,7 +60,7 @@ namespace CPSProUI.Controls
             // the tree.
             this.Unloaded += new RoutedEventHandler(CustomChartTabControl_Unloaded);
 
-            Global.Log.Debug("Chart Loading", "CustomChartTabControl Constructor done");
+            Log.Debug("Chart Loading", "CustomChartTabControl Constructor done");
         }
 
         private void CustomChartTabControl_Unloaded(object sender, RoutedEventArgs e)
@@ -87,7 +87,7 @@ namespace CPSProUI.Controls
             // ClearTabs also clears the selection, which sets the context's active chart to null.
             ClearTabs();
 
-            Global.Log.Debug("Chart Loading", "CustomChartTabControl Destroyed");
+            Log.Debug("Chart Loading", "CustomChartTabControl Destroyed");
         }
 
         // =============================================
@@ -102,7 +102,7 @@ namespace CPSProUI.Controls
         private static void OnSelectedIndexChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             int theNewIndex = (int)e.NewValue;
-            Global.Log.Debug("Chart Loading", "CustomChartTabControl OnSelectedIndexChanged");
+            Log.Debug("Chart Loading", "CustomChartTabControl OnSelectedIndexChanged");
 
             CustomChartTabControl chartTabControl = (CustomChartTabControl)d;
 
@@ -162,7 +162,7 @@ namespace CPSProUI.Controls
 
         private static void OnSelectedItemChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            Global.Log.Debug("Chart Loading", "CustomChartTabControl OnSelectedItemChanged");
+            Log.Debug("Chart Loading", "CustomChartTabControl OnSelectedItemChanged");
             CustomChartTabControl chartTabControl = d as CustomChartTabControl;
             if(d == null)
             {
@@ -256,7 +256,7 @@ namespace CPSProUI.Controls
 
         public CustomChartTabItem AddTab(string headertext, string smallheadertext, Chart theChart)
         {
-            Global.Log.Debug("Chart Loading", "CustomChartTabControl AddTab Called");
+            Log.Debug("Chart Loading", "CustomChartTabControl AddTab Called");
 
             // The tab receives this control and its chart. Header handlers are hooked here and
             // detached again in every removal path.
@@ -283,7 +283,7 @@ namespace CPSProUI.Controls
         {
             if (TabGrid.Children != null && TabGrid.Children.Count > 0)
             {
-                Global.Log.Debug("Chart Loading", "CustomChartTabControl RemoveTab Called");
+                Log.Debug("Chart Loading", "CustomChartTabControl RemoveTab Called");
                 // The method returns right after removing the item, so the foreach never resumes
                 // over the changed collection.
                 foreach (CustomChartTabItem item in TabGrid.Children)
@@ -313,7 +313,7 @@ namespace CPSProUI.Controls
             // Indices outside 0..Count-1 return false instead of throwing.
             if (TabGrid.Children != null && TabGrid.Children.Count > 0 && theTabIndex >= 0 && TabGrid.Children.Count > theTabIndex)
             {
-                Global.Log.Debug("Chart Loading", "CustomChartTabControl RemoveTab Called");
+                Log.Debug("Chart Loading", "CustomChartTabControl RemoveTab Called");
 
                 CustomChartTabItem item = (CustomChartTabItem)TabGrid.Children[theTabIndex];
 
@@ -337,7 +337,7 @@ namespace CPSProUI.Controls
         {
             if (TabGrid.Children != null && TabGrid.Children.Count > 0)
             {
-                Global.Log.Debug("Chart Loading", "CustomChartTabControl RemoveTab Called");
+                Log.Debug("Chart Loading", "CustomChartTabControl RemoveTab Called");
                 foreach (CustomChartTabItem item in TabGrid.Children)
                 {
                     if (item.Chart == chart)
@@ -354,7 +354,7 @@ namespace CPSProUI.Controls
 
         public int ClearTabs()
         {
-            Global.Log.Debug("Chart Loading", "CustomChartTabControl ClearTabs Called");
+            Log.Debug("Chart Loading", "CustomChartTabControl ClearTabs Called");
             // The selection is cleared before the tabs are removed, so SelectedItem and the active
             // chart never point at a destroyed tab.
             SelectedIndex = -1;
@@ -398,7 +398,7 @@ namespace CPSProUI.Controls
         {
             if (TabGrid.Children != null && TabGrid.Children.Count > 0)
             {
-                Global.Log.Debug("Chart Loading", "CustomChartTabControl SelectFirst Called");
+                Log.Debug("Chart Loading", "CustomChartTabControl SelectFirst Called");
                 SelectedIndex = 0;
             }
 
@@ -409,7 +409,7 @@ namespace CPSProUI.Controls
             // With no selection (-1), this selects index 0. At the last tab, nothing changes.
             if (TabGrid.Children != null && TabGrid.Children.Count > 0 && TabGrid.Children.Count > SelectedIndex + 1)
             {
-                Global.Log.Debug("Chart Loading", "CustomChartTabControl SelectNext Called");
+                Log.Debug("Chart Loading", "CustomChartTabControl SelectNext Called");
                 SelectedIndex += 1;
             }
             return SelectedItem;
@@ -419,7 +419,7 @@ namespace CPSProUI.Controls
             // At index 0 or with no selection, nothing changes.
             if (TabGrid.Children != null && TabGrid.Children.Count > 0 && SelectedIndex > 0)
             {
-                Global.Log.Debug("Chart Loading", "CustomChartTabControl SelectPrevious Called");
+                Log.Debug("Chart Loading", "CustomChartTabControl SelectPrevious Called");
                 SelectedIndex -= 1;
             }
             return SelectedItem;
@@ -428,7 +428,7 @@ namespace CPSProUI.Controls
         {
             if (TabGrid.Children != null && TabGrid.Children.Count > 0)
             {
-                Global.Log.Debug("Chart Loading", "CustomChartTabControl SelectLast Called");
+                Log.Debug("Chart Loading", "CustomChartTabControl SelectLast Called");
                 SelectedIndex = TabGrid.Children.Count - 1;
             }
 
@@ -441,7 +441,7 @@ namespace CPSProUI.Controls
             {
                 if (TabGrid.Children != null && TabGrid.Children.Count > 0)
                 {
-                    Global.Log.Debug("Chart Loading", "CustomChartTabControl SelectTabWithChart Called");
+                    Log.Debug("Chart Loading", "CustomChartTabControl SelectTabWithChart Called");
                     int index = 0;
                     foreach (CustomChartTabItem item in TabGrid.Children)
                     {
@@ -459,7 +459,7 @@ namespace CPSProUI.Controls
             catch (System.Exception ex)
             {
                 // Errors while searching are logged and the method returns null.
-                CPSCore.Global.Log.Debug("Exception", "Error Occured: \n\n" + ex.Message + "\n\n" + ex.StackTrace);
+                Log.Debug("Exception", "Error Occured: \n\n" + ex.Message + "\n\n" + ex.StackTrace);
             }
             return null;
         }
@@ -496,7 +496,7 @@ namespace CPSProUI.Controls
 
         public void CollapseTabs(bool animate, double downToHeight, bool forceChartsInvisible)
         {
-            Global.Log.Debug("Chart Loading", "CustomChartTabControl CollapseTabs Called");
+            Log.Debug("Chart Loading", "CustomChartTabControl CollapseTabs Called");
 
             // A negative target is clamped to 0, because a negative Height is not valid for a WPF
             // element.
@@ -519,7 +519,7 @@ namespace CPSProUI.Controls
             // Passing null removes any running Height animation. Without this, the animated value
             // would keep overriding the local Height set below, and a new animation would start
             // from a stale value.
-            this.BeginAnimation(UIElement.HeightProperty, null);
+            this.BeginAnimation(FrameworkElement.HeightProperty, null);
 
             if (animate)
             {
@@ -550,7 +550,7 @@ namespace CPSProUI.Controls
         }
         public void ExpandTabs(bool animate, double upToHeight)
         {
-            Global.Log.Debug("Chart Loading", "CustomChartTabControl ExpandTabs Called");
+            Log.Debug("Chart Loading", "CustomChartTabControl ExpandTabs Called");
 
             // A negative target is clamped to 0, as in CollapseTabs.
             if (upToHeight < 0)
@@ -563,7 +563,7 @@ namespace CPSProUI.Controls
             m_IsAnimating = false;
             // Any running collapse animation is cleared first, so the new Height or animation
             // takes effect.
-            this.BeginAnimation(UIElement.HeightProperty, null);
+            this.BeginAnimation(FrameworkElement.HeightProperty, null);
 
             if (animate)
             {
@@ -623,7 +623,7 @@ namespace CPSProUI.Controls
 
         public void ShowNoCharts(bool show)
         {
-            Global.Log.Debug("Chart Loading", "CustomChartTabControl ShowNoCharts Called, value=" + show.ToString());
+            Log.Debug("Chart Loading", "CustomChartTabControl ShowNoCharts Called, value=" + show.ToString());
             if (show)
             {
                 // During a functionality check, a neutral placeholder is shown instead of the "no
@@ -645,7 +645,7 @@ namespace CPSProUI.Controls
 
         public void StartLoading()
         {
-            Global.Log.Debug("Chart Loading", "CustomChartTabControl StartLoading Called");
+            Log.Debug("Chart Loading", "CustomChartTabControl StartLoading Called");
             // Repeated calls while loading are ignored, so the label and timer are not restarted.
             if (!m_IsLoading)
             {
@@ -672,7 +672,7 @@ namespace CPSProUI.Controls
                 Dispatcher.BeginInvoke(new Action(StopLoading), null);
                 return;
             }
-            Global.Log.Debug("Chart Loading", "CustomChartTabControl StopLoading Called");
+            Log.Debug("Chart Loading", "CustomChartTabControl StopLoading Called");
             m_IsLoading = false;
             if (m_LoadingTimer != null)
             {
@@ -824,7 +824,7 @@ namespace CPSProUI.Controls
             // selection is cleared.
             if (TabGrid.Children != null && TabGrid.Children.Count > 0 && theTabIndex >= 0 && TabGrid.Children.Count > theTabIndex && TabGrid.Children[theTabIndex] != null && TabGrid.Children[theTabIndex].GetType() == typeof(CustomChartTabItem))
             {
-                Global.Log.Debug("Chart Loading", "CustomChartTabControl BringTabToFront Called, theTabIndex=" + theTabIndex.ToString());
+                Log.Debug("Chart Loading", "CustomChartTabControl BringTabToFront Called, theTabIndex=" + theTabIndex.ToString());
 
                 for (int i = 0; i < TabGrid.Children.Count; i++)
                 {
@@ -1045,7 +1045,7 @@ namespace CPSProUI.Controls
 
         private void root_Loaded(object sender, RoutedEventArgs e)
         {
-            Global.Log.Debug("Chart Loading", "CustomChartTabControl root_Loaded done");
+            Log.Debug("Chart Loading", "CustomChartTabControl root_Loaded done");
         }
     }
 }

@@ -677,10 +677,10 @@ namespace CPSProUI.Controls
                 // name is skipped.
                 if (chartControl.Model != null)
                 {
-                    if (chartControl.Model.GetFileName(Prinonia.Core.IO.SerializerKind.Xml) != null)
+                    if (chartControl.Model.GetFileName(Prinonia.Core.IO.SerializerKind.CPSpro2010) != null)
                     {
                         String headerLabel = CPSProUI.Global.GetChartHeaderLabel(chartControl.Model);
-                        Log.Debug("Chart Loading", "--- CustomChartTabItem LoadChart, chartname=" + chartControl.Model.GetFileName(Prinonia.Core.IO.SerializerKind.Xml) + " headerlabel=" + headerLabel);
+                        Log.Debug("Chart Loading", "--- CustomChartTabItem LoadChart, chartname=" + chartControl.Model.GetFileName(Prinonia.Core.IO.SerializerKind.CPSpro2010) + " headerlabel=" + headerLabel);
                     }
                 }
 

@@ -15,6 +15,8 @@ using CPSProUI.i18n;
 
 namespace CPSProUI.Controls
 {
+  using PrintDialog = System.Windows.Controls.PrintDialog;
+
   /// <summary>
   /// Interaction logic for Editor.xaml
   /// </summary>

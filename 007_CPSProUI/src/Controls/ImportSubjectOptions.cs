@@ -1,4 +1,5 @@
 using CPSCore;
+using CPS = CPSCore.CPS;
 using CPSProUI.i18n;
 using CPSProUI.Providers;
 using System.Windows;

@@ -1,4 +1,3 @@
-using CPSCore.Config;
 using CPSProUI.i18n;
 using CPSProUI.Providers;
 using System;

@@ -9,7 +9,7 @@ using System.Windows.Media;
 using System.Windows.Threading;
 using CPSProUI.ChartController;
 using CPSProUI.ChartController.Wpf;
-using CPSProUI.Commands.Analysis.NumericalScoring;
+using static CPSProUI.Commands.Analysis.NumericalScoring;
 using Prinonia.Polygraph.Analysis;
 using CPSProUI.i18n;
 
@@ -217,7 +217,7 @@ namespace CPSProUI.Controls
 
             var scoresheet = mProvider.Scoresheet;
             if(scoresheet.IsDirty)
-                scoresheet.Save(Prinonia.Core.IO.SerializerKind.Json);
+                scoresheet.Save(Prinonia.Core.IO.SerializerKind.CPSpro2010);
 
             var updatedProvider = NumericalScoreChartProvider.FromModelChart(scoresheet, UIContext.CurrentContext.ActiveChart);
             SetScoresheet(updatedProvider);
@@ -537,8 +537,11 @@ namespace CPSProUI.Controls
                 {
                     var respChanDescriptors = new List<CPSCore.CPS.SignalDescriptor>();
                     foreach (var respChan in theChart.Channels)
-                        if (respChan.Model.SignalDescriptor.Type == CPSCore.CPS.SignalDescriptor.DescriptorType.Respiration)
-                            respChanDescriptors.Add(respChan.Model.SignalDescriptor);
+                    {
+                        var respModel = (respChan as ChartController.IViewElement<WpfChart.ChannelCanvas, CPSCore.CPS.Channel>).Model;
+                        if (respModel.SignalDescriptor.Type == CPSCore.CPS.SignalDescriptor.DescriptorType.Respiration)
+                            respChanDescriptors.Add(respModel.SignalDescriptor);
+                    }
                     theChart.SetSelection(respChanDescriptors);
                 }
                 else
@@ -870,7 +873,7 @@ namespace CPSProUI.Controls
         /// Rebuilds the panel for the newly active scoresheet and the current active chart. Any
         /// failure is logged and the current panel is kept.
         /// </summary>
-        private void HandleActiveNumericalScoresheetChanged(object sender, EventArgs.MutationEventArgs e)
+        private void HandleActiveNumericalScoresheetChanged(object sender, EventArguments.MutationEventArgs e)
         {
             try
             {
@@ -933,7 +936,7 @@ namespace CPSProUI.Controls
                     return;
                 }
 
-                if (sigDesc.Area == CPSCore.CPS.SignalDescriptor.DescriptorArea.Full)
+                if (sigDesc.Area == CPSCore.CPS.SignalDescriptor.DescriptorArea.Thoracic)
                 {
                     SetGridSelection(0, 0);
                 }
@@ -944,18 +947,18 @@ namespace CPSProUI.Controls
                 return;
             }
 
-            if (sigDesc.Type == CPSCore.CPS.SignalDescriptor.DescriptorType.PiezoElectric)
+            if (sigDesc.Type == CPSCore.CPS.SignalDescriptor.DescriptorType.Cardiovascular)
             {
                 // A raw plethysmograph row exists only when the plethysmograph channel is scored,
                 // so otherwise no row is selected.
-                if (sigDesc.Method == CPSCore.CPS.SignalDescriptor.DescriptorMethod.Raw)
+                if (sigDesc.Method == CPSCore.CPS.SignalDescriptor.DescriptorMethod.Photoplethysmography)
                 {
                     if (scorePlethChan && respChanSep)
                         SetGridSelection(4, 0);
                     else if (scorePlethChan && !respChanSep)
                         SetGridSelection(3, 0);
                 }
-                else if (sigDesc.Method == CPSCore.CPS.SignalDescriptor.DescriptorMethod.Measure)
+                else if (sigDesc.Method == CPSCore.CPS.SignalDescriptor.DescriptorMethod.Pneumatic)
                 {
                     if (respChanSep)
                     {
@@ -970,7 +973,7 @@ namespace CPSProUI.Controls
                 return;
             }
 
-            if (sigDesc.Type == CPSCore.CPS.SignalDescriptor.DescriptorType.ElectroDermal)
+            if (sigDesc.Type == CPSCore.CPS.SignalDescriptor.DescriptorType.Electrodermal)
             {
                 if (respChanSep)
                 {

@@ -410,7 +410,7 @@ namespace CPSProUI.Controls
                     {
                         element = CreateColorProperty(child);
                     }
-                    else if (child.Type == ConfigNodeValueType.Enumerated)
+                    else if (child.Type == ConfigNodeValueType.Enum)
                     {
                         element = CreateEnumeratedProperty(child);
                     }

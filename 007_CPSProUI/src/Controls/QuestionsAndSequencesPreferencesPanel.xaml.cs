@@ -97,7 +97,7 @@ namespace CPSProUI.Controls
         /// <summary>
         /// The speech renderer and voice list are set up before InitializeComponent, so the voices
         /// combo box already has them when it first binds to TTSVoiceChoices. Node is set to the
-        /// "questions-sequences" config node, which the font button's Content binds to.
+        /// "questions-sequences" config node, whose default-editor-font child the font button edits.
         /// </summary>
         public QuestionsAndSequencesPreferencesPanel(UserProfileManager profileManager) : base(profileManager)
         {
@@ -140,7 +140,8 @@ namespace CPSProUI.Controls
         {
             // "Segoe UI, 12pt" is used when the node has no value, so the converter below always
             // gets a string to parse.
-            string fontName = (Node.Value?.ToString() ?? "Segoe UI, 12pt");
+            IConfigNode fontNode = Node.GetNode("default-editor-font");
+            string fontName = (fontNode.Value?.ToString() ?? "Segoe UI, 12pt");
 
             using (var fd = new FontDialog())
             {
@@ -155,7 +156,7 @@ namespace CPSProUI.Controls
                 {
                     // The font is stored in the converter's string form, which is the same form
                     // read back at the top of this method.
-                    Node.Value = TypeDescriptor.GetConverter(typeof(Font)).ConvertToString(fd.Font);
+                    fontNode.Value = TypeDescriptor.GetConverter(typeof(Font)).ConvertToString(fd.Font);
                     // The bound Content is refreshed from the new node value and then replaced
                     // with name and size. For example, Arial at 10 points shows "Arial, 10pt".
                     BindingOperations.GetBindingExpression((System.Windows.Controls.Button)sender, System.Windows.Controls.Button.ContentProperty).UpdateTarget();

@@ -221,9 +221,9 @@ namespace CPSProUI.Controls
             // adds the item to the list; undo removes the node and redo adds it back at the end.
             // The key is built from the current count, so with 3 groups the new one is
             // "additionalsubjectinfo-3".
-            IConfigNode itemNode = Node.InsertNode("additionalsubjectinfo-" + itemsCount, ConfigNodeValueType.Object);
+            IConfigNode itemNode = Node.InsertNode("additionalsubjectinfo-" + itemsCount, ConfigNodeValueType.List);
             itemNode.InsertNode("title", ConfigNodeValueType.String).Value = I18n.tr("cpsproi18n_pref--subject-information");
-            itemNode.InsertNode("items", ConfigNodeValueType.Choice);
+            itemNode.InsertNode("items", ConfigNodeValueType.Enum);
 
             var item = new SubjectAdditionalOptionsItemsPanelItem(itemNode);
 

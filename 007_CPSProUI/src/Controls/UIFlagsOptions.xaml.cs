@@ -244,7 +244,7 @@ namespace CPSProUI.Controls
                             {
                                 ctrl = CreateColorProperty(childNode);
                             }
-                            else if (childNode.Type == ConfigNodeValueType.Enumerated)
+                            else if (childNode.Type == ConfigNodeValueType.Enum)
                             {
                                 ctrl = CreateEnumeratedProperty(childNode);
                                 if (childNode.Name == "language")

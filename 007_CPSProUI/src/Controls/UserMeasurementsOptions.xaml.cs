@@ -7,10 +7,6 @@ using Prinonia.Core.Config;
 using CPSProUI.Controls;
 using Microsoft.Win32;
 using Prinonia.Core;
-using Prinonia.Core.Logging;
-using Prinonia.Core.Security;
-using Prinonia.Controls.Localization;
-using Prinonia.Controls.Dialogs;
 
 namespace CPSProUI.Controls
 {

@@ -3,7 +3,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Threading.Tasks;
 using CPSProUI.i18n;
-using Log = Prinonia.Core.ApplicationLogger;
+using Log = CPSProUI.Log;
 
 namespace CPSProUI.DialogControls
 {    

@@ -1,4 +1,4 @@
-namespace CPSProUI.EventArgs
+namespace CPSProUI.EventArguments
 {
 	using System;
 

@@ -15,13 +15,11 @@ using Prinonia;
 using Prinonia.Core;
 using Prinonia.Core.Config;
 using Prinonia.Core.IO;
-using Prinonia.Core.Utils;
 using Prinonia.Media;
 using Prinonia.Polygraph;
 using Prinonia.Polygraph.Elite;
 using Prinonia.Polygraph.Elite.UserInterface;
 using Prinonia.Polygraph.UserInterface;
-using Prinonia.SharedMem;
 using Prinonia.TTS;
 using System;
 using System.Collections.Generic;
@@ -734,19 +732,19 @@ namespace CPSProUI.PageControls
                 updateInfo.ExaminerOrganization = (string)CPSProUI.Providers.ActiveConfigProvider.Instance.GetValue("account.examiner-organization");
                 switch (m_polygraphDevice.DeviceType)
                 {
-                    case PolygraphDeviceType.UsbAccessChartSource:
+                    case PolygraphDeviceType.CPSproDevice:
                         {
-                            updateInfo.Instrument = InstrumentType.USBPortableDevice;
+                            updateInfo.Instrument = InstrumentType.CPSPro;
                             break;
                         }
-                    case PolygraphDeviceType.EclipseChartSource:
+                    case PolygraphDeviceType.CPSproSimulator:
                         {
-                            updateInfo.Instrument = InstrumentType.Eclipse;
+                            updateInfo.Instrument = InstrumentType.CPSproSimulator;
                             break;
                         }
-                    case PolygraphDeviceType.EliteChartSource:
+                    case PolygraphDeviceType.CPSElite:
                         {
-                            updateInfo.Instrument = InstrumentType.Elite;
+                            updateInfo.Instrument = InstrumentType.CPSElite;
                             break;
                         }
                     default:
@@ -810,12 +808,12 @@ namespace CPSProUI.PageControls
 
                         switch (d.Type)
                         {
-                            case CPSCore.CPS.SignalDescriptor.DescriptorType.ActivityMonitor:
+                            case CPSCore.CPS.SignalDescriptor.DescriptorType.Movement:
                                 oldCalibGain = calibration.AM.Gain;
                                 oldCalibOffset = calibration.AM.Offset;
                                 oldSample = 60;
                                 break;
-                            case CPSCore.CPS.SignalDescriptor.DescriptorType.BloodPressure:
+                            case CPSCore.CPS.SignalDescriptor.DescriptorType.Cardiovascular:
                                 oldSample = 60;
                                 break;
                             case CPSCore.CPS.SignalDescriptor.DescriptorType.Electrodermal:
@@ -826,7 +824,7 @@ namespace CPSProUI.PageControls
                                     oldCalibOffset = calibration.EDA.Offset;
                                 }
                                 break;
-                            case CPSCore.CPS.SignalDescriptor.DescriptorType.Pneumograph:
+                            case CPSCore.CPS.SignalDescriptor.DescriptorType.Respiration:
                                 if (d.Area == CPSCore.CPS.SignalDescriptor.DescriptorArea.Abdominal)
                                 {
                                     oldCalibGain = calibration.AR.Gain;
@@ -852,11 +850,11 @@ namespace CPSProUI.PageControls
                             }
 
                             // If we are recording Blood Pressure we need to do this stuff!
-                            if (d.Type == CPSCore.CPS.SignalDescriptor.DescriptorType.BloodPressure && d.Method == CPSCore.CPS.SignalDescriptor.DescriptorMethod.Mechanical)
+                            if (d.Type == CPSCore.CPS.SignalDescriptor.DescriptorType.Cardiovascular && d.Method == CPSCore.CPS.SignalDescriptor.DescriptorMethod.Pneumatic)
                             {
                                 double[] rawdata = m_recorder.GetOriginalBPData();
 
-                                if (m_polygraphDevice.DeviceType == PolygraphDeviceType.EliteChartSource)
+                                if (m_polygraphDevice.DeviceType == PolygraphDeviceType.CPSElite)
                                 {
                                     // New 'mmHg' calculation
                                     for (int x = 0; x < rawdata.Length; x++)
@@ -870,23 +868,23 @@ namespace CPSProUI.PageControls
                                     CPSCore.CPSUtil.Trans2Mmhg(rawdata, SubjectProvider.ActiveSubject.CalibrationData.BPGDX0);
                                 }
 
-                                CPSCore.CPSUtil.InterpolateData(rawdata, theChartControl.Frequency, m_examStartOffset, count, ref values, oldSample);
+                                CPSCore.CPSUtil.InterpolateData(rawdata, theChartControl.Frequency, m_examStartOffset, count, out values, oldSample);
                             }
 
                             // Replace the original EDA data files with the raw EDA data we recorded
                             if (d.Type == CPSCore.CPS.SignalDescriptor.DescriptorType.Electrodermal)
                             {
-                                if (d.Method == CPSCore.CPS.SignalDescriptor.DescriptorMethod.ConductanceDirect ||
-                                    d.Method == CPSCore.CPS.SignalDescriptor.DescriptorMethod.ResistanceDirect)
+                                if (d.Method == CPSCore.CPS.SignalDescriptor.DescriptorMethod.Conductance ||
+                                    d.Method == CPSCore.CPS.SignalDescriptor.DescriptorMethod.Resistance)
                                 {
-                                    CPSCore.CPSUtil.InterpolateData(m_recorder.GetOriginalEDAData(), theChartControl.Frequency, m_examStartOffset, count, ref values, oldSample);
+                                    CPSCore.CPSUtil.InterpolateData(m_recorder.GetOriginalEDAData(), theChartControl.Frequency, m_examStartOffset, count, out values, oldSample);
                                 }
                             }
 
                             Channel cpsChannel = new Channel(d, values, oldCalibGain, oldCalibOffset, oldSample);
                             if(ch.DetrendOnSave)
                             {
-                                cpsChannel.FilterMask |= DataFilterType.DrawDetrend;
+                                cpsChannel.FilterMask |= DataFilterType.Detrend;
                             }
                             
                             cpsChannel.ActiveTimeRegion = Prinonia.Core.TimeRange.Whole;
@@ -947,7 +945,7 @@ namespace CPSProUI.PageControls
                     {
                         QuestionVisual m_visual = ((IViewElement<QuestionVisual, CPSCore.CPS.Question>)theChartControl.Questions[i]).Visual;
                         var cpsArtifact = ((IViewElement<QuestionVisual, CPSCore.CPS.Question>)theChartControl.Questions[i]).Model;
-                        if (m_visual.MarkerType == QuestionVisual.MarkerTypes.Default)
+                        if (m_visual.MarkerType == QuestionVisual.MarkerTypes.NormalQuestionMarker)
                         {
                             TimeSpan toffset = TimeSpan.FromSeconds((m_visual.Offset-m_examStartOffset) / theChartControl.Frequency).Add(TimeSpan.FromMilliseconds(150));
                             TimeSpan tonset = TimeSpan.FromSeconds((m_visual.Onset-m_examStartOffset) / theChartControl.Frequency).Add(TimeSpan.FromMilliseconds(150));
@@ -956,7 +954,7 @@ namespace CPSProUI.PageControls
                                 tanswer = TimeSpan.FromSeconds((m_visual.Answer-m_examStartOffset) / theChartControl.Frequency).Add(TimeSpan.FromMilliseconds(150));
 
                             TimeSpan tinterval = cpsArtifact.TimeInterval == TimeSpan.Zero ? qinterval : cpsArtifact.TimeInterval;
-                            CPSCore.CPS.Question nq = new CPSCore.CPS.Question(tonset, toffset, tanswer, tinterval, CPSCore.CPS.Answer.FromInt(m_visual.AnswerType), cpsArtifact.Label, cpsArtifact.Type, cpsArtifact.Text);
+                            CPSCore.CPS.Question nq = new CPSCore.CPS.Question(tonset, toffset, tanswer, tinterval, CPSCore.CPS.Answer.FromInt(m_visual.AnswerType), cpsArtifact.Label, cpsArtifact.Type, cpsArtifact.Text, cpsArtifact.Rtf);
                             chart.Questions.Add(nq);
                         }
                     }
@@ -1021,14 +1019,14 @@ namespace CPSProUI.PageControls
                                 break;
                             }
 
-                            File.Delete(c.GetFullPath(SerializerKind.DataBase));
+                            File.Delete(c.GetFullPath(SerializerKind.CPSpro2010));
                             fnCheckCount--;
                         }
                     }
 
                     //clear the fncheck label and save the fncheck data
                     chart.Label = chart.Created.ToString("yyyy MMM dd - HH:mm");
-                    chart.Save(SerializerKind.DataBase);
+                    chart.Save(SerializerKind.CPSpro2010);
 
                     //process the fncheck results
                     string settings = string.Empty;
@@ -1048,21 +1046,21 @@ namespace CPSProUI.PageControls
                 else
                 {
                     // Write out chart
-                    chart.Save(SerializerKind.DataBase);
+                    chart.Save(SerializerKind.CPSpro2010);
 
                     // Load chart to validate write
-                    string chartFileName = chart.GetFullPath(SerializerKind.DataBase);
-                    string chartFileFriendlyName = chart.GetFileName(SerializerKind.DataBase);
+                    string chartFileName = chart.GetFullPath(SerializerKind.CPSpro2010);
+                    string chartFileFriendlyName = chart.GetFileName(SerializerKind.CPSpro2010);
                     string chartDigest = chart.Metadata.FirstOrDefault(md => md.StartsWith("digest-v1="));
                     Log.LogMessage($"A new chart ({chartFileFriendlyName} started at {chart.ExamStart} and stopped at {chart.ExamEnd}) was saved successfully at: {chartFileName} ({chartDigest})");
 
                     try
                     {
-                        var verificationSerializer = this.m_serialization.GetSerializer<Chart>(SerializerKind.DataBase, true);
+                        var verificationSerializer = this.m_serialization.GetSerializer<Chart>(SerializerKind.CPSpro2010, true);
                         Chart tester = verificationSerializer.Deserialize(chartFileName);
                         string loadedChartDigest = tester.Metadata.FirstOrDefault(md => md.StartsWith("digest-v1="));
-                        string loadedChartFileName = tester.GetFullPath(SerializerKind.DataBase);
-                        string loadedChartFileFriendlyName = tester.GetFileName(SerializerKind.DataBase);
+                        string loadedChartFileName = tester.GetFullPath(SerializerKind.CPSpro2010);
+                        string loadedChartFileFriendlyName = tester.GetFileName(SerializerKind.CPSpro2010);
                         if (loadedChartDigest == chartDigest)
                         {
                             Log.LogMessage($"The chart {loadedChartFileFriendlyName} ({loadedChartDigest}) recorded at {loadedChartFileName} was successfully validated!");
@@ -1245,11 +1243,11 @@ namespace CPSProUI.PageControls
                 await m_polygraphDisplay.RefreshStatus(m_polygraphDevice);
                 this.m_brightnessBeforeRunChart = m_polygraphDisplay.Brightness;
                 this.m_polygraphMainScreen = new MainScreen();
-                this.m_polygraphMainScreen?.SetElementText(MainScreen.TextElementKeys.SensorCardioText, "--")
-                                          .SetElementText(MainScreen.TextElementKeys.SensorEdaText, "--")
-                                          .SetElementText(MainScreen.TextElementKeys.HeartRateText, "--")
-                                          .SetElementState(MainScreen.GraphicalElementKeys.PleaseWaitSpinner, GraphicalElementState.Disabled)
-                                          .SetElementState(MainScreen.GraphicalElementKeys.HeartBeatIcon, GraphicalElementState.Disabled);
+                this.m_polygraphMainScreen?.SetElementText(MainScreen.MainScreenTextElements.SensorCardioText, "--")
+                                          .SetElementText(MainScreen.MainScreenTextElements.SensorEdaText, "--")
+                                          .SetElementText(MainScreen.MainScreenTextElements.HeartRateText, "--")
+                                          .SetElementState(MainScreen.MainScreenGraphicalElements.PleaseWaitSpinner, GraphicalElementState.Disabled)
+                                          .SetElementState(MainScreen.MainScreenGraphicalElements.HeartBeatIcon, GraphicalElementState.Disabled);
 
                 await UpdateInstrumentDisplayWithRetry();
 
@@ -1517,7 +1515,7 @@ namespace CPSProUI.PageControls
             {
                 Log.Debug("Sequences", "m_StageManager_StageNowWait Timeout or none answer");
             }
-            else if (e.OldQuestion != null && e.ForcedAnswerType == StageChangeForcedAnswerType.Neither)
+            else if (e.OldQuestion != null && e.ForcedAnswerType == StageChangeForcedAnswerType.Empty)
             {
                 CPSCore.CPS.Answer answer = CPSCore.CPS.Answer.FromString(e.OldQuestion.Answer);
                 if (answer == CPSCore.CPS.Answer.None || answer == CPSCore.CPS.Answer.Silent)
@@ -1587,7 +1585,7 @@ namespace CPSProUI.PageControls
             Log.Debug("Sequences", "m_StageManager_StageNowOffset");
 
             QuestionEditor.Model.Question quest = CPSProUI.UIContext.CurrentContext.ActiveQuestions.ActiveQuestion;
-            CPSCore.CPS.Question question = new CPSCore.CPS.Question(TimeSpan.FromMilliseconds(((int)e.EventOffsetMS)), TimeSpan.Zero, TimeSpan.Zero, UIContext.CurrentContext.QuestionStageManager.QuestionInterval, CPSCore.CPS.Answer.FromString(quest.Answer), quest.Label, CPSCore.CPS.QuestionType.GetByName(quest.Type), quest.Text);
+            CPSCore.CPS.Question question = new CPSCore.CPS.Question(TimeSpan.FromMilliseconds(((int)e.EventOffsetMS)), TimeSpan.Zero, TimeSpan.Zero, UIContext.CurrentContext.QuestionStageManager.QuestionInterval, CPSCore.CPS.Answer.FromString(quest.Answer), quest.Label, CPSCore.CPS.QuestionType.GetByName(quest.Type), quest.Text, quest.Rtf);
             theChartControl.AddQuestion(question);
 
             btnState.Content = i18n.I18n.tr("");
@@ -1637,7 +1635,7 @@ namespace CPSProUI.PageControls
                 {
                     Log.Debug("Sequences", "m_StageManager_StageNowOnset Timeout or none answer");
                 }
-                else if (e.OldQuestion != null && e.ForcedAnswerType == StageChangeForcedAnswerType.Neither)
+                else if (e.OldQuestion != null && e.ForcedAnswerType == StageChangeForcedAnswerType.Empty)
                 {
                     // Some other answer
                     CPSCore.CPS.Answer answer = CPSCore.CPS.Answer.FromString(e.OldQuestion.Answer);
@@ -1950,7 +1948,7 @@ namespace CPSProUI.PageControls
                 return;
             }
 
-            this.m_polygraphMainScreen?.SetElementState(MainScreen.GraphicalElementKeys.PleaseWaitSpinner, GraphicalElementState.Enabled);
+            this.m_polygraphMainScreen?.SetElementState(MainScreen.MainScreenGraphicalElements.PleaseWaitSpinner, GraphicalElementState.Enabled);
             this.m_polygraphDeviceService.UpdateActiveDeviceStatus();
             _isCalibrating = true;
 
@@ -1982,7 +1980,7 @@ namespace CPSProUI.PageControls
                 _isCalibrating = false;
                 NavigationManager.Navigate();
 
-                this.m_polygraphMainScreen?.SetElementState(MainScreen.GraphicalElementKeys.PleaseWaitSpinner, GraphicalElementState.Disabled);
+                this.m_polygraphMainScreen?.SetElementState(MainScreen.MainScreenGraphicalElements.PleaseWaitSpinner, GraphicalElementState.Disabled);
 
                 await this.StartChart();
             }
@@ -2026,12 +2024,12 @@ namespace CPSProUI.PageControls
 
             theChartControl.Reset();
 
-            this.m_polygraphMainScreen?.SetElementState(MainScreen.GraphicalElementKeys.SensorEDA, GraphicalElementState.Disabled)
-                                      .SetElementState(MainScreen.GraphicalElementKeys.SensorPLE, GraphicalElementState.Disabled)
-                                      .SetElementState(MainScreen.GraphicalElementKeys.SensorTR, GraphicalElementState.Disabled)
-                                      .SetElementState(MainScreen.GraphicalElementKeys.SensorAR, GraphicalElementState.Disabled)
-                                      .SetElementState(MainScreen.GraphicalElementKeys.SensorBP, GraphicalElementState.Disabled)
-                                      .SetElementState(MainScreen.GraphicalElementKeys.SensorAMSeat, GraphicalElementState.Disabled);
+            this.m_polygraphMainScreen?.SetElementState(MainScreen.MainScreenGraphicalElements.SensorEDA, GraphicalElementState.Disabled)
+                                      .SetElementState(MainScreen.MainScreenGraphicalElements.SensorPLE, GraphicalElementState.Disabled)
+                                      .SetElementState(MainScreen.MainScreenGraphicalElements.SensorTR, GraphicalElementState.Disabled)
+                                      .SetElementState(MainScreen.MainScreenGraphicalElements.SensorAR, GraphicalElementState.Disabled)
+                                      .SetElementState(MainScreen.MainScreenGraphicalElements.SensorBP, GraphicalElementState.Disabled)
+                                      .SetElementState(MainScreen.MainScreenGraphicalElements.SensorAMSeat, GraphicalElementState.Disabled);
 
             //show relevant channels based on calib data
             foreach (IViewElement<WpfChart.ChannelCanvas, CPSCore.CPS.Channel> channel in theChartControl.Channels)
@@ -2041,17 +2039,17 @@ namespace CPSProUI.PageControls
                     channel.Visual.Visibility = Visibility.Visible;
                     CPSCore.CPS.SignalDescriptor signalDescriptor = CPSCore.CPS.SignalDescriptor.FromString(channel.Visual.SignalDescriptor);
 
-                    if (signalDescriptor.Type == CPSCore.CPS.SignalDescriptor.DescriptorType.ActivityMonitor)
+                    if (signalDescriptor.Type == CPSCore.CPS.SignalDescriptor.DescriptorType.Movement)
                     {
                         if (signalDescriptor.Area == CPSCore.CPS.SignalDescriptor.DescriptorArea.Seat)
                         {
                             if (channel.Visual.IsFlatline)
                             {
-                                this.m_polygraphMainScreen?.SetElementState(MainScreen.GraphicalElementKeys.SensorAMSeat, GraphicalElementState.Error);
+                                this.m_polygraphMainScreen?.SetElementState(MainScreen.MainScreenGraphicalElements.SensorAMSeat, GraphicalElementState.Error);
                             }
                             else
                             {
-                                this.m_polygraphMainScreen?.SetElementState(MainScreen.GraphicalElementKeys.SensorAMSeat, GraphicalElementState.Enabled);
+                                this.m_polygraphMainScreen?.SetElementState(MainScreen.MainScreenGraphicalElements.SensorAMSeat, GraphicalElementState.Enabled);
                             }
                         }
                     }
@@ -2059,59 +2057,59 @@ namespace CPSProUI.PageControls
                     {
                         if (channel.Visual.IsFlatline)
                         {
-                            this.m_polygraphMainScreen?.SetElementState(MainScreen.GraphicalElementKeys.SensorEDA, GraphicalElementState.Error);
+                            this.m_polygraphMainScreen?.SetElementState(MainScreen.MainScreenGraphicalElements.SensorEDA, GraphicalElementState.Error);
                         }
-                        else if (signalDescriptor.Method == CPSCore.CPS.SignalDescriptor.DescriptorMethod.ConductanceDirect)
+                        else if (signalDescriptor.Method == CPSCore.CPS.SignalDescriptor.DescriptorMethod.Conductance)
                         {
-                            this.m_polygraphMainScreen?.SetElementState(MainScreen.GraphicalElementKeys.SensorEDA, GraphicalElementState.Conductance);
+                            this.m_polygraphMainScreen?.SetElementState(MainScreen.MainScreenGraphicalElements.SensorEDA, GraphicalElementState.Conductance);
                         }
-                        else if (signalDescriptor.Method == CPSCore.CPS.SignalDescriptor.DescriptorMethod.ResistanceDirect)
+                        else if (signalDescriptor.Method == CPSCore.CPS.SignalDescriptor.DescriptorMethod.Resistance)
                         {
-                            this.m_polygraphMainScreen?.SetElementState(MainScreen.GraphicalElementKeys.SensorEDA, GraphicalElementState.Resistance);
+                            this.m_polygraphMainScreen?.SetElementState(MainScreen.MainScreenGraphicalElements.SensorEDA, GraphicalElementState.Resistance);
                         }
                     }
-                    else if (signalDescriptor.Type == CPSCore.CPS.SignalDescriptor.DescriptorType.BloodPressure)
+                    else if (signalDescriptor.Type == CPSCore.CPS.SignalDescriptor.DescriptorType.Cardiovascular)
                     {
-                        if (signalDescriptor.Method == CPSCore.CPS.SignalDescriptor.DescriptorMethod.Plethysmograph)
+                        if (signalDescriptor.Method == CPSCore.CPS.SignalDescriptor.DescriptorMethod.Photoplethysmography)
                         {
                             if (channel.Visual.IsFlatline)
                             {
-                                this.m_polygraphMainScreen?.SetElementState(MainScreen.GraphicalElementKeys.SensorPLE, GraphicalElementState.Error);
+                                this.m_polygraphMainScreen?.SetElementState(MainScreen.MainScreenGraphicalElements.SensorPLE, GraphicalElementState.Error);
                             }
                             else
                             {
-                                this.m_polygraphMainScreen?.SetElementState(MainScreen.GraphicalElementKeys.SensorPLE, GraphicalElementState.Enabled);
+                                this.m_polygraphMainScreen?.SetElementState(MainScreen.MainScreenGraphicalElements.SensorPLE, GraphicalElementState.Enabled);
                             }
                         }
                         else
                         {
                             if (channel.Visual.IsFlatline)
                             {
-                                this.m_polygraphMainScreen?.SetElementState(MainScreen.GraphicalElementKeys.SensorBP, GraphicalElementState.Error);
+                                this.m_polygraphMainScreen?.SetElementState(MainScreen.MainScreenGraphicalElements.SensorBP, GraphicalElementState.Error);
                             }
                             else
                             {
-                                this.m_polygraphMainScreen?.SetElementState(MainScreen.GraphicalElementKeys.SensorBP, GraphicalElementState.Enabled);
+                                this.m_polygraphMainScreen?.SetElementState(MainScreen.MainScreenGraphicalElements.SensorBP, GraphicalElementState.Enabled);
                             }
                         }
                     }
-                    else if (signalDescriptor.Type == CPSCore.CPS.SignalDescriptor.DescriptorType.Pneumograph)
+                    else if (signalDescriptor.Type == CPSCore.CPS.SignalDescriptor.DescriptorType.Respiration)
                     {
                         if (signalDescriptor.Area == CPSCore.CPS.SignalDescriptor.DescriptorArea.Abdominal)
                         {
                             if (channel.Visual.IsFlatline)
                             {
-                                this.m_polygraphMainScreen?.SetElementState(MainScreen.GraphicalElementKeys.SensorAR, GraphicalElementState.Error);
+                                this.m_polygraphMainScreen?.SetElementState(MainScreen.MainScreenGraphicalElements.SensorAR, GraphicalElementState.Error);
                             }
                             else
                             {
-                                if (signalDescriptor.Method == CPSCore.CPS.SignalDescriptor.DescriptorMethod.Mechanical)
+                                if (signalDescriptor.Method == CPSCore.CPS.SignalDescriptor.DescriptorMethod.Pneumatic)
                                 {
-                                    this.m_polygraphMainScreen?.SetElementState(MainScreen.GraphicalElementKeys.SensorAR, GraphicalElementState.Mechanical);
+                                    this.m_polygraphMainScreen?.SetElementState(MainScreen.MainScreenGraphicalElements.SensorAR, GraphicalElementState.Mechanical);
                                 }
                                 else
                                 {
-                                    this.m_polygraphMainScreen?.SetElementState(MainScreen.GraphicalElementKeys.SensorAR, GraphicalElementState.Electronic);
+                                    this.m_polygraphMainScreen?.SetElementState(MainScreen.MainScreenGraphicalElements.SensorAR, GraphicalElementState.Electronic);
                                 }
                             }
                         }
@@ -2120,17 +2118,17 @@ namespace CPSProUI.PageControls
                         {
                             if (channel.Visual.IsFlatline)
                             {
-                                this.m_polygraphMainScreen?.SetElementState(MainScreen.GraphicalElementKeys.SensorTR, GraphicalElementState.Error);
+                                this.m_polygraphMainScreen?.SetElementState(MainScreen.MainScreenGraphicalElements.SensorTR, GraphicalElementState.Error);
                             }
                             else
                             {
-                                if (signalDescriptor.Method == CPSCore.CPS.SignalDescriptor.DescriptorMethod.Mechanical)
+                                if (signalDescriptor.Method == CPSCore.CPS.SignalDescriptor.DescriptorMethod.Pneumatic)
                                 {
-                                    this.m_polygraphMainScreen?.SetElementState(MainScreen.GraphicalElementKeys.SensorTR, GraphicalElementState.Mechanical);
+                                    this.m_polygraphMainScreen?.SetElementState(MainScreen.MainScreenGraphicalElements.SensorTR, GraphicalElementState.Mechanical);
                                 }
                                 else
                                 {
-                                    this.m_polygraphMainScreen?.SetElementState(MainScreen.GraphicalElementKeys.SensorTR, GraphicalElementState.Electronic);
+                                    this.m_polygraphMainScreen?.SetElementState(MainScreen.MainScreenGraphicalElements.SensorTR, GraphicalElementState.Electronic);
                                 }
                             }
                         }
@@ -2203,7 +2201,7 @@ namespace CPSProUI.PageControls
             }
 
             theChartControl.UpdatePressure(pressure);
-            this.m_polygraphMainScreen?.SetElementText(MainScreen.TextElementKeys.SensorCardioText, pressure < 20 ? "--" : ((int)pressure).ToString());
+            this.m_polygraphMainScreen?.SetElementText(MainScreen.MainScreenTextElements.SensorCardioText, pressure < 20 ? "--" : ((int)pressure).ToString());
         }
 
         public void OnPulseRateUpdate(double pulse)
@@ -2219,20 +2217,20 @@ namespace CPSProUI.PageControls
 
             if (this.m_polygraphMainScreen != null)
             {
-                this.m_polygraphMainScreen.SetElementText(MainScreen.TextElementKeys.HeartRateText, ((int)pulse).ToString());
+                this.m_polygraphMainScreen.SetElementText(MainScreen.MainScreenTextElements.HeartRateText, ((int)pulse).ToString());
 
                 if (pulse > 180)
                 {
-                    this.m_polygraphMainScreen.SetElementText(MainScreen.TextElementKeys.HeartRateText, "--");
-                    this.m_polygraphMainScreen.SetElementState(MainScreen.GraphicalElementKeys.HeartBeatIcon, GraphicalElementState.Disabled);
+                    this.m_polygraphMainScreen.SetElementText(MainScreen.MainScreenTextElements.HeartRateText, "--");
+                    this.m_polygraphMainScreen.SetElementState(MainScreen.MainScreenGraphicalElements.HeartBeatIcon, GraphicalElementState.Disabled);
                 }
                 else if (pulse > 0)
                 {
-                    this.m_polygraphMainScreen.SetElementState(MainScreen.GraphicalElementKeys.HeartBeatIcon, GraphicalElementState.Disabled); // Check Pulse: Changed Enabled to Disabled to fix heart beat spam
+                    this.m_polygraphMainScreen.SetElementState(MainScreen.MainScreenGraphicalElements.HeartBeatIcon, GraphicalElementState.Disabled); // Check Pulse: Changed Enabled to Disabled to fix heart beat spam
                 }
                 else
                 {
-                    this.m_polygraphMainScreen.SetElementState(MainScreen.GraphicalElementKeys.HeartBeatIcon, GraphicalElementState.Disabled);
+                    this.m_polygraphMainScreen.SetElementState(MainScreen.MainScreenGraphicalElements.HeartBeatIcon, GraphicalElementState.Disabled);
                 }
             }
         }
@@ -2251,7 +2249,7 @@ namespace CPSProUI.PageControls
             if(resistanceValue >= 1600) // 1600 kOhm is the legacy cut off for when we detect EDA is disconnected
             {
                 s = "INF";
-                this.m_polygraphMainScreen?.SetElementState(MainScreen.GraphicalElementKeys.SensorEDA, GraphicalElementState.Error); // 0.55uS is the legacy cut off for the other condition
+                this.m_polygraphMainScreen?.SetElementState(MainScreen.MainScreenGraphicalElements.SensorEDA, GraphicalElementState.Error); // 0.55uS is the legacy cut off for the other condition
             }
             else if (resistanceValue <= 4.0) // 4 kOhm is the hardware cut off
             {
@@ -2259,10 +2257,10 @@ namespace CPSProUI.PageControls
             }
             else
             {
-                this.m_polygraphMainScreen?.SetElementState(MainScreen.GraphicalElementKeys.SensorEDA, GraphicalElementState.Resistance);
+                this.m_polygraphMainScreen?.SetElementState(MainScreen.MainScreenGraphicalElements.SensorEDA, GraphicalElementState.Resistance);
             }
              
-            this.m_polygraphMainScreen?.SetElementText(MainScreen.TextElementKeys.SensorEdaText, s);
+            this.m_polygraphMainScreen?.SetElementText(MainScreen.MainScreenTextElements.SensorEdaText, s);
         }
 
         public void OnEDAUpdateConductance(double conductanceValue)
@@ -2286,14 +2284,14 @@ namespace CPSProUI.PageControls
             else if (conductanceValue <= 0.55)
             {
                 s = "MIN";
-                this.m_polygraphMainScreen?.SetElementState(MainScreen.GraphicalElementKeys.SensorEDA, GraphicalElementState.Error);
+                this.m_polygraphMainScreen?.SetElementState(MainScreen.MainScreenGraphicalElements.SensorEDA, GraphicalElementState.Error);
             }
             else
             {
-                this.m_polygraphMainScreen?.SetElementState(MainScreen.GraphicalElementKeys.SensorEDA, GraphicalElementState.Conductance);
+                this.m_polygraphMainScreen?.SetElementState(MainScreen.MainScreenGraphicalElements.SensorEDA, GraphicalElementState.Conductance);
             }
 
-            this.m_polygraphMainScreen?.SetElementText(MainScreen.TextElementKeys.SensorEdaText, s);
+            this.m_polygraphMainScreen?.SetElementText(MainScreen.MainScreenTextElements.SensorEdaText, s);
         }
 
         internal void PutAnnotation(string annotationLabel, string annotationText)
@@ -2521,7 +2519,7 @@ namespace CPSProUI.PageControls
         {
             String channelDesc = (channel == "activity-monitor2") ? "Activity Monitor 2" : channel;
 
-            if (configError == ChannelConfigError.NoAreaSelected)
+            if (configError == ChannelConfigError.NoAreaEnabled)
             {
                 NavigationManager.ShowToast(i18n.I18n.tr("cpsproi18n_incompatible_channel_config_no_selected_ares_to_record", channelDesc), Prinonia.Controls.NotificationType.Error, true);
             }

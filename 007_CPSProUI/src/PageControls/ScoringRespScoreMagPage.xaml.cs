@@ -11,6 +11,7 @@ using CPSProUI.Controls;
 using CPSProUI.Providers;
 using Prinonia.Core.IO;
 using Prinonia.Polygraph.Analysis;
+using FileInfo = System.IO.FileInfo;
 
 namespace CPSProUI.PageControls
 {
@@ -256,7 +257,7 @@ namespace CPSProUI.PageControls
 
             var newObjectPage = new NewSerializableObject(this.m_responseScores); 
             newObjectPage.SetItems(takenNames); 
-            newObjectPage.FileName = m_responseScores.GetNewName(SerializerKind.Definition); 
+            newObjectPage.FileName = m_responseScores.GetNewName(SerializerKind.CPSpro2010); 
             // Cancelling the dialog does nothing.
             ModalDialogDelegate dialog = new ModalDialogDelegate(I18n.tr("Save Response Magnitudes Score Sheet"), new RoutedEventHandler(HandleSave), (o, args) => { }); 
             NavigationManager.ShowModalDialog(newObjectPage, dialog);
@@ -277,7 +278,7 @@ namespace CPSProUI.PageControls
             // path the save will write to.
             theScoreSheet.SetFileNameWithoutExtension(fileName);
 
-            if (File.Exists(theScoreSheet.GetFullPath(SerializerKind.Definition)))
+            if (File.Exists(theScoreSheet.GetFullPath(SerializerKind.CPSpro2010)))
             {
                 // Answering No leaves the existing file untouched and skips the save.
                 if (NavigationManager.ShowConfirmation(I18n.tr("cpsproi18n_respmag_scoring_confirm_existing_ss"), I18n.tr("cpsproi18n_overwrite_existing_scoresheet_error_dialog_title")) == MessageBoxResult.No)
@@ -287,7 +288,7 @@ namespace CPSProUI.PageControls
             }
             try
             {
-                theScoreSheet.Save(SerializerKind.Definition);
+                theScoreSheet.Save(SerializerKind.CPSpro2010);
             }
             catch (Exception ex)
             {

@@ -8,14 +8,13 @@ using System.Windows.Input;
 using System.Windows.Threading;
 using Prinonia.Core;
 using Prinonia.Core.Config;
-using Prinonia.Core.Logging;
 using Prinonia.Polygraph;
 using Prinonia.Polygraph.Elite.UserInterface;
 using Prinonia.Polygraph.UserInterface;
 using UEHandling;
 using CPSProUI.ChartController;
 using WpfChart;
-using Log = CPSProUI.LogProvider;
+using Log = CPSProUI.Log;
 using CPSCore.CPS;
 using CPSProUI.Providers;
 using CPSProUI.Commands;
@@ -28,10 +27,8 @@ using Prinonia.Controls;
 using System.Windows.Controls;
 using System.Diagnostics.CodeAnalysis;
 using System.Windows.Media;
-using CPSProUI.ChartController.Wpf.Rendering;
 using CPSProUI.Services;
 using System.Threading;
-using CPSCore.UserControls;
 
 namespace CPSProUI.PageControls
 {
@@ -82,7 +79,7 @@ namespace CPSProUI.PageControls
 			var selectionArgs = e as WpfChart.ChartSelectionEventArgs;
 			if (this._channelDebuggerInstance != null)
 			{
-				if (this.m_currentSelection != null && selectionArgs != null && selectionArgs.ChangeType != WpfChart.ChartSelectionChangeType.Remove)
+				if (this.m_currentSelection != null && selectionArgs != null && selectionArgs.ChangeType != WpfChart.ChartSelectionChangeType.Disposed)
 				{
 					this._channelDebuggerInstance.SetChannelCanvas(this.m_currentSelection.Channel);
 				}
@@ -398,11 +395,11 @@ namespace CPSProUI.PageControls
 				// disabled, so no stale readings show before calibration and recording update it.
 				this.m_polygraphMainScreen = new MainScreen();
 				this.m_polygraphMainScreen
-					?.SetElementText(MainScreen.TextElementKeys.SensorCardioText, "--")
-					.SetElementText(MainScreen.TextElementKeys.SensorEdaText, "--")
-					.SetElementText(MainScreen.TextElementKeys.HeartRateText, "--")
-					.SetElementState(MainScreen.GraphicalElementKeys.PleaseWaitSpinner, GraphicalElementState.Disabled)
-					.SetElementState(MainScreen.GraphicalElementKeys.HeartBeatIcon, GraphicalElementState.Disabled)
+					?.SetElementText(MainScreen.MainScreenTextElements.SensorCardioText, "--")
+					.SetElementText(MainScreen.MainScreenTextElements.SensorEdaText, "--")
+					.SetElementText(MainScreen.MainScreenTextElements.HeartRateText, "--")
+					.SetElementState(MainScreen.MainScreenGraphicalElements.PleaseWaitSpinner, GraphicalElementState.Disabled)
+					.SetElementState(MainScreen.MainScreenGraphicalElements.HeartBeatIcon, GraphicalElementState.Disabled)
 					;
 
 				// Draws the screen contents once before navigating to it. The render timer is then
@@ -594,7 +591,7 @@ namespace CPSProUI.PageControls
 			}
 
 			this.m_polygraphMainScreen
-				?.SetElementState(MainScreen.GraphicalElementKeys.PleaseWaitSpinner, GraphicalElementState.Enabled);
+				?.SetElementState(MainScreen.MainScreenGraphicalElements.PleaseWaitSpinner, GraphicalElementState.Enabled);
 
 			this._polygraphDeviceService.UpdateActiveDeviceStatus();
 
@@ -604,7 +601,7 @@ namespace CPSProUI.PageControls
 			// calibration runs.
 			foreach (IViewChannel channel in this.theChartControl.Channels)
 			{
-				channel.Visual.Visibility = Visibility.Hidden;
+				((IViewElement<ChannelCanvas, CPSCore.CPS.Channel>)channel).Visual.Visibility = Visibility.Hidden;
 			}
 		}
 
@@ -618,7 +615,7 @@ namespace CPSProUI.PageControls
 
 			if (this.m_polygraphInstrumentDisplay != null)
 			{
-				this.m_polygraphMainScreen?.SetElementState(MainScreen.GraphicalElementKeys.PleaseWaitSpinner, GraphicalElementState.Disabled);
+				this.m_polygraphMainScreen?.SetElementState(MainScreen.MainScreenGraphicalElements.PleaseWaitSpinner, GraphicalElementState.Disabled);
 			}
 
 			this._polygraphDeviceService.UpdateActiveDeviceStatus();
@@ -686,101 +683,101 @@ namespace CPSProUI.PageControls
 
 
 			this.m_polygraphMainScreen
-				?.SetElementState(MainScreen.GraphicalElementKeys.SensorEDA, GraphicalElementState.Disabled)
-				.SetElementState(MainScreen.GraphicalElementKeys.SensorPLE, GraphicalElementState.Disabled)
-				.SetElementState(MainScreen.GraphicalElementKeys.SensorTR, GraphicalElementState.Disabled)
-				.SetElementState(MainScreen.GraphicalElementKeys.SensorAR, GraphicalElementState.Disabled)
-				.SetElementState(MainScreen.GraphicalElementKeys.SensorBP, GraphicalElementState.Disabled)
-				.SetElementState(MainScreen.GraphicalElementKeys.SensorAMSeat, GraphicalElementState.Disabled)
+				?.SetElementState(MainScreen.MainScreenGraphicalElements.SensorEDA, GraphicalElementState.Disabled)
+				.SetElementState(MainScreen.MainScreenGraphicalElements.SensorPLE, GraphicalElementState.Disabled)
+				.SetElementState(MainScreen.MainScreenGraphicalElements.SensorTR, GraphicalElementState.Disabled)
+				.SetElementState(MainScreen.MainScreenGraphicalElements.SensorAR, GraphicalElementState.Disabled)
+				.SetElementState(MainScreen.MainScreenGraphicalElements.SensorBP, GraphicalElementState.Disabled)
+				.SetElementState(MainScreen.MainScreenGraphicalElements.SensorAMSeat, GraphicalElementState.Disabled)
 				;
 
 			foreach (IViewChannel channel in this.theChartControl.Channels)
 			{
-				channel.Visual.Visibility = Visibility.Visible;
-				var signalDescriptor = SignalDescriptor.FromString(channel.Visual.SignalDescriptor);
-				if (signalDescriptor.Type == SignalDescriptor.DescriptorType.Custom)
+				((IViewElement<ChannelCanvas, CPSCore.CPS.Channel>)channel).Visual.Visibility = Visibility.Visible;
+				var signalDescriptor = SignalDescriptor.FromString(((IViewElement<ChannelCanvas, CPSCore.CPS.Channel>)channel).Visual.SignalDescriptor);
+				if (signalDescriptor.Type == SignalDescriptor.DescriptorType.Movement)
 				{
-					if (signalDescriptor.Area == SignalDescriptor.DescriptorArea.AMSeat)
+					if (signalDescriptor.Area == SignalDescriptor.DescriptorArea.Seat)
 					{
-						if (channel.Visual.IsFlatline)
+						if (((IViewElement<ChannelCanvas, CPSCore.CPS.Channel>)channel).Visual.IsFlatline)
 						{
-							this.m_polygraphMainScreen?.SetElementState(MainScreen.GraphicalElementKeys.SensorAMSeat, GraphicalElementState.Error);
+							this.m_polygraphMainScreen?.SetElementState(MainScreen.MainScreenGraphicalElements.SensorAMSeat, GraphicalElementState.Error);
 						}
 						else
 						{
-							this.m_polygraphMainScreen?.SetElementState(MainScreen.GraphicalElementKeys.SensorAMSeat, GraphicalElementState.Enabled);
+							this.m_polygraphMainScreen?.SetElementState(MainScreen.MainScreenGraphicalElements.SensorAMSeat, GraphicalElementState.Enabled);
 						}
 					}
 				}
-				else if (signalDescriptor.Type == SignalDescriptor.DescriptorType.EDA)
+				else if (signalDescriptor.Type == SignalDescriptor.DescriptorType.Electrodermal)
 				{
-					if (channel.Visual.IsFlatline)
+					if (((IViewElement<ChannelCanvas, CPSCore.CPS.Channel>)channel).Visual.IsFlatline)
 					{
-						this.m_polygraphMainScreen?.SetElementState(MainScreen.GraphicalElementKeys.SensorEDA, GraphicalElementState.Error);
+						this.m_polygraphMainScreen?.SetElementState(MainScreen.MainScreenGraphicalElements.SensorEDA, GraphicalElementState.Error);
 					}
 					else if (signalDescriptor.Method == SignalDescriptor.DescriptorMethod.Resistance)
 					{
-						this.m_polygraphMainScreen?.SetElementState(MainScreen.GraphicalElementKeys.SensorEDA, GraphicalElementState.Resistance);
+						this.m_polygraphMainScreen?.SetElementState(MainScreen.MainScreenGraphicalElements.SensorEDA, GraphicalElementState.Resistance);
 					}
 					else if (signalDescriptor.Method == SignalDescriptor.DescriptorMethod.Conductance)
 					{
-						this.m_polygraphMainScreen?.SetElementState(MainScreen.GraphicalElementKeys.SensorEDA, GraphicalElementState.Conductance);
+						this.m_polygraphMainScreen?.SetElementState(MainScreen.MainScreenGraphicalElements.SensorEDA, GraphicalElementState.Conductance);
 					}
 				}
-				else if (signalDescriptor.Type == SignalDescriptor.DescriptorType.CompositeSCR)
+				else if (signalDescriptor.Type == SignalDescriptor.DescriptorType.Cardiovascular)
 				{
-					if (signalDescriptor.Method == SignalDescriptor.DescriptorMethod.PLE)
+					if (signalDescriptor.Method == SignalDescriptor.DescriptorMethod.Photoplethysmography)
 					{
-						if (channel.Visual.IsFlatline)
+						if (((IViewElement<ChannelCanvas, CPSCore.CPS.Channel>)channel).Visual.IsFlatline)
 						{
-							this.m_polygraphMainScreen?.SetElementState(MainScreen.GraphicalElementKeys.SensorPLE, GraphicalElementState.Error);
+							this.m_polygraphMainScreen?.SetElementState(MainScreen.MainScreenGraphicalElements.SensorPLE, GraphicalElementState.Error);
 						}
 						else
 						{
-							this.m_polygraphMainScreen?.SetElementState(MainScreen.GraphicalElementKeys.SensorPLE, GraphicalElementState.Enabled);
+							this.m_polygraphMainScreen?.SetElementState(MainScreen.MainScreenGraphicalElements.SensorPLE, GraphicalElementState.Enabled);
 						}
 					}
-					else if (channel.Visual.IsFlatline)
+					else if (((IViewElement<ChannelCanvas, CPSCore.CPS.Channel>)channel).Visual.IsFlatline)
 					{
-						this.m_polygraphMainScreen?.SetElementState(MainScreen.GraphicalElementKeys.SensorBP, GraphicalElementState.Error);
+						this.m_polygraphMainScreen?.SetElementState(MainScreen.MainScreenGraphicalElements.SensorBP, GraphicalElementState.Error);
 					}
 					else
 					{
-						this.m_polygraphMainScreen?.SetElementState(MainScreen.GraphicalElementKeys.SensorBP, GraphicalElementState.Enabled);
+						this.m_polygraphMainScreen?.SetElementState(MainScreen.MainScreenGraphicalElements.SensorBP, GraphicalElementState.Enabled);
 					}
 				}
-				else if (signalDescriptor.Type == SignalDescriptor.DescriptorType.Pneumo)
+				else if (signalDescriptor.Type == SignalDescriptor.DescriptorType.Respiration)
 				{
-					if (signalDescriptor.Area == SignalDescriptor.DescriptorArea.AnalogRespiration)
+					if (signalDescriptor.Area == SignalDescriptor.DescriptorArea.Abdominal)
 					{
-						if (channel.Visual.IsFlatline)
+						if (((IViewElement<ChannelCanvas, CPSCore.CPS.Channel>)channel).Visual.IsFlatline)
 						{
-							this.m_polygraphMainScreen?.SetElementState(MainScreen.GraphicalElementKeys.SensorAR, GraphicalElementState.Error);
+							this.m_polygraphMainScreen?.SetElementState(MainScreen.MainScreenGraphicalElements.SensorAR, GraphicalElementState.Error);
 						}
-						else if (signalDescriptor.Method == SignalDescriptor.DescriptorMethod.Mechanical)
+						else if (signalDescriptor.Method == SignalDescriptor.DescriptorMethod.Pneumatic)
 						{
-							this.m_polygraphMainScreen?.SetElementState(MainScreen.GraphicalElementKeys.SensorAR, GraphicalElementState.Mechanical);
+							this.m_polygraphMainScreen?.SetElementState(MainScreen.MainScreenGraphicalElements.SensorAR, GraphicalElementState.Mechanical);
 						}
 						else
 						{
-							this.m_polygraphMainScreen?.SetElementState(MainScreen.GraphicalElementKeys.SensorAR, GraphicalElementState.Electronic);
+							this.m_polygraphMainScreen?.SetElementState(MainScreen.MainScreenGraphicalElements.SensorAR, GraphicalElementState.Electronic);
 						}
 					}
 					// A pneumo channel is checked for both respiration areas in turn, so one
 					// descriptor cannot update both sensors. Each area is tested on its own.
-					if (signalDescriptor.Area == SignalDescriptor.DescriptorArea.ThoracicRespiration)
+					if (signalDescriptor.Area == SignalDescriptor.DescriptorArea.Thoracic)
 					{
-						if (channel.Visual.IsFlatline)
+						if (((IViewElement<ChannelCanvas, CPSCore.CPS.Channel>)channel).Visual.IsFlatline)
 						{
-							this.m_polygraphMainScreen?.SetElementState(MainScreen.GraphicalElementKeys.SensorTR, GraphicalElementState.Error);
+							this.m_polygraphMainScreen?.SetElementState(MainScreen.MainScreenGraphicalElements.SensorTR, GraphicalElementState.Error);
 						}
-						else if (signalDescriptor.Method == SignalDescriptor.DescriptorMethod.Mechanical)
+						else if (signalDescriptor.Method == SignalDescriptor.DescriptorMethod.Pneumatic)
 						{
-							this.m_polygraphMainScreen?.SetElementState(MainScreen.GraphicalElementKeys.SensorTR, GraphicalElementState.Mechanical);
+							this.m_polygraphMainScreen?.SetElementState(MainScreen.MainScreenGraphicalElements.SensorTR, GraphicalElementState.Mechanical);
 						}
 						else
 						{
-							this.m_polygraphMainScreen?.SetElementState(MainScreen.GraphicalElementKeys.SensorTR, GraphicalElementState.Electronic);
+							this.m_polygraphMainScreen?.SetElementState(MainScreen.MainScreenGraphicalElements.SensorTR, GraphicalElementState.Electronic);
 						}
 					}
 				}
@@ -823,7 +820,7 @@ namespace CPSProUI.PageControls
 
 			// The pressure shown on the instrument is truncated toward zero, not rounded. For
 			// example, 79.9 is shown as "79".
-			this.m_polygraphMainScreen?.SetElementText(MainScreen.TextElementKeys.SensorCardioText, ((int)pressure).ToString());
+			this.m_polygraphMainScreen?.SetElementText(MainScreen.MainScreenTextElements.SensorCardioText, ((int)pressure).ToString());
 
 			this.theChartControl.UpdatePressure(pressure);
 		}
@@ -841,19 +838,19 @@ namespace CPSProUI.PageControls
 			// the icon enabled.
 			if (this.m_polygraphMainScreen != null)
 			{
-				this.m_polygraphMainScreen.SetElementText(MainScreen.TextElementKeys.HeartRateText, ((int)pulse).ToString());
+				this.m_polygraphMainScreen.SetElementText(MainScreen.MainScreenTextElements.HeartRateText, ((int)pulse).ToString());
 				if (pulse > 180)
 				{
-					this.m_polygraphMainScreen.SetElementText(MainScreen.TextElementKeys.HeartRateText, "--");
-					this.m_polygraphMainScreen.SetElementState(MainScreen.GraphicalElementKeys.HeartBeatIcon, GraphicalElementState.Disabled);
+					this.m_polygraphMainScreen.SetElementText(MainScreen.MainScreenTextElements.HeartRateText, "--");
+					this.m_polygraphMainScreen.SetElementState(MainScreen.MainScreenGraphicalElements.HeartBeatIcon, GraphicalElementState.Disabled);
 				}
 				else if (pulse > 0)
 				{
-					this.m_polygraphMainScreen.SetElementState(MainScreen.GraphicalElementKeys.HeartBeatIcon, GraphicalElementState.Enabled);
+					this.m_polygraphMainScreen.SetElementState(MainScreen.MainScreenGraphicalElements.HeartBeatIcon, GraphicalElementState.Enabled);
 				}
 				else
 				{
-					this.m_polygraphMainScreen.SetElementState(MainScreen.GraphicalElementKeys.HeartBeatIcon, GraphicalElementState.Disabled);
+					this.m_polygraphMainScreen.SetElementState(MainScreen.MainScreenGraphicalElements.HeartBeatIcon, GraphicalElementState.Disabled);
 				}
 			}
 
@@ -881,7 +878,7 @@ namespace CPSProUI.PageControls
 				if (resistanceValue >= 1600)
 				{
 					text = "INF";
-					this.m_polygraphMainScreen.SetElementState(MainScreen.GraphicalElementKeys.SensorEDA, GraphicalElementState.Error);
+					this.m_polygraphMainScreen.SetElementState(MainScreen.MainScreenGraphicalElements.SensorEDA, GraphicalElementState.Error);
 				}
 				else if (resistanceValue <= 4)
 				{
@@ -889,10 +886,10 @@ namespace CPSProUI.PageControls
 				}
 				else
 				{
-					this.m_polygraphMainScreen.SetElementState(MainScreen.GraphicalElementKeys.SensorEDA, GraphicalElementState.Resistance);
+					this.m_polygraphMainScreen.SetElementState(MainScreen.MainScreenGraphicalElements.SensorEDA, GraphicalElementState.Resistance);
 				}
 
-				this.m_polygraphMainScreen.SetElementText(MainScreen.TextElementKeys.SensorEdaText, text);
+				this.m_polygraphMainScreen.SetElementText(MainScreen.MainScreenTextElements.SensorEdaText, text);
 			}
 
 			this.theChartControl.UpdateEDAResistance(resistanceValue);
@@ -919,14 +916,14 @@ namespace CPSProUI.PageControls
 				else if (conductanceValue <= 0.55)
 				{
 					text = "MIN";
-					this.m_polygraphMainScreen.SetElementState(MainScreen.GraphicalElementKeys.SensorEDA, GraphicalElementState.Error);
+					this.m_polygraphMainScreen.SetElementState(MainScreen.MainScreenGraphicalElements.SensorEDA, GraphicalElementState.Error);
 				}
 				else
 				{
-					this.m_polygraphMainScreen.SetElementState(MainScreen.GraphicalElementKeys.SensorEDA, GraphicalElementState.Conductance);
+					this.m_polygraphMainScreen.SetElementState(MainScreen.MainScreenGraphicalElements.SensorEDA, GraphicalElementState.Conductance);
 				}
 
-				this.m_polygraphMainScreen.SetElementText(MainScreen.TextElementKeys.SensorEdaText, text);
+				this.m_polygraphMainScreen.SetElementText(MainScreen.MainScreenTextElements.SensorEdaText, text);
 			}
 
 			this.theChartControl.UpdateEDAConductance(conductanceValue);
@@ -971,7 +968,7 @@ namespace CPSProUI.PageControls
 			// as given.
 			var formattedChannelName = channel == "activity-monitor2" ? "Activity Monitor 2" : channel;
 
-			if (configError == ChannelConfigError.NoChannelAreasSelected)
+			if (configError == ChannelConfigError.NoAreaEnabled)
 			{
 				NavigationManager.ShowToast(I18n.tr("cpsproi18n_incompatible_channel_config_no_selected_ares_to_record", formattedChannelName)
 												, NotificationType.Attention, true);

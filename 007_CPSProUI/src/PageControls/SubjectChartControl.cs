@@ -505,7 +505,7 @@ namespace CPSProUI.PageControls
                                 chart.Label = I18n.tr("cpsproi18n_universal__chart_space", (chart.Index + 1).ToString());
                                 if (!chart.RequiresNewerSoftware)
                                 {
-                                    chart.Save();//Done for converting older CPS files into the new version.  Needed to save labels.
+                                    chart.Save(SerializerKind.CPSpro2010);//Done for converting older CPS files into the new version.  Needed to save labels.
                                 }
                             }
                             theChartsTabControl.Dispatcher.BeginInvoke(new AddChartTabDelegate(AddChartTab), chart);
@@ -1155,7 +1155,7 @@ namespace CPSProUI.PageControls
                 System.Console.WriteLine(" |---------->  Charts List Changed: Added {0}, Removed {1}", e.AddedItems.Length, e.RemovedItems.Length);
                 foreach (Chart chart in e.AddedItems)
                 {
-                    System.Console.WriteLine(" |---------->  Charts List Changed, Adding {0}", chart.GetFileName());
+                    System.Console.WriteLine(" |---------->  Charts List Changed, Adding {0}", chart.GetFileName(SerializerKind.CPSpro2010));
                     AddChartTab(chart);
                 }
 
@@ -1163,7 +1163,7 @@ namespace CPSProUI.PageControls
                 Chart selectedChart = SelectedChart;
                 foreach (Chart chart in e.RemovedItems)
                 {
-                    System.Console.WriteLine(" |---------->  Charts List Changed, Removing {0}", chart.GetFileName());
+                    System.Console.WriteLine(" |---------->  Charts List Changed, Removing {0}", chart.GetFileName(SerializerKind.CPSpro2010));
                     if (selectedChart == chart)
                     {
                         wasSelectedRemoved = true;
@@ -1297,7 +1297,7 @@ namespace CPSProUI.PageControls
                         {
                             if (!theChartsTabControl.SelectedItem.Chart.RequiresNewerSoftware)
                             {
-                                theChartsTabControl.SelectedItem.Chart.Save();
+                                theChartsTabControl.SelectedItem.Chart.Save(SerializerKind.CPSpro2010);
                             }
                             else
                             {

@@ -17,11 +17,10 @@ using CPSCore.CPS;
 
 using CPSProUI.Controls;
 using CPSProUI.Providers;
-using CPSProUI.Configuration;
 using Prinonia.Core;
 using Prinonia.Core.Config;
 using Prinonia.Core.IO;
-using Log = Prinonia.Core.Logging.Log;
+using Log = CPSProUI.Log;
 
 namespace CPSProUI.PageControls
 {
@@ -221,7 +220,7 @@ namespace CPSProUI.PageControls
         public SubjectListControl()
             : this(Global.Serialization, null, null, true, true, true)
         {
-            var fetchedSubjects = CPSCore.CPS.Subject.GetSubjects(Global.Serialization.GetSerializer<Subject>(SerializerKind.Xml),
+            var fetchedSubjects = CPSCore.CPS.Subject.GetSubjects(Global.Serialization.GetSerializer<Subject>(SerializerKind.CPSpro2010),
                                                                   Global.UserProfileManager.CurrentProfile.Config,
                                                                   (subjectId, path, err) =>
                                                                         {
@@ -333,7 +332,7 @@ namespace CPSProUI.PageControls
                 IConfig config = Global.UserProfileManager.CurrentProfile.Config;
                 // Only a subjects directory under the system temp path shows the archive icon. Any
                 // other override shows just the restore link.
-                if (CPSCore.CPS.Subject.GetSubjectsDirectory(_serialization, SerializerKind.Xml, config).StartsWith( System.IO.Path.GetTempPath(), StringComparison.InvariantCultureIgnoreCase))
+                if (CPSCore.CPS.Subject.GetSubjectsDirectory(_serialization, SerializerKind.CPSpro2010, config).StartsWith( System.IO.Path.GetTempPath(), StringComparison.InvariantCultureIgnoreCase))
                 {
                     this.imgArchiveWorkspace.Visibility = Visibility.Visible;
                 }

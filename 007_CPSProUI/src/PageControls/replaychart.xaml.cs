@@ -3,11 +3,8 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Threading;
-using CPSCore.Media;
-using CPSCore.SharedMemory;
 using CPSProUI.i18n;
 
-using CPSProUI.IO;
 using CPSProUI.Providers;
 using CPSProUI.SequenceManagement;
 using System.Diagnostics;
@@ -60,6 +57,15 @@ namespace CPSProUI.PageControls
 
         private void theReplayChart_Unloaded(object sender, RoutedEventArgs e)
         {
+        }
+
+        /// <summary>
+        ///     Plays the chart from its first sample.
+        /// </summary>
+        private void StartChart()
+        {
+            this.m_Player.Position = 0;
+            this.m_Player.Play();
         }
 
         /// <summary>

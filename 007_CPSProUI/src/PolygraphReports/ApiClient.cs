@@ -25,7 +25,11 @@ namespace CPSProUI.PolygraphReports
 
 		public readonly bool DevMode = false;
 
-		public readonly string BaseUrl = "https://app.polygraphreports.com/";
+		/// <summary>
+		/// The service address; the environment setting PRINONIA_POLYGRAPHREPORTS_URL points it
+		/// elsewhere (e.g. a local server).
+		/// </summary>
+		public readonly string BaseUrl = Environment.GetEnvironmentVariable("PRINONIA_POLYGRAPHREPORTS_URL") ?? "https://app.polygraphreports.com/";
 		private readonly HttpClient _httpClient;
 
 		/// <summary>

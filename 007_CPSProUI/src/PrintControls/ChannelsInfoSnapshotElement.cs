@@ -106,7 +106,7 @@ namespace CPSProUI.PrintControls
             /// <param name="value1">The value of the first item.</param>
             /// <param name="name2">The optional label of the second value.</param>
             /// <param name="value2">The optional value of the second item.</param>
-            public void AddLineItem(string title, string name1, string value1, string name2, string value2)
+            public void AddLineItem(string title, string name1 = null, string value1 = null, string name2 = null, string value2 = null)
             {
                 // The line reads "title name1 value1, name2 value2". The second pair is used only
                 // when the first pair is present, and a null in either half of a pair drops that
@@ -254,7 +254,7 @@ namespace CPSProUI.PrintControls
             if (signalDescriptor.Type == SignalDescriptor.DescriptorType.Cardiovascular)
             {
                 string type = signalDescriptor.Method.ToString() + " " + signalDescriptor.Area.ToString() + " Sensor";
-                if (signalDescriptor.Method == SignalDescriptor.DescriptorMethod.PPG)
+                if (signalDescriptor.Method == SignalDescriptor.DescriptorMethod.Photoplethysmography)
                     type = "Photo-Plethismograph" + " " + signalDescriptor.Area.ToString() + " Sensor";
 
                 channel = new ChannelItem(label, type, this);
@@ -266,7 +266,7 @@ namespace CPSProUI.PrintControls
                 channel = new ChannelItem(label, type, this);
                 this.channelSections["Electrodermal"].Add(channel);
             }
-            else if (signalDescriptor.Type == SignalDescriptor.DescriptorType.Respiratory)
+            else if (signalDescriptor.Type == SignalDescriptor.DescriptorType.Respiration)
             {
                 string type = signalDescriptor.Area.ToString() + " " + signalDescriptor.Method.ToString() + " Sensor";
                 channel = new ChannelItem(label, type, this);

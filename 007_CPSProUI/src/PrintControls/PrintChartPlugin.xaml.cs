@@ -1,9 +1,7 @@
 using CPSCore.CPS;
-using CPSCore.Providers;
 using CPSProUI.ChartController.Wpf;
 using CPSProUI.i18n;
 using CPSProUI.Providers;
-using CPSProUI.ViewPartials;
 using Prinonia.Core;
 using Prinonia.Core.Config;
 using System;
@@ -67,14 +65,14 @@ namespace CPSProUI.PrintControls
             bool printWholeChart = rbCurrentChart.IsChecked.Value;
             string selScaleOptionTag = (string)((ComboBoxItem)cboWholeChartScaleOptions.SelectedItem).Tag;
 
-            printOptions.ChartPrintType = printWholeChart ? ChartPrintType.WholeChart : ChartPrintType.ExistingView;
+            printOptions.ChartPrintType = printWholeChart ? ChartPrintType.WholeChart : ChartPrintType.CurrentView;
             if (string.Compare(selScaleOptionTag, "unmodified", true) == 0)
                 printOptions.WholeChartScaleMode = WholeChartScaleMode.Unmodified;
             else if (string.Compare(selScaleOptionTag, "fittopage", true) == 0)
                 printOptions.WholeChartScaleMode = WholeChartScaleMode.FitToPage;
             else
             {
-                printOptions.WholeChartScaleMode = WholeChartScaleMode.Specified;
+                printOptions.WholeChartScaleMode = WholeChartScaleMode.Scaled;
                 try
                 {
                     printOptions.WholeChartScale = Double.Parse(selScaleOptionTag);
@@ -90,7 +88,7 @@ namespace CPSProUI.PrintControls
             printOptions.FirstPageNumber = 1;
 
             ChartMetadataSnapshotElement chartInfoSnapshotElement = CreateChartMetadataElement(_activeChartControl.Model, SubjectProvider.ActiveSubject, _activeChartControl.ChartCanvas, config);
-            if (printOptions.ChartPrintType == ChartPrintType.ExistingView)
+            if (printOptions.ChartPrintType == ChartPrintType.CurrentView)
                 chartInfoSnapshotElement.PrintMode = "Visible View";
             else
                 chartInfoSnapshotElement.PrintMode = "Whole Chart";
@@ -118,7 +116,7 @@ namespace CPSProUI.PrintControls
                             chEl.Visual.Visibility = printCardChannel ? Visibility.Visible : Visibility.Hidden;
                         else if (chEl.Model.SignalDescriptor.Type == SignalDescriptor.DescriptorType.Electrodermal)
                             chEl.Visual.Visibility = printEdaChannel ? Visibility.Visible : Visibility.Hidden;
-                        else if (chEl.Model.SignalDescriptor.Type == SignalDescriptor.DescriptorType.Respiratory)
+                        else if (chEl.Model.SignalDescriptor.Type == SignalDescriptor.DescriptorType.Respiration)
                             chEl.Visual.Visibility = printRespChannel ? Visibility.Visible : Visibility.Hidden;
                         else
                             chEl.Visual.Visibility = printOtherChannels ? Visibility.Visible : Visibility.Hidden;
@@ -278,7 +276,7 @@ namespace CPSProUI.PrintControls
                 ChannelsInfoSnapshotElement.ChannelItem chSnapshot = channelInfoSnapshotElement.AddChannel(cc.Moniker, signal);
                 if (channelDetails)
                 {
-                    if (channelModel.FilterMask.HasFlag(DataFilterType.Edited))
+                    if (channelModel.FilterMask.HasFlag(DataFilterType.Highpass))
                     {
                         chSnapshot.AddLineItem("* " + I18n.tr("cpsproi18n_chartprint__data_was_filtered"));
                     }
@@ -287,12 +285,12 @@ namespace CPSProUI.PrintControls
                         chSnapshot.AddLineItem("* " + I18n.tr("cpsproi18n_chartprint__data_is_raw"));
                     }
 
-                    if (channelModel.FilterMask.HasFlag(DataFilterType.Detrended))
+                    if (channelModel.FilterMask.HasFlag(DataFilterType.Detrend))
                     {
                         chSnapshot.AddLineItem("* " + I18n.tr("cpsproi18n_chartprint__data_was_detrended"));
                     }
 
-                    if (channelModel.FilterMask.HasFlag(DataFilterType.MotionArtifactReject))
+                    if (channelModel.FilterMask.HasFlag(DataFilterType.Edits))
                     {
                         for (int m = 0; m < channelModel.EditsCount; m++)
                         {
@@ -304,7 +302,7 @@ namespace CPSProUI.PrintControls
                         }
                     }
 
-                    if (signal.Type == SignalDescriptor.DescriptorType.Cardiovascular && signal.Method == SignalDescriptor.DescriptorMethod.Digital)
+                    if (signal.Type == SignalDescriptor.DescriptorType.Cardiovascular && signal.Method == SignalDescriptor.DescriptorMethod.Pneumatic)
                     {
                         int avgOver = (int)(channelModel.Frequency * 5);
                         double start_val = channelModel.RawData[avgOver] * 0.01;
@@ -374,9 +372,9 @@ namespace CPSProUI.PrintControls
             printOptions.IsBlackAndWhite = activeConfig.GetBoolean("printing.charts.monochrome");
 
             if (string.Compare((string)activeConfig.GetValue("printing.charts.question-bar.mode"), "top", true) == 0)
-                printOptions.QuestionBarMode = QuestionBarMode.Top;
+                printOptions.QuestionBarMode = QuestionBarMode.InFrontOfGrid;
             else
-                printOptions.QuestionBarMode = QuestionBarMode.Bottom;
+                printOptions.QuestionBarMode = QuestionBarMode.BehindGid;
 
             var qShade = (string)activeConfig.GetValue("printing.charts.question-bar.shading");
             if (string.Compare(qShade, "none", true) == 0)

@@ -1,5 +1,4 @@
 using CPSProUI.i18n;
-using CPSProUI.Printing;
 using CPSProUI.Providers;
 using CPSProUI.Reporting.DataObjects;
 using Prinonia.Polygraph.Analysis;

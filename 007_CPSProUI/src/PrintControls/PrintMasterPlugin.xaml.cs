@@ -124,7 +124,7 @@ namespace CPSProUI.PrintControls
                 return;
             }
             
-            Prinonia.Core.IO.SerializableObjectList<UserMeasurementsCollection> userMeasurementCollections = CPSProUI.Providers.SubjectProvider.ActiveSubject.Subject.GetObjects<UserMeasurementsCollection>(Prinonia.Core.IO.SerializerKind.Polygraph);
+            Prinonia.Core.IO.SerializableObjectList<UserMeasurementsCollection> userMeasurementCollections = CPSProUI.Providers.SubjectProvider.ActiveSubject.Subject.GetObjects<UserMeasurementsCollection>(Prinonia.Core.IO.SerializerKind.CPSpro2010);
             if (userMeasurementCollections.Count > 0 && userMeasurementCollections[0].Count > 0)
             {
                 this.chkIncludeUserMeasurements.IsEnabled = true;

@@ -179,7 +179,7 @@ namespace CPSProUI.PrintControls
                         {
                             paginatorInfoItem.VisibilityMap[channelIndex] = viewElement.Visual.Visibility;
 
-                            if (viewElement.Model.SignalDescriptor.Type == SignalDescriptor.DescriptorType.Respiration_Cuff)
+                            if (viewElement.Model.SignalDescriptor.Type == SignalDescriptor.DescriptorType.Cardiovascular)
                             {
                                 viewElement.Visual.Visibility = showCardio ? Visibility.Visible : Visibility.Hidden;
                             }
@@ -214,7 +214,7 @@ namespace CPSProUI.PrintControls
                 else
                 {
                     // set the mode
-                    printOptions.WholeChartScaleMode = WholeChartScaleMode.SecondsPerPage;
+                    printOptions.WholeChartScaleMode = WholeChartScaleMode.Scaled;
                     // parse as # of seconds
                     try
                     {
@@ -428,7 +428,7 @@ namespace CPSProUI.PrintControls
 
                 if (printDetails)
                 {
-                    if (viewChannelModel.FilterMask.HasFlag(DataFilterType.Raw))
+                    if (viewChannelModel.FilterMask.HasFlag(DataFilterType.None))
                     {
 
                         chInfoItem.AddLineItem("* " + I18n.tr("cpsproi18n_chartprint__data_was_filtered"), null, null
@@ -460,7 +460,7 @@ namespace CPSProUI.PrintControls
                     }
 
                     // Add Min and Max and 'Beginning and End' to Pneumo and EDA channels
-                    if (sd.Type == SignalDescriptor.DescriptorType.Respiration_Cuff && sd.Method == SignalDescriptor.DescriptorMethod.Absolute)
+                    if (sd.Type == SignalDescriptor.DescriptorType.Cardiovascular && sd.Method == SignalDescriptor.DescriptorMethod.Pneumatic)
                     {
                         int skip = (int)(viewChannelModel.Frequency * 5.0);
                         if (viewChannelModel.RawData != null && viewChannelModel.RawData.Count > skip)
@@ -514,7 +514,7 @@ namespace CPSProUI.PrintControls
                         double max = viewChannelModel.RawData.Max;
                         min = (min * gain) + offset;
                         max = (max * gain) + offset;
-                        if (sd.Method == SignalDescriptor.DescriptorMethod.Tonic_Resistance)
+                        if (sd.Method == SignalDescriptor.DescriptorMethod.Resistance)
                         {
                             chInfoItem.AddLineItem(I18n.tr("cpsproi18n_chartprint__resistance"), I18n.tr("cpsproi18n_chartprint__label_beginning"),
                                 FormatEDAValue(-1 * beginning, 1000) + " kΩ", I18n.tr("cpsproi18n_chartprint__label_end"),
@@ -523,7 +523,7 @@ namespace CPSProUI.PrintControls
                                 FormatEDAValue(-1 * max, 1000) + " kΩ", I18n.tr(""),
                                 FormatEDAValue(-1 * min, 1000) + " kΩ");
                         }
-                        else if (sd.Method == SignalDescriptor.DescriptorMethod.Tonic_Conductance)
+                        else if (sd.Method == SignalDescriptor.DescriptorMethod.Conductance)
                         {
                             chInfoItem.AddLineItem(I18n.tr("cpsproi18n_chartprint__conductance"), I18n.tr("cpsproi18n_chartprint__label_beginning"),
                                 FormatEDAValue(beginning, 50.0) + " μS", I18n.tr("cpsproi18n_chartprint__label_end"),
@@ -561,11 +561,11 @@ namespace CPSProUI.PrintControls
             // get the question bar mode
             if (string.Compare((string)activeConfig.GetValue("printing.charts.question-bar.mode"), "top", true) == 0 )
             {
-                printOptions.QuestionBarMode = QuestionBarMode.AllQuestionsOnTop;                
+                printOptions.QuestionBarMode = QuestionBarMode.InFrontOfGrid;                
             }
             else
             {
-                printOptions.QuestionBarMode = QuestionBarMode.QuestionsUnderChannel;
+                printOptions.QuestionBarMode = QuestionBarMode.BehindGid;
             }
 
             // get the question shading type
@@ -592,8 +592,8 @@ namespace CPSProUI.PrintControls
             var grids = (string)activeConfig.GetValue("printing.charts.grid.style");
             if (string.Compare(grids, "none", true) == 0) printOptions.GridStyle = GridStyle.None;
             else if (string.Compare(grids, "dotted", true) == 0) printOptions.GridStyle = GridStyle.Dotted;
-            else if (string.Compare(grids, "solid", true) == 0) printOptions.GridStyle = GridStyle.Dark;
-            else printOptions.GridStyle = GridStyle.Light;
+            else if (string.Compare(grids, "solid", true) == 0) printOptions.GridStyle = GridStyle.Solid;
+            else printOptions.GridStyle = GridStyle.Dashed;
 
             // additional preferences
             printOptions.PrintWatermark = (bool)activeConfig.GetValue("printing.charts.print-watermark");

@@ -12,6 +12,7 @@ using CPSProUI.i18n;
 using System;
 
 using System.IO;
+using FileInfo = System.IO.FileInfo;
 
 namespace CPSProUI.PrintControls
 {
@@ -40,7 +41,7 @@ namespace CPSProUI.PrintControls
             // trigger a save to be sure it is displayed properly in the print view
             if (_scoresheet != null && _scoresheet.IsDirty)
             {
-                _scoresheet.Save();
+                _scoresheet.Save(SerializerKind.CPSpro2010);
             }
 
             _subjectProvider = SubjectProvider.Create(scoresheet.Subject);
@@ -76,7 +77,7 @@ namespace CPSProUI.PrintControls
 
                 if (UIContext.CurrentContext.NumericalScoresheet != null && UIContext.CurrentContext.NumericalScoresheet.IsDirty)
                 {
-                    UIContext.CurrentContext.NumericalScoresheet.Save();
+                    UIContext.CurrentContext.NumericalScoresheet.Save(SerializerKind.CPSpro2010);
                 }
 
                 LoadItems();

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Documents;
 
-using CPSCore.Common;
 using CPSProUI.i18n;
 
 namespace CPSProUI.PrintControls
@@ -79,7 +78,7 @@ namespace CPSProUI.PrintControls
             List<System.IO.FileInfo> list = new List<System.IO.FileInfo>();
 
             Prinonia.Core.IO.Serializer<Prinonia.Polygraph.Analysis.OssScore> ossSerializer =
-                Global.Serialization.GetSerializer<Prinonia.Polygraph.Analysis.OssScore>(Prinonia.Core.IO.SerializerKind.Xml);
+                Global.Serialization.GetSerializer<Prinonia.Polygraph.Analysis.OssScore>(Prinonia.Core.IO.SerializerKind.CPSpro2010);
 
             List<GeneralListingItem> gli = new List<GeneralListingItem>();
 
@@ -125,7 +124,7 @@ namespace CPSProUI.PrintControls
             var s = Global.Serialization;
             var relevantConfig = Global.UserProfileManager.CurrentProfile.Config;
             Prinonia.Core.IO.Serializer<Prinonia.Polygraph.Analysis.OssScore> ossSerializer =
-                s.GetSerializer<Prinonia.Polygraph.Analysis.OssScore>(Prinonia.Core.IO.SerializerKind.Xml);
+                s.GetSerializer<Prinonia.Polygraph.Analysis.OssScore>(Prinonia.Core.IO.SerializerKind.CPSpro2010);
 
             foreach (GeneralListingItem gi in selectedItems)
             {

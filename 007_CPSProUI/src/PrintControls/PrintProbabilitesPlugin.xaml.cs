@@ -10,6 +10,7 @@ using Prinonia.Core;
 using Prinonia.Core.Config;
 using Prinonia.Core.IO;
 using Prinonia.Polygraph.Analysis;
+using FileInfo = System.IO.FileInfo;
 
 namespace CPSProUI.PrintControls
 {
@@ -88,7 +89,7 @@ namespace CPSProUI.PrintControls
         {
             DirectoryInfo di = null;
             List<FileInfo> finalFileList = new List<FileInfo>();
-            Serializer<ProbabilityScore> serializer = Global.Serialization.GetSerializer<ProbabilityScore>(SerializerKind.MediaContainer);
+            Serializer<ProbabilityScore> serializer = Global.Serialization.GetSerializer<ProbabilityScore>(SerializerKind.CPSpro2010);
 
             List<GeneralListingItem> gl_files = new List<GeneralListingItem>();
 
@@ -137,7 +138,7 @@ namespace CPSProUI.PrintControls
 
             Serialization serialization = Global.Serialization;
             IReadOnlyConfig config = Global.UserProfileManager.CurrentProfile.Config;
-            Serializer<ProbabilityScore> serializer = serialization.GetSerializer<ProbabilityScore>(SerializerKind.MediaContainer);
+            Serializer<ProbabilityScore> serializer = serialization.GetSerializer<ProbabilityScore>(SerializerKind.CPSpro2010);
 
             foreach (GeneralListingItem item in items)
             {

@@ -13,8 +13,8 @@ using CPSProUI.Providers;
 
 using Prinonia.Core.IO;
 using Prinonia.Polygraph.Analysis;
-using Prinonia.Polygraph.Analysis.Graph;
 using CPSProUI.Reporting.DataObjects;
+using FileInfo = System.IO.FileInfo;
 
 namespace CPSProUI.PrintControls
 {
@@ -97,7 +97,7 @@ namespace CPSProUI.PrintControls
         {
             DirectoryInfo magDir = null;
             List<FileInfo> magFiles = new List<FileInfo>();
-            Serializer<ResponseMagnitudeScore> serializer = Global.Serialization.GetSerializer<ResponseMagnitudeScore>(SerializerKind.Xml);
+            Serializer<ResponseMagnitudeScore> serializer = Global.Serialization.GetSerializer<ResponseMagnitudeScore>(SerializerKind.CPSpro2010);
             List<GeneralListingItem> magFilesInfos = new List<GeneralListingItem>();
             string serDir = Path.Combine(_subjectProvider.Subject.GetSubjectDirectory(), serializer.GetSerializationDirectoryName());
             if (Directory.Exists(serDir))
@@ -132,7 +132,7 @@ namespace CPSProUI.PrintControls
 
             var serialization = Global.Serialization;
             var config = Global.UserProfileManager.CurrentProfile.Config;
-            Serializer<ResponseMagnitudeScore> serializer = serialization.GetSerializer<ResponseMagnitudeScore>(SerializerKind.Xml);
+            Serializer<ResponseMagnitudeScore> serializer = serialization.GetSerializer<ResponseMagnitudeScore>(SerializerKind.CPSpro2010);
 
             //Deserialize all selected RMs
             foreach (GeneralListingItem item in magFilesInfos)

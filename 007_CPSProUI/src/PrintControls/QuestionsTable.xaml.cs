@@ -4,8 +4,6 @@ namespace CPSProUI.PrintControls
 	using System.Windows;
 	using System.Windows.Controls;
 	using CPSCore.CPS;
-	using CPSCore.CPS.InformationModels;
-	using Prinonia.Polygraph.Lx;
 
 	/// <summary>
 	/// Interaction logic for QuestionsTable.xaml

@@ -11,7 +11,7 @@ using DNQ.Events;
 
 namespace CPSProUI.Providers
 {
-    public class ActiveConfigProvider : ICustomTypeDescriptor, INotifyPropertyChanged, IWeakEventTarget
+    public class ActiveConfigProvider : ICustomTypeDescriptor, INotifyPropertyChanged, IWeakEventTarget, IConfigProvider
     {
         public IComparable TargetFriendlyID
         {
@@ -347,18 +347,18 @@ namespace CPSProUI.Providers
                     case ConfigNodeValueType.Boolean:
                         m_type = typeof(bool);
                         break;
-                    case ConfigNodeValueType.XML:
+                    case ConfigNodeValueType.Password:
                     case ConfigNodeValueType.String:
                         m_type = typeof(string);
                         break;
-                    case ConfigNodeValueType.ListOption:
+                    case ConfigNodeValueType.Enum:
                         AssemblyName an = new AssemblyName();
                         an.Name = this.Name;
                         AppDomain domain = Thread.GetDomain();
                         // Every list-option node gets its own dynamic assembly named after the
                         // property. It is built again each time descriptors are rebuilt and is
                         // never unloaded.
-                        AssemblyBuilder assembly = domain.DefineDynamicAssembly(an, AssemblyBuilderAccess.Run);
+                        AssemblyBuilder assembly = AssemblyBuilder.DefineDynamicAssembly(an, AssemblyBuilderAccess.Run);
                         ModuleBuilder module = assembly.DefineDynamicModule(this.Name + "Module");
                         EnumBuilder enumBuilder = module.DefineEnum(this.Name, TypeAttributes.Public, typeof(int));
                         var choices = node.Choices.ToArray();
@@ -384,11 +384,10 @@ namespace CPSProUI.Providers
                     case ConfigNodeValueType.Number:
                         m_type = typeof(double);
                         break;
-                    case ConfigNodeValueType.None:
+                    case ConfigNodeValueType.List:
                         m_type = typeof(object);
                         break;
-                    case ConfigNodeValueType.File:
-                    case ConfigNodeValueType.Directory:
+                    case ConfigNodeValueType.Path:
                         m_type = typeof(string);
                         break;
                     default:

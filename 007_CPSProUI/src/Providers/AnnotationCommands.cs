@@ -8,7 +8,6 @@ using System.Collections.Generic;
 
 using DNQ.Events;
 
-using CPSProUI.UserConfiguration;
 using Prinonia.Converters;
 using System.Windows.Data;
 using Prinonia.Core.Config;
@@ -16,7 +15,7 @@ using Prinonia.Core;
 using CPSProUI.SequenceManagement;
 using CPSProUI.PageControls;
 using System.Windows;
-using CPSProUI.EventArgs;
+using CPSProUI.EventArguments;
 
 namespace CPSProUI.Providers
 { 
@@ -83,7 +82,7 @@ namespace CPSProUI.Providers
         {
             // Any insert, remove or update rebuilds the command list. Other mutation kinds are
             // ignored.
-            if (e.Type == ConfigNodeMutationKind.Insert || e.Type == ConfigNodeMutationKind.Remove || e.Type == ConfigNodeMutationKind.Update)
+            if (e.Type == ConfigNodeMutationKind.NodeAdded || e.Type == ConfigNodeMutationKind.NodeRemoved || e.Type == ConfigNodeMutationKind.Value)
             {
                 RefreshCommands();
             }

@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Prinonia.Polygraph.Inputs;
-using Prinonia.Utility.Analog.NoiseReduction;
 using Prinonia.Polygraph.Analysis;
-using Prinonia.Polygraph.Analysis.AnalogData;
 using Prinonia.Core.Config;
 
 namespace CPSProUI.Providers

@@ -1,6 +1,5 @@
 using CPSProUI.ChartController;
 using CPSProUI.Controls;
-using CPSProUI.MonitorController;
 using Prinonia.Core.Config;
 using System;
 using System.Collections.Generic;

@@ -2,11 +2,8 @@ using System;
 using System.Linq;
 
 using System.Windows;
-using CPSaux;
 using Prinonia.Core.Config;
 using Prinonia.Core;
-using Prinonia.Core.UserProfiles;
-using CPSProUI.UserConfiguration;
 using CPSCore.CPS;
 using CPSProUI.PageControls;
 using Prinonia.Core.IO;
@@ -192,7 +189,7 @@ namespace CPSProUI.Providers
                 fnc_subject.SetMetadata(-1, $"x-fn-chk::chart-id={newChart.ChartId}");
             }
 
-            fnc_subject.Save(SerializerKind.Disk);
+            fnc_subject.Save(SerializerKind.CPSpro2010);
 
             LastCheckExaminer = newChart.ExaminerName;
             LastCheckDate = newChart.Created;

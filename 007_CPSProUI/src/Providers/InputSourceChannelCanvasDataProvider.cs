@@ -1,6 +1,6 @@
 using System;
 using Prinonia.Polygraph.Inputs;
-using WpfChart.ChannelCanvas;
+using static WpfChart.ChannelCanvas;
 using WpfChart;
 
 namespace CPSProUI.Providers

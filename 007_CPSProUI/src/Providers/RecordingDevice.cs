@@ -66,7 +66,7 @@ namespace CPSProUI.Providers
             "DeviceType",
             typeof(PolygraphDeviceType),
             typeof(RecordingDevice),
-            new PropertyMetadata(PolygraphDeviceType.VirtualPolygraph));
+            new PropertyMetadata(PolygraphDeviceType.Default));
 
         public static readonly DependencyProperty DeviceTypeProperty = DeviceTypePropertyKey.DependencyProperty;
 
@@ -357,7 +357,7 @@ namespace CPSProUI.Providers
         /// <summary>
         /// Indicates whether the device requires EPM during data aqcuisition
         /// </summary>
-        public bool RequiresEnhancedPowerManagement { get { return DeviceType == PolygraphDeviceType.VirtualPolygraph;  } }
+        public bool RequiresEnhancedPowerManagement { get { return DeviceType == PolygraphDeviceType.CPSproDevice;  } }
 
         #endregion
     }

@@ -1,7 +1,7 @@
 using CPSCore;
 using CPSCore.CPS;
 using CPSProUI.ChartController;
-using CPSProUI.EventArgs;
+using CPSProUI.EventArguments;
 using CPSProUI.QuestionEditor.Model;
 using Prinonia.Core;
 using Prinonia.Core.Config;
@@ -18,6 +18,7 @@ using System.Threading;
 using System.Windows;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
+using Chart = CPSCore.CPS.Chart;
 
 /*
 NOTE: DO NOT CHANGE PRIMARY EVENT METHODS WITHOUT DOCUMENTING
@@ -55,7 +56,7 @@ namespace CPSProUI.Providers
         {
             // The scoresheet is built against this provider's subject, so it must be rebuilt
             // whenever the subject is unloaded. Deactivate does that by replacing the Lazy.
-            return ScoringManager.Manager.CreateEmptyScoresheet(SerializerKind.Current, m_subject);
+            return ScoringManager.Manager.CreateEmptyScoresheet(SerializerKind.CPSpro2010, m_subject);
         }
 
         static SubjectProvider()
@@ -236,7 +237,7 @@ namespace CPSProUI.Providers
                             }
                         }
                         subject.Version = Subject.MostRecentVersion;
-                        m_subject.Save(SerializerKind.Current);
+                        m_subject.Save(SerializerKind.CPSpro2010);
                     }
 
                     // Subjects that need newer software are never rewritten here.
@@ -379,7 +380,7 @@ namespace CPSProUI.Providers
                             {
                                 if (!c.RequiresNewerSoftware)
                                 {
-                                    c.Save(SerializerKind.Current);
+                                    c.Save(SerializerKind.CPSpro2010);
                                 }
                                 else
                                 {
@@ -456,7 +457,7 @@ namespace CPSProUI.Providers
                 else
                 {
                     list.RemoveInformationItem(subjectInfoItem.Name);
-                    list.CreateInformationItem(itemName, "string", subjectValue);
+                    list.CreateInformationItem(itemName, "string", subjectValue, false);
                 }
             }
             else
@@ -466,7 +467,7 @@ namespace CPSProUI.Providers
                 {
                     foreach (string val in collectionOfValues)
                     {
-                        list.CreateInformationItem(itemName, "string", val);
+                        list.CreateInformationItem(itemName, "string", val, false);
                     }
                 }
             }
@@ -521,7 +522,7 @@ namespace CPSProUI.Providers
             {
                 // The item is created with the given type if it is missing, and its value is then
                 // set explicitly so that an existing item is updated as well.
-                m_subject.GetInformationItemCreate(prop, type, value).Value = value;
+                m_subject.GetInformationItemCreate(prop, type, value, false).Value = value;
                 return true;
             }
             catch (Exception e)
@@ -701,7 +702,7 @@ namespace CPSProUI.Providers
                 // fail to deserialize are logged and shown as a toast, and loading continues.
                 if (m_charts == null && this.Subject != null)
                 {
-                    m_charts = Subject.GetObjects<Chart>(SerializerKind.Current,
+                    m_charts = Subject.GetObjects<Chart>(SerializerKind.CPSpro2010,
                         delegate(SerializationErrorInfo report)
                         {
                             Log.Debug("Exception", "XML Validation error on getting charts for subject: " + report.Exception.ToString());
@@ -1606,11 +1607,11 @@ namespace CPSProUI.Providers
                     
                     if (address != null && string.Compare(subjectInfoItem.Name, "Address", true) == 0 && string.Compare(subjectInfoItem.Type, "List", true) == 0)
                     {
-                        subjectInfoItem.GetInformationItemCreate("Street", "string", address.Street).Value = address.Street;
-                        subjectInfoItem.GetInformationItemCreate("City", "string", address.City).Value = address.City;
-                        subjectInfoItem.GetInformationItemCreate("State", "string", address.State).Value = address.State;
-                        subjectInfoItem.GetInformationItemCreate("Zip", "string", address.Zip).Value = address.Zip;
-                        subjectInfoItem.GetInformationItemCreate("Country", "string", address.Country).Value = address.Country;
+                        subjectInfoItem.GetInformationItemCreate("Street", "string", address.Street, false).Value = address.Street;
+                        subjectInfoItem.GetInformationItemCreate("City", "string", address.City, false).Value = address.City;
+                        subjectInfoItem.GetInformationItemCreate("State", "string", address.State, false).Value = address.State;
+                        subjectInfoItem.GetInformationItemCreate("Zip", "string", address.Zip, false).Value = address.Zip;
+                        subjectInfoItem.GetInformationItemCreate("Country", "string", address.Country, false).Value = address.Country;
                         return;
                     }
                 }
@@ -1619,12 +1620,12 @@ namespace CPSProUI.Providers
                 {
                     foreach (var val in value)
                     {
-                        var value1 = addresses.CreateInformationItem("Address","list",string.Empty);
-                        value1.CreateInformationItem("Street", "string", val.Street);
-                        value1.CreateInformationItem("City", "string", val.City);
-                        value1.CreateInformationItem("State", "string", val.State);
-                        value1.CreateInformationItem("Zip", "string", val.Zip);
-                        value1.CreateInformationItem("Country", "string", val.Country);
+                        var value1 = addresses.CreateInformationItem("Address","list",string.Empty, false);
+                        value1.CreateInformationItem("Street", "string", val.Street, false);
+                        value1.CreateInformationItem("City", "string", val.City, false);
+                        value1.CreateInformationItem("State", "string", val.State, false);
+                        value1.CreateInformationItem("Zip", "string", val.Zip, false);
+                        value1.CreateInformationItem("Country", "string", val.Country, false);
                     }
                 }
             }
@@ -1680,15 +1681,15 @@ namespace CPSProUI.Providers
             }
             else
             {
-                imageq = item.CreateInformationItem(Guid.NewGuid().ToString(), "list", string.Empty);
+                imageq = item.CreateInformationItem(Guid.NewGuid().ToString(), "list", string.Empty, false);
             }
-            imageq.CreateInformationItem("Name", "string", name);
-            imageq.CreateInformationItem("Path", "string", path);
-            imageq.CreateInformationItem("DateTaken", "string", dateTaken.ToString("yyyy-MM-dd"));
+            imageq.CreateInformationItem("Name", "string", name, false);
+            imageq.CreateInformationItem("Path", "string", path, false);
+            imageq.CreateInformationItem("DateTaken", "string", dateTaken.ToString("yyyy-MM-dd"), false);
 
             // ThumbNail stores the entry's name. The thumbnail getter uses that name to build the
             // ProfileImages.<name>.Data and ProfileImages.<name>.Path keys.
-            m_subject.GetInformationItemCreate("ThumbNail", "string", imageq.Name).Value = imageq.Name;
+            m_subject.GetInformationItemCreate("ThumbNail", "string", imageq.Name, false).Value = imageq.Name;
 
             try
             {
@@ -1703,7 +1704,7 @@ namespace CPSProUI.Providers
                 ms.Close();
                 // If PNG encoding fails, the entry keeps its Name, Path and DateTaken but has no
                 // Data, so the thumbnail falls back to the linked path.
-                imageq.CreateInformationItem("Data", "binary", imgsource);
+                imageq.CreateInformationItem("Data", "binary", imgsource, false);
             }
             catch
             {
@@ -1762,7 +1763,7 @@ namespace CPSProUI.Providers
                 }
                 if (!didset)
                 {
-                    item.CreateInformationItem(fieldname, "string", value);
+                    item.CreateInformationItem(fieldname, "string", value, false);
                 }
             }
         }
@@ -2085,7 +2086,7 @@ namespace CPSProUI.Providers
             {
                 if (!m_subject.RequiresNewerSoftware)
                 {
-                    m_subject.Save(SerializerKind.Current);
+                    m_subject.Save(SerializerKind.CPSpro2010);
                 }
                 else
                 {
@@ -2125,7 +2126,7 @@ namespace CPSProUI.Providers
             {
                 // Metadata that depends on the name, such as audio tags, is rewritten after the
                 // move, with the new id.
-                m_subject.Rename(newId);
+                m_subject.Rename(newId, false);
                 //Update any dependent stuff here..
                 EnsureDependentReferences();
                 renamed = true;
@@ -2140,7 +2141,7 @@ namespace CPSProUI.Providers
                 // A successful rename flags the subject for review, saves it, and raises change
                 // notifications for every property derived from the id or the name.
                 m_subject.RequiresReview = true;
-                m_subject.Save(SerializerKind.Current);
+                m_subject.Save(SerializerKind.CPSpro2010);
                 RefreshQuestionLists();
                 this.OnPropertyChanged("ID");
                 this.OnPropertyChanged("IDOrCreate");
@@ -2202,7 +2203,7 @@ namespace CPSProUI.Providers
                 // updated, so the check does not run again on the next load.
                 this.m_subject.RequiresIntegrityCheck = false;
                 //Force save..
-                this.m_subject.Save(SerializerKind.Current);
+                this.m_subject.Save(SerializerKind.CPSpro2010);
                 oldDirty = false;
             }
             catch (Exception e)

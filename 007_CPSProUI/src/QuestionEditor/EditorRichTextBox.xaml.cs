@@ -93,7 +93,7 @@ namespace CPSProUI.QuestionEditor
             // before it is read.
             if (cfg.GetNode("questions-sequences.default-editor-font") == null)
             {
-                IConfigNode node = cfg.InsertNode("questions-sequences.default-editor-font", ConfigNodeValueType.STRING);
+                IConfigNode node = cfg.InsertNode("questions-sequences.default-editor-font", ConfigNodeValueType.String);
                 node.Value = "Segoe UI, 12pt";
             }
 

@@ -62,7 +62,7 @@ namespace CPSProUI.QuestionEditor
          if (node == null)
          {
             node = config.InsertNode("questioneditor.newquestionaction");
-            node.Type = ConfigNodeValueType.Choice;
+            node.Type = ConfigNodeValueType.Enum;
             node.SetChoices(new[] { "toActiveSequence", "toAllSequences", "noSequence", "currentToActiveSequence" });
             node.Value = "toActiveSequence";
          }
@@ -71,7 +71,7 @@ namespace CPSProUI.QuestionEditor
          if (node == null)
          {
             node = config.InsertNode("questioneditor.newsequenceaction");
-            node.Type = ConfigNodeValueType.Choice;
+            node.Type = ConfigNodeValueType.Enum;
             node.SetChoices(new[] { "fromActiveList", "empty" });
             node.Value = "fromActiveList";
          }
@@ -80,7 +80,7 @@ namespace CPSProUI.QuestionEditor
          if (node == null)
          {
             node = config.InsertNode("questioneditor.newquestionlistaction");
-            node.Type = ConfigNodeValueType.Choice;
+            node.Type = ConfigNodeValueType.Enum;
             node.SetChoices(new[] { "fromTemplate", "fromCurrentSubject", "fromAnotherSubject", "loadEmpty" });
             node.Value = "fromTemplate";
          }
@@ -89,7 +89,7 @@ namespace CPSProUI.QuestionEditor
          if (node == null)
          {
             node = config.InsertNode("questioneditor.saveactivelistaction");
-            node.Type = ConfigNodeValueType.Choice;
+            node.Type = ConfigNodeValueType.Enum;
             node.SetChoices(new[] { "toCurrentSubject", "toAnotherSubject", "toNewTemplate" });
             node.Value = "toCurrentSubject";
          }
@@ -300,7 +300,7 @@ namespace CPSProUI.QuestionEditor
          else if (String.Compare(action, "loadEmpty", true) == 0 || String.Compare(action, "empty", true) == 0)
          {
             // Load an empty question list
-            this.QuestionList = new QuestionListProvider();
+            this.QuestionList = QuestionListProvider.NewList(null);
             this._theEditor.Title = !string.IsNullOrWhiteSpace(this.QuestionList.Name) ? string.Format("{0}{1}", I18n.tr("cpsproi18n_questioneditor__template"), this.QuestionList.Name) : string.Empty;
          }
       }
@@ -347,7 +347,7 @@ namespace CPSProUI.QuestionEditor
                if (templateFileName != null)
                {
                   QuestionList.Name = System.IO.Path.GetFileNameWithoutExtension(templateFileName);
-                  QuestionList.SaveTo(templateFileName, false);
+                  QuestionList.SaveAsTemplate(templateFileName, false);
                   if (QuestionList.Name != null && QuestionList.Name != "")
                   {
                       _theEditor.Title = I18n.tr("cpsproi18n_questioneditor__template") + UIContext.CurrentContext.ActiveQuestions.Name;
@@ -535,7 +535,7 @@ namespace CPSProUI.QuestionEditor
       public void LoadFromSubject(CPSProUI.Providers.SubjectProvider subject)
       {
          // get the path to the highest priority questionlists folder
-         string initDir = CPSCore.CPS.Subject.GetSubjectsDirectory(Global.Serialization, Prinonia.Core.IO.SerializerKind.Binary, _profileManager.CurrentProfile.Config); ;
+         string initDir = CPSCore.CPS.Subject.GetSubjectsDirectory(Global.Serialization, Prinonia.Core.IO.SerializerKind.CPSpro2010, _profileManager.CurrentProfile.Config); ;
          // if a subject is specified, use it's question list folder
          if (subject != null && subject.Subject != null)
          {

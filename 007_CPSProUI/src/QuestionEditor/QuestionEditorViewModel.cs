@@ -62,7 +62,7 @@ namespace CPSProUI.QuestionEditor
             if (node == null)
             {
                 node = config.InsertNode("questioneditor.newquestionaction");
-                node.Type = Prinonia.Core.Config.ConfigNodeValueType.Choice;
+                node.Type = Prinonia.Core.Config.ConfigNodeValueType.Enum;
                 node.SetChoices(new[] { "toActiveSequence", "toAllSequences", "noSequence", "currentToActiveSequence" }); 
                 node.Value = "toActiveSequence";
             }
@@ -71,7 +71,7 @@ namespace CPSProUI.QuestionEditor
             if (node == null)
             {
                 node = config.InsertNode("questioneditor.newsequenceaction");
-                node.Type = Prinonia.Core.Config.ConfigNodeValueType.Choice;
+                node.Type = Prinonia.Core.Config.ConfigNodeValueType.Enum;
                 node.SetChoices(new[] { "fromActiveList", "empty" });
                 node.Value = "fromActiveList";
             }
@@ -80,7 +80,7 @@ namespace CPSProUI.QuestionEditor
             if (node == null)
             {
                 node = config.InsertNode("questioneditor.newquestionlistaction");
-                node.Type = Prinonia.Core.Config.ConfigNodeValueType.Choice;
+                node.Type = Prinonia.Core.Config.ConfigNodeValueType.Enum;
                 node.SetChoices(new[] { "fromTemplate", "fromCurrentSubject", "fromAnotherSubject", "loadEmpty" });
                 node.Value = "fromTemplate";
             }
@@ -98,7 +98,7 @@ namespace CPSProUI.QuestionEditor
             if (node == null)
             {
                 node = config.InsertNode("questioneditor.saveactivelistaction");
-                node.Type = Prinonia.Core.Config.ConfigNodeValueType.Choice;
+                node.Type = Prinonia.Core.Config.ConfigNodeValueType.Enum;
                 node.SetChoices(new[] { "toCurrentSubject", "toAnotherSubject", "toNewTemplate" });
                 node.Value = "toCurrentSubject";
             }
@@ -575,7 +575,7 @@ namespace CPSProUI.QuestionEditor
 
         public void LoadFromSubject(SubjectProvider subject)
         {
-            string baseDir = CPSCore.CPS.Subject.GetSubjectsDirectory(Global.Serialization, Prinonia.Core.IO.SerializerKind.XmlWithEnvelope, _profileManager.CurrentProfile.Config);
+            string baseDir = CPSCore.CPS.Subject.GetSubjectsDirectory(Global.Serialization, Prinonia.Core.IO.SerializerKind.CPSpro2010, _profileManager.CurrentProfile.Config);
 
             if (subject != null && subject.Subject != null)
             {
@@ -884,7 +884,7 @@ namespace CPSProUI.QuestionEditor
                             questionList.SaveAsQuestionList(qlPath, true);
                             // Save the Question List to the appropriate settings based on the values bring passed in.                            
                             UIContext.CurrentContext.SetActiveQuestionListPath(subjectProvider, questionList.Path);
-                            NavigationManager.ShowToast(i18n.I18n.tr("cpsproi18n_questioneditor__question_list_saved"));
+                            NavigationManager.ShowToast(i18n.I18n.tr("cpsproi18n_questioneditor__question_list_saved"), Prinonia.Controls.NotificationType.Success);
                         }
 
                         if (restorePath != null)
@@ -904,7 +904,7 @@ namespace CPSProUI.QuestionEditor
             else
             {
                 questionList.Save();
-                NavigationManager.ShowToast(i18n.I18n.tr("cpsproi18n_questioneditor__question_list_saved"));
+                NavigationManager.ShowToast(i18n.I18n.tr("cpsproi18n_questioneditor__question_list_saved"), Prinonia.Controls.NotificationType.Success);
 
                 if (restorePath != null)
                 {
@@ -945,7 +945,7 @@ namespace CPSProUI.QuestionEditor
                     if (path_cache == false)
                         questionListProvider.Name = qName;
 
-                    NavigationManager.ShowToast(i18n.I18n.tr("cpsproi18n_questioneditor__question_template_saved"));
+                    NavigationManager.ShowToast(i18n.I18n.tr("cpsproi18n_questioneditor__question_template_saved"), Prinonia.Controls.NotificationType.Success);
 
                     return fileName;
                 }

@@ -9,7 +9,6 @@ using System.Text.RegularExpressions;
 using System.Windows.Documents;
 using CPSProUI.DialogControls;
 using CPSProUI.QuestionEditor.Model;
-using CPSProUI.UserFileLocator;
 using CPSProUI.i18n;
 using System.Collections.ObjectModel;
 
@@ -75,7 +74,7 @@ namespace CPSProUI.QuestionEditor
         /// </summary>
         private static void Refresh()
         {
-            string questionLibraryFilePath = Path.Combine(Global.GetCommonAppDataDirectory(writable:true), "QuestionsLibrary.xml");
+            string questionLibraryFilePath = Path.Combine(Global.GetCommonAppDataDirectory(createIfMissing: true), "QuestionsLibrary.xml");
             if (!File.Exists(questionLibraryFilePath))
             {
                 QuestionListProvider.NewTemplate("").SaveAsTemplate(questionLibraryFilePath, false);

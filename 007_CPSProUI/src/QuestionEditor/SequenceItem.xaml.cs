@@ -7,6 +7,7 @@ using CPSProUI.QuestionEditor.Model;
 using CPSCore.CPS;
 using System.Windows.Media.Animation;
 using System.Windows.Data;
+using Question = CPSProUI.QuestionEditor.Model.Question;
 
 namespace CPSProUI.QuestionEditor
 {

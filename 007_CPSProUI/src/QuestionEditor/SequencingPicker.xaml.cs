@@ -4,9 +4,7 @@ namespace CPSProUI.QuestionEditor
     using CPSProUI.Providers;
     using CPSProUI.QuestionEditor.AutomationPeers;
     using CPSProUI.QuestionEditor.Model;
-    using CPSProUI.QuestionEditor.Serialization;
     using CPSProUI.SequenceManagement;
-    using CPSProUI.Views;
     using Prinonia.Core.Config;
     using System;
     using System.Collections.Generic;

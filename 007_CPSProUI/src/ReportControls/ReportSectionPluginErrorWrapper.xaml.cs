@@ -1,7 +1,6 @@
 using System.Windows.Controls;
 using unoidl.com.sun.star.lang;
 using unoidl.com.sun.star.text;
-using unoidl.com.sun.star.view;
 using CPSProUI.Providers;
 using CPSProUI.Reporting;
 using Prinonia.Core.Config;

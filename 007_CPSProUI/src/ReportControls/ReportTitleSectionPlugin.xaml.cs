@@ -135,10 +135,10 @@ namespace CPSProUI.ReportControls
             {
                 // Reports live in a "reports" folder next to the subject file. SubjectInfo.Subject
                 // is assumed to be set here.
-                var dir = System.IO.Path.GetDirectoryName(this.SubjectInfo.Subject.GetFullPath(Prinonia.Core.IO.SerializerKind.File));
-                // This check looks for a ".doc" file, while NotifyNavigateAway checks for ".odt".
-                // For example, a title "Exam1" is checked here as reports\Exam1.doc.
-                var rptPath = System.IO.Path.Combine(dir, "reports") + @"\" + tb.Text + ".doc";
+                var dir = System.IO.Path.GetDirectoryName(this.SubjectInfo.Subject.GetFullPath(Prinonia.Core.IO.SerializerKind.CPSpro2010));
+                // The wizard writes ".odt" reports. For example, a title "Exam1" is checked here as
+                // reports\Exam1.odt.
+                var rptPath = System.IO.Path.Combine(dir, "reports") + @"\" + tb.Text + ".odt";
 
                 if (File.Exists(rptPath))
                 {
@@ -182,7 +182,7 @@ namespace CPSProUI.ReportControls
             if (this.doOverwrite == false)
             {
                 // Ensure the document doesn't already exist
-                var dir = System.IO.Path.GetDirectoryName(this.SubjectInfo.Subject.GetFullPath(Prinonia.Core.IO.SerializerKind.File));
+                var dir = System.IO.Path.GetDirectoryName(this.SubjectInfo.Subject.GetFullPath(Prinonia.Core.IO.SerializerKind.CPSpro2010));
                 // Checks for the ".odt" report. A title "Exam1" gives reports\Exam1.odt beside the
                 // subject file.
                 var rptPath = System.IO.Path.Combine(dir, "reports") + @"\" + this.ReportTitle + ".odt";

@@ -88,8 +88,8 @@ namespace CPSProUI.Reporting {
             return Color.FromArgb(alpha, red, green, blue);
         }
 
-        public static XTextCursor ModifyTextCursor(XTextCursor txtCursor, Color textColor, bool bold, bool italic) {
-            return ModifyTextCursor(txtCursor, ColorToInt(textColor), bold, italic);
+        public static XTextCursor ModifyTextCursor(XTextCursor txtCursor, Color textColor, bool boldText, bool italicText = false) {
+            return ModifyTextCursor(txtCursor, ColorToInt(textColor), boldText, italicText);
         }
 
         /// <summary>
@@ -112,11 +112,11 @@ namespace CPSProUI.Reporting {
             return txtCursor;
         }
 
-        public static XTextCursor ModifyTextCursor(XTextCursor txtCursor, string fontName, int textSize) {
+        public static XTextCursor ModifyTextCursor(XTextCursor txtCursor, string fontname, int fontHeight) {
             XPropertySet cursor = txtCursor as XPropertySet;
             if (cursor != null) {
-                cursor.setPropertyValue("CharFontName", new Any(fontName));
-                cursor.setPropertyValue("CharHeight", new Any(textSize));
+                cursor.setPropertyValue("CharFontName", new Any(fontname));
+                cursor.setPropertyValue("CharHeight", new Any(fontHeight));
             }
             return txtCursor;
         }

@@ -1,4 +1,3 @@
-using Prinonia.Polygraph.Shared.Analysis;
 using CPSProUI.QuestionEditor.Model;
 
 namespace CPSProUI.SequenceManagement

@@ -9,6 +9,8 @@ namespace CPSProUI.Window_Controls
     {
         public ImportSubject()
         {
+            // The legacy code pages come from the code pages provider, which .NET does not register itself.
+            System.Text.Encoding.RegisterProvider(System.Text.CodePagesEncodingProvider.Instance);
             InitializeComponent();
             Global.ChangeToWindowFont(this);
 
@@ -16,7 +18,7 @@ namespace CPSProUI.Window_Controls
             // Path is still empty.
             foreach (var e in System.Text.Encoding.GetEncodings())
             {
-                if (e.CodePage == System.Text.Encoding.Default.CodePage)
+                if (e.CodePage == System.Text.Encoding.GetEncoding(0).CodePage)
                 {
                     this.SelectedEncodingInfo = e;
                     break;
@@ -36,7 +38,7 @@ namespace CPSProUI.Window_Controls
                 // A null SelectedEncodingInfo throws here and is reported through the generic
                 // error branch.
                 var encoding = System.Text.Encoding.GetEncoding(this.SelectedEncodingInfo.CodePage);
-                var legacySubject = CPSCore.CPS.LegacyImporter.PreviewConvertLegacySubject(this.Path, encoding, this.IgnoreValidationErrors);
+                var legacySubject = CPSProUI.LegacyImporter.PreviewConvertLegacySubject(this.Path, encoding, this.IgnoreValidationErrors);
                 this.Subject = CPSProUI.Providers.SubjectProvider.Create(legacySubject);
                 this.grdPreviewNotAvailable.Visibility = System.Windows.Visibility.Collapsed;
                 this.txtImportErrorMessage.Visibility = System.Windows.Visibility.Collapsed;

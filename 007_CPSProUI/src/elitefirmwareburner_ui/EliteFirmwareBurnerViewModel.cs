@@ -91,7 +91,7 @@ namespace elitefirmwareburner_ui
         {
             if (SelectedDevice is ICanBurnFirmware eliteDevice)
             {
-                var mainFirmware = await eliteDevice.GetFirmwareInfo(VASTRemote.Communication.CommandTarget.Main);
+                var mainFirmware = await eliteDevice.GetFirmwareInfo(VASTRemote.Communication.CommandTarget.Remote);
 
                 CurrentMainVersion = mainFirmware.Version;
                 // A device bundle major of 0 shows as plain "engineering-build", without the date

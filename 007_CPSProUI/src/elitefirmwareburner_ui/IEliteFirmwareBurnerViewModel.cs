@@ -1,14 +1,11 @@
 using Ionic.Zip;
-using log4net;
 using NLog;
 using Prinonia.Core.Firmware;
 using Prinonia.Polygraph;
-using Prinonia.Polygraph.Hardware.Connections;
 using Prinonia.Polygraph.Inputs;
 using System.Runtime.CompilerServices;
 using System.Windows;
 using System.Windows.Controls;
-using VAST;
 
 namespace elitefirmwareburner_ui
 {

@@ -214,12 +214,31 @@ namespace CPSProUI.i18n
     }
 
     /// <summary>
+    /// Theme resource "TranslationAdapter": XAML binds {Binding GlobalStrings.Key, Source=...}, and each
+    /// member name read from GlobalStrings is translated as a key.
+    /// </summary>
+    public class TranslationAdapter
+    {
+        public object GlobalStrings { get; } = new TranslatedStrings();
+
+        private class TranslatedStrings : System.Dynamic.DynamicObject
+        {
+            public override bool TryGetMember(System.Dynamic.GetMemberBinder binder, out object result)
+            {
+                result = I18n.tr(binder.Name);
+                return true;
+            }
+        }
+    }
+
+    /// <summary>
     /// Holds the current language and the resource manager used for all lookups. Each language also
     /// gets a ResourceDictionary merged into the application resources, so dynamic resource
     /// references can follow a language switch.
     /// </summary>
     public class I18n
     {
+        public const string kSTRING_APPLICATION_NAME = "cpsproi18n_universal__appname";
         private static string m_CurrentLanguageCode;
         private static ResourceManager mResMgr;
         private static I18n mInstance;

@@ -16,7 +16,6 @@ using System.Windows.Threading;
 using WpfChart;
 using CPSCore.CPS;
 using static CPSCore.CPS.SignalDescriptor;
-using CPSProUI.Converters;
 using CPSProUI.Controls;
 using CPSProUI.i18n;
 using CPSProUI.Providers;
@@ -154,7 +153,7 @@ namespace CPSProUI.ChartController.Wpf
 
         public void SetStartOfChartRecording(double timeOffset)
         {
-            QuestionVisual startRecordingMarker = new QuestionVisual(null, null, QuestionVisual.MarkerTypes.RecordLine, -99);
+            QuestionVisual startRecordingMarker = new QuestionVisual(null, null, QuestionVisual.MarkerTypes.StartOfChartMarker, -99);
             startRecordingMarker.Onset = timeOffset;
             theChartControl.AddQuestion(startRecordingMarker);
         }
@@ -330,7 +329,7 @@ namespace CPSProUI.ChartController.Wpf
             viewQuestion.TimeOffset = question.TimeOffset.TotalSeconds * sampleRate;
 
             var answer = question.Answer;
-            if ((answer != null) && String.Compare(answer.Name, Answer.None.Name) != 0)
+            if (!(answer is null) && String.Compare(answer.Name, Answer.None.Name) != 0)
             {
                 viewQuestion.TimeAnswer = question.TimeAnswer.TotalSeconds * sampleRate;
                 viewQuestion.Answer = question.Answer.Value;
@@ -665,23 +664,9 @@ namespace CPSProUI.ChartController.Wpf
                 CPSCore.CPS.Channel channelModel = channel.Model;
                 switch (channelModel.SignalDescriptor.ToCPSMoniker())
                 {
-                    case CPSCore.CPS.SignalDescriptor.CPSMoniker.CardioChannel:
-                    case CPSCore.CPS.SignalDescriptor.CPSMoniker.FSCardioChannel:
-                        spinner.ActionsDelegate = new ChannelSpinnerActionsDelegate(channel.Visual, owner => new ChannelProperties(this, channel)
-                        {
-                            ToggleBaselineOptionName = I18n.tr("cpsproi18n_chanprops_togglebaseline"),
-                            Config = new ChannelPropertiesConfig(true, false, true, true)
-                        });
-                        break;
-
-                    case CPSCore.CPS.SignalDescriptor.CPSMoniker.StethygraphChannel:
-                        spinner.ActionsDelegate = new ChannelSpinnerActionsDelegate(channel.Visual, owner => new ChannelProperties(this, channel)
-                        {
-                            Config = new ChannelPropertiesConfig(false, false, true, false)
-                        });
-                        break;
-
-                    case CPSCore.CPS.SignalDescriptor.CPSMoniker.SARSChannel:
+                    // No moniker exists for a separate cardio or stethygraph channel: blood
+                    // pressure (below) is the only cardio channel the recorder makes.
+                    case CPSCore.CPS.SignalDescriptor.CPSMoniker.BloodPressure:
                         spinner.ActionsDelegate = new ChannelSpinnerActionsDelegate(channel.Visual, owner =>
                         {
                             GetMinMaxProperties(channelModel, out string maxValue, out string midValue, out string minValue);
@@ -701,14 +686,14 @@ namespace CPSProUI.ChartController.Wpf
                         m_bpSpinnerInfo.SetPulseRate(rate);
                         break;
 
-                    case CPSCore.CPS.SignalDescriptor.CPSMoniker.PlethChannel:
+                    case CPSCore.CPS.SignalDescriptor.CPSMoniker.Plethysmograph:
                         spinner.ActionsDelegate = new ChannelSpinnerActionsDelegate(channel.Visual, owner => new ChannelProperties(this, channel)
                         {
                             Config = new ChannelPropertiesConfig(false, false, true, false)
                         });
                         break;
 
-                    case CPSCore.CPS.SignalDescriptor.CPSMoniker.GSRChannel:
+                    case CPSCore.CPS.SignalDescriptor.CPSMoniker.SkinConductance:
                         spinner.ActionsDelegate = new ChannelSpinnerActionsDelegate(channel.Visual, owner =>
                         {
                             GetMinMaxProperties(channelModel, out string maxValue, out string midValue, out string minValue);
@@ -724,7 +709,7 @@ namespace CPSProUI.ChartController.Wpf
                         m_edaSpinnerInfo.SetConductance(value);
                         break;
 
-                    case CPSCore.CPS.SignalDescriptor.CPSMoniker.EDAChannel:
+                    case CPSCore.CPS.SignalDescriptor.CPSMoniker.SkinResistance:
                         spinner.ActionsDelegate = new ChannelSpinnerActionsDelegate(channel.Visual, owner =>
                         {
                             GetMinMaxProperties(channelModel, out string maxValue, out string midValue, out string minValue);
@@ -740,28 +725,28 @@ namespace CPSProUI.ChartController.Wpf
                         m_edaSpinnerInfo.SetConductance(value2);
                         break;
 
-                    case CPSCore.CPS.SignalDescriptor.CPSMoniker.LXChannel:
+                    case CPSCore.CPS.SignalDescriptor.CPSMoniker.Aux1:
                         spinner.ActionsDelegate = new ChannelSpinnerActionsDelegate(channel.Visual, owner => new ChannelProperties(this, channel)
                         {
                             Config = new ChannelPropertiesConfig(true, false, true, false)
                         });
                         break;
 
-                    case CPSCore.CPS.SignalDescriptor.CPSMoniker.LPNEUMOChannel:
+                    case CPSCore.CPS.SignalDescriptor.CPSMoniker.AbdominalRespiration:
                         spinner.ActionsDelegate = new ChannelSpinnerActionsDelegate(channel.Visual, owner => new ChannelProperties(this, channel)
                         {
                             Config = new ChannelPropertiesConfig(false, false, true, false)
                         });
                         break;
 
-                    case CPSCore.CPS.SignalDescriptor.CPSMoniker.RPNEUMOChannel:
+                    case CPSCore.CPS.SignalDescriptor.CPSMoniker.ThoracicRespiration:
                         spinner.ActionsDelegate = new ChannelSpinnerActionsDelegate(channel.Visual, owner => new ChannelProperties(this, channel)
                         {
                             Config = new ChannelPropertiesConfig(false, false, true, false)
                         });
                         break;
 
-                    case CPSCore.CPS.SignalDescriptor.CPSMoniker.EVENTMARKERChannel:
+                    case CPSCore.CPS.SignalDescriptor.CPSMoniker.ActivityMonitor:
                         spinner.ActionsDelegate = new ChannelSpinnerActionsDelegate(channel.Visual, owner => new ChannelProperties(this, channel)
                         {
                             Config = new ChannelPropertiesConfig(false, false, true, false)
@@ -781,17 +766,17 @@ namespace CPSProUI.ChartController.Wpf
                 });
                 switch (SignalDescriptor.FromString(chan.SignalDescriptor).ToCPSMoniker())
                 {
-                    case CPSCore.CPS.SignalDescriptor.CPSMoniker.SARSChannel:
+                    case CPSCore.CPS.SignalDescriptor.CPSMoniker.BloodPressure:
                         m_bpSpinnerInfo = new BPSpinnerContent();
                         spinner.Content = m_bpSpinnerInfo;
                         break;
 
-                    case CPSCore.CPS.SignalDescriptor.CPSMoniker.GSRChannel:
+                    case CPSCore.CPS.SignalDescriptor.CPSMoniker.SkinConductance:
                         m_edaSpinnerInfo = new EDASpinnerContent("μS", spinner);
                         spinner.Content = m_edaSpinnerInfo;
                         break;
 
-                    case CPSCore.CPS.SignalDescriptor.CPSMoniker.EDAChannel:
+                    case CPSCore.CPS.SignalDescriptor.CPSMoniker.SkinResistance:
                         m_edaSpinnerInfo = new EDASpinnerContent("kΩ", spinner);
                         spinner.Content = m_edaSpinnerInfo;
                         break;
@@ -1188,7 +1173,7 @@ namespace CPSProUI.ChartController.Wpf
         {
             ChartSelection selection = sender as ChartSelection;
 
-            if (e.ChangeType == ChartSelectionChangeType.Channel) // the selection is being added
+            if (e.ChangeType == ChartSelectionChangeType.Created) // the selection is being added
             {
                 // if this is a null selection, don't analyze it
                 if (selection != null)
@@ -1217,7 +1202,7 @@ namespace CPSProUI.ChartController.Wpf
                             }
                         }
 
-                        if (descriptor.Type == DescriptorType.Type_Respiratory)
+                        if (descriptor.Type == DescriptorType.Respiration)
                         {
                             //if the user overrides the scoring configuration (to score both RPneumo channels) use that setting instead 
                             var score_respiration_channels_separately = (bool)ActiveConfigProvider.Instance.GetValue("scoring_score-respiration-channels-separately");
@@ -1230,7 +1215,7 @@ namespace CPSProUI.ChartController.Wpf
                                 {
                                     ChannelCanvas channel = theChartControl.GetChannel(i);
                                     descriptor = SignalDescriptor.FromString(channel.SignalDescriptor);
-                                    if (descriptor.Type == DescriptorType.Type_Respiratory)
+                                    if (descriptor.Type == DescriptorType.Respiration)
                                     {
                                         if (selection.Channels.Contains(channel) == false)
                                         {
@@ -1243,7 +1228,7 @@ namespace CPSProUI.ChartController.Wpf
                     }
                 }
             }
-            else if (e.ChangeType == ChartSelectionChangeType.ChannelEnd)
+            else if (e.ChangeType == ChartSelectionChangeType.Resized)
             {
                 if (m_MeasurementsWindow != null && selection != null
                     && selection.Channel != null && m_compositeScoresheet != null)
@@ -1309,7 +1294,7 @@ namespace CPSProUI.ChartController.Wpf
                     }
                 }
             }
-            else if (e.ChangeType == ChartSelectionChangeType.ClearSelection)
+            else if (e.ChangeType == ChartSelectionChangeType.Disposed)
             {
                 if (m_MeasurementsWindow != null)
                 {
@@ -1329,7 +1314,7 @@ namespace CPSProUI.ChartController.Wpf
                 {
                     if (Model.RequiresNewerSoftware == false)
                     {
-                        Model.Save(Prinonia.Core.IO.SerializerKind.SmartActivityStream);
+                        Model.Save(Prinonia.Core.IO.SerializerKind.CPSpro2010);
                     }
                     else
                     {

@@ -12,6 +12,8 @@ using CPSProUI.Providers;
 using Prinonia.Controls;
 using Prinonia.Media;
 using Prinonia.Polygraph.Analysis;
+using Question = CPSCore.CPS.Question;
+using Channel = CPSCore.CPS.Channel;
 
 namespace CPSProUI.ChartController.Wpf
 {

@@ -12,7 +12,7 @@ namespace CPSProUI.ChartController.Wpf
 	/// Pairs one chart annotation visual with its stored annotation and copies user edits from the
 	/// visual back into the stored data.
 	/// </summary>
-	internal sealed class ViewAnnotationImpl : IViewAnnotation
+	internal sealed class ViewAnnotationImpl : IViewAnnotation, IViewElement<AnnotationVisual, CPSCore.CPS.Annotation>
 	{
 		private CpsChartWpf.AnnotationVisual m_visual;
 		private CpsCore.Annotation m_source;

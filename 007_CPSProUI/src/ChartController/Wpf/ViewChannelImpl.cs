@@ -21,7 +21,7 @@ namespace CPSProUI.ChartController.Wpf
 	/// flags flat signals, maps edits for display and copies user gain and offset back to the
 	/// channel.
 	/// </summary>
-	internal class ViewChannelImpl : IViewChannel
+	internal class ViewChannelImpl : IViewChannel, IViewElement<ChannelCanvas, CPSCore.CPS.Channel>
 	{
 		private static readonly NLog.ILogger logger = NLog.LogManager.GetCurrentClassLogger();
 
@@ -178,7 +178,7 @@ namespace CPSProUI.ChartController.Wpf
 			{
 				// A FromEnd time is counted back from the end of the padded array and clamped to
 				// [0, data.Length]; for example 500 samples with 2 s at 100 Hz give 300.
-				if (ActiveTimeRegion.Start.RelativeTo == TimeOffsetKind.FromEnd)
+				if (ActiveTimeRegion.Start.RelativeTo == TimeOffsetKind.End)
 					timeRegionStart = Math.Max(Math.Min(data.Length - (int)(Model.Frequency * Math.Abs(ActiveTimeRegion.Start.Offset.TotalSeconds)), data.Length), 0);
 				else
 					timeRegionStart = Math.Min(Math.Max((int)(Model.Frequency * Math.Abs(ActiveTimeRegion.Start.Offset.TotalSeconds)), 0), data.Length);
@@ -187,7 +187,7 @@ namespace CPSProUI.ChartController.Wpf
 			int timeRegionEnd = 0;
 			if (!ActiveTimeRegion.End.IsUnspecified)
 			{
-				if (ActiveTimeRegion.End.RelativeTo == TimeOffsetKind.FromEnd)
+				if (ActiveTimeRegion.End.RelativeTo == TimeOffsetKind.End)
 					timeRegionEnd = Math.Max(Math.Min(data.Length - (int)(Model.Frequency * Math.Abs(ActiveTimeRegion.End.Offset.TotalSeconds)), data.Length), 0);
 				else
 					timeRegionEnd = Math.Min(Math.Max((int)(Model.Frequency * Math.Abs(ActiveTimeRegion.End.Offset.TotalSeconds)), 0), data.Length);
@@ -473,7 +473,7 @@ namespace CPSProUI.ChartController.Wpf
 				int timeRegionStart = 0;
 				if (!ActiveTimeRegion.Start.IsUnspecified)
 				{
-					if (ActiveTimeRegion.Start.RelativeTo == TimeOffsetKind.FromEnd)
+					if (ActiveTimeRegion.Start.RelativeTo == TimeOffsetKind.End)
 						timeRegionStart = Math.Max(Math.Min(data.Length - (int)(Model.Frequency * Math.Abs(ActiveTimeRegion.Start.Offset.TotalSeconds)), data.Length), 0);
 					else
 						timeRegionStart = Math.Min(Math.Max((int)(Model.Frequency * Math.Abs(ActiveTimeRegion.Start.Offset.TotalSeconds)), 0), data.Length);
@@ -482,7 +482,7 @@ namespace CPSProUI.ChartController.Wpf
 				int timeRegionEnd = 0;
 				if (!ActiveTimeRegion.End.IsUnspecified)
 				{
-					if (ActiveTimeRegion.End.RelativeTo == TimeOffsetKind.FromEnd)
+					if (ActiveTimeRegion.End.RelativeTo == TimeOffsetKind.End)
 						timeRegionEnd = Math.Max(Math.Min(data.Length - (int)(Model.Frequency * Math.Abs(ActiveTimeRegion.End.Offset.TotalSeconds)), data.Length), 0);
 					else
 						timeRegionEnd = Math.Min(Math.Max((int)(Model.Frequency * Math.Abs(ActiveTimeRegion.End.Offset.TotalSeconds)), 0), data.Length);
@@ -504,15 +504,15 @@ namespace CPSProUI.ChartController.Wpf
 				{
 					gain = GetGain(metrics);
 					offset = GetOffset(metrics, gain);
-					if (Model.SignalDescriptor.Type == CpsCore.SignalDescriptor.DescriptorType.Pressure)
+					if (Model.SignalDescriptor.Type.ToString() == "Pressure")
 					{
 						metrics = new ChannelMetrics(-10, 21600, 0.5);
 						gain = 1;
 						offset = -10000;
 					}
-					else if (Model.SignalDescriptor.Type == CpsCore.SignalDescriptor.DescriptorType.PPG)
+					else if (Model.SignalDescriptor.Type == CpsCore.SignalDescriptor.DescriptorType.Cardiovascular)
 					{
-						if (Model.SignalDescriptor.Method == CpsCore.SignalDescriptor.DescriptorMethod.Absorbance)
+						if (Model.SignalDescriptor.Method == CpsCore.SignalDescriptor.DescriptorMethod.Photoplethysmography)
 						{
 							metrics = new ChannelMetrics(0, 16, 0.5);
 							gain = 1;
@@ -525,7 +525,7 @@ namespace CPSProUI.ChartController.Wpf
 							offset = 500;
 						}
 					}
-					else if (Model.SignalDescriptor.Type == CpsCore.SignalDescriptor.DescriptorType.EDA)
+					else if (Model.SignalDescriptor.Type == CpsCore.SignalDescriptor.DescriptorType.Electrodermal)
 					{
 						metrics = new ChannelMetrics(-307, 60, 0.5); // offset from ec 500 value is 60
 						gain = 1;
@@ -613,7 +613,7 @@ namespace CPSProUI.ChartController.Wpf
 			// Initialize the signal gain
 			CpsCore.SignalDescriptor signalDescriptor = CpsCore.SignalDescriptor.FromString(this.SignalDescriptor);
 			double gain = 1;
-			if (signalDescriptor.Type == CpsCore.SignalDescriptor.DescriptorType.GSR)
+			if (signalDescriptor.Type == CpsCore.SignalDescriptor.DescriptorType.Electrodermal)
 			{
 				if (Model.Chart.Version >= 6.0m)
 				{
@@ -658,21 +658,21 @@ namespace CPSProUI.ChartController.Wpf
 			 * FLThreshold refers to a flatline threshold.
 			 * If the range falls less within a certain threshold, then it should be considered a flatline and thus the flatline coloring should be applied.
 			 */
-			if (descriptor.Type == CpsCore.SignalDescriptor.DescriptorType.PPG && descriptor.Method == CpsCore.SignalDescriptor.DescriptorMethod.Absorbance && Model.Chart.Version >= 6.0m)
+			if (descriptor.Type == CpsCore.SignalDescriptor.DescriptorType.Cardiovascular && descriptor.Method == CpsCore.SignalDescriptor.DescriptorMethod.Photoplethysmography && Model.Chart.Version >= 6.0m)
 			{
 				channelRangeFLThreshold = 0.05;
 			}
-			else if (descriptor.Type == CpsCore.SignalDescriptor.DescriptorType.PPG && descriptor.Method == CpsCore.SignalDescriptor.DescriptorMethod.Reflectance && Model.Chart.Version >= 6.0m)
+			else if (descriptor.Type == CpsCore.SignalDescriptor.DescriptorType.Cardiovascular && descriptor.Method == CpsCore.SignalDescriptor.DescriptorMethod.Photoplethysmography && Model.Chart.Version >= 6.0m)
 			{
 				channelRangeFLThreshold = 1;
 			}
-			else if (descriptor.Type == CpsCore.SignalDescriptor.DescriptorType.Pressure && descriptor.Method == CpsCore.SignalDescriptor.DescriptorMethod.Touchscreen)
+			else if (descriptor.Type.ToString() == "Pressure" && descriptor.Method.ToString() == "Touchscreen")
 			{
 				channelRangeFLThreshold = 20;
 			}
-			else if (descriptor.Type == CpsCore.SignalDescriptor.DescriptorType.EDA && Model.Chart.Version >= 6.0m)
+			else if (descriptor.Type == CpsCore.SignalDescriptor.DescriptorType.Electrodermal && Model.Chart.Version >= 6.0m)
 			{
-				if (Model.Chart.Instrument == InstrumentType.Cobalt)
+				if (Model.Chart.Instrument == InstrumentType.CPSElite)
 				{
 					/* For Cobalt, due to it having a technical specification of 0.05μS~200μS (in 800μS gain),
 					 * and considering the most common stable-area gains (5/10/20/75/100μS), we come up with certain ranges of 

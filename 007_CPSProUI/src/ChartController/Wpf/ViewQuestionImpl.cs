@@ -1,4 +1,3 @@
-using Prinonia.WPF.UI.Core;
 using CpsCore = CPSCore.CPS;
 using CpsChartWpf = WpfChart;
 using System;
@@ -9,7 +8,7 @@ namespace CPSProUI.ChartController.Wpf
 	/// Pairs a question marker visual with its stored question; all values are read from and
 	/// written to the visual only, never to the stored question.
 	/// </summary>
-	internal sealed class ViewQuestionImpl : IViewQuestion
+	internal sealed class ViewQuestionImpl : IViewQuestion, IViewElement<CpsChartWpf.QuestionVisual, CpsCore.Question>
 	{
 		private CpsChartWpf.QuestionVisual m_visual;
 		private CpsCore.Question m_source;

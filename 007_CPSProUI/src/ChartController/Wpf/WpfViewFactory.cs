@@ -13,7 +13,9 @@ using Color=System.Windows.Media.Color;
 using Colors=System.Windows.Media.Colors;
 using SolidColorBrush=System.Windows.Media.SolidColorBrush;
 using FontFamily=System.Windows.Media.FontFamily;
+using Prinonia.Core;
 using Prinonia.Core.Config;
+using Channel = CPSCore.CPS.Channel;
 
 namespace CPSProUI.ChartController.Wpf
 {
@@ -52,7 +54,7 @@ namespace CPSProUI.ChartController.Wpf
                 // overwritten.
                 if (config.GetNode(p) == null)
                 {
-                    config.SetValueCreate(p, x[p], ConfigNodeValueType.User);
+                    config.SetValueCreate(p, x[p], ConfigNodeValueType.Number);
                     updates = true;
                 }
             }
@@ -88,11 +90,11 @@ namespace CPSProUI.ChartController.Wpf
             {
                 window = new ErrorScoreWindowVisual(scoreWindow.StartTime, scoreWindow.EndTime, scoreWindow.Channel.Model.Frequency, scoreValue, scoreWindow.ScoringError);
             }
-            else if (sigDesc.Type == SignalDescriptor.DescriptorType.StaticPressure)
+            else if (sigDesc.Type.ToString() == "StaticPressure")
             {
                 window = new TriangleScoreWindowVisual(scoreWindow.StartTime, scoreWindow.EndTime, scoreWindow.Channel.Model.Frequency, scoreValue);
             }
-            else if (sigDesc.Type == SignalDescriptor.DescriptorType.TimeChart)
+            else if (sigDesc.Type.ToString() == "TimeChart")
             {
                 // Time charts pass -1 for the two extra arguments of the rectangle visual.
                 window = new RectangleScoreWindowVisual(scoreWindow.StartTime, scoreWindow.EndTime, scoreWindow.Channel.Model.Frequency, scoreValue, -1, -1);
@@ -233,7 +235,7 @@ namespace CPSProUI.ChartController.Wpf
                     visual.Metrics = new ChannelMetrics(-150, 150, 0.5);
                     break;
 
-                case CPSCore.CPS.SignalDescriptor.CPSMoniker.CuffPressure:
+                case CPSCore.CPS.SignalDescriptor.CPSMoniker.BloodPressure:
                     visual.Metrics = new ChannelMetrics(-50, 50, 0.5);
                     break;
 
@@ -241,11 +243,11 @@ namespace CPSProUI.ChartController.Wpf
                     visual.Metrics = new ChannelMetrics(-150, 150, 0.5);
                     break;
 
-                case CPSCore.CPS.SignalDescriptor.CPSMoniker.Electrodermal:
+                case CPSCore.CPS.SignalDescriptor.CPSMoniker.SkinConductance:
                     visual.Metrics = new ChannelMetrics(-35, 35, 0.5);
                     break;
 
-                case CPSCore.CPS.SignalDescriptor.CPSMoniker.Electrodermal2:
+                case CPSCore.CPS.SignalDescriptor.CPSMoniker.SkinResistance:
                     visual.Metrics = new ChannelMetrics(-35, 35, 0.5);
                     break;
 
@@ -253,7 +255,7 @@ namespace CPSProUI.ChartController.Wpf
                     visual.Metrics = new ChannelMetrics(-150, 150, 0.5);
                     break;
 
-                case CPSCore.CPS.SignalDescriptor.CPSMoniker.Aux:
+                case CPSCore.CPS.SignalDescriptor.CPSMoniker.Aux1:
                     visual.Metrics = new ChannelMetrics(-35, 35, 0.5);
                     break;
 
@@ -335,7 +337,7 @@ namespace CPSProUI.ChartController.Wpf
                     visual.Metrics = new ChannelMetrics(-150, 150, 0.5);
                     break;
 
-                case CPSCore.CPS.SignalDescriptor.CPSMoniker.CuffPressure:
+                case CPSCore.CPS.SignalDescriptor.CPSMoniker.BloodPressure:
                     visual.Metrics = new ChannelMetrics(-50, 50, 0.5);
                     break;
 
@@ -343,11 +345,11 @@ namespace CPSProUI.ChartController.Wpf
                     visual.Metrics = new ChannelMetrics(-150, 150, 0.5);
                     break;
 
-                case CPSCore.CPS.SignalDescriptor.CPSMoniker.Electrodermal:
+                case CPSCore.CPS.SignalDescriptor.CPSMoniker.SkinConductance:
                     visual.Metrics = new ChannelMetrics(-35, 35, 0.5);
                     break;
 
-                case CPSCore.CPS.SignalDescriptor.CPSMoniker.Electrodermal2:
+                case CPSCore.CPS.SignalDescriptor.CPSMoniker.SkinResistance:
                     visual.Metrics = new ChannelMetrics(-35, 35, 0.5);
                     break;
 
@@ -355,7 +357,7 @@ namespace CPSProUI.ChartController.Wpf
                     visual.Metrics = new ChannelMetrics(-150, 150, 0.5);
                     break;
 
-                case CPSCore.CPS.SignalDescriptor.CPSMoniker.Aux:
+                case CPSCore.CPS.SignalDescriptor.CPSMoniker.Aux1:
                     visual.Metrics = new ChannelMetrics(-35, 35, 0.5);
                     break;
 
@@ -563,17 +565,17 @@ namespace CPSProUI.ChartController.Wpf
             // During the instrument check, time, pressure and temperature traces use fixed ranges
             // so that readings can be compared against known values instead of being fitted to the
             // data.
-            if (channel.SignalDescriptor.Type == SignalDescriptor.DescriptorType.TimeChart) {
+            if (channel.SignalDescriptor.Type.ToString() == "TimeChart") {
                 visual.Metrics = new ChannelMetrics(-10, 21600, 0.5);
-            } else if (channel.SignalDescriptor.Type == SignalDescriptor.DescriptorType.StaticPressure) {
+            } else if (channel.SignalDescriptor.Type.ToString() == "StaticPressure") {
                 // Calibrated pressure is plotted on 0 to 16; any other static pressure method is
                 // plotted on -2000 to 0.
-                if (channel.SignalDescriptor.Method == SignalDescriptor.DescriptorMethod.CalibratedPressure) {
+                if (channel.SignalDescriptor.Method.ToString() == "CalibratedPressure") {
                     visual.Metrics = new ChannelMetrics(0, 16, 0.5);
                 } else {
                     visual.Metrics = new ChannelMetrics(-2000, 0, 0.5);
                 }
-            } else if (channel.SignalDescriptor.Type == SignalDescriptor.DescriptorType.StaticTemperature) {
+            } else if (channel.SignalDescriptor.Type == SignalDescriptor.DescriptorType.Temperature) {
                 visual.Metrics = new ChannelMetrics(-307, 60, 0.5);
             } else {
                 // Only channels with no fixed scale below are scaled from their own data, and they
@@ -609,32 +611,32 @@ namespace CPSProUI.ChartController.Wpf
                 case CPSCore.CPS.SignalDescriptor.CPSMoniker.AbdominalRespiration:
                     visual.ChannelMoniker = (string)config.GetValue("channels.abdominal-respiration.display-name");
                     visual.AutoFitEnabled = (bool)config.GetValue("channels.abdominal-respiration.autocenter");
-                    visual.AutoCenterMode = AutoCenterMode.AutoScale;
+                    visual.AutoCenterMode = AutoCenterMode.AmplitudeBased;
                     visual.SetBinding(ChannelCanvas.SharesProperty, new Binding("channels_abdominal-respiration_shares") { Source = config });
                     visual.ChannelIndex = 6;
-                    binding = new Binding("channels_abdominal-respiration_color"); binding.Source = config; binding.Converter = new Prinonia.Converters.StringToBrushConverter(); visual.SetBinding(ChannelCanvas.StrokeProperty, binding);
+                    binding = new Binding("channels_abdominal-respiration_color"); binding.Source = config; binding.Converter = new Prinonia.Converters.BrushConverter(Colors.Black); visual.SetBinding(ChannelCanvas.StrokeProperty, binding);
                     binding = new Binding("channels_abdominal-respiration_line-thickness"); binding.Source = config; binding.Converter = new Prinonia.Converters.StringToDoubleConverter(); visual.SetBinding(ChannelCanvas.StrokeThicknessProperty, binding);
                     break;
 
                 case CPSCore.CPS.SignalDescriptor.CPSMoniker.ThoracicRespiration:
                     visual.ChannelMoniker = (string)config.GetValue("channels.thoracic-respiration.display-name");
                     visual.AutoFitEnabled = (bool)config.GetValue("channels.thoracic-respiration.autocenter");
-                    visual.AutoCenterMode = AutoCenterMode.AutoScale;
+                    visual.AutoCenterMode = AutoCenterMode.AmplitudeBased;
                     visual.SetBinding(ChannelCanvas.SharesProperty, new Binding("channels_thoracic-respiration_shares") { Source = config });
                     visual.ChannelIndex = 7;
-                    binding = new Binding("channels_thoracic-respiration_color"); binding.Source = config; binding.Converter = new Prinonia.Converters.StringToBrushConverter(); visual.SetBinding(ChannelCanvas.StrokeProperty, binding);
+                    binding = new Binding("channels_thoracic-respiration_color"); binding.Source = config; binding.Converter = new Prinonia.Converters.BrushConverter(Colors.Black); visual.SetBinding(ChannelCanvas.StrokeProperty, binding);
                     binding = new Binding("channels_thoracic-respiration_line-thickness"); binding.Source = config; binding.Converter = new Prinonia.Converters.StringToDoubleConverter(); visual.SetBinding(ChannelCanvas.StrokeThicknessProperty, binding);
                     break;
 
-                case CPSCore.CPS.SignalDescriptor.CPSMoniker.CuffPressure:
+                case CPSCore.CPS.SignalDescriptor.CPSMoniker.BloodPressure:
                     visual.ChannelMoniker = (string)config.GetValue("channels.cuff-pressure.display-name");
                     visual.AutoFitEnabled = (bool)config.GetValue("channels.cuff-pressure.autocenter");
                     // Cuff pressure is the only channel that uses Fixed centring here, and it
                     // shows its baseline with score windows.
-                    visual.AutoCenterMode = AutoCenterMode.Fixed;
+                    visual.AutoCenterMode = AutoCenterMode.None;
                     visual.SetBinding(ChannelCanvas.SharesProperty, new Binding("channels_cuff-pressure_shares") { Source = config });
                     visual.ChannelIndex = 4;
-                    binding = new Binding("channels_cuff-pressure_color"); binding.Source = config; binding.Converter = new Prinonia.Converters.StringToBrushConverter(); visual.SetBinding(ChannelCanvas.StrokeProperty, binding);
+                    binding = new Binding("channels_cuff-pressure_color"); binding.Source = config; binding.Converter = new Prinonia.Converters.BrushConverter(Colors.Black); visual.SetBinding(ChannelCanvas.StrokeProperty, binding);
                     binding = new Binding("channels_cuff-pressure_line-thickness"); binding.Source = config; binding.Converter = new Prinonia.Converters.StringToDoubleConverter(); visual.SetBinding(ChannelCanvas.StrokeThicknessProperty, binding);
                     visual.ShowBaselineWithScoreWindows = true;
                     break;
@@ -642,14 +644,14 @@ namespace CPSProUI.ChartController.Wpf
                 case CPSCore.CPS.SignalDescriptor.CPSMoniker.ActivityMonitor:
                     visual.ChannelMoniker = (string)config.GetValue("channels.activity-monitor.display-name");
                     visual.AutoFitEnabled = (bool)config.GetValue("channels.activity-monitor.autocenter");
-                    visual.AutoCenterMode = AutoCenterMode.AutoScale;
+                    visual.AutoCenterMode = AutoCenterMode.AmplitudeBased;
                     visual.SetBinding(ChannelCanvas.SharesProperty, new Binding("channels_activity-monitor_shares") { Source = config });
                     visual.ChannelIndex = 1;
-                    binding = new Binding("channels_activity-monitor_color"); binding.Source = config; binding.Converter = new Prinonia.Converters.StringToBrushConverter(); visual.SetBinding(ChannelCanvas.StrokeProperty, binding);
+                    binding = new Binding("channels_activity-monitor_color"); binding.Source = config; binding.Converter = new Prinonia.Converters.BrushConverter(Colors.Black); visual.SetBinding(ChannelCanvas.StrokeProperty, binding);
                     binding = new Binding("channels_activity-monitor_line-thickness"); binding.Source = config; binding.Converter = new Prinonia.Converters.StringToDoubleConverter(); visual.SetBinding(ChannelCanvas.StrokeThicknessProperty, binding);
                     break;
 
-                case CPSCore.CPS.SignalDescriptor.CPSMoniker.Electrodermal:
+                case CPSCore.CPS.SignalDescriptor.CPSMoniker.SkinConductance:
                     visual.ChannelMoniker = (string)config.GetValue("channels.electrodermal.display-name");
                     // In software analog mode, autofit is turned off for the electrodermal channel
                     // whatever the user's autocenter setting is.
@@ -662,16 +664,16 @@ namespace CPSProUI.ChartController.Wpf
                     {
                         visual.AutoFitEnabled = false;
                     }
-                    visual.AutoCenterMode = AutoCenterMode.AutoScale;
+                    visual.AutoCenterMode = AutoCenterMode.AmplitudeBased;
                     visual.SetBinding(ChannelCanvas.SharesProperty, new Binding("channels_electrodermal_shares") { Source = config });
                     visual.ChannelIndex = 5;
-                    binding = new Binding("channels_electrodermal_color"); binding.Source = config; binding.Converter = new Prinonia.Converters.StringToBrushConverter(); visual.SetBinding(ChannelCanvas.StrokeProperty, binding);
+                    binding = new Binding("channels_electrodermal_color"); binding.Source = config; binding.Converter = new Prinonia.Converters.BrushConverter(Colors.Black); visual.SetBinding(ChannelCanvas.StrokeProperty, binding);
                     binding = new Binding("channels_electrodermal_line-thickness"); binding.Source = config; binding.Converter = new Prinonia.Converters.StringToDoubleConverter(); visual.SetBinding(ChannelCanvas.StrokeThicknessProperty, binding);
                     break;
 
                 // The second electrodermal channel reads every setting from the first channel's
                 // keys and uses the same index.
-                case CPSCore.CPS.SignalDescriptor.CPSMoniker.Electrodermal2:
+                case CPSCore.CPS.SignalDescriptor.CPSMoniker.SkinResistance:
                     visual.ChannelMoniker = (string)config.GetValue("channels.electrodermal.display-name");
                     bool softwareAnalogMode2 = Providers.LocalApplicationSettingsProvider.Instance.SoftwareAnalogMode;
                     if (!softwareAnalogMode2)
@@ -682,25 +684,25 @@ namespace CPSProUI.ChartController.Wpf
                     {
                         visual.AutoFitEnabled = false;
                     }
-                    visual.AutoCenterMode = AutoCenterMode.AutoScale;
+                    visual.AutoCenterMode = AutoCenterMode.AmplitudeBased;
                     visual.SetBinding(ChannelCanvas.SharesProperty, new Binding("channels_electrodermal_shares") { Source = config });
                     visual.ChannelIndex = 5;
-                    binding = new Binding("channels_electrodermal_color"); binding.Source = config; binding.Converter = new Prinonia.Converters.StringToBrushConverter(); visual.SetBinding(ChannelCanvas.StrokeProperty, binding);
+                    binding = new Binding("channels_electrodermal_color"); binding.Source = config; binding.Converter = new Prinonia.Converters.BrushConverter(Colors.Black); visual.SetBinding(ChannelCanvas.StrokeProperty, binding);
                     binding = new Binding("channels_electrodermal_line-thickness"); binding.Source = config; binding.Converter = new Prinonia.Converters.StringToDoubleConverter(); visual.SetBinding(ChannelCanvas.StrokeThicknessProperty, binding);
                     break;
 
                 case CPSCore.CPS.SignalDescriptor.CPSMoniker.Plethysmograph:
                     visual.ChannelMoniker = (string)config.GetValue("channels.plethysmograph.display-name");
                     visual.AutoFitEnabled = (bool)config.GetValue("channels.plethysmograph.autocenter");
-                    visual.AutoCenterMode = AutoCenterMode.AutoScale;
+                    visual.AutoCenterMode = AutoCenterMode.AmplitudeBased;
                     visual.SetBinding(ChannelCanvas.SharesProperty, new Binding("channels_plethysmograph_shares") { Source = config });
                     visual.ChannelIndex = 3;
-                    binding = new Binding("channels_plethysmograph_color"); binding.Source = config; binding.Converter = new Prinonia.Converters.StringToBrushConverter(); visual.SetBinding(ChannelCanvas.StrokeProperty, binding);
+                    binding = new Binding("channels_plethysmograph_color"); binding.Source = config; binding.Converter = new Prinonia.Converters.BrushConverter(Colors.Black); visual.SetBinding(ChannelCanvas.StrokeProperty, binding);
                     binding = new Binding("channels_plethysmograph_line-thickness"); binding.Source = config; binding.Converter = new Prinonia.Converters.StringToDoubleConverter(); visual.SetBinding(ChannelCanvas.StrokeThicknessProperty, binding);
                     visual.SignalOffset = 0;
                     break;
 
-                case CPSCore.CPS.SignalDescriptor.CPSMoniker.Aux:
+                case CPSCore.CPS.SignalDescriptor.CPSMoniker.Aux1:
                     visual.ChannelMoniker = (string)config.GetValue("channels.aux.display-name");
                     bool softwareAnalogMode3 = Providers.LocalApplicationSettingsProvider.Instance.SoftwareAnalogMode;
                     if (!softwareAnalogMode3)
@@ -711,31 +713,31 @@ namespace CPSProUI.ChartController.Wpf
                     {
                         visual.AutoFitEnabled = false;
                     }
-                    visual.AutoCenterMode = AutoCenterMode.AutoScale;
+                    visual.AutoCenterMode = AutoCenterMode.AmplitudeBased;
                     visual.SetBinding(ChannelCanvas.SharesProperty, new Binding("channels_aux_shares") { Source = config });
                     // Aux uses the same channel index as the electrodermal channels.
                     visual.ChannelIndex = 5;
-                    binding = new Binding("channels_aux_color"); binding.Source = config; binding.Converter = new Prinonia.Converters.StringToBrushConverter(); visual.SetBinding(ChannelCanvas.StrokeProperty, binding);
+                    binding = new Binding("channels_aux_color"); binding.Source = config; binding.Converter = new Prinonia.Converters.BrushConverter(Colors.Black); visual.SetBinding(ChannelCanvas.StrokeProperty, binding);
                     binding = new Binding("channels_aux_line-thickness"); binding.Source = config; binding.Converter = new Prinonia.Converters.StringToDoubleConverter(); visual.SetBinding(ChannelCanvas.StrokeThicknessProperty, binding);
                     break;
                 // The IO signal has a fixed label and uses the voice colour and thickness
                 // settings. It is drawn as digital channel 0.
-                case SignalDescriptor.CPSMoniker.IoSignal:
+                case SignalDescriptor.CPSMoniker.SubjectVoice:
                     visual.ChannelMoniker = "Vc-E";
                     visual.ChannelIndex = 0;
                     visual.IsDigital = true;
                     visual.DigitalChannelIndex = 0;
-                    binding = new Binding("channels_voice_color"); binding.Source = config; binding.Converter = new Prinonia.Converters.StringToBrushConverter(); visual.SetBinding(ChannelCanvas.StrokeProperty, binding);
+                    binding = new Binding("channels_voice_color"); binding.Source = config; binding.Converter = new Prinonia.Converters.BrushConverter(Colors.Black); visual.SetBinding(ChannelCanvas.StrokeProperty, binding);
                     binding = new Binding("channels_voice_line-thickness"); binding.Source = config; binding.Converter = new Prinonia.Converters.StringToDoubleConverter(); visual.SetBinding(ChannelCanvas.StrokeThicknessProperty, binding);
                     visual.SignalOffset = 0;
                     break;
 
-                case CPSCore.CPS.SignalDescriptor.CPSMoniker.Voice:
+                case CPSCore.CPS.SignalDescriptor.CPSMoniker.ExaminerVoice:
                     visual.ChannelMoniker = (string)config.GetValue("channels.voice.display-name");
                     visual.ChannelIndex = 0;
                     visual.IsDigital = true;
                     visual.DigitalChannelIndex = 0;
-                    binding = new Binding("channels_voice_color"); binding.Source = config; binding.Converter = new Prinonia.Converters.StringToBrushConverter(); visual.SetBinding(ChannelCanvas.StrokeProperty, binding);
+                    binding = new Binding("channels_voice_color"); binding.Source = config; binding.Converter = new Prinonia.Converters.BrushConverter(Colors.Black); visual.SetBinding(ChannelCanvas.StrokeProperty, binding);
                     binding = new Binding("channels_voice_line-thickness"); binding.Source = config; binding.Converter = new Prinonia.Converters.StringToDoubleConverter(); visual.SetBinding(ChannelCanvas.StrokeThicknessProperty, binding);
                     visual.SignalOffset = 0;
                     break;
@@ -743,10 +745,10 @@ namespace CPSProUI.ChartController.Wpf
                 case CPSCore.CPS.SignalDescriptor.CPSMoniker.ActivityMonitor2:
                     visual.ChannelMoniker = (string)config.GetValue("channels.activity-monitor2.display-name");
                     visual.AutoFitEnabled = (bool)config.GetValue("channels.activity-monitor2.autocenter");
-                    visual.AutoCenterMode = AutoCenterMode.AutoScale;
+                    visual.AutoCenterMode = AutoCenterMode.AmplitudeBased;
                     visual.SetBinding(ChannelCanvas.SharesProperty, new Binding("channels_activity-monitor2_shares") { Source = config });
                     visual.ChannelIndex = 2;
-                    binding = new Binding("channels_activity-monitor2_color"); binding.Source = config; binding.Converter = new Prinonia.Converters.StringToBrushConverter(); visual.SetBinding(ChannelCanvas.StrokeProperty, binding);
+                    binding = new Binding("channels_activity-monitor2_color"); binding.Source = config; binding.Converter = new Prinonia.Converters.BrushConverter(Colors.Black); visual.SetBinding(ChannelCanvas.StrokeProperty, binding);
                     binding = new Binding("channels_activity-monitor2_line-thickness"); binding.Source = config; binding.Converter = new Prinonia.Converters.StringToDoubleConverter(); visual.SetBinding(ChannelCanvas.StrokeThicknessProperty, binding);
                     break;
             }
@@ -765,30 +767,30 @@ namespace CPSProUI.ChartController.Wpf
                 case CPSCore.CPS.SignalDescriptor.CPSMoniker.AbdominalRespiration:
                     visual.ChannelMoniker = (string)config.GetValue("channels.abdominal-respiration.display-name");
                     visual.AutoFitEnabled = false;
-                    visual.AutoCenterMode = AutoCenterMode.Fixed;
+                    visual.AutoCenterMode = AutoCenterMode.None;
                     visual.Shares = 10;
                     visual.ChannelIndex = 6;
-                    binding = new Binding("channels_abdominal-respiration_color"); binding.Source = config; binding.Converter = new Prinonia.Converters.StringToBrushConverter(); visual.SetBinding(ChannelCanvas.StrokeProperty, binding);
+                    binding = new Binding("channels_abdominal-respiration_color"); binding.Source = config; binding.Converter = new Prinonia.Converters.BrushConverter(Colors.Black); visual.SetBinding(ChannelCanvas.StrokeProperty, binding);
                     binding = new Binding("channels_abdominal-respiration_line-thickness"); binding.Source = config; binding.Converter = new Prinonia.Converters.StringToDoubleConverter(); visual.SetBinding(ChannelCanvas.StrokeThicknessProperty, binding);
                     break;
 
                 case CPSCore.CPS.SignalDescriptor.CPSMoniker.ThoracicRespiration:
                     visual.ChannelMoniker = (string)config.GetValue("channels.thoracic-respiration.display-name");
                     visual.AutoFitEnabled = false;
-                    visual.AutoCenterMode = AutoCenterMode.Fixed;
+                    visual.AutoCenterMode = AutoCenterMode.None;
                     visual.Shares = 10;
                     visual.ChannelIndex = 7;
-                    binding = new Binding("channels_thoracic-respiration_color"); binding.Source = config; binding.Converter = new Prinonia.Converters.StringToBrushConverter(); visual.SetBinding(ChannelCanvas.StrokeProperty, binding);
+                    binding = new Binding("channels_thoracic-respiration_color"); binding.Source = config; binding.Converter = new Prinonia.Converters.BrushConverter(Colors.Black); visual.SetBinding(ChannelCanvas.StrokeProperty, binding);
                     binding = new Binding("channels_thoracic-respiration_line-thickness"); binding.Source = config; binding.Converter = new Prinonia.Converters.StringToDoubleConverter(); visual.SetBinding(ChannelCanvas.StrokeThicknessProperty, binding);
                     break;
 
-                case CPSCore.CPS.SignalDescriptor.CPSMoniker.CuffPressure:
+                case CPSCore.CPS.SignalDescriptor.CPSMoniker.BloodPressure:
                     visual.ChannelMoniker = (string)config.GetValue("channels.cuff-pressure.display-name");
                     visual.AutoFitEnabled = false;
-                    visual.AutoCenterMode = AutoCenterMode.Fixed;
+                    visual.AutoCenterMode = AutoCenterMode.None;
                     visual.Shares = 20;
                     visual.ChannelIndex = 4;
-                    binding = new Binding("channels_cuff-pressure_color"); binding.Source = config; binding.Converter = new Prinonia.Converters.StringToBrushConverter(); visual.SetBinding(ChannelCanvas.StrokeProperty, binding);
+                    binding = new Binding("channels_cuff-pressure_color"); binding.Source = config; binding.Converter = new Prinonia.Converters.BrushConverter(Colors.Black); visual.SetBinding(ChannelCanvas.StrokeProperty, binding);
                     binding = new Binding("channels_cuff-pressure_line-thickness"); binding.Source = config; binding.Converter = new Prinonia.Converters.StringToDoubleConverter(); visual.SetBinding(ChannelCanvas.StrokeThicknessProperty, binding);
                     visual.ShowBaselineWithScoreWindows = false;
                     break;
@@ -796,69 +798,69 @@ namespace CPSProUI.ChartController.Wpf
                 case CPSCore.CPS.SignalDescriptor.CPSMoniker.ActivityMonitor:
                     visual.ChannelMoniker = (string)config.GetValue("channels.activity-monitor.display-name");
                     visual.AutoFitEnabled = false;
-                    visual.AutoCenterMode = AutoCenterMode.Fixed;
+                    visual.AutoCenterMode = AutoCenterMode.None;
                     visual.Shares = 1;
                     visual.ChannelIndex = 1;
-                    binding = new Binding("channels_activity-monitor_color"); binding.Source = config; binding.Converter = new Prinonia.Converters.StringToBrushConverter(); visual.SetBinding(ChannelCanvas.StrokeProperty, binding);
+                    binding = new Binding("channels_activity-monitor_color"); binding.Source = config; binding.Converter = new Prinonia.Converters.BrushConverter(Colors.Black); visual.SetBinding(ChannelCanvas.StrokeProperty, binding);
                     binding = new Binding("channels_activity-monitor_line-thickness"); binding.Source = config; binding.Converter = new Prinonia.Converters.StringToDoubleConverter(); visual.SetBinding(ChannelCanvas.StrokeThicknessProperty, binding);
                     break;
 
-                case CPSCore.CPS.SignalDescriptor.CPSMoniker.Electrodermal:
+                case CPSCore.CPS.SignalDescriptor.CPSMoniker.SkinConductance:
                     visual.ChannelMoniker = (string)config.GetValue("channels.electrodermal.display-name");
                     visual.AutoFitEnabled = false;
-                    visual.AutoCenterMode = AutoCenterMode.Fixed;
+                    visual.AutoCenterMode = AutoCenterMode.None;
                     visual.Shares = 20;
                     visual.ChannelIndex = 5;
-                    binding = new Binding("channels_electrodermal_color"); binding.Source = config; binding.Converter = new Prinonia.Converters.StringToBrushConverter(); visual.SetBinding(ChannelCanvas.StrokeProperty, binding);
+                    binding = new Binding("channels_electrodermal_color"); binding.Source = config; binding.Converter = new Prinonia.Converters.BrushConverter(Colors.Black); visual.SetBinding(ChannelCanvas.StrokeProperty, binding);
                     binding = new Binding("channels_electrodermal_line-thickness"); binding.Source = config; binding.Converter = new Prinonia.Converters.StringToDoubleConverter(); visual.SetBinding(ChannelCanvas.StrokeThicknessProperty, binding);
                     break;
 
-                case CPSCore.CPS.SignalDescriptor.CPSMoniker.Electrodermal2:
+                case CPSCore.CPS.SignalDescriptor.CPSMoniker.SkinResistance:
                     visual.ChannelMoniker = (string)config.GetValue("channels.electrodermal.display-name");
                     visual.AutoFitEnabled = false;
-                    visual.AutoCenterMode = AutoCenterMode.Fixed;
+                    visual.AutoCenterMode = AutoCenterMode.None;
                     visual.Shares = 20;
                     visual.ChannelIndex = 5;
-                    binding = new Binding("channels_electrodermal_color"); binding.Source = config; binding.Converter = new Prinonia.Converters.StringToBrushConverter(); visual.SetBinding(ChannelCanvas.StrokeProperty, binding);
+                    binding = new Binding("channels_electrodermal_color"); binding.Source = config; binding.Converter = new Prinonia.Converters.BrushConverter(Colors.Black); visual.SetBinding(ChannelCanvas.StrokeProperty, binding);
                     binding = new Binding("channels_electrodermal_line-thickness"); binding.Source = config; binding.Converter = new Prinonia.Converters.StringToDoubleConverter(); visual.SetBinding(ChannelCanvas.StrokeThicknessProperty, binding);
                     break;
 
                 case CPSCore.CPS.SignalDescriptor.CPSMoniker.Plethysmograph:
                     visual.ChannelMoniker = (string)config.GetValue("channels.plethysmograph.display-name");
                     visual.AutoFitEnabled = false;
-                    visual.AutoCenterMode = AutoCenterMode.Fixed;
+                    visual.AutoCenterMode = AutoCenterMode.None;
                     visual.Shares = 10;
                     visual.ChannelIndex = 3;
-                    binding = new Binding("channels_plethysmograph_color"); binding.Source = config; binding.Converter = new Prinonia.Converters.StringToBrushConverter(); visual.SetBinding(ChannelCanvas.StrokeProperty, binding);
+                    binding = new Binding("channels_plethysmograph_color"); binding.Source = config; binding.Converter = new Prinonia.Converters.BrushConverter(Colors.Black); visual.SetBinding(ChannelCanvas.StrokeProperty, binding);
                     binding = new Binding("channels_plethysmograph_line-thickness"); binding.Source = config; binding.Converter = new Prinonia.Converters.StringToDoubleConverter(); visual.SetBinding(ChannelCanvas.StrokeThicknessProperty, binding);
                     visual.SignalOffset = 0;
                     break;
 
-                case CPSCore.CPS.SignalDescriptor.CPSMoniker.Aux:
+                case CPSCore.CPS.SignalDescriptor.CPSMoniker.Aux1:
                     visual.ChannelMoniker = (string)config.GetValue("channels.aux.display-name");
                     visual.AutoFitEnabled = false;
-                    visual.AutoCenterMode = AutoCenterMode.Fixed;
+                    visual.AutoCenterMode = AutoCenterMode.None;
                     visual.Shares = 20;
                     visual.ChannelIndex = 5;
-                    binding = new Binding("channels_aux_color"); binding.Source = config; binding.Converter = new Prinonia.Converters.StringToBrushConverter(); visual.SetBinding(ChannelCanvas.StrokeProperty, binding);
+                    binding = new Binding("channels_aux_color"); binding.Source = config; binding.Converter = new Prinonia.Converters.BrushConverter(Colors.Black); visual.SetBinding(ChannelCanvas.StrokeProperty, binding);
                     binding = new Binding("channels_aux_line-thickness"); binding.Source = config; binding.Converter = new Prinonia.Converters.StringToDoubleConverter(); visual.SetBinding(ChannelCanvas.StrokeThicknessProperty, binding);
                     break;
-                case SignalDescriptor.CPSMoniker.IoSignal:
+                case SignalDescriptor.CPSMoniker.SubjectVoice:
                     visual.ChannelMoniker = "Vc-E";
                     visual.ChannelIndex = 0;
                     visual.IsDigital = true;
                     visual.DigitalChannelIndex = 0;
-                    binding = new Binding("channels_voice_color"); binding.Source = config; binding.Converter = new Prinonia.Converters.StringToBrushConverter(); visual.SetBinding(ChannelCanvas.StrokeProperty, binding);
+                    binding = new Binding("channels_voice_color"); binding.Source = config; binding.Converter = new Prinonia.Converters.BrushConverter(Colors.Black); visual.SetBinding(ChannelCanvas.StrokeProperty, binding);
                     binding = new Binding("channels_voice_line-thickness"); binding.Source = config; binding.Converter = new Prinonia.Converters.StringToDoubleConverter(); visual.SetBinding(ChannelCanvas.StrokeThicknessProperty, binding);
                     visual.SignalOffset = 0;
                     break;
 
-                case CPSCore.CPS.SignalDescriptor.CPSMoniker.Voice:
+                case CPSCore.CPS.SignalDescriptor.CPSMoniker.ExaminerVoice:
                     visual.ChannelMoniker = (string)config.GetValue("channels.voice.display-name");
                     visual.ChannelIndex = 0;
                     visual.IsDigital = true;
                     visual.DigitalChannelIndex = 0;
-                    binding = new Binding("channels_voice_color"); binding.Source = config; binding.Converter = new Prinonia.Converters.StringToBrushConverter(); visual.SetBinding(ChannelCanvas.StrokeProperty, binding);
+                    binding = new Binding("channels_voice_color"); binding.Source = config; binding.Converter = new Prinonia.Converters.BrushConverter(Colors.Black); visual.SetBinding(ChannelCanvas.StrokeProperty, binding);
                     binding = new Binding("channels_voice_line-thickness"); binding.Source = config; binding.Converter = new Prinonia.Converters.StringToDoubleConverter(); visual.SetBinding(ChannelCanvas.StrokeThicknessProperty, binding);
                     visual.SignalOffset = 0;
                     break;
@@ -866,10 +868,10 @@ namespace CPSProUI.ChartController.Wpf
                 case CPSCore.CPS.SignalDescriptor.CPSMoniker.ActivityMonitor2:
                     visual.ChannelMoniker = (string)config.GetValue("channels.activity-monitor2.display-name");
                     visual.AutoFitEnabled = false;
-                    visual.AutoCenterMode = AutoCenterMode.Fixed;
+                    visual.AutoCenterMode = AutoCenterMode.None;
                     visual.Shares = 1;
                     visual.ChannelIndex = 2;
-                    binding = new Binding("channels_activity-monitor2_color"); binding.Source = config; binding.Converter = new Prinonia.Converters.StringToBrushConverter(); visual.SetBinding(ChannelCanvas.StrokeProperty, binding);
+                    binding = new Binding("channels_activity-monitor2_color"); binding.Source = config; binding.Converter = new Prinonia.Converters.BrushConverter(Colors.Black); visual.SetBinding(ChannelCanvas.StrokeProperty, binding);
                     binding = new Binding("channels_activity-monitor2_line-thickness"); binding.Source = config; binding.Converter = new Prinonia.Converters.StringToDoubleConverter(); visual.SetBinding(ChannelCanvas.StrokeThicknessProperty, binding);
                     break;
             }
@@ -910,7 +912,7 @@ namespace CPSProUI.ChartController.Wpf
             view.ClearAnnotations();
             view.ClearQuestions();
             view.ClearChannels();
-            view.IsSimulation = chart.Instrument == InstrumentType.Simulation;
+            view.IsSimulation = chart.Instrument == InstrumentType.CPSproSimulator;
             AddQuestions(view, chart.Questions);
             AddChannels(view, chart.GetChannelsEnumerable());
             AddAnnotations(view, chart.Annotations);

@@ -11,8 +11,6 @@ using CPSProUI.Controls;
 using CPSProUI.i18n;
 using CPSProUI.Providers;
 using CPSProUI.Reporting.DataObjects;
-using CPSProUI.Spatium;
-using log4net.DateFormatter;
 using Prinonia.Core.IO;
 using Prinonia.Polygraph.Analysis;
 
@@ -42,7 +40,7 @@ namespace CPSProUI.Commands.Analysis
 
             var scoreSheet = SubjectProvider.ActiveSubject.AnalysisScoresheet;
             var scoreModel = ScoringManager.Manager.CreateEssScore(
-                SerializerKind.Default, 
+                SerializerKind.CPSpro2010, 
                 scoreSheet);
 
             NavigationManager.ShowEmpiricalScoringDialog(scoreModel);

@@ -2,9 +2,7 @@ namespace CPSProUI.Commands.Analysis
 {
    using Prinonia.Core;
    using Prinonia.Core.IO;
-   using Prinonia.Core.Prompting;
    using Prinonia.Polygraph.Analysis;
-   using Prinonia.Polygraph.Analysis.Numerical;
    using CPSProUI.Controls;
    using CPSProUI.i18n;
    using CPSProUI.Providers;
@@ -53,10 +51,10 @@ namespace CPSProUI.Commands.Analysis
               }
               UIContext.CurrentContext.CheckScoresheetIsDirty();
 
-              var score = ScoringManager.Manager.CreateNewNumericalScore(SerializerKind.Fn, subjectProvider.Subject);
+              var score = ScoringManager.Manager.CreateNewNumericalScore(SerializerKind.CPSpro2010, subjectProvider.Subject);
               NewSerializableObject newSerializableObject = new NewSerializableObject(score);
               newSerializableObject.SetItems(subjectProvider.Subject.GetObjectsFileInfo<NumericalScore>());
-              newSerializableObject.FileName = score.GetNewName(SerializerKind.Fn);
+              newSerializableObject.FileName = score.GetNewName(SerializerKind.CPSpro2010);
 
               ModalDialogDelegate mdd = new ModalDialogDelegate(
                         I18n.tr("cpsproi18n_cmdanalysis__new_scoresheet"),
@@ -78,11 +76,11 @@ namespace CPSProUI.Commands.Analysis
             string str = nso.FileName;
             // Maintain the file extension which is set as part of the initialization
             obj.SetFileNameWithoutExtension(str);
-            if (System.IO.File.Exists(obj.GetFullPath(SerializerKind.Fn)) && NavigationManager.ShowConfirmation(I18n.tr("cpsproi18n_numerical_scoring_confirm_existing_ss"), I18n.tr("cpsproi18n_overwrite_existing_scoresheet_error_dialog_title")) == MessageBoxResult.No)
+            if (System.IO.File.Exists(obj.GetFullPath(SerializerKind.CPSpro2010)) && NavigationManager.ShowConfirmation(I18n.tr("cpsproi18n_numerical_scoring_confirm_existing_ss"), I18n.tr("cpsproi18n_overwrite_existing_scoresheet_error_dialog_title")) == MessageBoxResult.No)
             {
                 return;
             }
-            obj.Save(SerializerKind.Fn);
+            obj.Save(SerializerKind.CPSpro2010);
             NumericalScore score = nso.SerializableObject as NumericalScore;
             UIContext.CurrentContext.SelectNumericalScoresheet(score);
             if (UIContext.CurrentContext.ActiveChart == null)
@@ -240,7 +238,7 @@ namespace CPSProUI.Commands.Analysis
                     XpsDocument doc = new XpsDocument(package);
 
                     XpsSerializationManager xsm = new XpsSerializationManager(new XpsPackagingPolicy(doc), false);
-                    DocumentPaginator paginator = nso.GetDocument().DocumentPaginator;
+                    DocumentPaginator paginator = ((IDocumentPaginatorSource)nso.GetDocument()).DocumentPaginator;
                     xsm.SaveAsXaml(paginator);
 
                     xsm.Commit();
@@ -294,7 +292,7 @@ namespace CPSProUI.Commands.Analysis
             for (int i = 0; i < selected.Count; i++)
             {
                 if (UIContext.CurrentContext.NumericalScoresheet != null &&
-                    String.Compare(selected[i].FileInfo.FullName, UIContext.CurrentContext.NumericalScoresheet.GetFullPath(SerializerKind.Fn), true) == 0)
+                    String.Compare(selected[i].FileInfo.FullName, UIContext.CurrentContext.NumericalScoresheet.GetFullPath(SerializerKind.CPSpro2010), true) == 0)
                 {
                     identified = true;
                 }
@@ -313,7 +311,7 @@ namespace CPSProUI.Commands.Analysis
             // or the Scoresheet that was deleted was used by SubjectProfile then we need to create a new one!
             if (identified)
             {
-                NumericalScore numScoresheet = ScoringManager.Manager.CreateNumericalScore(SerializerKind.Fn, subjectProvider.Subject);
+                NumericalScore numScoresheet = ScoringManager.Manager.CreateNumericalScore(SerializerKind.CPSpro2010, subjectProvider.Subject);
                 UIContext.CurrentContext.SelectNumericalScoresheet(numScoresheet);
             }
         }

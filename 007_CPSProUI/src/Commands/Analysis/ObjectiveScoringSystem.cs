@@ -2,9 +2,7 @@ namespace CPSProUI.Commands.Analysis
 {
     using Prinonia.Core;
     using Prinonia.Core.IO;
-    using Prinonia.Core.Prompting;
     using Prinonia.Polygraph.Analysis;
-    using Prinonia.Polygraph.Analysis.ObjectiveScoringSystem;
     using CPSProUI.Controls;
     using CPSProUI.i18n;
     using CPSProUI.Providers;
@@ -62,7 +60,7 @@ namespace CPSProUI.Commands.Analysis
                   return;
               }
               Scoresheet scoresheet = SubjectProvider.ActiveSubject.AnalysisScoresheet;
-              NavigationManager.ShowObjectiveScoringDialog(ScoringManager.Manager.CreateOssScore(SerializerKind.Fn, scoresheet));
+              NavigationManager.ShowObjectiveScoringDialog(ScoringManager.Manager.CreateOssScore(SerializerKind.CPSpro2010, scoresheet));
           },
           CommandBroadcaster.ActiveSubject | CommandBroadcaster.SubjectHasCharts | CommandBroadcaster.WorkspaceNotReadonly);
 
@@ -104,7 +102,7 @@ namespace CPSProUI.Commands.Analysis
                                  XpsDocument doc = new XpsDocument(package);
 
                                  XpsSerializationManager xsm = new XpsSerializationManager(new XpsPackagingPolicy(doc), false);
-                                 DocumentPaginator paginator = pdo.GetDocument().DocumentPaginator;
+                                 DocumentPaginator paginator = ((IDocumentPaginatorSource)pdo.GetDocument()).DocumentPaginator;
                                  xsm.SaveAsXaml(paginator);
 
                                  xsm.Commit();

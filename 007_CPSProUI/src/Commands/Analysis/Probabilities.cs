@@ -5,9 +5,7 @@ namespace CPSProUI.Commands.Analysis
 {
     using Prinonia.Core;
     using Prinonia.Core.IO;
-    using Prinonia.Core.Prompting;
     using Prinonia.Polygraph.Analysis;
-    using Prinonia.Polygraph.Analysis.Probability;
     using CPSProUI.Controls;
     using CPSProUI.i18n;
     using CPSProUI.Providers;
@@ -58,7 +56,7 @@ namespace CPSProUI.Commands.Analysis
                   return;
               }
               Scoresheet scoresheet = SubjectProvider.ActiveSubject.AnalysisScoresheet;
-              NavigationManager.ShowProbabilitiesDialog(ScoringManager.Manager.CreateProbabilityScore(SerializerKind.Fn, scoresheet));
+              NavigationManager.ShowProbabilitiesDialog(ScoringManager.Manager.CreateProbabilityScore(SerializerKind.CPSpro2010, scoresheet));
           },
           CommandBroadcaster.ActiveSubject | CommandBroadcaster.SubjectHasCharts | CommandBroadcaster.WorkspaceNotReadonly);
 
@@ -99,7 +97,7 @@ namespace CPSProUI.Commands.Analysis
                                  XpsDocument doc = new XpsDocument(package);
 
                                  XpsSerializationManager xsm = new XpsSerializationManager(new XpsPackagingPolicy(doc), false);
-                                 DocumentPaginator paginator = pdo.GetDocument().DocumentPaginator;
+                                 DocumentPaginator paginator = ((IDocumentPaginatorSource)pdo.GetDocument()).DocumentPaginator;
                                  xsm.SaveAsXaml(paginator);
 
                                  xsm.Commit();

@@ -38,9 +38,9 @@ namespace CPSProUI.Commands.Analysis
 
                 var scoreSheet = SubjectProvider.ActiveSubject.AnalysisScoresheet;
                 var scoreModel = ScoringManager.Manager.CreateResponseMagnitudesScoresheet(
-                    SerializerKind.Default,
+                    SerializerKind.CPSpro2010,
                     scoreSheet);
-                scoreModel.SetFileNameWithoutExtension(scoreModel.GetNewName(SerializerKind.Default));
+                scoreModel.SetFileNameWithoutExtension(scoreModel.GetNewName(SerializerKind.CPSpro2010));
                 NavigationManager.ShowResponseMagnitudes(scoreModel);
             },
             CommandBroadcaster.ActiveSubject | CommandBroadcaster.SubjectHasCharts | CommandBroadcaster.WorkspaceNotReadonly);

@@ -5,8 +5,6 @@ using System.Windows.Forms.VisualStyles;
 using CPSProUI.ChartController;
 using CPSProUI.ChartController.Wpf;
 using CPSProUI.i18n;
-using CPSProUI.Map;
-using CPSProUI.TestPlayer;
 using NLog.Targets;
 using Prinonia.Polygraph;
 using TextBox = System.Windows.Controls.TextBox;
@@ -97,7 +95,7 @@ namespace CPSProUI.Commands.Charts
             }
         }, parameter => true);
 
-        public static Command ReplayChart = new Command(parameter => { }, parameter => true);
+        public static Command ReplayChart = new Command(parameter => NavigationManager.ShowReplayChart((Global.FocusedElement as ChartControl)?.Model), parameter => true);
 
         public static Command Move = new Command(parameter =>
         {
@@ -139,8 +137,8 @@ namespace CPSProUI.Commands.Charts
             if (chartView.Selection != null && chartView.Selection.Channel != null)
             {
                 var model = (IViewElement<ChannelCanvas, CPSCore.CPS.Channel>)chartView.Selection.Channel;
-                if(((model.Model.FilterMask & CPSCore.CPS.FilterMask.ChannelLowpass) == CPSCore.CPS.FilterMask.ChannelLowpass) ||
-                    ((model.Model.FilterMask & CPSCore.CPS.FilterMask.ChannelHighpass) == CPSCore.CPS.FilterMask.ChannelHighpass))
+                if(((model.Model.FilterMask & CPSCore.CPS.DataFilterType.Detrend) == CPSCore.CPS.DataFilterType.Detrend) ||
+                    ((model.Model.FilterMask & CPSCore.CPS.DataFilterType.Highpass) == CPSCore.CPS.DataFilterType.Highpass))
                 {
                     NavigationManager.ShowError(I18n.tr(""), string.Empty);
 

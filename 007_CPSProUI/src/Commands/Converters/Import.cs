@@ -81,7 +81,7 @@ namespace CPSProUI.Commands.Converters
 
                         string path;
                         string newSubjectDir;
-                        newSubjectDir = Subject.GetSubjectsDirectory(Global.Serialization, Prinonia.Core.IO.SerializerKind.Xml, config);
+                        newSubjectDir = Subject.GetSubjectsDirectory(Global.Serialization, Prinonia.Core.IO.SerializerKind.CPSpro2010, config);
                         path = string.Format("{0}{1}\\", newSubjectDir, subjectId);
 
                         Subject fusionSubject = null;
@@ -93,15 +93,15 @@ namespace CPSProUI.Commands.Converters
                             {
                                 var historyMetadata = string.Format("Fusion({0}), CPSLegacy, {1}", typeof(App).Assembly.GetName().Version, DateTime.Now);
                                 fusionSubject.SetMetadata(-1, historyMetadata);
-                                fusionSubject.Save(Prinonia.Core.IO.SerializerKind.Xml);
+                                fusionSubject.Save(Prinonia.Core.IO.SerializerKind.CPSpro2010);
 
-                                foreach (Chart chart in fusionSubject.GetObjects<Chart>(Prinonia.Core.IO.SerializerKind.Xml))
+                                foreach (Chart chart in fusionSubject.GetObjects<Chart>(Prinonia.Core.IO.SerializerKind.CPSpro2010))
                                 {
                                     chart.Metadata.Add(historyMetadata);
 
                                     if (!chart.RequiresNewerSoftware)
                                     {
-                                        chart.Save(Prinonia.Core.IO.SerializerKind.Xml);
+                                        chart.Save(Prinonia.Core.IO.SerializerKind.CPSpro2010);
                                     }
                                     else
                                     {
@@ -110,10 +110,10 @@ namespace CPSProUI.Commands.Converters
                                 }
 
                                 // Add the history metadata to all calculated test results
-                                foreach (Prinonia.Polygraph.Analysis.NumericalScore ts in fusionSubject.GetObjects<Prinonia.Polygraph.Analysis.NumericalScore>(Prinonia.Core.IO.SerializerKind.Xml))
+                                foreach (Prinonia.Polygraph.Analysis.NumericalScore ts in fusionSubject.GetObjects<Prinonia.Polygraph.Analysis.NumericalScore>(Prinonia.Core.IO.SerializerKind.CPSpro2010))
                                 {
                                     ts.Metadata.Add(historyMetadata);
-                                    ts.Save(Prinonia.Core.IO.SerializerKind.Xml);
+                                    ts.Save(Prinonia.Core.IO.SerializerKind.CPSpro2010);
                                 }
                             }
                         }
@@ -263,7 +263,7 @@ namespace CPSProUI.Commands.Converters
                                     {
                                         subject = Subject.CreateNewSubject(ser, config, subjectName);
                                         subject.SetMetadata(-1, "imported-with=CPS Fusion v" + typeof(App).Assembly.GetName().Version.ToString());
-                                        subject.Save(Prinonia.Core.IO.SerializerKind.Xml);
+                                        subject.Save(Prinonia.Core.IO.SerializerKind.CPSpro2010);
                                     }
 
                                     if (!subjectsCreated.Contains(subjectName))
@@ -273,10 +273,10 @@ namespace CPSProUI.Commands.Converters
 
                                     try
                                     {
-                                        Prinonia.Core.IO.Serializer<Chart> serializer = ser.GetSerializer<Chart>(Prinonia.Core.IO.SerializerKind.LegacyBinary);
+                                        Prinonia.Core.IO.Serializer<Chart> serializer = ser.GetSerializer<Chart>(Prinonia.Core.IO.SerializerKind.DACA);
                                         Chart chart = serializer.Deserialize(fileName, null);
                                         // Did this chart already exist?
-                                        if (subject.GetObjects<Chart>(Prinonia.Core.IO.SerializerKind.Xml).FirstOrDefault(c => c.ChartId == chart.ChartId) != null)
+                                        if (subject.GetObjects<Chart>(Prinonia.Core.IO.SerializerKind.CPSpro2010).FirstOrDefault(c => c.ChartId == chart.ChartId) != null)
                                         {
                                             Log.LogMessage("The DACA chart being imported (" + chart.ChartId + ") already exists for subject: " + subject.Id
                                                 + ". This operation will silentyl overwrite the existing chart!");

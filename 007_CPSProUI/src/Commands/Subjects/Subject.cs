@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Windows;
 using CPSCore.CPS;
+using Prinonia.Core.IO;
 using CPSProUI.i18n;
 using CPSProUI.Providers;
 using Ionic.Zip;
@@ -43,7 +44,7 @@ namespace CPSProUI.Commands.Subjects
         {
           // The previous folder is read before the config changes, so it can still be added to the
           // recent folders list.
-          var prevSubjectsDir = CPSCore.CPS.Subject.GetSubjectsDirectory(Global.Serialization, SerializerKind.GZip, activeConfig);
+          var prevSubjectsDir = CPSCore.CPS.Subject.GetSubjectsDirectory(Global.Serialization, SerializerKind.CPSpro2010, activeConfig);
 
           // A default workspace is persisted in the configuration, unlike the temporary override
           // below, which is not written to it.
@@ -62,7 +63,7 @@ namespace CPSProUI.Commands.Subjects
         //handle "set as temporary workspace"
         else if (options.IsSetAsTemporary)
         {
-          var prevSubjectsDir = CPSCore.CPS.Subject.GetSubjectsDirectory(Global.Serialization, SerializerKind.GZip, activeConfig);
+          var prevSubjectsDir = CPSCore.CPS.Subject.GetSubjectsDirectory(Global.Serialization, SerializerKind.CPSpro2010, activeConfig);
 
           // A temporary override leaves the configured default untouched, so
           // RestoreSubjectsWorkspace can return to it.
@@ -272,7 +273,7 @@ namespace CPSProUI.Commands.Subjects
           if (path != null && path != String.Empty)
           {
             string selectedPath = Path.GetFullPath(path);
-            string currentPath = Path.GetFullPath(CPSCore.CPS.Subject.GetSubjectsDirectory(Global.Serialization, SerializerKind.GZip, activeConfig));
+            string currentPath = Path.GetFullPath(CPSCore.CPS.Subject.GetSubjectsDirectory(Global.Serialization, SerializerKind.CPSpro2010, activeConfig));
 
             // A trailing separator is added to both paths so the case-insensitive compare treats
             // "C:\Data" and "C:\Data\" as equal.
@@ -312,7 +313,7 @@ namespace CPSProUI.Commands.Subjects
 
           // show folder browser
           var fileDlg = new FolderBrowserDialog();
-          var folderName = CPSCore.CPS.Subject.GetSubjectsDirectory(Global.Serialization, SerializerKind.GZip, activeConfig);
+          var folderName = CPSCore.CPS.Subject.GetSubjectsDirectory(Global.Serialization, SerializerKind.CPSpro2010, activeConfig);
           fileDlg.ShowNewFolderButton = true;
           fileDlg.Description = I18n.tr("cpsproi18n_cmdsubject__select_a_directory_f");
           fileDlg.SelectedPath = folderName;

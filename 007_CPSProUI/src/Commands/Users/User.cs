@@ -70,7 +70,7 @@ namespace CPSProUI.Commands.Users
       {
         try
         {
-          string[] logFileList = Log.GetLogFiles();
+          string[] logFileList = Log.GetLogFiles(false);
 
           // Only one log viewer exists at a time: a second invocation reuses the open window
           // instead of creating another.
@@ -125,7 +125,7 @@ namespace CPSProUI.Commands.Users
         {
             // Only the two known device types are handled; a device that supports updates but is
             // of another type gets no action and no message.
-            if (activePolygraphDevice.DeviceType == PolygraphDeviceType.CPSpro)
+            if (activePolygraphDevice.DeviceType == PolygraphDeviceType.CPSproDevice)
             {
                CPSProFirmwareUpdate(activeDeviceName, activePolygraphDevice);
              }
@@ -204,13 +204,13 @@ namespace CPSProUI.Commands.Users
           }
                
           // save the subject
-          subject.GetSerializer(SerializerKind.Binary).Serialize(subject, string.Format("{0}\\{1}.BIO", destFolder, subjectid));
+          subject.GetSerializer(SerializerKind.Legacy).Serialize(subject, string.Format("{0}\\{1}.BIO", destFolder, subjectid));
 
           // save the charts
-          Prinonia.Core.IO.Serializer<Chart> serializer = Global.Serialization.GetSerializer<Chart>(SerializerKind.Binary);
+          Prinonia.Core.IO.Serializer<Chart> serializer = Global.Serialization.GetSerializer<Chart>(SerializerKind.Legacy);
           // Charts are read with the GZip serializer kind but written out with the binary
           // serializer.
-          foreach (Chart chart in subject.GetObjects<Chart>(SerializerKind.GZip))
+          foreach (Chart chart in subject.GetObjects<Chart>(SerializerKind.CPSpro2010))
           {
             // The chart index is zero based, so chart 0 is written as "<id>.C01" and chart 11 as
             // "<id>.C12"; the two-digit format only pads, so index 99 and above gives three

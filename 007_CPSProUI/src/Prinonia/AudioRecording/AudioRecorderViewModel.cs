@@ -1,4 +1,4 @@
-using CPSProUI.EventArgs;
+using CPSProUI.EventArguments;
 using NAudio.Wave;
 using NAudio.WindowsMediaFormat;
 using System;

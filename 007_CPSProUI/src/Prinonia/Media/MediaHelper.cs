@@ -24,6 +24,7 @@ using Prinonia.IO;
 using System.Windows;
 using i18n = CPSProUI.i18n;
 using Providers = CPSProUI.Providers;
+using FileInfo = System.IO.FileInfo;
 
 namespace Prinonia.Media
 {
@@ -66,14 +67,14 @@ namespace Prinonia.Media
 
                 var currentLanguageCode = i18n.I18n.GetCurrentLanguageCode();
 
-                var subjectDir = CPSCore.CPS.Subject.GetSubjectsDirectory(Global.Serialization, SerializerKind.Xml, Global.UserProfileManager.CurrentProfile.Config);
+                var subjectDir = CPSCore.CPS.Subject.GetSubjectsDirectory(Global.Serialization, SerializerKind.CPSpro2010, Global.UserProfileManager.CurrentProfile.Config);
                 if (directSnapshotMode)
                 {
                     // Snapshots need at least 100 MB free, and video recording needs at least 2 GB
                     // (line 77). Low space only shows a warning; the process is started anyway.
                     if (!Global.FileSystem.HasEnoughSpace(subjectDir, 100 * 1024 * 1024))
                     {
-                        NavigationManager.ShowToast(i18n.I18n.tr("cpsproi18n_notification_low_disk_space") + " " + i18n.I18n.tr("cpsproi18n_notification_snapshot_may_not_be_saved"), NotificationType.Warning, toastDismissed: true);
+                        NavigationManager.ShowToast(i18n.I18n.tr("cpsproi18n_notification_low_disk_space") + " " + i18n.I18n.tr("cpsproi18n_notification_snapshot_may_not_be_saved"), NotificationType.Warning, longToast: true);
                     }
                     videoIOHost = new VideoIOHost("video\\Prinonia.Video.exe", logPath, profilePath, StdIOHost.RuntimeMode.DirectSnapshots, currentLanguageCode);
                 }
@@ -81,7 +82,7 @@ namespace Prinonia.Media
                 {
                     if (!Global.FileSystem.HasEnoughSpace(subjectDir, 2L * 1024 * 1024 * 1024))
                     {
-                        NavigationManager.ShowToast(i18n.I18n.tr("cpsproi18n_notification_low_disk_space") + " " + i18n.I18n.tr("cpsproi18n_notification_video_may_not_be_saved"), NotificationType.Warning, toastDismissed: true);
+                        NavigationManager.ShowToast(i18n.I18n.tr("cpsproi18n_notification_low_disk_space") + " " + i18n.I18n.tr("cpsproi18n_notification_video_may_not_be_saved"), NotificationType.Warning, longToast: true);
                     }
                     videoIOHost = new VideoIOHost("video\\Prinonia.Video.exe", logPath, profilePath, StdIOHost.RuntimeMode.VideoAndAudioRecording, currentLanguageCode);
                 }
@@ -145,7 +146,7 @@ namespace Prinonia.Media
                 {
                     logger.Error("Error starting Prinonia.Video process: timed out waiting for the process to be running.");
                     Log.LogMessage("Error: could not start Prinonia.Video -- timed out waiting for process to be running");
-                    NavigationManager.ShowToast(i18n.I18n.tr("cpsproi18n_camera__cannot_start_video_recording"), NotificationType.Error, toastDismissed: true);
+                    NavigationManager.ShowToast(i18n.I18n.tr("cpsproi18n_camera__cannot_start_video_recording"), NotificationType.Error, longToast: true);
                     // Unsubscribing here is harmless even though the handler is only attached on
                     // success.
                     startedVideoIoHost.SnapshotSaved -= HandleVideoIOSnapshotSaved;
@@ -212,8 +213,8 @@ namespace Prinonia.Media
         {
             if (question != null)
             {
-                // A question with no type is sent as Global.QuestionOtherType.
-                videoIOHost?.AskQuestion(QuestionType.From(question.Type ?? Global.QuestionOtherType), question.Label, question.Text);
+                // A question with no type is sent as QuestionType.Other; the editor's types are names.
+                videoIOHost?.AskQuestion(question.Type == null ? QuestionType.Other : QuestionType.GetByName(question.Type), question.Label, question.Text);
             }
         }
 
@@ -337,18 +338,18 @@ namespace Prinonia.Media
                 manager.RegisterFilter(@"lib\dshow\csir_vpp_h264_enc.dll", new Guid("28D61FDF-2646-422D-834C-EFFF45884A36"), DSFilterType.VideoEncoder, "CSiR VPP H264 Encoder");
                 manager.RegisterFilter(@"lib\dshow\imfx_aac_enc.dll", new Guid("E51EF49D-DDB0-4874-A873-C5100171146F"), DSFilterType.AudioEncoder, "Intel AAC Encoder");
 
-                var muxFilter = manager.RegisterFilter(@"lib\dshow\mp4mux.dll", new Guid("5FD85181-E542-4e52-8D9D-5D613C30131B"), DSFilterType.MuxForWrite, "GDCL MP4 Multiplexor");
+                var muxFilter = manager.RegisterFilter(@"lib\dshow\mp4mux.dll", new Guid("5FD85181-E542-4e52-8D9D-5D613C30131B"), DSFilterType.Muliplexor, "GDCL MP4 Multiplexor");
                 // The aliases give fixed names that other code can use to look up a filter,
                 // whichever implementation is registered under them.
                 manager.RegisterFilterAlias("SML_MPLX_MP4", muxFilter);
 
-                var demuxFilter = manager.RegisterFilter(@"lib\dshow\mp4demux.dll", new Guid("025BE2E4-1787-4da4-A585-C5B2B9EEB57C"), DSFilterType.DemuxForRead, "GDCL MP4 Demultiplexor");
+                var demuxFilter = manager.RegisterFilter(@"lib\dshow\mp4demux.dll", new Guid("025BE2E4-1787-4da4-A585-C5B2B9EEB57C"), DSFilterType.Demultiplexor, "GDCL MP4 Demultiplexor");
                 manager.RegisterFilterAlias("SML_DMPX_MP4", demuxFilter);
 
-                var colorSpaceConverterFilter = manager.RegisterFilter(@"lib\dshow\GDCLYUVxfm.dll", new Guid("B179A682-641B-11D2-A4D9-0060080BA634"), DSFilterType.FormatConverter, "GDCL YUV Transform");
+                var colorSpaceConverterFilter = manager.RegisterFilter(@"lib\dshow\GDCLYUVxfm.dll", new Guid("B179A682-641B-11D2-A4D9-0060080BA634"), DSFilterType.Transform, "GDCL YUV Transform");
                 manager.RegisterFilterAlias("SML_YUVRGB_XFM", colorSpaceConverterFilter);
 
-                var sampleGrabberFilter = manager.RegisterFilter(@"lib\dshow\qedit.dll", new Guid("C1F400A0-3F08-11D3-9F0B-006008039E37"), DSFilterType.FormatConverter, "Sample Grabber");
+                var sampleGrabberFilter = manager.RegisterFilter(@"lib\dshow\qedit.dll", new Guid("C1F400A0-3F08-11D3-9F0B-006008039E37"), DSFilterType.Transform, "Sample Grabber");
                 manager.RegisterFilterAlias("Sample Grabber", sampleGrabberFilter);
 
                 var intelVideoDecoderFilter = manager.RegisterFilter(@"lib\dshow\imfx_h264_dec.dll", new Guid("CCCE52FD-02CB-482C-AC81-1E55EF1D61EE"), DSFilterType.VideoDecoder, "Intel Media H264 Decoder");
@@ -1126,7 +1127,7 @@ namespace Prinonia.Media
                 if (videoIOHost == null)
                 {
                     Log.LogMessage("MediaHelper - could not start Prinonia.Video process to auto-record video");
-                    NavigationManager.ShowToast(i18n.I18n.tr("cpsproi18n_camera__cannot_start_video_recording"), NotificationType.Error, toastDismissed: true);
+                    NavigationManager.ShowToast(i18n.I18n.tr("cpsproi18n_camera__cannot_start_video_recording"), NotificationType.Error, longToast: true);
                     return null;
                 }
 

@@ -182,7 +182,7 @@ namespace CPSProUI.ReportControls.Analysis
         {
             var host = new UserControlHost();
 
-            var scoresheet = ScoringManager.Manager.CreateEmptyScoresheet(SerializerKind.Json, SubjectInfo.Subject);
+            var scoresheet = ScoringManager.Manager.CreateEmptyScoresheet(SerializerKind.CPSpro2010, SubjectInfo.Subject);
             var dlg = new ChartQuestionsSelectionDialog(scoresheet);
             dlg.Header = "Select Charts and Questions";
             dlg.IsServiceMode = true;
@@ -198,7 +198,7 @@ namespace CPSProUI.ReportControls.Analysis
                 // callback.
                 Dispatcher.BeginInvoke(new System.Action(() =>
                 {
-                    _score = ScoringManager.Manager.CreateProbabilityScore(SerializerKind.Json, scoresheet);
+                    _score = ScoringManager.Manager.CreateProbabilityScore(SerializerKind.CPSpro2010, scoresheet);
                     DetermineValidity();
                 }));
 

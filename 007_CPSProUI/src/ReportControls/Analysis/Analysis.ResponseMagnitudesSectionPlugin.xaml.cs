@@ -173,7 +173,7 @@ namespace CPSProUI.ReportControls.Analysis
         {
             var host = new UserControlHost();
 
-            var scoresheet = ScoringManager.Manager.CreateEmptyScoresheet(SerializerKind.Json, SubjectInfo.Subject);
+            var scoresheet = ScoringManager.Manager.CreateEmptyScoresheet(SerializerKind.CPSpro2010, SubjectInfo.Subject);
             var dlg = new ChartQuestionsSelectionDialog(scoresheet);
             dlg.Header = "Select Charts and Questions";
             dlg.IsServiceMode = true;
@@ -188,7 +188,7 @@ namespace CPSProUI.ReportControls.Analysis
                 // the same callback so that the warning panel reflects the new score.
                 Dispatcher.BeginInvoke(new System.Action(() =>
                 {
-                    _score = ScoringManager.Manager.CreateResponseMagnitudesScoresheet(SerializerKind.Json, scoresheet);
+                    _score = ScoringManager.Manager.CreateResponseMagnitudesScoresheet(SerializerKind.CPSpro2010, scoresheet);
                     DetermineValidity();
                 }));
 

@@ -1,9 +1,7 @@
 using CPSProUI.Controls;
-using CPSProUI.Polygraph_Controls;
 using CPSProUI.Providers;
 using CPSProUI.Reporting;
 using Prinonia.Core;
-using Prinonia.Core.Collection;
 using Prinonia.Core.IO;
 using Prinonia.Polygraph.Analysis;
 using System.IO;
@@ -70,7 +68,7 @@ namespace CPSProUI.ReportControls.Analysis
             var selections = itemsListing.GetSelectedItems();
 
             // Get the serializer manager
-            var serilaizationManager = Prinonia.Core.Global.Serialization;     //Get the manager
+            var serilaizationManager = CPSProUI.Global.Serialization;     //Get the manager
             // One serializer is fetched for the whole loop rather than once per file.
             var serializer = serilaizationManager.GetSerializer<NumericalScore>();     //Get the serializer
 

@@ -1,10 +1,8 @@
 using CPSProUI.Controls;
-using CPSProUI.Polygraph_Controls;
 using CPSProUI.Providers;
 using CPSProUI.Reporting;
 using CPSProUI.Window_Controls;
 using Prinonia.Core;
-using Prinonia.Core.Collection;
 using Prinonia.Core.IO;
 using Prinonia.Polygraph;
 using Prinonia.Polygraph.Analysis;
@@ -72,7 +70,7 @@ namespace CPSProUI.ReportControls.Analysis
             var selections = itemsListing.GetSelectedItems();
 
             // Get the serializer manager
-            var serilaizationManager = Prinonia.Core.Global.Serialization;     //Get the manager
+            var serilaizationManager = CPSProUI.Global.Serialization;     //Get the manager
             var serializer = serilaizationManager.GetSerializer<OssScore>();     //Get the serializer
 
             // Deserialize the items
@@ -146,7 +144,7 @@ namespace CPSProUI.ReportControls.Analysis
             var host = new UserControlHost();
             // The empty score sheet is created here, before the dialog opens, so that the dialog
             // can edit it in place.
-            var scoresheet = ScoringManager.Manager.CreateEmptyScoresheet(SerializerKind.Binary, SubjectInfo.Subject);
+            var scoresheet = ScoringManager.Manager.CreateEmptyScoresheet(SerializerKind.CPSpro2010, SubjectInfo.Subject);
 
             var selectionDialog = new ChartQuestionsSelectionDialog(scoresheet);
             selectionDialog.Header = "Select Charts and Questions";
@@ -166,7 +164,7 @@ namespace CPSProUI.ReportControls.Analysis
                 {
                     // The new score is kept only in memory; it replaces any loaded score and
                     // leaves the file list selection untouched.
-                    _score = ScoringManager.Manager.CreateOssScore(SerializerKind.Binary, scoresheet);
+                    _score = ScoringManager.Manager.CreateOssScore(SerializerKind.CPSpro2010, scoresheet);
                     DetermineValidity();
                 }));
             };

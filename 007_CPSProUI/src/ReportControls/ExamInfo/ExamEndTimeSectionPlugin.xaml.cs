@@ -1,6 +1,5 @@
 using CPSCore.CPS;
 using CPSProUI.Reporting;
-using CPSProUI.Util;
 using CPSProUI.i18n;
 using System;
 using System.Windows.Controls;
@@ -10,7 +9,7 @@ namespace CPSProUI.ReportControls.ExamInfo
     /// <summary>
     /// A plugin that will generate the exam end time for the report.
     /// </summary>
-    [ReportSection(reportSectionCategory: "ExamInfo", reportSectionName: "ExamEndTime", IconSource = "ExamInformation", OrderIndex = 24)]
+    [ReportSection("ExamInfo", "ExamEndTime", IconSource = "ExamInformation", OrderIndex = 24)]
     public sealed partial class ExamEndTimeSectionPlugin : ReportSectionPluginBase
     {
         /// <summary>

@@ -1,6 +1,5 @@
 using CPSCore.CPS;
 using CPSProUI.Reporting;
-using CPSProUI.Util;
 using CPSProUI.i18n;
 using System;
 using System.Windows.Controls;
@@ -10,7 +9,7 @@ namespace CPSProUI.ReportControls.ExamInfo
     /// <summary>
     /// A plugin that will generate the exam start time for the report.
     /// </summary>
-    [ReportSection(reportSectionCategory: "ExamInfo", reportSectionName: "ExamStartTime", IconSource = "ExamInformation", OrderIndex = 23)]
+    [ReportSection("ExamInfo", "ExamStartTime", IconSource = "ExamInformation", OrderIndex = 23)]
     public sealed partial class ExamStartTimeSectionPlugin : ReportSectionPluginBase
     {
         /// <summary>

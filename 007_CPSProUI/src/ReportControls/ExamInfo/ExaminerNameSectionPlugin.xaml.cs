@@ -1,5 +1,4 @@
 using CPSProUI.Reporting;
-using CPSProUI.Util;
 using System;
 using System.Windows.Controls;
 
@@ -8,7 +7,7 @@ namespace CPSProUI.ReportControls.ExamInfo
     /// <summary>
     /// A plugin that will generate the name of the examiner for the report.
     /// </summary>
-    [ReportSection(reportSectionCategory: "ExamInfo", reportSectionName: "ExaminerName", IconSource = "ExamInformation", OrderIndex = 21)]
+    [ReportSection("ExamInfo", "ExaminerName", IconSource = "ExamInformation", OrderIndex = 21)]
     public sealed partial class ExaminerNameSectionPlugin : ReportSectionPluginBase
     {
         /// <summary>

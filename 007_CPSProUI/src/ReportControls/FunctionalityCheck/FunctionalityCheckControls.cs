@@ -1,5 +1,4 @@
 using CPSProUI.Controls;
-using CPSProUI.Polygraph_Controls;
 using CPSProUI.Reporting;
 using Prinonia.Core;
 using Prinonia.Core.IO;

@@ -10,7 +10,7 @@ namespace CPSProUI.ReportControls.SubjectInfo
     /// <summary>
     /// A plugin for the report generation for the additional subject info.
     /// </summary>
-    [ReportSection(reportSectionCategory: "SubjectInfo", reportSectionName: "Additional", IconSource = "SubjectInformation", OrderIndex = 4)]
+    [ReportSection("SubjectInfo", "Additional", IconSource = "SubjectInformation", OrderIndex = 4)]
     public sealed partial class AdditionalSectionPlugin : ReportSectionPluginBase
     {
         /// <summary>

@@ -13,8 +13,8 @@ using CPSProUI.i18n;
 namespace CPSProUI.ReportControls.SubjectInfo
 {
 	[ReportSection(
-		groupName: "SubjectInfo",
-		controlName: "Bio",
+		"SubjectInfo",
+		"Bio",
 		IconSource = "SubjectInformation",
 		OrderIndex = 3)]
 	public sealed partial class BioSectionPlugin : ReportSectionPluginBase
@@ -182,7 +182,7 @@ namespace CPSProUI.ReportControls.SubjectInfo
 			int currentRow								 = 1;
 			unoidl.com.sun.star.text.XTextCursor cursor  = theTable.GetCellTextCursor(1, currentRow);
 			Reporting.OpenOfficeContext.ModifyTextCursor(cursor, fontname: "Arial", fontHeight: 14);
-			Reporting.OpenOfficeContext.ModifyTextCursor(cursor, fontColor: System.Windows.Media.Colors.Black, bold: true, underline: true);
+			Reporting.OpenOfficeContext.ModifyTextCursor(cursor, System.Windows.Media.Colors.Black, true, true);
 			Reporting.OpenOfficeContext.ModifyTextCursorAlignment(cursor, unoidl.com.sun.star.style.ParagraphAdjust.LEFT);
 			cursor.setString("Biographical Information");
 			currentRow++;

@@ -8,8 +8,8 @@ using System.Windows;
 namespace CPSProUI.ReportControls.SubjectInfo
 {
 	[ReportSection(
-		groupName: "SubjectInfo",
-		controlName: "CustomSection",
+		"SubjectInfo",
+		"CustomSection",
 		IconSource = "SubjectInformation",
 		OrderIndex = 5)]
 	public sealed partial class CustomSectionPlugin : ReportSectionPluginBase

@@ -6,8 +6,8 @@ using unoidl.com.sun.star.beans;
 namespace CPSProUI.ReportControls.SubjectInfo
 {
 	[ReportSection(
-		groupName: "SubjectInfo",
-		controlName: "FullName",
+		"SubjectInfo",
+		"FullName",
 		IconSource = "SubjectInformation",
 		OrderIndex = 1)]
 	public sealed partial class FullNameSectionPlugin : ReportSectionPluginBase

@@ -1,5 +1,4 @@
 using CPSProUI.Reporting;
-using CPSProUI.Util;
 using System;
 using System.IO;
 using System.Windows.Controls;
@@ -20,7 +19,7 @@ namespace CPSProUI.ReportControls.SubjectInfo
     /// <summary>
     /// A plugin that will insert the profile image of the subject into the report.
     /// </summary>
-    [ReportSection(reportSectionCategory: "SubjectInfo", reportSectionName: "ProfileImage", IconSource = "SubjectInformation", OrderIndex = 1)]
+    [ReportSection("SubjectInfo", "ProfileImage", IconSource = "SubjectInformation", OrderIndex = 1)]
     public sealed partial class ProfileImageSectionPlugin : ReportSectionPluginBase
     {
         /// <summary>

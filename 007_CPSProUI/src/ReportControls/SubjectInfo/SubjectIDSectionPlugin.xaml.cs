@@ -3,8 +3,8 @@ using CPSProUI.Providers;
 namespace CPSProUI.ReportControls.SubjectInfo
 {
 	[ReportSection(
-		groupName: "SubjectInfo",
-		controlName: "SubjectID",
+		"SubjectInfo",
+		"SubjectID",
 		IconSource = "SubjectInformation",
 		OrderIndex = 2)]
 	public sealed partial class SubjectIDSectionPlugin : ReportSectionPluginBase

@@ -242,7 +242,7 @@ namespace CPSProUI.Reporting.DataObjects
             }));
             spotsScoreTable.RowGroups[0].Rows.Insert(0, (TableRow)GetResource("essXChartTableRow", new object[0] { }));
             spotsScoreTable.RowGroups[0].Rows.Insert(spotsScoreTable.RowGroups[0].Rows.Count - 1, element);
-            foreach (EssSpotScoreData.SpotScores spotScoreStore in mScore.SpotScores.SpotScoreStores)
+            foreach (Prinonia.Polygraph.Analysis.IO.EssScore.EssSpotScoreData.SpotScores spotScoreStore in mScore.SpotScores.SpotScoreStores)
             {
                 spotsScoreTable.Columns.Insert(num, (TableColumn)GetResource("essXChartTableColumn", new object[1]
                 {
@@ -267,8 +267,8 @@ namespace CPSProUI.Reporting.DataObjects
         {
             if (mScore == null && mArg == null)
             {
-                Scoresheet scoresheet = ScoringManager.Manager.CreateEmptyScoresheet(Prinonia.Core.IO.SerializerKind.Xml, mSubjectProvider.Subject);
-                mScore = ScoringManager.Manager.CreateEssScore(Prinonia.Core.IO.SerializerKind.Xml, scoresheet);
+                Scoresheet scoresheet = ScoringManager.Manager.CreateEmptyScoresheet(Prinonia.Core.IO.SerializerKind.CPSpro2010, mSubjectProvider.Subject);
+                mScore = ScoringManager.Manager.CreateEssScore(Prinonia.Core.IO.SerializerKind.CPSpro2010, scoresheet);
             }
             FlowDocument document = getDocument();
             document.Blocks.Add((Block)GetResource("essXHeader", new object[3]

@@ -23,14 +23,14 @@ namespace CPSProUI.Reporting.DataObjects
                 {
                     case "ExaminerName":
                         {
-                            var charts = mSubject.GetObjects<Chart>(Prinonia.Core.IO.SerializerKind.Xml);
+                            var charts = mSubject.GetObjects<Chart>(Prinonia.Core.IO.SerializerKind.CPSpro2010);
                             if (charts.Count > 0)
                                 return charts.First().ExaminerName != string.Empty;
                             break;
                         }
                     case "ExamDate":
                     case "ExamTime":
-                        if (mSubject.GetObjects<Chart>(Prinonia.Core.IO.SerializerKind.Xml).Count() > 0)
+                        if (mSubject.GetObjects<Chart>(Prinonia.Core.IO.SerializerKind.CPSpro2010).Count() > 0)
                         {
                             return true;
                         }
@@ -46,7 +46,7 @@ namespace CPSProUI.Reporting.DataObjects
             {
                 case "ExaminerName":
                     {
-                        var charts = mSubject.GetObjects<Chart>(Prinonia.Core.IO.SerializerKind.Xml);
+                        var charts = mSubject.GetObjects<Chart>(Prinonia.Core.IO.SerializerKind.CPSpro2010);
                         if (charts.Count > 0)
                             return charts.First().ExaminerName;
                         break;
@@ -54,7 +54,7 @@ namespace CPSProUI.Reporting.DataObjects
                 case "ExamDate":
                     DateTime dt = DateTime.MaxValue;
                     {
-                        var charts = mSubject.GetObjects<Chart>(Prinonia.Core.IO.SerializerKind.Xml);
+                        var charts = mSubject.GetObjects<Chart>(Prinonia.Core.IO.SerializerKind.CPSpro2010);
                         if (charts.Count() > 0)
                         {
                             foreach (var chart in charts)
@@ -71,7 +71,7 @@ namespace CPSProUI.Reporting.DataObjects
                 case "ExamTime":
                     DateTime dtse = DateTime.MaxValue;
                     {
-                        var charts = mSubject.GetObjects<Chart>(Prinonia.Core.IO.SerializerKind.Xml);
+                        var charts = mSubject.GetObjects<Chart>(Prinonia.Core.IO.SerializerKind.CPSpro2010);
                         if (charts.Count() > 0)
                         {
                             foreach (var chart in charts)

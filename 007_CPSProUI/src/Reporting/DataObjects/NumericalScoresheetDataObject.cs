@@ -5,11 +5,8 @@ namespace CPSProUI.Reporting.DataObjects
     using System.Windows.Documents;
     using Prinonia.Polygraph.Analysis;
     using CPSProUI.Providers;
-    using Prinonia.Core.Utility;
     using CPSProUI.i18n;
     using NLog;
-    using DNQ.Extensions.Logger;
-using CPSProUI.Common;
 
     public class NumericalScoresheetDataObject : BaseScoringDataObject
     {
@@ -39,7 +36,7 @@ using CPSProUI.Common;
         {
             this.mSubjectProvider = subjectProvider;
 
-            var scoresheets = subjectProvider.Subject.GetObjects<NumericalScore>(Prinonia.Core.IO.SerializerKind.Binary);
+            var scoresheets = subjectProvider.Subject.GetObjects<NumericalScore>(Prinonia.Core.IO.SerializerKind.CPSpro2010);
 
             NumericalScore sheet = null;
 
@@ -426,13 +423,13 @@ using CPSProUI.Common;
                 case NSFinalCall.CM:
                     finalCall = "CM";
                     break;
-                case NSFinalCall.Inconlusive:
+                case NSFinalCall.Inconclusive:
                     finalCall = I18n.tr("cpsproi18n_nsdia__conclusion_inconclusive");
                     break;
                 case NSFinalCall.NoOpinion:
                     finalCall = I18n.tr("cpsproi18n_nsdia__conclusion_no_opinion");
                     break;
-                case NSFinalCall.NS:
+                case NSFinalCall.NotScored:
                     finalCall = I18n.tr("cpsproi18n_nsdia__conclusion_not_scored");
                     break;
                 default:

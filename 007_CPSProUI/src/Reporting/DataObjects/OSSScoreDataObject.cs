@@ -1,6 +1,5 @@
 using CPSProUI.i18n;
 using CPSProUI.Providers;
-using Prinonia.Core.CPS;
 using Prinonia.Polygraph.Analysis;
 using System;
 using System.Collections.Generic;
@@ -76,7 +75,7 @@ namespace CPSProUI.Reporting.DataObjects
                 switch (channel)
                 {
                     case "Respiration":
-                        Prinonia.Polygraph.Analysis.Channel[] respChannels = chart.GetChannels(CPSCore.CPS.SignalDescriptor.DescriptorType.Pneumo, CPSCore.CPS.SignalDescriptor.DescriptorArea.Abdominal);
+                        Prinonia.Polygraph.Analysis.Channel[] respChannels = chart.GetChannels(new Enum[] { CPSCore.CPS.SignalDescriptor.DescriptorType.Respiration, CPSCore.CPS.SignalDescriptor.DescriptorArea.Abdominal });
 
                         //make sure they exist
                         if (respChannels.Length == 0)
@@ -94,7 +93,7 @@ namespace CPSProUI.Reporting.DataObjects
 
                                 if (scoreVal == "Ø")
                                 {
-                                    Prinonia.Polygraph.Analysis.Channel[] thoracicChannels = chart.GetChannels(CPSCore.CPS.SignalDescriptor.DescriptorType.Pneumo, CPSCore.CPS.SignalDescriptor.DescriptorArea.Thoracic);
+                                    Prinonia.Polygraph.Analysis.Channel[] thoracicChannels = chart.GetChannels(new Enum[] { CPSCore.CPS.SignalDescriptor.DescriptorType.Respiration, CPSCore.CPS.SignalDescriptor.DescriptorArea.Thoracic });
                                     if (thoracicChannels.Length != 0 && !thoracicChannels[0].GetScore(question).IsIgnored)
                                     {
                                         value = (int)respChannels[0].GetScore(question).Value;
@@ -119,7 +118,7 @@ namespace CPSProUI.Reporting.DataObjects
                         }
                         break;
                     case "Electrodermal":
-                        Prinonia.Polygraph.Analysis.Channel[] edaChannels = chart.GetChannels(CPSCore.CPS.SignalDescriptor.DescriptorType.Electrodermal, CPSCore.CPS.SignalDescriptor.DescriptorArea.Palm);
+                        Prinonia.Polygraph.Analysis.Channel[] edaChannels = chart.GetChannels(new Enum[] { CPSCore.CPS.SignalDescriptor.DescriptorType.Electrodermal, CPSCore.CPS.SignalDescriptor.DescriptorArea.Skin });
 
                         //make sure they exist
                         if (edaChannels.Length == 0)
@@ -145,7 +144,7 @@ namespace CPSProUI.Reporting.DataObjects
 
                         break;
                     case "Cardiovascular":
-                        Prinonia.Polygraph.Analysis.Channel[] cardioChannels = chart.GetChannels(CPSCore.CPS.SignalDescriptor.DescriptorType.CPModule, CPSCore.CPS.SignalDescriptor.DescriptorMethod.FingerCuff);
+                        Prinonia.Polygraph.Analysis.Channel[] cardioChannels = chart.GetChannels(new Enum[] { CPSCore.CPS.SignalDescriptor.DescriptorType.Cardiovascular, CPSCore.CPS.SignalDescriptor.DescriptorMethod.Pneumatic });
 
                         if (cardioChannels.Length != 0)
                         {
@@ -260,7 +259,7 @@ I18n.tr("cpsproi18n_ossreport_style_meas_header_measurements")));
                 switch (channel)
                 {
                     case "Thoracic Resp":
-                        var respChannels = chart.GetChannels(CPSCore.CPS.SignalDescriptor.DescriptorType.Pneumo, CPSCore.CPS.SignalDescriptor.DescriptorArea.Thoracic);
+                        var respChannels = chart.GetChannels(new Enum[] { CPSCore.CPS.SignalDescriptor.DescriptorType.Respiration, CPSCore.CPS.SignalDescriptor.DescriptorArea.Thoracic });
 
                         //make sure they exist
                         if (respChannels.Length == 0)
@@ -269,7 +268,7 @@ I18n.tr("cpsproi18n_ossreport_style_meas_header_measurements")));
                         scoreChannel = respChannels[0];
                         break;
                     case "Abdominal Resp":
-                        var pneumoChannels = chart.GetChannels(CPSCore.CPS.SignalDescriptor.DescriptorType.Pneumo, CPSCore.CPS.SignalDescriptor.DescriptorArea.Abdominal);
+                        var pneumoChannels = chart.GetChannels(new Enum[] { CPSCore.CPS.SignalDescriptor.DescriptorType.Respiration, CPSCore.CPS.SignalDescriptor.DescriptorArea.Abdominal });
 
                         //make sure they exist
                         if (pneumoChannels.Length == 0)
@@ -278,7 +277,7 @@ I18n.tr("cpsproi18n_ossreport_style_meas_header_measurements")));
                         scoreChannel = pneumoChannels[0];
                         break;
                     case "Electrodermal":
-                        var edaChannels = chart.GetChannels(CPSCore.CPS.SignalDescriptor.DescriptorType.Electrodermal, CPSCore.CPS.SignalDescriptor.DescriptorArea.Palm);
+                        var edaChannels = chart.GetChannels(new Enum[] { CPSCore.CPS.SignalDescriptor.DescriptorType.Electrodermal, CPSCore.CPS.SignalDescriptor.DescriptorArea.Skin });
 
                         //make sure they exist
                         if (edaChannels.Length == 0)
@@ -287,7 +286,7 @@ I18n.tr("cpsproi18n_ossreport_style_meas_header_measurements")));
                         scoreChannel = edaChannels[0];
                         break;
                     case "Cardiovascular":
-                        var cardioChannels = chart.GetChannels(CPSCore.CPS.SignalDescriptor.DescriptorType.CPModule, CPSCore.CPS.SignalDescriptor.DescriptorMethod.FingerCuff);
+                        var cardioChannels = chart.GetChannels(new Enum[] { CPSCore.CPS.SignalDescriptor.DescriptorType.Cardiovascular, CPSCore.CPS.SignalDescriptor.DescriptorMethod.Pneumatic });
 
                         //make sure they exist
                         if (cardioChannels.Length == 0)
@@ -347,7 +346,7 @@ I18n.tr("cpsproi18n_reporting_oss_meas_header_ratios")));
                 switch (channel)
                 {
                     case "Thoracic Resp":
-                        var respChannels = chart.GetChannels(CPSCore.CPS.SignalDescriptor.DescriptorType.Pneumo, CPSCore.CPS.SignalDescriptor.DescriptorArea.Thoracic);
+                        var respChannels = chart.GetChannels(new Enum[] { CPSCore.CPS.SignalDescriptor.DescriptorType.Respiration, CPSCore.CPS.SignalDescriptor.DescriptorArea.Thoracic });
 
                         //make sure they exist
                         if (respChannels.Length == 0)
@@ -356,7 +355,7 @@ I18n.tr("cpsproi18n_reporting_oss_meas_header_ratios")));
                         scoreChannel = respChannels[0];
                         break;
                     case "Abdominal Resp":
-                        var pneumoChannels = chart.GetChannels(CPSCore.CPS.SignalDescriptor.DescriptorType.Pneumo, CPSCore.CPS.SignalDescriptor.DescriptorArea.Abdominal);
+                        var pneumoChannels = chart.GetChannels(new Enum[] { CPSCore.CPS.SignalDescriptor.DescriptorType.Respiration, CPSCore.CPS.SignalDescriptor.DescriptorArea.Abdominal });
 
                         //make sure they exist
                         if (pneumoChannels.Length == 0)
@@ -365,7 +364,7 @@ I18n.tr("cpsproi18n_reporting_oss_meas_header_ratios")));
                         scoreChannel = pneumoChannels[0];
                         break;
                     case "Electrodermal":
-                        var edaChannels = chart.GetChannels(CPSCore.CPS.SignalDescriptor.DescriptorType.Electrodermal, CPSCore.CPS.SignalDescriptor.DescriptorArea.Palm);
+                        var edaChannels = chart.GetChannels(new Enum[] { CPSCore.CPS.SignalDescriptor.DescriptorType.Electrodermal, CPSCore.CPS.SignalDescriptor.DescriptorArea.Skin });
 
                         //make sure they exist
                         if (edaChannels.Length == 0)
@@ -374,7 +373,7 @@ I18n.tr("cpsproi18n_reporting_oss_meas_header_ratios")));
                         scoreChannel = edaChannels[0];
                         break;
                     case "Cardiovascular":
-                        var cardioChannels = chart.GetChannels(CPSCore.CPS.SignalDescriptor.DescriptorType.CPModule, CPSCore.CPS.SignalDescriptor.DescriptorMethod.FingerCuff);
+                        var cardioChannels = chart.GetChannels(new Enum[] { CPSCore.CPS.SignalDescriptor.DescriptorType.Cardiovascular, CPSCore.CPS.SignalDescriptor.DescriptorMethod.Pneumatic });
 
                         //make sure they exist
                         if (cardioChannels.Length == 0)
@@ -426,8 +425,8 @@ I18n.tr("cpsproi18n_reporting_oss_meas_header_ratios")));
         {
             if (mScore == null && mArg == null)
             {
-                Prinonia.Polygraph.Analysis.Scoresheet scoresheet = Prinonia.Polygraph.Analysis.ScoringManager.Manager.CreateEmptyScoresheet(Prinonia.Core.IO.SerializerKind.Binary, mSubjectProvider.Subject);
-                mScore = Prinonia.Polygraph.Analysis.ScoringManager.Manager.CreateOssScore(Prinonia.Core.IO.SerializerKind.Binary, scoresheet);
+                Prinonia.Polygraph.Analysis.Scoresheet scoresheet = Prinonia.Polygraph.Analysis.ScoringManager.Manager.CreateEmptyScoresheet(Prinonia.Core.IO.SerializerKind.CPSpro2010, mSubjectProvider.Subject);
+                mScore = Prinonia.Polygraph.Analysis.ScoringManager.Manager.CreateOssScore(Prinonia.Core.IO.SerializerKind.CPSpro2010, scoresheet);
             }
 
             var doc = getDocument();

@@ -66,10 +66,10 @@ namespace CPSProUI.Reporting.DataObjects
                 chartTable.RowGroups[0].Rows[1].Cells.Add((TableCell)GetResource("psXChartHeaderCellLabel", chartTableHeaders[i]));
             }
 
-            Enum[][] kinds = new Enum[][]{  new Enum[] { SignalDescriptor.DescriptorType.Respiration, SignalDescriptor.DescriptorArea.Abdomen },
-                                            new Enum[] { SignalDescriptor.DescriptorType.Respiration, SignalDescriptor.DescriptorArea.Thorax, },
-                                            new Enum[] { SignalDescriptor.DescriptorType.Electrodermal, SignalDescriptor.DescriptorArea.Palm, },
-                                            new Enum[] { SignalDescriptor.DescriptorType.Cardio, SignalDescriptor.DescriptorMethod.Plethymograph, }
+            Enum[][] kinds = new Enum[][]{  new Enum[] { SignalDescriptor.DescriptorType.Respiration, SignalDescriptor.DescriptorArea.Abdominal },
+                                            new Enum[] { SignalDescriptor.DescriptorType.Respiration, SignalDescriptor.DescriptorArea.Thoracic, },
+                                            new Enum[] { SignalDescriptor.DescriptorType.Electrodermal, SignalDescriptor.DescriptorArea.Skin, },
+                                            new Enum[] { SignalDescriptor.DescriptorType.Cardiovascular, SignalDescriptor.DescriptorMethod.Pneumatic, }
                                             };
 
             for (int i = 1; i <= chart.QuestionsCount; i++)
@@ -238,7 +238,7 @@ namespace CPSProUI.Reporting.DataObjects
 
             Enum[][] kinds = new Enum[][]{  new Enum[] { SignalDescriptor.DescriptorType.Respiration },
                                             new Enum[] { SignalDescriptor.DescriptorType.Electrodermal },
-                                            new Enum[] { SignalDescriptor.DescriptorType.Cardio } };
+                                            new Enum[] { SignalDescriptor.DescriptorType.Cardiovascular } };
             foreach (Enum[] kind in kinds)
             {
                 Channel[] channels = mScore.TotalsChart.GetChannels(kind);

@@ -35,7 +35,7 @@ namespace CPSProUI.Reporting.DataObjects
                 int index = getIndexor<int>();
                 if (index == -1)
                     return null;
-                SerializableObjectList<Chart> charts = mSubject.GetObjects<Chart>(SerializerKind.Bin);
+                SerializableObjectList<Chart> charts = mSubject.GetObjects<Chart>(SerializerKind.CPSpro2010);
 
                 if ((index < 0) || (index >= charts.Count))
                     return null;
@@ -166,7 +166,7 @@ namespace CPSProUI.Reporting.DataObjects
                 if (string.Compare(this.mArg.Substring(0, 5), "chart", true) == 0)
                 {
                     int index = getIndexor<int>();
-                    int count = mSubject.GetObjects<Chart>(SerializerKind.Bin).Count();
+                    int count = mSubject.GetObjects<Chart>(SerializerKind.CPSpro2010).Count();
                     if ((index >= 0) && (index < count))
                         return true;
                     else

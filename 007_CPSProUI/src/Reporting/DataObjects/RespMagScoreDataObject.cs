@@ -80,17 +80,17 @@ namespace CPSProUI.Reporting.DataObjects
             // relative columns reuse entries 1 to 3 and skip entry 0.
             Enum[][] enumArray = new Enum[][] { 
         new Enum[] { 
-          SignalDescriptor.DescriptorType.BP, 
-          SignalDescriptor.DescriptorArea.Amplitude }
+          SignalDescriptor.DescriptorType.Respiration, 
+          SignalDescriptor.DescriptorArea.Thoracic }
         , new Enum[] { 
-          SignalDescriptor.DescriptorType.BP, 
-          SignalDescriptor.DescriptorArea.Length }
+          SignalDescriptor.DescriptorType.Respiration, 
+          SignalDescriptor.DescriptorArea.Abdominal }
         , new Enum[] { 
-          SignalDescriptor.DescriptorType.Resistance, 
-          SignalDescriptor.DescriptorArea.Magnitude }
+          SignalDescriptor.DescriptorType.Electrodermal, 
+          SignalDescriptor.DescriptorArea.Skin }
         , new Enum[] { 
-          SignalDescriptor.DescriptorType.Counter, 
-          SignalDescriptor.DescriptorMethod.Count }
+          SignalDescriptor.DescriptorType.Cardiovascular, 
+          SignalDescriptor.DescriptorMethod.Pneumatic }
       }
             ;
             // j is 1-based because it is printed as the position. The question lookup uses j - 1.

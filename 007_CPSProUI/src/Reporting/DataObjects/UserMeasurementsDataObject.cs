@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Documents;
 
-using Prinonia.Core.Results;
 using Prinonia.Polygraph.Analysis;
 using Prinonia.Polygraph.Inputs;
 
@@ -138,7 +137,7 @@ namespace CPSProUI.Reporting.DataObjects
                 result.Append(", Rate: ");
                 result.Append((measurement.Rate < 0) ? "--" : measurement.Rate.ToString("0.000"));
             }
-            else if (measurement.ChannelDescriptor.Type == CPSCore.CPS.SignalDescriptor.DescriptorType.EDA)
+            else if (measurement.ChannelDescriptor.Type == CPSCore.CPS.SignalDescriptor.DescriptorType.Electrodermal)
             {
                 result.Append(", PkAmp: ");
                 result.Append((measurement.PeakAmplitude < 0) ? "--" : measurement.PeakAmplitude.ToString("0.000"));
@@ -151,10 +150,10 @@ namespace CPSProUI.Reporting.DataObjects
                 // negative counts; a legitimately negative level still prints.
                 result.Append((measurement.Level == -1) ? "--" : measurement.Level.ToString("0.000"));
             }
-            else if (measurement.ChannelDescriptor.Type == CPSCore.CPS.SignalDescriptor.DescriptorType.BloodPressure)
+            else if (measurement.ChannelDescriptor.Type == CPSCore.CPS.SignalDescriptor.DescriptorType.Cardiovascular)
             {
                 // Photoplethysmograph blood pressure reports Area in place of Level.
-                if(measurement.ChannelDescriptor.Method == CPSCore.CPS.SignalDescriptor.DescriptorMethod.PhotoplethysmographAcquisition)
+                if(measurement.ChannelDescriptor.Method == CPSCore.CPS.SignalDescriptor.DescriptorMethod.Photoplethysmography)
                 {
                     result.Append(", PkAmp: ");
                     result.Append((measurement.PeakAmplitude < 0) ? "--" : measurement.PeakAmplitude.ToString("0.000"));
@@ -177,7 +176,7 @@ namespace CPSProUI.Reporting.DataObjects
                     result.Append((measurement.Level == -1) ? "--" : measurement.Level.ToString("0.000"));
                 }
             }
-            else if (measurement.ChannelDescriptor.Type == CPSCore.CPS.SignalDescriptor.DescriptorType.Activity)
+            else if (measurement.ChannelDescriptor.Type == CPSCore.CPS.SignalDescriptor.DescriptorType.Movement)
             {
                 result.Append(", PkAmp: ");
                 result.Append((measurement.PeakAmplitude < 0) ? "--" : measurement.PeakAmplitude.ToString("0.000"));
@@ -207,21 +206,21 @@ namespace CPSProUI.Reporting.DataObjects
             }
             // A plain "if", not "else if", so after a respiration match this chain still runs; a
             // respiration type matches none of its branches and its label is kept.
-            if (measurement.ChannelDescriptor.Type == CPSCore.CPS.SignalDescriptor.DescriptorType.EDA)
+            if (measurement.ChannelDescriptor.Type == CPSCore.CPS.SignalDescriptor.DescriptorType.Electrodermal)
             {
                 chartTypeString = "EDA";
             }
-            else if (measurement.ChannelDescriptor.Type == CPSCore.CPS.SignalDescriptor.DescriptorType.BloodPressure)
+            else if (measurement.ChannelDescriptor.Type == CPSCore.CPS.SignalDescriptor.DescriptorType.Cardiovascular)
             {
-                if (measurement.ChannelDescriptor.Method == CPSCore.CPS.SignalDescriptor.DescriptorMethod.PhotoplethysmographAcquisition)
+                if (measurement.ChannelDescriptor.Method == CPSCore.CPS.SignalDescriptor.DescriptorMethod.Photoplethysmography)
                     chartTypeString = "PLE";
                 else
                     chartTypeString = "BP";
             }
-            else if (measurement.ChannelDescriptor.Type == CPSCore.CPS.SignalDescriptor.DescriptorType.Activity)
+            else if (measurement.ChannelDescriptor.Type == CPSCore.CPS.SignalDescriptor.DescriptorType.Movement)
             {
                 // Any activity area other than AccelerometerOne is labelled AM2.
-                if (measurement.ChannelDescriptor.Area == CPSCore.CPS.SignalDescriptor.DescriptorArea.AccelerometerOne)
+                if (measurement.ChannelDescriptor.Area == CPSCore.CPS.SignalDescriptor.DescriptorArea.Seat)
                     chartTypeString = "AM1";
                 else
                     chartTypeString = "AM2";
@@ -242,7 +241,7 @@ namespace CPSProUI.Reporting.DataObjects
 
             // Only the first stored collection is listed; any others are ignored and an empty
             // result leaves the table with no rows.
-            var lst = mSubjectProvider.Subject.GetObjects<UserMeasurementsCollection>(Prinonia.Core.IO.SerializerKind.Xml);
+            var lst = mSubjectProvider.Subject.GetObjects<UserMeasurementsCollection>(Prinonia.Core.IO.SerializerKind.CPSpro2010);
 
             if (lst.Count > 0)
             {

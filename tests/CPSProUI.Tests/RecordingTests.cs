@@ -1,0 +1,138 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using CPSProUI.ChartController;
+using Prinonia.Core;
+using Prinonia.Media;
+using Prinonia.Polygraph;
+using Prinonia.Polygraph.Inputs;
+using Xunit;
+
+namespace CPSProUI.Tests
+{
+    /// <summary>
+    /// Recording jobs that run without WPF: calibration of the Elite instrument (its stand-in on the
+    /// pipe "elite-simulator"), and the rule that picks the media recorded with a chart for replay.
+    /// </summary>
+    public sealed class RecordingTests
+    {
+        private static readonly TimeSpan Wait = TimeSpan.FromSeconds(20);
+
+        [Fact]
+        public async Task CalibrationOfEliteBuildsCalibrationData()
+        {
+            Environment.SetEnvironmentVariable("CPS_ELITE_CONNECTOR", "pipe");
+            using (new StandIn())
+            {
+                var done = new TaskCompletionSource<CalibrationData>();
+                var context = new SingleThreadSynchronizationContext("TEST-UI");
+                new Thread(() => { SynchronizationContext.SetSynchronizationContext(context); context.RunOnCurrentThread(); }) { IsBackground = true }.Start();
+                context.Post(async _ =>
+                {
+                    PolygraphDevice device = null;
+                    try
+                    {
+                        // As ChartRecorderBase.Calibrate: factory calibration, then the AR and EDA aggregators
+                        // over the raw channels until 320 samples have come in.
+                        var source = PolygraphDevice.EnumerateSources(PolygraphDeviceType.CPSElite, Log.GetPolygraphLogger()).Single();
+                        device = PolygraphDevice.GetDevice(PolygraphDeviceType.CPSElite, source, Log.GetPolygraphLogger());
+                        Assert.True(await device.Connect().WaitAsync(Wait));
+                        var elite = (ICPSEliteInstrument)device;
+                        var builder = new CalibrationData.Builder();
+                        builder.SetEliteCalibrationData(await elite.LoadCalibration().WaitAsync(Wait));
+                        Assert.True(elite.VerifyPressureCoefficients(builder.EliteCalibrationData, true));
+
+                        var ar = new PhysicalChannelSource(PhysicalChannelType.AR);
+                        var sc = new PhysicalChannelSource(PhysicalChannelType.SC);
+                        builder.SetARAggregator(new GainAggregate(0.05, 0.05, 1, 100.0, 100.0, ar));
+                        builder.SetEDAAggregator(new GainAggregate(0.05, 0.05, 1, 100.0, 100.0, sc));
+                        new DataSampleCounter(320, false, () =>
+                        {
+                            builder.SetDeviceFrequency(device.DeviceFrequency);
+                            done.TrySetResult(builder.Build());
+                        }, ar);
+                        await device.StartCollecting(new[] { ar, sc }).WaitAsync(Wait);
+                        var data = await done.Task.WaitAsync(Wait);
+                        await device.StopCollecting().WaitAsync(Wait);
+
+                        Assert.Same(builder.EliteCalibrationData, data.EliteCalibrationData);
+                        Assert.True(data.DeviceFrequency > 0);
+                        Assert.NotNull(data.AR);
+                        Assert.NotNull(data.EDA);
+                        Assert.True(data.AR.Max >= data.AR.Min && data.AR.Gain > 0);
+                        Assert.Null(data.TR);   // not collected, so the recorder treats it as flat-line
+
+                        // The examiner's gain per channel, kept with the calibration on the subject.
+                        var arDescriptor = CPSCore.CPS.SignalDescriptor.FromString("AbdominalRespiration: [Respiration, Pneumatic, Abdominal]");
+                        Assert.Equal(1.0, data.GetUserGain(arDescriptor));
+                        data.SetUserGain(arDescriptor, 2.5);
+                        Assert.Equal(2.5, data.GetUserGain(CPSCore.CPS.SignalDescriptor.FromString("AbdominalRespiration: [Respiration, Pneumatic, Abdominal]")));
+                    }
+                    catch (Exception e)
+                    {
+                        done.TrySetException(e);
+                    }
+                    finally
+                    {
+                        device?.Disconnect();
+                    }
+                }, null);
+                await done.Task.WaitAsync(TimeSpan.FromSeconds(60));
+            }
+        }
+
+        [Fact]
+        public void MediaOverlappingTheChartIsChosenForReplay()
+        {
+            var chartStart = new DateTimeOffset(2025, 1, 2, 10, 0, 0, TimeSpan.Zero);
+            var chartEnd = chartStart.AddMinutes(5);
+            MediaRunType RunType(int startMinutes, int minutes) =>
+                MediaHelper.GetMediaRunType(chartStart.AddMinutes(startMinutes), TimeSpan.FromMinutes(minutes), chartStart, chartEnd);
+
+            Assert.Equal(MediaRunType.CompletelyWithin, RunType(1, 2));
+            Assert.Equal(MediaRunType.StartsBeforeEndsWithin, RunType(-1, 3));
+            Assert.Equal(MediaRunType.StartsWithinEndsAfter, RunType(4, 3));
+            Assert.Equal(MediaRunType.StartsBeforeEndsAfter, RunType(-1, 10));
+            Assert.Equal(MediaRunType.StartsBeforeEndsBefore, RunType(-10, 5));
+            Assert.Equal(MediaRunType.StartsAfterEndsAfter, RunType(6, 1));
+
+            var files = new List<KeyValuePair<FileInfo, MediaRunType>>
+            {
+                new KeyValuePair<FileInfo, MediaRunType>(new FileInfo("/tmp/during.wma"), RunType(1, 2)),
+                new KeyValuePair<FileInfo, MediaRunType>(new FileInfo("/tmp/before.wma"), RunType(-10, 5)),
+                new KeyValuePair<FileInfo, MediaRunType>(new FileInfo("/tmp/after.wma"), RunType(6, 1)),
+                new KeyValuePair<FileInfo, MediaRunType>(new FileInfo("/tmp/around.mp4"), RunType(-1, 10)),
+            };
+            Assert.Equal(new[] { "/tmp/during.wma", "/tmp/around.mp4" }, MediaHelper.SelectRelevantChartMedia(files));
+        }
+
+        /// <summary>Runs stubs/EliteSimulator, which answers the Elite protocol on the pipe "elite-simulator".</summary>
+        private sealed class StandIn : IDisposable
+        {
+            private readonly Process m_process;
+
+            public StandIn()
+            {
+                string dir = AppContext.BaseDirectory;
+                while (!Directory.Exists(Path.Combine(dir, "stubs", "EliteSimulator"))) dir = Path.GetDirectoryName(dir);
+                string dll = Directory.GetFiles(Path.Combine(dir, "stubs", "EliteSimulator", "bin"), "EliteSimulator.dll", SearchOption.AllDirectories).First();
+                var start = new ProcessStartInfo(Environment.GetEnvironmentVariable("DOTNET_HOST_PATH") ?? "dotnet") { RedirectStandardOutput = true, UseShellExecute = false };
+                start.ArgumentList.Add(dll);
+                m_process = Process.Start(start);
+                Assert.StartsWith("Elite stand-in listening", m_process.StandardOutput.ReadLine());
+                _ = Task.Run(() => m_process.StandardOutput.ReadToEnd());
+            }
+
+            public void Dispose()
+            {
+                m_process.Kill(true);
+                m_process.WaitForExit(5000);
+                m_process.Dispose();
+            }
+        }
+    }
+}
