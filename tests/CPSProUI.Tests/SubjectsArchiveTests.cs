@@ -15,6 +15,11 @@ namespace CPSProUI.Tests
     /// The .cpz export and import: subjects written by SubjectArchive (as ExportDialog writes them)
     /// and read back by Importer's extraction into a workspace, as the archive import does.
     /// </summary>
+    [CollectionDefinition("Subjects workspace", DisableParallelization = true)]
+    public sealed class SubjectsWorkspaceCollection { }
+
+    // The subjects folder override is process-wide, so these run alone.
+    [Collection("Subjects workspace")]
     public sealed class SubjectsArchiveTests : IDisposable
     {
         private readonly string _dir = Path.Combine(Path.GetTempPath(), "cpsproui-tests-" + Guid.NewGuid().ToString("N"));
@@ -32,7 +37,7 @@ namespace CPSProUI.Tests
                 "<node name=\"ui-flags\"><node name=\"language\" type=\"String\">en</node></node>" +
                 "<node name=\"folders\"><node name=\"subjects\"><node name=\"CPSpro2010\" type=\"Path\">" + Path.Combine(_dir, "subjects") + "</node></node></node>" +
                 "<node name=\"infotypes\">" + InfoType("string") + InfoType("list", "list") + "</node></config>";
-            var fileSystem = new DiskFileSystem();
+            var fileSystem = new DefaultFileSystem();
             var profiles = new UserProfileManager(fileSystem, Path.Combine(_dir, "profiles"), "en", () => new MemoryStream(Encoding.UTF8.GetBytes(config)), null);
             _config = profiles.CurrentProfile.Config;
             _serialization = new Serialization(common, profiles, fileSystem);
@@ -123,13 +128,6 @@ namespace CPSProUI.Tests
 
             Assert.True(File.Exists(Path.Combine(_dir, "ws", "ok", "inside.txt")));
             Assert.False(File.Exists(Path.Combine(_dir, "outside.txt")));
-        }
-
-        /// <summary>The program's file system; off Windows the pinned file attribute does not exist, so setting it is skipped.</summary>
-        private sealed class DiskFileSystem : DefaultFileSystem
-        {
-            protected override bool SetNativeFileAttributes(string lpFileName, uint dwFileAttributes) =>
-                !OperatingSystem.IsWindows() || base.SetNativeFileAttributes(lpFileName, dwFileAttributes);
         }
     }
 }

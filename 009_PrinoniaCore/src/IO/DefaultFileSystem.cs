@@ -258,6 +258,8 @@ namespace Prinonia.Core.IO
 
 		protected override bool SetNativeFileAttributes(string lpFileName, uint dwFileAttributes)
 		{
+			// Off Windows the pinned bit has no meaning: the standard attributes are written without it.
+			if (!System.OperatingSystem.IsWindows()) { File.SetAttributes(lpFileName, (FileAttributes)(dwFileAttributes & ~(uint)FILE_ATTRIBUTE_PINNED)); return true; }
 			return SetFileAttributes(lpFileName, dwFileAttributes);
 		}
 	}
