@@ -317,6 +317,8 @@ namespace CPSProUI
                 writer.WritingProgressChanged += xdocWriter_WritingProgressChanged;
                 writer.WritingCompleted += xdocWriter_WritingCompleted;
 
+                // This dialog closes; the progress dialog takes its place until the write completes.
+                NavigationManager.Navigate();
                 PrintingProgressDialog progress = NavigationManager.ShowPrintingProgressDialog(_plugin.InterstitialMessage, "");
                 if (progress != null)
                 {

@@ -54,6 +54,8 @@ namespace CPSProUI
             _plugins.CurrentPluginChanged += _plugins_CurrentPluginChanged;
             _plugins.Add(new ReportControls.PluginStackItem(templatesPlugin));
             _pluginsMap.Add("report.templates", templatesPlugin);
+            // The first step is shown at once; Next reads it as the current step.
+            _plugins.CurrentPlugin = _plugins[0];
 
             Header = i18n.I18n.tr("cpsproi18n_reporting_dialog_title");
             _plugins.HasNext = true;
@@ -193,6 +195,8 @@ namespace CPSProUI
                     };
                     _plugins.Add(new ReportControls.PluginStackItem(tl));
                     _pluginsMap.Add("report.title", tl);
+                    // The template's steps start with the title step.
+                    _plugins.CurrentPlugin = _plugins[0];
                 });
 
                 unoidl.com.sun.star.container.XEnumerationAccess fieldsAccess = (_ooContext.Document as unoidl.com.sun.star.text.XTextFieldsSupplier).getTextFields();

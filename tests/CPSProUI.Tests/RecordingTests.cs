@@ -110,6 +110,59 @@ namespace CPSProUI.Tests
             Assert.Equal(new[] { "/tmp/during.wma", "/tmp/around.mp4" }, MediaHelper.SelectRelevantChartMedia(files));
         }
 
+        [Fact]
+        public void RecorderOptionsFollowTheChannelPreferencesOfTheProfile()
+        {
+            // As RunChart.PrepareForRecording: the channels to record come from the profile's preferences.
+            var dir = Path.Combine(Path.GetTempPath(), "cps-options-" + Guid.NewGuid().ToString("N")) + Path.DirectorySeparatorChar;
+            try
+            {
+                var config = new UserProfileManager(new Prinonia.Core.IO.DefaultFileSystem(), dir, "English",
+                    () => typeof(UserProfileConfigUpgradeTransformer).Assembly.GetManifestResourceStream("CPSProUI.Resources.default-config.xml"),
+                    new UserProfileConfigUpgradeTransformer()).CurrentProfile.Config;
+                var provider = new ProviderSpy();
+                config.SetValue("devices.recording-device", "CPSproSimulator");
+                Assert.Equal(CollectChannelTypes.ThoracicRespirationPneumatic | CollectChannelTypes.AbdominalRespirationPneumatic | CollectChannelTypes.SkinConductance
+                    | CollectChannelTypes.BloodPressure | CollectChannelTypes.ActivityMonitor, new Providers.ChartRecorderOptionsProvider(config, provider).Channels);
+
+                config.SetValue("channels.electrodermal.source", "resistance");
+                config.SetValue("channels.cuff-pressure.source", "finger");
+                config.SetBoolean("channels.activity-monitor2.collect", true);
+                config.SetValue("channels.activity-monitor2.area", "Foot");
+                var channels = new Providers.ChartRecorderOptionsProvider(config, provider).Channels;
+                Assert.Equal(CollectChannelTypes.SkinResistance | CollectChannelTypes.FingerCuff | CollectChannelTypes.Aux2_FootMotionSensor,
+                    channels & (CollectChannelTypes.SkinResistance | CollectChannelTypes.SkinConductance | CollectChannelTypes.FingerCuff | CollectChannelTypes.BloodPressure | CollectChannelTypes.Aux2_FootMotionSensor));
+                Assert.Null(provider.Incompatible);
+
+                // The Elite records a second activity monitor only through its hub.
+                config.SetValue("devices.recording-device", "CPSElite");
+                Assert.Equal(0, (int)(new Providers.ChartRecorderOptionsProvider(config, provider).Channels & CollectChannelTypes.Aux2_FootMotionSensor));
+                Assert.Equal("activity-monitor2: Foot -> hub", provider.Incompatible);
+            }
+            finally
+            {
+                if (Directory.Exists(dir)) Directory.Delete(dir, true);
+            }
+        }
+
+        private sealed class ProviderSpy : IChartRecordingProvider
+        {
+            public string Incompatible;
+            public void OnIncompatibleChannelAreas(string channel, ISet<string> areasSelected, ISet<string> areasAllowed) => Incompatible = channel + ": " + string.Join(",", areasSelected) + " -> " + string.Join(",", areasAllowed);
+            public void OnCalibrationStarted() { }
+            public void OnCalibrationEnded(CalibrationData data) { }
+            public void OnDeviceConnected() { }
+            public void OnDeviceDisconnected() { }
+            public void OnRecordingStarted() { }
+            public void OnRecordingStopped(bool aborted) { }
+            public void OnChannelAdded(IViewChannel channel) { }
+            public void OnPressureUpdate(double pressure) { }
+            public void OnPulseRateUpdate(double pulse) { }
+            public void OnEDAUpdateResistance(double resistanceValue) { }
+            public void OnEDAUpdateConductance(double conductanceValue) { }
+            public void OnChannelConfigurationError(string channel, ChannelConfigError error) { }
+        }
+
         /// <summary>Runs stubs/EliteSimulator, which answers the Elite protocol on the pipe "elite-simulator".</summary>
         private sealed class StandIn : IDisposable
         {

@@ -730,7 +730,7 @@ namespace CPSProUI.ChartController
 
                 // Sampling rate and channel byte are sent after the channels are prepared.
                 // Collection itself starts in PolygraphDevice_CommandCompleted, once the
-                // StatusInformation command completes.
+                // ConfigureChannels command completes.
                 await m_polygraphDevice.ConfigureSamplingRate(0);
                 await m_polygraphDevice.ConfigureChannels(channelConfig);
 
@@ -932,7 +932,7 @@ namespace CPSProUI.ChartController
 
         private void PolygraphDevice_CommandCompleted(object sender, CommandCompletedEventArgs e)
         {
-            // Only completion of the status command starts collecting, using whatever physical
+            // Only completion of the channel configuration starts collecting, using whatever physical
             // channels are registered at that moment.
             if (e.Command.OutCode == Prinonia.Polygraph.CommandCode.ConfigureChannels)
             {

@@ -679,7 +679,8 @@ namespace CPSProUI.PageControls
         {
             SubjectProvider subjectprovider = (sender as FrameworkElement).DataContext as SubjectProvider;
 
-            if (subjectprovider != null)
+            // The Create New entry has no subject to rename.
+            if (subjectprovider?.Subject != null)
             {
                 // Must check if subject requires newer version because RenameSubjectOptions has a custom fields option
                 // This is also checked in RenameSubjectOptions, but in case something else uses CustomFields we block it here.

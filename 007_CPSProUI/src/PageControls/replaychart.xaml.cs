@@ -57,6 +57,7 @@ namespace CPSProUI.PageControls
 
         private void theReplayChart_Unloaded(object sender, RoutedEventArgs e)
         {
+            this.m_Player?.Pause();
         }
 
         /// <summary>

@@ -187,7 +187,13 @@ namespace CPSProUI.Services
 
         public void UpdateActiveDeviceStatus()
         {
-            var active = GetActiveDeviceSafe();
+            // RecordingDevice belongs to the UI thread; HintUSBEvent calls this from a worker.
+            if (m_dispatcher != null && !m_dispatcher.CheckAccess())
+            {
+                m_dispatcher.Invoke(UpdateActiveDeviceStatus);
+                return;
+            }
+            var active = GetActiveDevice();
             if (active == null) return;
             var device = m_device;
             if (device != null && device.DeviceType == active.DeviceType && device.IsConnected)
@@ -220,12 +226,6 @@ namespace CPSProUI.Services
         private string ConfiguredSource(PolygraphDeviceType type)
         {
             return m_profileManager.CurrentProfile.Config.GetNode("devices.device-list." + type)?.GetString("source");
-        }
-
-        private RecordingDevice GetActiveDeviceSafe()
-        {
-            if (m_dispatcher == null || m_dispatcher.CheckAccess()) return GetActiveDevice();
-            return m_dispatcher.Invoke(GetActiveDevice);
         }
 
         private void DropDevice()

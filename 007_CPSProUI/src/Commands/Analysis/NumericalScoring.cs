@@ -247,7 +247,7 @@ namespace CPSProUI.Commands.Analysis
                     package.Close();
 
 
-                    Process.Start(filepath);
+                    Process.Start(new ProcessStartInfo(filepath) { UseShellExecute = true });
                 }
                 catch (Exception ex2)
                 {

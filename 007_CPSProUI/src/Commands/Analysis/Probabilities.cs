@@ -105,7 +105,7 @@ namespace CPSProUI.Commands.Analysis
                                  doc.Close();
                                  package.Close();
 
-                                 Process.Start(filepath);
+                                 Process.Start(new ProcessStartInfo(filepath) { UseShellExecute = true });
                              }
                              catch (Exception ex2)
                              {

@@ -92,7 +92,7 @@ namespace CPSProUI.Commands.Analysis
                                                                                                                            doc.Close();
                                                                                                                            package.Close();
 
-                                                                                                                           System.Diagnostics.Process.Start(tempFilePath);
+                                                                                                                           System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(tempFilePath) { UseShellExecute = true });
                                                                                                                        }
                                                                                                                        catch (Exception ex)
                                                                                                                        {

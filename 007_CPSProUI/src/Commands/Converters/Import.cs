@@ -225,9 +225,9 @@ namespace CPSProUI.Commands.Converters
                     // Import
                     Thread importThread = new Thread(() =>
                     {
+                        int imported = 0;
                         try
                         {
-                            int imported = 0;
                             List<string> subjectsCreated = new List<string>();
                             Prinonia.Core.Serialization ser = Global.Serialization;
                             Prinonia.Core.Config.IConfig config = Global.UserProfileManager.CurrentProfile.Config;
@@ -296,7 +296,7 @@ namespace CPSProUI.Commands.Converters
                         catch (Exception)
                         {
                         }
-                        dlg.OnProgress(string.Format(i18n.I18n.tr("cpsproi18n_importdacadialog__imported_0"), filesToImport.Count), 1, 1);
+                        dlg.OnProgress(string.Format(i18n.I18n.tr("cpsproi18n_importdacadialog__imported_0"), imported), 1, 1);
                     });
                     importThread.Start();
                 }

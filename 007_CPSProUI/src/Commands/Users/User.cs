@@ -360,6 +360,12 @@ namespace CPSProUI.Commands.Users
             Log.LogMessage("Error starting firmware update process: " + activePolygraphDevice.DisplayName + " instrument is already in use, exclusively");
             NavigationManager.ShowError(I18n.tr("cpsproi18n_err_cannot_update_firmware_instrument_in_use"), activePolygraphDevice.DisplayName);
         }
+        catch (SourceNotFoundException)
+        {
+            // The device service reports an instrument that is not plugged in this way.
+            Log.LogMessage("Error starting firmware update process: " + activePolygraphDevice.DisplayName + " instrument is not connected");
+            NavigationManager.ShowError(I18n.tr("cpsproi18n_err_cannot_update_firmware_instrument_disconnected"), activePolygraphDevice.DisplayName);
+        }
         finally
         {
             if (deviceAcquired)

@@ -50,6 +50,11 @@ namespace CPSProUI
             PrepareNextRecording();
             m_recorder.BeforeRecordingStarted += (s, e) => PrepareNextRecording();
             m_recorder.RecordingStopped += (s, e) => PrepareNextRecording();
+            m_recorder.RecordingError += (s, e) => Dispatcher.BeginInvoke(new Action(() =>
+            {
+                Log.LogError("Audio recording failed", e.Exception);
+                NavigationManager.ShowToast(e.Exception.Message, Prinonia.Controls.NotificationType.Error, true);
+            }));
             Closed += (s, e) =>
             {
                 if (m_recorder.IsRecording) m_recorder.StopRecording();

@@ -841,7 +841,7 @@ namespace Prinonia.Media
                 {
                     try
                     {
-                        string chartVideoFull = System.IO.Path.Combine(GetSubjectVideosFolder(), Path.GetFileNameWithoutExtension(s));
+                        string chartVideoFull = System.IO.Path.Combine(GetSubjectVideosFolder(), Path.GetFileName(s));
                         if (includeInvalidReferences || File.Exists(chartVideoFull))
                         {
                             result.Add(chartVideoFull);

@@ -141,6 +141,7 @@ namespace CPSProUI
     {
         public VideoWindow() : base(I18n.tr("cpsproi18n_main__open_video_replay"), 400)
         {
+            Closed += (s, e) => { if (Global.VideoForm == this) Global.VideoForm = null; };
         }
 
         public override string MediaPlayerId => "VideoPlayer";
@@ -169,6 +170,7 @@ namespace CPSProUI
         public AudioPlayerWindow() : base(I18n.tr("cpsproi18n_audioplayback_audioplayerwindowtitle"), 110)
         {
             Loaded += (s, e) => { if (!HasMediaLoaded) OpenFromFolder(MediaHelper.GetSubjectAudioFolder(), "Audio (*.wma)|*.wma"); };
+            Closed += (s, e) => { if (Global.AudioPlayer == this) Global.AudioPlayer = null; };
         }
 
         public override string MediaPlayerId => "AudioPlayer";
