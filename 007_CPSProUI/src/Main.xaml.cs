@@ -953,7 +953,7 @@ namespace CPSProUI
                 {
                     try
                     {
-                        var proc1 = new System.Diagnostics.ProcessStartInfo(documentPath);
+                        var proc1 = new System.Diagnostics.ProcessStartInfo(documentPath) { UseShellExecute = true };
                         System.Diagnostics.Process.Start(proc1);
                     }
                     catch (Exception)
@@ -979,7 +979,7 @@ namespace CPSProUI
                 {
                     try
                     {
-                        var proc1 = new System.Diagnostics.ProcessStartInfo(documentPath);
+                        var proc1 = new System.Diagnostics.ProcessStartInfo(documentPath) { UseShellExecute = true };
                         System.Diagnostics.Process.Start(proc1);
                     }
                     catch (Exception)
@@ -1005,7 +1005,7 @@ namespace CPSProUI
                 {
                     try
                     {
-                        var proc1 = new System.Diagnostics.ProcessStartInfo(documentPath);
+                        var proc1 = new System.Diagnostics.ProcessStartInfo(documentPath) { UseShellExecute = true };
                         System.Diagnostics.Process.Start(proc1);
                     }
                     catch (Exception)

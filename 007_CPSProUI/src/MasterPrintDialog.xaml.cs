@@ -505,7 +505,9 @@ namespace CPSProUI
         private void xdocWriter_WritingCompleted(object sender, System.Windows.Documents.Serialization.WritingCompletedEventArgs e)
         {
             this._pluginsList[this._currentPluginIndex].OnComplete();
-            NavigationManager.Navigate();
+            // On cancel the cancel handler has already closed the progress view.
+            if (!e.Cancelled)
+                NavigationManager.Navigate();
 
             // The next plugin starts only after the current one's writer completes, so documents
             // print one after another rather than in parallel.

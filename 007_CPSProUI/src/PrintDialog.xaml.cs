@@ -503,8 +503,9 @@ namespace CPSProUI
             _plugin.OnComplete();
             // Navigate closes the printing progress view after the write finishes.
             // WritingCompleted is also raised on cancel and error, so OnComplete runs in those
-            // cases too.
-            NavigationManager.Navigate();//printing progress
+            // cases too; on cancel the cancel handler has already closed the progress view.
+            if (!e.Cancelled)
+                NavigationManager.Navigate();//printing progress
         }
         #endregion
         #endregion

@@ -146,7 +146,7 @@ namespace CPSProUI.PageControls
             {
                 // Any failure to open the link is swallowed, so a click with no usable browser
                 // does nothing.
-                System.Diagnostics.Process.Start("https://www.instruments-vendor.example/polygraphinstruments.html");
+                System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("https://www.instruments-vendor.example/polygraphinstruments.html") { UseShellExecute = true });
             }
             catch
             {
