@@ -397,6 +397,9 @@ namespace CPSProUI
 
             LogManager.Configuration = cfg;
 
+            // Init log4net output to work with NLog
+            log4net.NLogAppender.Initialize();
+
             logger.Info("---");
             logger.Info("---");
             logger.Info("---");
