@@ -25,17 +25,15 @@ namespace Leadtools.Multimedia
 
     public static class MultimediaSupport
     {
-        internal static readonly HashSet<string> Unlocked = new HashSet<string>();
-
+        // The stand-in holds no licence: no key unlocks a module, so every unlock is refused and the caller's licence
+        // error path runs. It models no locked features: capture runs as the program's code continues after the refusal.
         public static void UnlockModule(string key, LockType type, string tag)
         {
-            if (string.IsNullOrEmpty(key)) throw new ArgumentException("An unlock key is required.", nameof(key));
-            lock (Unlocked) Unlocked.Add(key);
+            throw new InvalidOperationException("The stand-in holds no licence: the unlock key is refused.");
         }
 
         public static void LockModules(LockType type, string tag)
         {
-            lock (Unlocked) Unlocked.Clear();
         }
     }
 
@@ -168,8 +166,6 @@ namespace Leadtools.Multimedia
 
         public void StartCapture(CaptureMode mode)
         {
-            lock (MultimediaSupport.Unlocked)
-                if (MultimediaSupport.Unlocked.Count == 0) throw new InvalidOperationException("Multimedia modules are locked.");
             if (State != CaptureState.Previewing) throw new InvalidOperationException("The control is not previewing.");
             writer = new Mp4Writer(new FileStream(TargetFile, FileMode.Create, FileAccess.ReadWrite), FrameWidth, FrameHeight);
             DeliveredFrames = 0;

@@ -19,6 +19,7 @@ public class VideoProcessTests
 
         video.WaitForLog("Question Tag and/or Text Updated to: R1: Did you take it?");
         Assert.Contains("Video biometrics updated to: [S-1] - John Doe - Examiner X", video.Log);
+        video.WaitFor(">notify:err|i18n:prinonia_video_process_license_error"); // the toolkit's licence stays locked
     }
 
     [Fact]
