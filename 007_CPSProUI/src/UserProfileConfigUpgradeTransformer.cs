@@ -1245,7 +1245,6 @@ namespace CPSProUI
                     useOnQuestions.SetChoices(new string[] { "All", "Scorable" });
                     useOnQuestions.Value = "Scorable";
 
-                    // The node is typed Int, but the value stored in it is a double such as 0.5.
                     IConfigNode edaOffset = config.InsertNode("scoring.eda-offset.offset-seconds", ConfigNodeValueType.Number);
                     double dOffset = 0.5;
                     //convert value from 'milliseconds' to 'seconds'

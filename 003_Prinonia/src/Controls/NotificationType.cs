@@ -7,7 +7,6 @@ namespace Prinonia.Controls
     {
         Info,
         Information,
-        Notification,
         Success,
         OK,
         Warning,

@@ -26,11 +26,7 @@ namespace Prinonia.Media.Filters {
         AudioDecoder = Audio | Decoder,
         VideoDecoder = Video | Decoder,
         VideoTransform = Video | Transform,
-        AudioTransform = Audio | Transform,
-        /// <summary>
-        /// A DirectX Media Object wrapped as a filter; combines with the encoder kinds.
-        /// </summary>
-        DMO = 16384
+        AudioTransform = Audio | Transform
     }
 
 }
