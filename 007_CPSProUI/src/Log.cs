@@ -37,6 +37,8 @@ namespace CPSProUI {
             LOCAL_USER_APP_PATH = System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), @"Prinonia\CPS\Fusion\v" +
                 ASSEMBLY_VERSION_CACHED.Major.ToString() + @"\");
             ERROR_LOG_FILE = LOCAL_USER_APP_PATH + ERROR_LOG_FILE_NAME + ".log";
+            // Crash reports go into the error log, which the log viewer lists.
+            UEHandling.DefaultHandler.ReportFile = ERROR_LOG_FILE;
 
             DebugTypes = new HashSet<string>();
 

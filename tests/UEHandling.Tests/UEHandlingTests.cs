@@ -16,7 +16,7 @@ namespace UEHandling.Tests {
         [Fact]
         public void UnhandledException_ReachesHandlerForItsType_OthersTheDefaultHandlerWithRunningInformation() {
             string dir = Path.Combine(Path.GetTempPath(), "uehandling-" + Guid.NewGuid());
-            DefaultHandler.ReportDirectory = dir;
+            DefaultHandler.ReportFile = Path.Combine(dir, "report.log");
             Exception handled = null;
             FailWithException.AddExceptionHandler(typeof(IOException), e => { handled = e; return true; });
             var capture = new CapturingHandler();

@@ -72,9 +72,20 @@ namespace UEHandling.Model
         public static readonly DependencyProperty ShowLogsCommandProperty = DependencyProperty.Register("ShowLogsCommand", typeof(ICommand), typeof(CrashNotification), new PropertyMetadata(new SimpleCommandHelper(_ => { })));
         public ICommand ShowLogsCommand { get { return (ICommand)GetValue(ShowLogsCommandProperty); } set { SetValue(ShowLogsCommandProperty, value); } }
 
+        /// <summary>
+        /// Opens the user's mail program with a message to TechSupportEmail carrying the issue and its
+        /// details; a failure is shown through ErrorSendingMessage.
+        /// </summary>
         public void EmailTechSupport(object param)
         {
-            MessageBox.Show("User requested to e-mail tech-support");
+            try
+            {
+                System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("mailto:" + TechSupportEmail + "?subject=" + Uri.EscapeDataString(IssueID) + "&body=" + Uri.EscapeDataString(ErrorDetails)) { UseShellExecute = true });
+            }
+            catch (Exception e)
+            {
+                ErrorSendingMessage = e.Message;
+            }
         }
 
 
