@@ -195,6 +195,13 @@ namespace Prinonia.Video
                 videoIOClient.Notify(NotificationType.Error, "i18n:prinonia_video_process_cannot_record_dir_error");
                 return;
             }
+            catch (InvalidOperationException e)
+            {
+                // The toolkit refuses to capture into a file while its licence leaves the module locked.
+                Logger.Error(e, "Recording refused");
+                videoIOClient.Notify(NotificationType.Error, "i18n:prinonia_video_process_license_error");
+                return;
+            }
             recordButton.Text = I18n.tr("main_stop");
             Icon = Properties.Resources.Video_Icon_Record_Full1;
             SendStatus();

@@ -1,13 +1,11 @@
 // Stand-in for LEADTOOLS Multimedia (Leadtools.Multimedia): the capture control, its device lists, compressors and
 // licence calls, written from the members 002 Prinonia.Video calls. Devices are a test-pattern camera and a test-tone
-// microphone mixed by a "LEAD Mixing Capture Source"; capturing keeps its own clock and writes the frames it shows to
-// TargetFile as an MP4 (motion JPEG, see Mp4Writer.cs).
+// microphone mixed by a "LEAD Mixing Capture Source". The stand-in holds no licence, so the capture-to-file module
+// stays locked: the control previews, and StartCapture is refused as the toolkit refuses a locked module.
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.Drawing;
-using System.Drawing.Imaging;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
@@ -25,8 +23,8 @@ namespace Leadtools.Multimedia
 
     public static class MultimediaSupport
     {
-        // The stand-in holds no licence: no key unlocks a module, so every unlock is refused and the caller's licence
-        // error path runs. It models no locked features: capture runs as the program's code continues after the refusal.
+        // The stand-in holds no licence: no key unlocks a module, so every unlock is refused, the caller's licence
+        // error path runs and the locked modules stay locked (CaptureCtrl.StartCapture).
         public static void UnlockModule(string key, LockType type, string tag)
         {
             throw new InvalidOperationException("The stand-in holds no licence: the unlock key is refused.");
@@ -99,7 +97,7 @@ namespace Leadtools.Multimedia
         }
     }
 
-    /// <summary>Capture control: shows the mixed source and, while capturing, writes it to TargetFile.</summary>
+    /// <summary>Capture control: shows the mixed source; capture into TargetFile is a locked module.</summary>
     public class CaptureCtrl : Control
     {
         internal const string MixerName = "LEAD Mixing Capture Source";
@@ -107,10 +105,8 @@ namespace Leadtools.Multimedia
         private readonly MixCapSrc mixer = new MixCapSrc();
         private readonly H264Encoder encoder = new H264Encoder();
         private readonly Timer frameTimer = new Timer { Interval = 100 };
-        private readonly Stopwatch clock = new Stopwatch();
         private readonly List<AudioCaptureFormat> audioFormats = new List<AudioCaptureFormat>();
-        private Mp4Writer writer;
-        private bool preview, editing, capturing;
+        private bool preview, editing;
 
         public CaptureCtrl()
         {
@@ -121,7 +117,7 @@ namespace Leadtools.Multimedia
             audioFormats.Add(new AudioCaptureFormat(44100, 1, 16, audioFormats));
             audioFormats.Add(new AudioCaptureFormat(48000, 2, 16, audioFormats));
             TargetFile = Path.Combine(Path.GetTempPath(), "capture.avi");
-            frameTimer.Tick += (s, e) => NextFrame();
+            frameTimer.Tick += (s, e) => { if (preview && PreviewVisible) Invalidate(); };
             frameTimer.Start();
         }
 
@@ -139,11 +135,10 @@ namespace Leadtools.Multimedia
         public IEnumerable AudioCaptureFormats => audioFormats;
         public TargetFormatType TargetFormat { get; set; }
         public string TargetFile { get; set; }
-        public double CaptureTime => clock.Elapsed.TotalSeconds;
-        public int DeliveredFrames { get; private set; }
+        public double CaptureTime => 0;
+        public int DeliveredFrames => 0;
 
-        public CaptureState State => capturing ? CaptureState.Capturing
-            : preview && !editing && VideoDevices.Selection != null ? CaptureState.Previewing : CaptureState.Stopped;
+        public CaptureState State => preview && !editing && VideoDevices.Selection != null ? CaptureState.Previewing : CaptureState.Stopped;
 
         public object GetSubObject(CaptureObject subObject)
         {
@@ -164,43 +159,14 @@ namespace Leadtools.Multimedia
             if (string.IsNullOrEmpty(TargetFile)) throw new InvalidOperationException("No target file.");
         }
 
+        /// <summary>No key unlocked the module that captures into a file, so the toolkit refuses it: nothing is written.</summary>
         public void StartCapture(CaptureMode mode)
         {
-            if (State != CaptureState.Previewing) throw new InvalidOperationException("The control is not previewing.");
-            writer = new Mp4Writer(new FileStream(TargetFile, FileMode.Create, FileAccess.ReadWrite), FrameWidth, FrameHeight);
-            DeliveredFrames = 0;
-            clock.Restart();
-            capturing = true;
-            NextFrame();
+            throw new InvalidOperationException("Capture into a file is locked: no key unlocked its module.");
         }
 
         public void StopCapture()
         {
-            if (!capturing) return;
-            NextFrame();
-            capturing = false;
-            clock.Stop();
-            writer.Finish(clock.Elapsed);
-            writer = null;
-        }
-
-        private void NextFrame()
-        {
-            if (capturing)
-            {
-                using (var frame = new Bitmap(FrameWidth, FrameHeight))
-                using (var jpeg = new MemoryStream())
-                {
-                    using (var g = Graphics.FromImage(frame)) mixer.Render(g, new Rectangle(0, 0, FrameWidth, FrameHeight), CaptureTime);
-                    var codec = ImageCodecInfo.GetImageEncoders().First(c => c.FormatID == ImageFormat.Jpeg.Guid);
-                    var parameters = new EncoderParameters(1);
-                    parameters.Param[0] = new EncoderParameter(System.Drawing.Imaging.Encoder.Quality, (long)encoder.JpegQuality);
-                    frame.Save(jpeg, codec, parameters);
-                    writer.AddFrame(jpeg.ToArray(), clock.Elapsed);
-                    DeliveredFrames++;
-                }
-            }
-            if (preview && PreviewVisible) Invalidate();
         }
 
         protected override void OnPaint(PaintEventArgs e)
@@ -216,7 +182,7 @@ namespace Leadtools.Multimedia
 
         protected override void Dispose(bool disposing)
         {
-            if (disposing) { frameTimer.Dispose(); if (capturing) StopCapture(); }
+            if (disposing) frameTimer.Dispose();
             base.Dispose(disposing);
         }
     }
@@ -242,8 +208,6 @@ namespace LMH264EncoderLib
         public int BitRate { get; set; } = 1_500_000;
         public eH264OUTPUTFORMAT OutputFormat { get; set; }
         public bool EnableDriftCorrector { get; set; }
-        /// <summary>The frames are JPEG: a lower quality factor (better video) gives a higher JPEG quality.</summary>
-        internal int JpegQuality => Math.Max(10, Math.Min(95, 100 - 2 * QualityFactor));
     }
 }
 

@@ -14,6 +14,7 @@ sealed class VideoProcess : IDisposable
     public static readonly string BinDir = FindBinDir();
     public readonly string Dir = Directory.CreateTempSubdirectory("prinonia-video-").FullName;
     public readonly VideoIOHost Host;
+    public readonly Task<int> Exited;
     private readonly ConcurrentQueue<string> lines = new();
 
     /// <param name="settings">appSettings entries written to the profile's VideoCaptureSettings.config first.</param>
@@ -26,12 +27,12 @@ sealed class VideoProcess : IDisposable
         {
             Launcher = "xvfb-run -a mono"
         };
-        Host.Start((line, source) => lines.Enqueue(line), CancellationToken.None);
+        Exited = Host.Start((line, source) => lines.Enqueue(line), CancellationToken.None);
         WaitFor(">running");
     }
 
-    public string WaitFor(string start, int seconds = 60) =>
-        Poll(() => lines.FirstOrDefault(l => l.StartsWith(start)), seconds) ?? throw new TimeoutException($"No '{start}' line; got:\n" + string.Join("\n", lines));
+    public string WaitFor(string start, int seconds = 60, int count = 1) =>
+        Poll(() => lines.Where(l => l.StartsWith(start)).Skip(count - 1).FirstOrDefault(), seconds) ?? throw new TimeoutException($"No '{start}' line; got:\n" + string.Join("\n", lines));
 
     public string WaitForLog(string text, int seconds = 30) =>
         Poll(() => Log.Contains(text) ? text : null, seconds) ?? throw new TimeoutException($"No '{text}' in the log:\n" + Log);

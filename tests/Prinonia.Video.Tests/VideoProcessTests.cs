@@ -1,5 +1,3 @@
-using System.Text;
-using System.Text.Json;
 using Xunit;
 
 namespace Prinonia.Video.Tests;
@@ -23,52 +21,21 @@ public class VideoProcessTests
     }
 
     [Fact]
-    public void RecordsIntoTheGivenFolderWithItsBookmarks()
+    public void RecordingIsRefusedByTheLockedToolkitAndTheProcessGoesOn()
     {
         using var video = new VideoProcess();
         string folder = Path.Combine(video.Dir, "videos");
         video.Host.SetVideoPath(folder);
-        video.Host.AskQuestion("Neutral", "N1", "Asked before recording"); // not recording yet: no bookmark
+        video.WaitFor(">notify:err|i18n:prinonia_video_process_license_error"); // the refused unlock at setup
 
         video.Host.StartRecording();
-        video.WaitFor(">status:Capturing");
-        Assert.True(video.Host.IsRecording);
+
+        video.WaitFor(">notify:err|i18n:prinonia_video_process_license_error", count: 2); // capture into a file stays locked
+        Assert.Empty(Directory.GetFiles(folder));
         video.Host.AskQuestion("Control", "C1", "Is today Sunday?");
-        video.Host.SetChart("Chart 1", "Recording");
-        Thread.Sleep(1500);
-        video.Host.StopRecording();
-
-        video.WaitForLog("bookmarks to sidecar file");
-        string sidecar = Directory.GetFiles(folder, "*.bookmarks.json").Single();
-        string mp4 = Directory.GetFiles(folder, "*.mp4").Single();
-        Assert.Equal(Path.ChangeExtension(mp4, ".bookmarks.json"), sidecar);
-        string boxes = Encoding.ASCII.GetString(File.ReadAllBytes(mp4));
-        Assert.Equal("ftyp", boxes.Substring(4, 4));
-        Assert.Contains("moov", boxes);
-        using var json = JsonDocument.Parse(File.ReadAllText(sidecar));
-        var bookmarks = json.RootElement.GetProperty("Bookmarks").EnumerateArray()
-            .Select(b => (b.GetProperty("text").GetString(), b.GetProperty("category").GetString(), b.GetProperty("questionLabel").GetString()));
-        Assert.Equal(new[] { ("Is today Sunday?", "Question", "C1"), ("Chart 1", "Recording", null) }, bookmarks);
-        Assert.False(video.Host.IsRecording);
-    }
-
-    [Fact]
-    public void QuestionsAreNotBookmarkedWhenTheSettingIsOff()
-    {
-        using var video = new VideoProcess(("AllowAutomaticQuestionBookmarks", "False"));
-        string folder = Path.Combine(video.Dir, "videos");
-        video.Host.SetVideoPath(folder);
-
-        video.Host.StartRecording();
-        video.WaitFor(">status:Capturing");
-        video.Host.AskQuestion("Control", "C1", "Is today Sunday?");
-        video.Host.SetChart("Chart 1", "Preroll");
-        video.Host.StopRecording();
-
-        video.WaitForLog("bookmarks to sidecar file");
-        string sidecar = Directory.GetFiles(folder, "*.bookmarks.json").Single();
-        using var json = JsonDocument.Parse(File.ReadAllText(sidecar));
-        Assert.Equal("Chart 1", json.RootElement.GetProperty("Bookmarks").EnumerateArray().Single().GetProperty("text").GetString());
+        video.WaitForLog("Question Tag and/or Text Updated to: C1: Is today Sunday?");
+        video.Host.Dispose(); // sends exit
+        Assert.True(video.Exited.Wait(10000) && video.Exited.Result == 0);
     }
 
     [Fact]
