@@ -195,6 +195,20 @@ namespace CPSProUI
 
         private void btnAccept_Click(object sender, RoutedEventArgs e)
         {
+            // A title edited here changes that profile's config; save every profile that changed.
+            foreach (ManageProfilesListItemProvider profile in _profiles)
+            {
+                try
+                {
+                    if (profile.Profile.Config.IsDirty)
+                        profile.Profile.Config.Save();
+                }
+                catch (Exception ex)
+                {
+                    Log.LogError("Error saving config.xml of profile " + profile.ProfileID, ex);
+                }
+            }
+
             // Close this dialog
             NavigationManager.Navigate();
 

@@ -18,7 +18,7 @@ namespace CPSProUI.Services
     /// pages acquire it under an owner name, and an exclusive owner keeps others out until it
     /// releases it.
     /// </summary>
-    public class PolygraphDeviceService : IPolygraphDeviceService
+    public class PolygraphDeviceService : IPolygraphDeviceService, IWeakEventTarget
     {
         public const string ActiveDeviceChangedEvent = "ActiveDeviceChanged";
         public const string DeviceStatsUpdatedEvent = "DeviceStatsUpdated";
@@ -38,6 +38,20 @@ namespace CPSProUI.Services
         {
             m_profileManager = profileManager;
             Devices = new ObservableCollection<RecordingDevice>();
+            m_profileManager.CurrentProfileChangedNotifier.TryAttachEvent(UserProfileManager.CurrentProfileChangedEvent, this);
+        }
+
+        public IComparable TargetFriendlyID => "PolygraphDeviceService";
+
+        /// <summary>
+        /// The device list and the active device belong to the profile: a switched profile brings its own.
+        /// </summary>
+        public void WeakEventNotification(IWeakEventSource weakSource, string eventName, WeakEventArgs args)
+        {
+            if (eventName != UserProfileManager.CurrentProfileChangedEvent) return;
+            Initialize(m_dispatcher);
+            Raise(0, GetActiveDevice());
+            HintUSBEvent();
         }
 
         public IWeakEventSource EventNotifier => m_notifier;
