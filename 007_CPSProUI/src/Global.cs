@@ -1608,8 +1608,11 @@ namespace CPSProUI
             };
             int optionStride = 3;
 
-            // Sync config with whatever the installer says the language should be
-            ((IConfigNode)m_userProfilesManager.CurrentProfile.Config).SetValue("ui-flags.language", GetLanguageFromDotInstaller());
+            // Sync config with whatever the installer says the language should be (no .installer file: the config keeps its language;
+            // the profile upgrade makes the node an Enum, which refuses null)
+            var installerLanguage = GetLanguageFromDotInstaller();
+            if (installerLanguage != null)
+                ((IConfigNode)m_userProfilesManager.CurrentProfile.Config).SetValue("ui-flags.language", installerLanguage);
 
             try
             {

@@ -23,6 +23,21 @@ namespace Prinonia.Core
 			_commonWorkingPath = commonWorkingPath;
 			ProfileManager = profileManager;
 			FileSystem = fileSystem;
+
+			// The serializers read <common working path>\schemas\*.xsd: the schemas shipped beside the
+			// program are placed there when missing (a clean machine has none).
+			var shippedSchemas = Path.Combine(AppContext.BaseDirectory, "schemas");
+			if (Directory.Exists(shippedSchemas))
+			{
+				fileSystem.CreateDirectory(Path.Combine(commonWorkingPath, "schemas"));
+				foreach (var schema in Directory.GetFiles(shippedSchemas, "*.xsd"))
+				{
+					var target = Path.Combine(commonWorkingPath, "schemas", Path.GetFileName(schema));
+					if (!fileSystem.FileExists(target))
+						using (var stream = fileSystem.CreateFile(target))
+							stream.Write(File.ReadAllBytes(schema));
+				}
+			}
 		}
 
 	    public IFileSystem FileSystem { get; }

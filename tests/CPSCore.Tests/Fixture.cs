@@ -11,8 +11,8 @@ namespace CPSCore.Tests
     /// <summary>
     /// Sets up files, profile and serializers the way the program's Global does (there with a DefaultFileSystem,
     /// whose native file-attribute calls need Windows; here with the in-memory one): a
-    /// UserProfileManager with a default config, a Serialization over the common data folder (holding the
-    /// shipped schemas) and the 014 serializers registered by kind.
+    /// UserProfileManager with a default config, a Serialization over the common data folder (which places the
+    /// shipped schemas there) and the 014 serializers registered by kind.
     /// </summary>
     public sealed class Fixture
     {
@@ -24,9 +24,6 @@ namespace CPSCore.Tests
         public Fixture()
         {
             string common = Path.Combine(Dir, "common");
-            FileSystem.CreateDirectory(Path.Combine(common, "schemas"));
-            foreach (string xsd in Directory.GetFiles(Path.Combine(AppContext.BaseDirectory, "schemas"), "*.xsd"))
-                FileSystem.SetFileContents(Path.Combine(common, "schemas", Path.GetFileName(xsd)), File.ReadAllBytes(xsd));
 
             string config = "<?xml version=\"1.0\" encoding=\"utf-8\"?><config version=\"1.0\">" +
                 "<node name=\"ui-flags\"><node name=\"language\" type=\"String\">en</node></node>" +

@@ -2,6 +2,7 @@ using System;
 using System.Globalization;
 using System.IO;
 using System.Resources;
+using CPSCore.CPS;
 using Prinonia.Core;
 using Prinonia.Core.Config;
 using Prinonia.Core.IO;
@@ -11,9 +12,11 @@ namespace CPSProUI.Tests
 {
     /// <summary>
     /// The start path's non-UI half: the first profile is built from the embedded default config and
-    /// upgraded by 007's transformer, as Global's static constructor joins them; the i18n strings are
-    /// embedded under the name I18n's ResourceManager loads.
+    /// upgraded by 007's transformer, and the serializers are set up over the common folder, as Global's
+    /// static constructor joins them; the i18n strings are embedded under the name I18n's ResourceManager loads.
     /// </summary>
+    // The subjects folder override is process-wide (SubjectsArchiveTests), so this runs alone.
+    [Collection("Subjects workspace")]
     public class StartupProfileTests
     {
         private static Stream DefaultConfig()
@@ -22,12 +25,14 @@ namespace CPSProUI.Tests
         }
 
         [Fact]
-        public void FirstStart_CreatesTheProfileFromTheDefaultConfigAndUpgradesIt()
+        public void FirstStart_OnAnEmptyAppDataFolderWithNoInstallerFile_ListsASavedSubject()
         {
-            var dir = Path.Combine(Path.GetTempPath(), "cps-profiles-" + Guid.NewGuid().ToString("N")) + Path.DirectorySeparatorChar;
+            var dir = Path.Combine(Path.GetTempPath(), "cps-start-" + Guid.NewGuid().ToString("N"));
             try
             {
-                var manager = new UserProfileManager(new DefaultFileSystem(), dir, "English", DefaultConfig, new UserProfileConfigUpgradeTransformer());
+                // Global's start: no .installer file gives no language; the profile comes from the default config.
+                var fileSystem = new DefaultFileSystem();
+                var manager = new UserProfileManager(fileSystem, Path.Combine(dir, "profiles") + Path.DirectorySeparatorChar, null, DefaultConfig, new UserProfileConfigUpgradeTransformer());
                 var config = manager.CurrentProfile.Config;
                 var node = (IConfigNode)config;
 
@@ -38,6 +43,15 @@ namespace CPSProUI.Tests
                 Assert.NotNull(node.GetNode("devices.device-list.CPSproSimulator.source"));
                 Assert.NotNull(node.GetNode("annotations.annotation-memo"));
                 Assert.True(Directory.GetFiles(dir, "*", SearchOption.AllDirectories).Length > 0);
+
+                // InitSerializers: serialization over the (empty) common app-data folder; a subject saved there is listed as the subject list lists it.
+                var serialization = new Serialization(Path.Combine(dir, "common"), manager, fileSystem);
+                serialization.Register(typeof(Subject), SerializerKind.CPSpro2010, typeof(CPSCore.IO.Subject.XMLSerializer));
+                node.SetValue("folders.subjects.CPSpro2010", Path.Combine(dir, "subjects"));
+                Subject.CreateNewSubject(serialization, config, "s-1").Save(SerializerKind.CPSpro2010);
+
+                var subjects = Subject.GetSubjects(serialization.GetSerializer<Subject>(SerializerKind.CPSpro2010), config, (id, path, e) => throw e);
+                Assert.Equal("s-1", Assert.Single(subjects).Id);
             }
             finally
             {

@@ -28,11 +28,8 @@ namespace CPSProUI.Tests
 
         public SubjectsArchiveTests()
         {
-            // Set up as Global does: profile with the subjects folder, serialization over the common folder holding the schemas.
+            // Set up as Global does: profile with the subjects folder, serialization over the common folder (it places the shipped schemas there).
             string common = Path.Combine(_dir, "common");
-            Directory.CreateDirectory(Path.Combine(common, "schemas"));
-            foreach (string xsd in Directory.GetFiles(Path.Combine(AppContext.BaseDirectory, "schemas"), "*.xsd"))
-                File.Copy(xsd, Path.Combine(common, "schemas", Path.GetFileName(xsd)));
             string config = "<?xml version=\"1.0\" encoding=\"utf-8\"?><config version=\"1.0\">" +
                 "<node name=\"ui-flags\"><node name=\"language\" type=\"String\">en</node></node>" +
                 "<node name=\"folders\"><node name=\"subjects\"><node name=\"CPSpro2010\" type=\"Path\">" + Path.Combine(_dir, "subjects") + "</node></node></node>" +

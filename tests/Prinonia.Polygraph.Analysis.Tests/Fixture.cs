@@ -35,8 +35,6 @@ namespace Prinonia.Polygraph.Analysis.Tests
         public Fixture()
         {
             string common = AppContext.BaseDirectory;
-            foreach (string xsd in Directory.GetFiles(Path.Combine(common, "schemas"), "*.xsd"))
-                FileSystem.SetFileContents(xsd, File.ReadAllBytes(xsd));
 
             string window = "<node name=\"window\"><node name=\"begin\">" + Offset("onset", 500) + "</node><node name=\"end\">" + Offset("onset", 8000) + "</node></node>";
             string config = "<?xml version=\"1.0\" encoding=\"utf-8\"?><config version=\"1.0\">" +
