@@ -86,6 +86,74 @@ namespace CPSProUI.Tests
         }
 
         [Fact]
+        public async Task CalibrationPassOnTheSimulatorStartsOnceAtItsRateAndStopsToIdle()
+        {
+            // A recording for the simulator to play, written by RawDataRecorder as the signal check's raw capture writes one.
+            var logger = Log.GetPolygraphLogger();
+            var folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Prinonia", "CPS", "devices", "CPSproSimulator", "sources");
+            Directory.CreateDirectory(folder);
+            var raw = new RawDataRecorder(40, folder) { Name = "simulator pass" };
+            var writer = PolygraphDevice.GetDevice(PolygraphDeviceType.CPSproSimulator, null, logger);
+            var recorded = new[] { new PhysicalChannelSource(PhysicalChannelType.AR), new PhysicalChannelSource(PhysicalChannelType.SC) };
+            for (int i = 0; i < 200; i++)
+            {
+                var packet = raw.CreateDataPointPacket(writer, recorded);
+                packet.SetValue(0, 5000 + 100 * Math.Sin(i / 6.0));
+                packet.SetValue(1, 2000);
+                raw.RecordDataPoint(packet);
+            }
+            string path = raw.Close();
+            try
+            {
+                var device = PolygraphDevice.GetDevice(PolygraphDeviceType.CPSproSimulator, PolygraphDevice.EnumerateSources(PolygraphDeviceType.CPSproSimulator, logger).Single(s => s.Location == path), logger);
+                var ar = new PhysicalChannelSource(PhysicalChannelType.AR);
+                var physicalChannels = new[] { ar, new PhysicalChannelSource(PhysicalChannelType.SC) };
+                var builder = new CalibrationData.Builder();
+                var done = new TaskCompletionSource<CalibrationData>(TaskCreationOptions.RunContinuationsAsynchronously);
+                int collectingStarted = 0;
+
+                // As ChartRecorderBase.ConnectToDevice: the device's events, then a status request answered in time.
+                var status = new ManualResetEventSlim(false);
+                EventHandler<Prinonia.Polygraph.MUSTREVIEW.StatusReceivedEventArgs> statusReceived = (s, e) => status.Set();
+                EventHandler<CommandCompletedEventArgs> commandCompleted = (s, e) =>
+                {
+                    // As PolygraphDevice_CommandCompleted: the simulator answers ConfigureSamplingRate as ConfigureChannels too.
+                    if (e.Command.OutCode == CommandCode.ConfigureChannels && Interlocked.Exchange(ref collectingStarted, 1) == 0)
+                    {
+                        device.StartCollecting(physicalChannels);
+                    }
+                };
+                device.StatusReceived += statusReceived;
+                device.CommandCompleted += commandCompleted;
+                await device.RequestStatus();
+                Assert.True(status.Wait(TimeSpan.FromMilliseconds(1750)));
+
+                // As Calibrate with AR (pneumatic) and SC: the counter on the last source ends the pass after 320 samples.
+                new DataSampleCounter(320, false, () =>
+                {
+                    var frequency = device.DeviceFrequency;
+                    device.StopCollecting();
+                    device.StatusReceived -= statusReceived;
+                    device.CommandCompleted -= commandCompleted;
+                    builder.SetDeviceFrequency(frequency);
+                    done.TrySetResult(builder.Build());
+                }, ar);
+                await device.ConfigureSamplingRate(0);
+                await device.ConfigureChannels(0b0001);
+
+                var data = await done.Task.WaitAsync(Wait);
+                await Task.Delay(200);
+                Assert.InRange(data.DeviceFrequency, 36, 44);   // one start: one 25 ms replay timer
+                Assert.Equal(PolygraphDeviceOperatingMode.Idle, device.OperatingMode);
+                device.Disconnect();
+            }
+            finally
+            {
+                File.Delete(path);
+            }
+        }
+
+        [Fact]
         public void MediaOverlappingTheChartIsChosenForReplay()
         {
             var chartStart = new DateTimeOffset(2025, 1, 2, 10, 0, 0, TimeSpan.Zero);

@@ -40,6 +40,8 @@ namespace CPSProUI.ChartController
 
         ManualResetEventSlim firstStatusReceivedEvent = new ManualResetEventSlim(false);
 
+        int m_collectingStarted;
+
         internal ChartRecorderBase(ChartRecorderOptions options, IViewChart view, IPolygraphDevice device, IPolygraphDeviceService polygraphSvc)
             : base(null, view)
         {
@@ -114,7 +116,7 @@ namespace CPSProUI.ChartController
 
                     if (calibrationDataBuilder.EliteCalibrationData == null || !calibrationDataBuilder.EliteCalibrationData.AllSensorsCalibrated)
                     {
-                        throw new InstrumentFactoryCalibrationException("This instrument requires factory calibration.", InstrumentFactoryCalibrationException.CalibrationProblem.PressureCoefficientsOutOfRange);
+                        throw new InstrumentFactoryCalibrationException("This instrument requires factory calibration.", InstrumentFactoryCalibrationException.CalibrationProblem.CalibrationIncomplete);
                     }
                     elite.VerifyPressureCoefficients(calibrationDataBuilder.EliteCalibrationData, true);
                     Log.LogMessage("Calibration data loaded and verified: version " + calibrationDataBuilder.EliteCalibrationData.CurrentVersion + ", last calibrated: " + calibrationDataBuilder.EliteCalibrationData.CalibrationDate);
@@ -806,6 +808,7 @@ namespace CPSProUI.ChartController
             // Reset before the request, so a status left over from an earlier connection cannot
             // satisfy the wait.
             firstStatusReceivedEvent.Reset();
+            m_collectingStarted = 0;
             await m_polygraphDevice.RequestStatus();
 
             // Blocks the calling thread for up to 1.75 s. PolygraphDevice_StatusReceived must be
@@ -932,9 +935,10 @@ namespace CPSProUI.ChartController
 
         private void PolygraphDevice_CommandCompleted(object sender, CommandCompletedEventArgs e)
         {
-            // Only completion of the channel configuration starts collecting, using whatever physical
-            // channels are registered at that moment.
-            if (e.Command.OutCode == Prinonia.Polygraph.CommandCode.ConfigureChannels)
+            // Only completion of the channel configuration starts collecting, once per pass (the
+            // CPSpro and the simulator answer ConfigureSamplingRate as a ConfigureChannels command
+            // too), using whatever physical channels are registered at that moment.
+            if (e.Command.OutCode == Prinonia.Polygraph.CommandCode.ConfigureChannels && Interlocked.Exchange(ref m_collectingStarted, 1) == 0)
             {
                 m_polygraphDevice.StartCollecting(m_physicalChannels.Values);
 

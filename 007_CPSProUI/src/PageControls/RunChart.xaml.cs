@@ -294,6 +294,7 @@ namespace CPSProUI.PageControls
                 (
                     (object o, RoutedEventArgs a) => 
                     {  
+                        m_chartRecorderOptions = new FnCheckChartRecorderOptionsProvider(m_fnCheckChannelSettings, this);
                         DoStartChart();
                     },
                     (object o, RoutedEventArgs a) => 

@@ -428,7 +428,7 @@ namespace CPSProUI.PrintControls
 
                 if (printDetails)
                 {
-                    if (viewChannelModel.FilterMask.HasFlag(DataFilterType.None))
+                    if (viewChannelModel.FilterMask.HasFlag(DataFilterType.Highpass))
                     {
 
                         chInfoItem.AddLineItem("* " + I18n.tr("cpsproi18n_chartprint__data_was_filtered"), null, null

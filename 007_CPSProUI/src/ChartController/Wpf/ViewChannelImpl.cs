@@ -504,7 +504,7 @@ namespace CPSProUI.ChartController.Wpf
 				{
 					gain = GetGain(metrics);
 					offset = GetOffset(metrics, gain);
-					if (Model.SignalDescriptor.Type.ToString() == "Pressure")
+					if (Model.SignalDescriptor.Type == CpsCore.SignalDescriptor.DescriptorType.Cardiovascular && Model.SignalDescriptor.Method == CpsCore.SignalDescriptor.DescriptorMethod.Pneumatic)
 					{
 						metrics = new ChannelMetrics(-10, 21600, 0.5);
 						gain = 1;

@@ -90,7 +90,7 @@ namespace CPSProUI.ChartController.Wpf
             {
                 window = new ErrorScoreWindowVisual(scoreWindow.StartTime, scoreWindow.EndTime, scoreWindow.Channel.Model.Frequency, scoreValue, scoreWindow.ScoringError);
             }
-            else if (sigDesc.Type.ToString() == "StaticPressure")
+            else if (sigDesc.Type == SignalDescriptor.DescriptorType.Cardiovascular && sigDesc.Method == SignalDescriptor.DescriptorMethod.Pneumatic)
             {
                 window = new TriangleScoreWindowVisual(scoreWindow.StartTime, scoreWindow.EndTime, scoreWindow.Channel.Model.Frequency, scoreValue);
             }
@@ -567,7 +567,7 @@ namespace CPSProUI.ChartController.Wpf
             // data.
             if (channel.SignalDescriptor.Type.ToString() == "TimeChart") {
                 visual.Metrics = new ChannelMetrics(-10, 21600, 0.5);
-            } else if (channel.SignalDescriptor.Type.ToString() == "StaticPressure") {
+            } else if (channel.SignalDescriptor.Type == SignalDescriptor.DescriptorType.Cardiovascular && channel.SignalDescriptor.Method == SignalDescriptor.DescriptorMethod.Pneumatic) {
                 // Calibrated pressure is plotted on 0 to 16; any other static pressure method is
                 // plotted on -2000 to 0.
                 if (channel.SignalDescriptor.Method.ToString() == "CalibratedPressure") {
