@@ -246,8 +246,8 @@ namespace CPSProUI
                 // Each list property is replaced with a single entry, so any second and later
                 // educations, ethnicities, citizenships, phones, e-mails or addresses are dropped
                 // on accept.
-                m_subjectProvider.Educations = new List<string>(new string[] { UIHelpers.GetComboBoxSelectedValue(cmbEducation) });
-                m_subjectProvider.Ethnicities = new List<string>(new string[] { UIHelpers.GetComboBoxSelectedValue(cmbEthnicity) });
+                m_subjectProvider.Educations = new List<string>(new string[] { cmbEducation.Text });
+                m_subjectProvider.Ethnicities = new List<string>(new string[] { cmbEthnicity.Text });
                 m_subjectProvider.Citizenships = new List<string>(new string[] { txtCitizenship.Text });
                 m_subjectProvider.PhoneNumbers = new List<string>(new string[] { txtPhone.Text });
                 m_subjectProvider.Emails = new List<string>(new string[] { txtEmail.Text });

@@ -114,7 +114,7 @@ namespace CPSProUI
 
             if (configNode != null)
             {
-                if (configNode.Type == ConfigNodeValueType.List)
+                if (configNode.Type != ConfigNodeValueType.List)
                 {
                     configNode = configNode.Parent;
                 }

@@ -518,10 +518,10 @@ namespace CPSProUI
 
             try
             {
-                // The SSN pattern is overwritten on every run, allowing letters, digits,
+                // The SSN pattern is overwritten on every run, allowing no SSN or letters, digits,
                 // whitespace and hyphens; the error message is shared with the marital status
                 // step.
-                config.GetNode("infotypes.ssnType.pattern").Value = "[a-zA-Z0-9\\s-]+"; // change alpha and numeric characters allowed
+                config.GetNode("infotypes.ssnType.pattern").Value = "^$|[a-zA-Z0-9\\s-]+"; // change alpha and numeric characters allowed
             }
             catch (Exception e)
             {

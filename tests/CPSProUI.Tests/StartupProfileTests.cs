@@ -16,7 +16,7 @@ namespace CPSProUI.Tests
     /// </summary>
     public class StartupProfileTests
     {
-        private static Stream DefaultConfig()
+        internal static Stream DefaultConfig()
         {
             return typeof(UserProfileConfigUpgradeTransformer).Assembly.GetManifestResourceStream("CPSProUI.Resources.default-config.xml");
         }

@@ -1,9 +1,11 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text;
 using CPSCore.CPS;
 using CPSProUI;
+using CPSProUI.Providers;
 using Ionic.Zip;
 using Prinonia.Core;
 using Prinonia.Core.IO;
@@ -13,7 +15,8 @@ namespace CPSProUI.Tests
 {
     /// <summary>
     /// The .cpz export and import: subjects written by SubjectArchive (as ExportDialog writes them)
-    /// and read back by Importer's extraction into a workspace, as the archive import does.
+    /// and read back by Importer's extraction into a workspace, as the archive import does; the legacy
+    /// folder export and import; the biography editor's subject side. On the program's default profile.
     /// </summary>
     [CollectionDefinition("Subjects workspace", DisableParallelization = true)]
     public sealed class SubjectsWorkspaceCollection { }
@@ -28,20 +31,19 @@ namespace CPSProUI.Tests
 
         public SubjectsArchiveTests()
         {
-            // Set up as Global does: profile with the subjects folder, serialization over the common folder holding the schemas.
+            // Set up as Global does: the default profile with the subjects folder, serialization over the common folder holding the schemas.
             string common = Path.Combine(_dir, "common");
             Directory.CreateDirectory(Path.Combine(common, "schemas"));
             foreach (string xsd in Directory.GetFiles(Path.Combine(AppContext.BaseDirectory, "schemas"), "*.xsd"))
                 File.Copy(xsd, Path.Combine(common, "schemas", Path.GetFileName(xsd)));
-            string config = "<?xml version=\"1.0\" encoding=\"utf-8\"?><config version=\"1.0\">" +
-                "<node name=\"ui-flags\"><node name=\"language\" type=\"String\">en</node></node>" +
-                "<node name=\"folders\"><node name=\"subjects\"><node name=\"CPSpro2010\" type=\"Path\">" + Path.Combine(_dir, "subjects") + "</node></node></node>" +
-                "<node name=\"infotypes\">" + InfoType("string") + InfoType("list", "list") + "</node></config>";
             var fileSystem = new DefaultFileSystem();
-            var profiles = new UserProfileManager(fileSystem, Path.Combine(_dir, "profiles"), "en", () => new MemoryStream(Encoding.UTF8.GetBytes(config)), null);
+            var profiles = new UserProfileManager(fileSystem, Path.Combine(_dir, "profiles"), "English", StartupProfileTests.DefaultConfig, new UserProfileConfigUpgradeTransformer());
             _config = profiles.CurrentProfile.Config;
+            ((Prinonia.Core.Config.IConfigNode)_config).GetNode("folders.subjects").SetPath("CPSpro2010", Path.Combine(_dir, "subjects"));
             _serialization = new Serialization(common, profiles, fileSystem);
+            _serialization.Register(typeof(Subject), SerializerKind.Legacy, typeof(CPSCore.IO.Subject.LegacySerializer));
             _serialization.Register(typeof(Subject), SerializerKind.CPSpro2010, typeof(CPSCore.IO.Subject.XMLSerializer));
+            _serialization.Register(typeof(Chart), SerializerKind.Legacy, typeof(CPSCore.IO.Chart.LegacySerializer));
             _serialization.Register(typeof(Chart), SerializerKind.CPSpro2010, typeof(CPSCore.IO.Chart.XMLSerializer));
         }
 
@@ -50,9 +52,6 @@ namespace CPSProUI.Tests
             Subject.RestoreSubjectsDirectory();
             try { Directory.Delete(_dir, true); } catch (IOException) { }
         }
-
-        private static string InfoType(string name, string baseType = "string") =>
-            "<node name=\"" + name + "\"><node name=\"base\" type=\"String\">" + baseType + "</node><node name=\"none\"/></node>";
 
         private Subject CreateSubjectWithChart(string id)
         {
@@ -128,6 +127,94 @@ namespace CPSProUI.Tests
 
             Assert.True(File.Exists(Path.Combine(_dir, "ws", "ok", "inside.txt")));
             Assert.False(File.Exists(Path.Combine(_dir, "outside.txt")));
+        }
+
+        // LegacyImporter.ConvertLegacySubject's steps into the workspace (it takes its serializers from Global, whose start needs WPF).
+        private void ImportLegacy(string folder, string id)
+        {
+            string dest = Path.Combine(Subject.GetSubjectsDirectory(_serialization, SerializerKind.CPSpro2010, _config), id);
+            var legacySubject = _serialization.GetSerializer<Subject>(SerializerKind.Legacy);
+            legacySubject.IgnoreValidationErrors = false;
+            Subject subject = legacySubject.Deserialize(Path.Combine(folder, id + ".BIO"), Encoding.UTF8);
+            _serialization.GetSerializer<Subject>(SerializerKind.CPSpro2010).Serialize(subject, Path.Combine(dest, subject.Id + ".cps"));
+            var legacyChart = _serialization.GetSerializer<Chart>(SerializerKind.Legacy);
+            var cpsChart = _serialization.GetSerializer<Chart>(SerializerKind.CPSpro2010);
+            foreach (string file in Directory.GetFiles(folder, id + ".C??"))
+            {
+                Chart chart = legacyChart.Deserialize(file, Encoding.UTF8);
+                string chartPath = Path.Combine(dest, cpsChart.GetSerializationDirectoryName(), string.Format("{0}_{1:00}.cps", id, int.Parse(file.Substring(file.Length - 2))));
+                cpsChart.Serialize(chart, chartPath);
+                CPSCore.CPSUtil.CompareCharts(cpsChart.Deserialize(chartPath, Encoding.UTF8), chart);
+            }
+        }
+
+        [Fact]
+        public void SubjectsExportedToALegacyFolderImportWithTheirCharts()
+        {
+            string legacy = Path.Combine(_dir, "legacy");
+            var ids = new[] { "leg-1", "leg-2" };
+            foreach (string id in ids)
+            {
+                Subject subject = Subject.CreateNewSubject(_serialization, _config, id);
+                subject.GetInformationItemCreate("firstname", "string", "Ann", false);
+                subject.Save(SerializerKind.CPSpro2010);
+                for (int n = 1; n <= 2; n++)
+                {
+                    var start = new DateTime(2024, 5, n, 10, 0, 0);
+                    Chart chart = subject.CreateNewChart("chart-" + n, new ChartUpdateInfo { ExamStart = start, ExamEnd = start.AddSeconds(10) });
+                    chart.AddChannel(new Channel(SignalDescriptor.FromLegacyIndex(1), new double[] { n, -20, 30, 30 }, 1, 0, 30));
+                    chart.Questions.Add(new Question(TimeSpan.FromSeconds(1), TimeSpan.FromSeconds(2), TimeSpan.FromSeconds(3), TimeSpan.FromSeconds(20), Answer.Yes, "R" + n, QuestionType.Relevant, "Did you?", null));
+                    chart.Save(SerializerKind.CPSpro2010);
+                }
+
+                // As User.ExportLegacy: <folder>\<id>\<id>.BIO and <id>.C01, .C02 by chart index.
+                string folder = Path.Combine(legacy, id);
+                subject.GetSerializer(SerializerKind.Legacy).Serialize(subject, Path.Combine(folder, id + ".BIO"));
+                foreach (Chart chart in subject.GetObjects<Chart>(SerializerKind.CPSpro2010))
+                    _serialization.GetSerializer<Chart>(SerializerKind.Legacy).Serialize(chart, Path.Combine(folder, string.Format("{0}.C{1:00}", id, chart.Index + 1)));
+            }
+
+            Subject.SetSubjectsDirectoryOverride(Path.Combine(_dir, "imported"));
+            foreach (string id in ids)
+                ImportLegacy(Path.Combine(legacy, id), id);
+
+            foreach (string id in ids)
+            {
+                Subject imported = Subject.GetSubject(_serialization, _config, id);
+                Assert.Equal("Ann", imported.GetInformationItemValue("firstname"));
+                var charts = imported.GetObjects<Chart>(SerializerKind.CPSpro2010).OrderBy(c => c.ExamStart).ToList();
+                Assert.Equal(2, charts.Count);
+                for (int n = 1; n <= 2; n++)
+                {
+                    Assert.Equal(new[] { n, -20.0, 30, 30 }, charts[n - 1].GetChannelsEnumerable().Single().RawData.ToArray());
+                    Question q = charts[n - 1].Questions.Single();
+                    Assert.Equal(("R" + n, "Did you?", 3.0), (q.Label, q.Text, q.TimeAnswer.TotalSeconds));
+                }
+            }
+        }
+
+        [Fact]
+        public void BiographyEditKeepsSexMaritalStatusEducationAndEthnicity()
+        {
+            Subject subject = CreateSubjectWithChart("bio-1");
+            SubjectProvider provider = SubjectProvider.Create(subject);
+            provider.Sex = "Female";
+            provider.MaritalStatus = "CivilUnion";
+            provider.Educations = new List<string> { "Some college" };
+            provider.Ethnicities = new List<string> { "Asian" };
+
+            // BioEditorWindow.AcceptSubject hands back what SetSubject showed: the Sex and Marital combos' provider
+            // values, the text of the editable Education and Ethnicity combos.
+            provider.FirstName = "Beth";
+            provider.Sex = provider.Sex;
+            provider.MaritalStatus = provider.MaritalStatus;
+            provider.Educations = new List<string> { provider.FirstEducation };
+            provider.Ethnicities = new List<string> { provider.FirstEthnicity };
+            subject.Save(SerializerKind.CPSpro2010);
+
+            Subject reread = Subject.GetSubject(_serialization, _config, "bio-1");
+            Assert.Equal(("Beth", "Female", "CivilUnion"), (reread.GetInformationItemValue("firstname"), reread.GetInformationItemValue("sex"), reread.GetInformationItemValue("maritalstatus")));
+            Assert.Equal(("Some college", "Asian"), (reread.GetInformationItemValue("educations.education"), reread.GetInformationItemValue("ethnicities.ethnicity")));
         }
     }
 }

@@ -48,6 +48,8 @@ namespace CPSCore.IO.Chart
 
                 Chart chart = new Chart(new ChartUpdateInfo { ExamStart = examStart, ExamEnd = examStart, Instrument = InstrumentType.Unknown });
                 chart.Version = version;
+                // The file is named after its subject ("<subject id>.Cnn"), as the chart's container.
+                chart.ConfigureSerialization(GetSerialization(), Config, Path.GetFileNameWithoutExtension(FilePath));
                 chart.SetCreated(examStart);
                 for (int i = 0; i < channels; i++)
                 {
