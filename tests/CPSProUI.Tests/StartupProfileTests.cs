@@ -19,7 +19,7 @@ namespace CPSProUI.Tests
     [Collection("Subjects workspace")]
     public class StartupProfileTests
     {
-        private static Stream DefaultConfig()
+        internal static Stream DefaultConfig()
         {
             return typeof(UserProfileConfigUpgradeTransformer).Assembly.GetManifestResourceStream("CPSProUI.Resources.default-config.xml");
         }
