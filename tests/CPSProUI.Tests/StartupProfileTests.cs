@@ -39,8 +39,9 @@ namespace CPSProUI.Tests
                 Assert.True(config.UpgradeExceptions == null || config.UpgradeExceptions.Count == 0);
                 Assert.Equal(new UserProfileConfigUpgradeTransformer().MostRecentVersion, config.FileVersion);
                 Assert.Equal("English", node.GetString("ui-flags.language"));
-                // Nodes the transformer adds on top of the default config.
+                // Nodes the transformer adds on top of the default config (the question editor's option lists among them).
                 Assert.NotNull(node.GetNode("devices.device-list.CPSproSimulator.source"));
+                Assert.NotNull(node.GetNode("questioneditor.saveactivelistaction"));
                 Assert.NotNull(node.GetNode("annotations.annotation-memo"));
                 Assert.True(Directory.GetFiles(dir, "*", SearchOption.AllDirectories).Length > 0);
 
