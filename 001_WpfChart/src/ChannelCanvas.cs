@@ -562,10 +562,10 @@ namespace WpfChart
 			_globalMin = new Point( 0.0, double.MaxValue );
 			_globalMax = new Point( 0.0, double.MinValue );
 
-			// The loop bound uses the whole point list, not count, so it walks blocks until the
-			// destination list runs out. The index checks inside keep each block within the source
-			// buffer.
-			for( int idx = 0; idx * destFrequency < _points.Count; ++idx )
+			// The loop bound is the target range, count rescaled to the chart rate, so it walks
+			// blocks until that range runs out. The index checks inside keep each block within
+			// the source buffer.
+			for( int idx = 0; idx * destFrequency < count * destFrequency / sourceFrequency; ++idx )
 			{
 				if( destFrequency == 1 )
 				{
@@ -634,7 +634,7 @@ namespace WpfChart
 
 			// One can see that when upsampling, some points might not be updated (replaced) and retain their old value
 			// This section ensures that the last few points retain their correct value
-			_points[destinationIndex + _points.Count - 1] = new Point( destinationIndex + _points.Count - 1, srcBuffer[sourceIndex + count - 1] * gain + offset );
+			_points[destinationIndex + count * destFrequency / sourceFrequency - 1] = new Point( destinationIndex + count * destFrequency / sourceFrequency - 1, srcBuffer[sourceIndex + count - 1] * gain + offset );
 
 			//Prepare the baseline
 			double summation = 0;
@@ -2227,7 +2227,7 @@ namespace WpfChart
                 {
                     Point temporaryPoint = curPointLocation;
                     curPointLocation = new Point( _virtualOffset.X + _optimizedPoints[curPIndex + 1].X * _scaleX, _virtualOffset.Y + _optimizedPoints[curPIndex + 1].Y * _verticalInvert );
-                    if (curPointLocation.X - mouseLocation.X > radius)
+                    if (temporaryPoint.X - mouseLocation.X < radius)
                     {
                         loopOn = true;
                         if (IsIntersection( mouseLocation.X, mouseLocation.Y, temporaryPoint.X, temporaryPoint.Y, curPointLocation.X, curPointLocation.Y, radius ) )
