@@ -39,7 +39,7 @@ namespace WpfChart {
 		public Size GetRequiredSize() {
 			double top = double.MaxValue;
 			double bottom = double.MinValue;
-			// Hidden channels take no space; if none are visible, the height comes out negative.
+			// Hidden channels take no space; if none are visible, the height is zero.
 			for (int i = 0; i < _chart.ChannelCount; ++i) {
 				ChannelCanvas chan = _chart.GetChannel(i);
 				if (chan.Visibility != System.Windows.Visibility.Visible)
@@ -56,7 +56,7 @@ namespace WpfChart {
 					bottom = center + textCenterDistance;
 			}
 
-			double height = (bottom - top);
+			double height = (bottom < top) ? 0 : (bottom - top);
 			return new Size(75, height);
 		}
 
