@@ -377,7 +377,7 @@ namespace WpfChart {
             _chart.ChartBorderThickness = new Thickness(0, 1, 1, 1);
           }
           else {
-            _chart.ChartBorderThickness = new Thickness(1, 1, 1, 1);
+            _chart.ChartBorderThickness = new Thickness(0, 1, 0, 1);
           }
         }
 
