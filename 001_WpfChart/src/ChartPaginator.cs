@@ -53,9 +53,19 @@ namespace WpfChart {
     /// </summary>
     /// <value><c>true</c> if [use infinite pages]; otherwise, <c>false</c>.</value>
     public bool UseInfinitePages {
-      get;
-      set;
+      get {
+        return _useInfinitePages;
+      }
+      set {
+        if(_useInfinitePages != value) {
+          _useInfinitePages = value;
+          _isPageCountValid = false;
+          // The page count depends on this setting, so it is recomputed.
+          ComputePageCount();
+        }
+      }
     }
+    private bool _useInfinitePages;
     #endregion
 
     #region Public Methods
