@@ -60,7 +60,7 @@ namespace WpfChart
         _virtualSize = newSize;
         // The clip starts at the divider so nothing is painted over the area to its left.
         _clipRectangle.X = _dividerLocation.X;
-        _clipRectangle.Width = _virtualSize.Width - _dividerLocation.X;
+        _clipRectangle.Width = Math.Max(_virtualSize.Width - _dividerLocation.X, 0);
         _clipRectangle.Height = _virtualSize.Height;
         _clipGeometry.Rect = _clipRectangle;
 
@@ -87,7 +87,7 @@ namespace WpfChart
         _dividerLocation = newLocation;
 
         _clipRectangle.X = _dividerLocation.X;
-        _clipRectangle.Width = _virtualSize.Width - _dividerLocation.X;
+        _clipRectangle.Width = Math.Max(_virtualSize.Width - _dividerLocation.X, 0);
         _clipRectangle.Height = _virtualSize.Height;
         _clipGeometry.Rect = _clipRectangle;
 
@@ -710,9 +710,9 @@ namespace WpfChart
             {
               qEnd = cutoff;
             }
-            // The extent is drawn if either end is visible, then clamped to the divider and the
-            // cutoff.
-            if ((qStart > _dividerLocation.X && qStart < cutoff) || (qEnd > _dividerLocation.X && qEnd < cutoff))
+            // The extent is drawn if either end is visible or it spans the visible area, then
+            // clamped to the divider and the cutoff.
+            if ((qStart > _dividerLocation.X && qStart < cutoff) || (qEnd > _dividerLocation.X && qEnd < cutoff) || (qStart <= _dividerLocation.X && qEnd >= cutoff))
             {
               if (qStart < _dividerLocation.X) qStart = _dividerLocation.X; // ie, if the left extent is off-screen.
               if (qEnd > cutoff) qEnd = cutoff; // right extent off-screen
