@@ -427,7 +427,6 @@ namespace WpfChart {
 						privatePlantText.SetFontWeight(FontWeights.ExtraBold);
 						
 						double x1 = Math.Max((_virtualSize.Width - privatePlantText.Width) / 2, 0);
-						privatePlantText = _watermarkOptions.CachedFormattedText;
 									
 						drawingContext.DrawText(
 							privatePlantText,
@@ -576,7 +575,7 @@ namespace WpfChart {
 				_clipRectangle.X = _dividerLocation.X;
 				// The clip starts at the divider, so only the part of the sheet right of it is
 				// shown; with width 800 and divider at 200 the clip is X 200, width 600.
-				_clipRectangle.Width = _virtualSize.Width - _dividerLocation.X;
+				_clipRectangle.Width = Math.Max(_virtualSize.Width - _dividerLocation.X, 0);
 				_clipRectangle.Height = _virtualSize.Height;
 
 				_clipGeometry.Rect = _clipRectangle;
