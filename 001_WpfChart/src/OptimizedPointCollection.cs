@@ -31,7 +31,7 @@ namespace WpfChart
 
             if (Count > 0)
             {
-                if (x < _points[from].X)
+                if (x < this[from].X)
                 {
                     direction = 1;
                     return result;
@@ -289,7 +289,7 @@ namespace WpfChart
 
         public int IndexOf(Point item)
         {
-            Point t = this.SignalTransformations.Transform(item);
+            Point t = this.SignalTransformations.InverseTransform(item);
 
             // The two pending points are not in _points, so they are matched first and mapped to
             // the last two logical indices.
@@ -804,6 +804,7 @@ namespace WpfChart
                         _pointsRecenteredMarks = newRecenteringMarks;
 
                         _actualPointsCount = localActualPointsCount;
+                        _lastRecenteredPoint = localLastRecenteredPoint;
                         _previousPoint1 = lPreviousPoint1;
                         _previousPoint2 = lPreviousPoint2;
                         _lastVisiblePoint = lLastVisiblePoint;
@@ -862,7 +863,7 @@ namespace WpfChart
         /// </summary>
         public bool Contains(Point item)
         {
-            Point t = this.SignalTransformations.Transform(item);
+            Point t = this.SignalTransformations.InverseTransform(item);
 
             if (_previousPoint1 == t)
                 return true;
