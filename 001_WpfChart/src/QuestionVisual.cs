@@ -268,7 +268,7 @@ namespace WpfChart {
                     _questionLabel = value;
                     // The cached text freezes the current size and brush, so TextSize and
                     // TextBrush rebuild it when they change.
-                    _cachedFormattedQuestionLabel = new FormattedText(_questionLabel, CultureInfo.CurrentUICulture, FlowDirection.LeftToRight, new Typeface("Arial"), _textSize, _textBrush);
+                    _cachedFormattedQuestionLabel = new FormattedText(_questionLabel ?? string.Empty, CultureInfo.CurrentUICulture, FlowDirection.LeftToRight, new Typeface("Arial"), _textSize, _textBrush);
                     SafeRaiseEvent("QuestionLabel");
                 }
             }
