@@ -191,6 +191,7 @@ namespace WpfChart
                 {
                     _userGain = _userGain,
                     _userOffset = _userOffset,
+                    _laneOffset = _laneOffset,
                     _totalOffset = _totalOffset,
                     _totalGain = _totalGain,
                     _verticalScaleFactor = _verticalScaleFactor
