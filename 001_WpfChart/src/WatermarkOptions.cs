@@ -120,9 +120,9 @@ namespace WpfChart
                             // open.
                             bmp.CacheOption = System.Windows.Media.Imaging.BitmapCacheOption.OnLoad;
                             bmp.EndInit();
-                            // Setting this raises OptionsChanged from inside the getter. The cache
-                            // is still null at that point and is assigned below.
-                            ImageSource = bmp;
+                            // The loaded bitmap goes only into the brush, so a later ImagePath
+                            // change loads the new file.
+                            brush.ImageSource = bmp;
                         }
 
                         if (ImageSource != null)
