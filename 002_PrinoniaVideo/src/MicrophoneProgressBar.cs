@@ -70,8 +70,7 @@ namespace Prinonia.Video
             set
             {
                 // A value not below Maximum is silently ignored, which keeps Minimum strictly
-                // below Maximum and so keeps the divisor in OnPaint above zero when Minimum is not
-                // negative.
+                // below Maximum and so keeps the divisor in OnPaint above zero.
                 if (value < Maximum)
                 {
                     Minimum = value;
@@ -298,7 +297,7 @@ namespace Prinonia.Video
                 var meter = new Rectangle(
                     0,
                     0,
-                    (int)(rectangle.Width * ((float)Value / (float)Maximum)),
+                    (int)(rectangle.Width * ((float)(Value - Minimum) / (float)Math.Max(1, Maximum - Minimum))),
                     rectangle.Height);
                 g.FillRectangle(fillGradientBrush, meter);
                 // Border
