@@ -95,6 +95,10 @@ namespace Prinonia.Controls
             {
                 VisualStateManager.GoToState(this, "Initial", true);
             }
+            if (Notifications.Count > 0)
+            {
+                _internalTimer.Start();
+            }
         }
 
         private void Callback(object sender, EventArgs e)
