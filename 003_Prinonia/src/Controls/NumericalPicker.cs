@@ -199,6 +199,7 @@ namespace Prinonia.Controls
                     if (!mCtrlKeyDown && !mPendingMinus)
                     {
                         Number = int.Parse(new string((char)unicode, 1));
+                        DisplayText = FormatDisplayText(Number);
                     }
                     else
                     {
@@ -447,7 +448,7 @@ namespace Prinonia.Controls
             if (control != null)
             {
                 // Values above Max clamp to Max, so with Max 9 a value of 12 becomes 9.
-                if ((control.Max != 0) && (intValue > control.Max))
+                if (intValue > control.Max)
                 {
                     intValue = control.Max;
 
