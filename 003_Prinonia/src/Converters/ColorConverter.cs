@@ -148,11 +148,10 @@ namespace Prinonia.Converters
                             {
                                 if (autoMatch.Groups[1].Value == "H")
                                 {   // Rotate the hue
-                                    // This divides by nothing, so an absolute hue becomes a whole
-                                    // number such as 120 and not a fraction like the other H
-                                    // values. RotateHue later clamps it to 1.
+                                    // The degrees are divided by 360, so an absolute hue becomes
+                                    // a fraction like the other H values.
                                     if (this.Debug) debugInfo += "set-hue=" + ((int)vAmount % 360) + "; result=";
-                                    color = new ColorHSL((int)vAmount % 360, color.S, color.L, color.A);
+                                    color = new ColorHSL(((int)vAmount % 360) / 360.0, color.S, color.L, color.A);
                                     if (this.Debug) debugInfo += color.ToString() + "; ";
                                 }
                                 else if (autoMatch.Groups[1].Value == "L")
@@ -263,9 +262,9 @@ namespace Prinonia.Converters
                     // Limit Max Saturation
                     if (!Double.IsNaN(this.SaturationMin) && !Double.IsNaN(this.SaturationMax))
                     {
-                        // The saturation is scaled by the width of the range and not clamped
-                        // between the two limits. Example: min 0.2, max 0.6, S 0.5 gives 0.2.
-                        double setSat = (SaturationMax - SaturationMin) * hslColor.S;
+                        // The saturation is clamped between the two limits. Example: min 0.2,
+                        // max 0.6, S 0.5 gives 0.5.
+                        double setSat = Math.Max(SaturationMin, Math.Min(hslColor.S, SaturationMax));
                         if (this.Debug) sLog += "; clamping saturation: " + hslColor.S.ToString("0.000") + " to: " + setSat.ToString("0.000");
                         hslColor = new ColorHSL(hslColor.H, setSat, hslColor.L, hslColor.A);
                     }
@@ -313,7 +312,7 @@ namespace Prinonia.Converters
 
         /// <summary>
         /// Reverses only the property adjustments, using negated amounts in reverse order of
-        /// meaning. The parameter codes and the saturation scaling are not undone.
+        /// meaning. The parameter codes and the saturation clamping are not undone.
         /// </summary>
         public Object ConvertBack(Object value, Type targetType, Object parameter, System.Globalization.CultureInfo culture)
         {
