@@ -193,6 +193,7 @@ namespace Prinonia.Polygraph.CPSpro {
                 }
 
                 _device = null;
+                _operatingMode = PolygraphDeviceOperatingMode.Unknown;
             }
         }
 
