@@ -172,8 +172,10 @@ namespace Prinonia.Polygraph.Elite
                             logger.Error("Unable to update UI: UpdateUIElementsStateCommand failed");
                         }
                     }
-                    catch
+                    catch (Exception e)
                     {
+                        updateOk = false;
+                        logger.Error(e, "Unable to update UI: UpdateUIElementsStateCommand failed");
                     }
                 }
                 //then handle text updates
