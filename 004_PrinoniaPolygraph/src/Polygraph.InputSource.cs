@@ -164,9 +164,15 @@ namespace Prinonia.Polygraph
 			lock (_synchObj)
 			{
 				EnsureSize(_count + count);
-				// AppendFromArray does not update Min and Max, so they reflect only the samples
-				// added one at a time.
+				// Min and Max are updated from the appended samples as well.
 				Array.Copy(sourceArray, sourceIndex, _dataPoints, _count, count);
+				for (int i = _count; i < _count + count; i++)
+				{
+					if (_dataPoints[i] > _max)
+						_max = _dataPoints[i];
+					if (_dataPoints[i] < _min)
+						_min = _dataPoints[i];
+				}
 				_count += count;
 			}
 		}
