@@ -262,6 +262,10 @@ namespace Prinonia.Polygraph
                 {
                     return PhysicalChannelType.PL;
                 }
+                else if (String.Compare(p2, "finger", true) == 0)
+                {
+                    return PhysicalChannelType.FC;
+                }
                 else
                 {
                     return PhysicalChannelType.BP;
@@ -327,7 +331,7 @@ namespace Prinonia.Polygraph
                         byte[] data = BitConverter.GetBytes(SequenceNumber);
                         stream.Write(data, 0, data.Length);
 
-                        data = BitConverter.GetBytes((int)Offset.TotalMilliseconds * 1000);
+                        data = BitConverter.GetBytes((int)(Offset.TotalMilliseconds * 1000));
                         stream.Write(data, 0, data.Length);
 
                         for (int i = 0; i < values.Length; i++)
@@ -344,6 +348,21 @@ namespace Prinonia.Polygraph
                 }
             }
 
+            private static bool ReadFully(Stream stream, byte[] buffer)
+            {
+                int total = 0;
+                while (total < buffer.Length)
+                {
+                    int n = stream.Read(buffer, total, buffer.Length - total);
+                    if (n <= 0)
+                    {
+                        return false;
+                    }
+                    total += n;
+                }
+                return true;
+            }
+
             public static DataPointPacket Deserialize(Stream stream, int numberOfChannels)
             {
                 DataPointPacket output = null;
@@ -351,13 +370,13 @@ namespace Prinonia.Polygraph
                 try
                 {
                     byte[] tmp = new byte[4];
-                    if (stream.Read(tmp, 0, tmp.Length) != 4)
+                    if (!ReadFully(stream, tmp))
                     {
                         return null;
                     }
                     int sequenceNumber = BitConverter.ToInt32(tmp, 0);
 
-                    if (stream.Read(tmp, 0, tmp.Length) != 4)
+                    if (!ReadFully(stream, tmp))
                     {
                         return null;
                     }
@@ -368,7 +387,7 @@ namespace Prinonia.Polygraph
                     for (int i = 0; i < output.NumberOfChannels; i++)
                     {
                         tmp = new byte[8];
-                        if (stream.Read(tmp, 0, tmp.Length) != tmp.Length)
+                        if (!ReadFully(stream, tmp))
                         {
                             return null;
                         }
