@@ -112,6 +112,10 @@ namespace Prinonia.Polygraph
                     // second after TriggerInterval passes. Dispose sets this event to cut the wait
                     // short.
                     _mreDelay.WaitOne(500);
+                    if (_isDisposed)
+                    {
+                        break;
+                    }
 
                     bool timeout = false;
                     lock (this)
