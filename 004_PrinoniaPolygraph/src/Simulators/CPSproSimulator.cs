@@ -89,6 +89,11 @@ namespace Prinonia.Polygraph.Simulators
         private MultiMediaTimer _tmrSimulateReadData;
 
         /// <summary>
+        /// The collect command driven by the read timer
+        /// </summary>
+        private CPSproSimulatorCommand _collectCommand;
+
+        /// <summary>
         /// The synch lock information
         /// </summary>
         private string _synchLockInfo = String.Empty;
@@ -314,19 +319,21 @@ namespace Prinonia.Polygraph.Simulators
         /// </summary>
         public override void Disconnect()
         {
+            // Stopped before SynchRoot is taken, because StopCollecting disposes the read timer.
+            if (this.OperatingMode == PolygraphDeviceOperatingMode.Collecting)
+            {
+                this.StopCollecting();
+            }
             lock (this.SynchRoot)
             {
                 _synchLockInfo = "Disconnect";
                 this.Logger?.Log(LogLevel.Trace, "CPSproSimulator", string.Format("[CPSUsb] Simulator/{0}: Disconnect", _degiceGUID));
                 try
                 {
-                    if (this.OperatingMode == PolygraphDeviceOperatingMode.Collecting)
-                    {
-                        this.StopCollecting();
-                    }
                     if (this.IsConnected)
                     {
                         _inputStream?.Close();
+                        _inputStream = null;
                         _isConnected = false;
                     }
                 }
@@ -386,6 +393,8 @@ namespace Prinonia.Polygraph.Simulators
         /// </summary>
         public override Task StopCollecting()
         {
+            MultiMediaTimer releasedTimer = null;
+            Boolean alreadyStopped = false;
             lock (this.SynchRoot)
             {
                 _synchLockInfo = "StopCollecting";
@@ -395,21 +404,36 @@ namespace Prinonia.Polygraph.Simulators
                     // a timer was created, so a stop without a matching Collect tick leaves the
                     // count unbalanced.
                     Native.Multimedia.TimeEndPeriod(1);
-                    _tmrSimulateReadData.Dispose();
+                    releasedTimer = _tmrSimulateReadData;
                     _tmrSimulateReadData = null;
                 }
 
-                // A second stop returns here without sending Stop again. The timer is still
-                // released above, because a tick may have recreated it in the meantime.
+                // A second stop returns below without sending Stop again. The timer is still
+                // released below, because a tick may have recreated it in the meantime.
                 if (_stopCollecting)
                 {
-                    return Task.CompletedTask;
+                    alreadyStopped = true;
                 }
-                _deviceFrequencyStopwatch.Stop();
-                _stopCollecting = true;
+                else
+                {
+                    _deviceFrequencyStopwatch.Stop();
+                    _stopCollecting = true;
+                }
                 _synchLockInfo = "--";
             }
 
+            // The timer is disposed outside SynchRoot, because a running tick holds the timer
+            // lock while it waits for SynchRoot. No tick runs afterwards, so the Collect command
+            // is completed here.
+            if (releasedTimer != null)
+            {
+                releasedTimer.Dispose();
+                _collectCommand?.Dispose();
+            }
+            if (alreadyStopped)
+            {
+                return Task.CompletedTask;
+            }
             return this.SendCommand(CommandCode.Stop);
         }
 
@@ -542,6 +566,7 @@ namespace Prinonia.Polygraph.Simulators
                         // per tick at about 40 Hz. The command is passed as state, so each tick
                         // calls Read on the same command. The null check keeps a repeated Collect
                         // from starting a second timer.
+                        _collectCommand = cmd;
                         _tmrSimulateReadData = new MultiMediaTimer(25, DoDelayedRead, cmd);
                     }
                 }
@@ -832,9 +857,13 @@ namespace Prinonia.Polygraph.Simulators
 
                 if (!this.IsConnected)
                 {
-                    // If the device was not connected, it only connects and stays at packet 0;
-                    // packetNumber is ignored on this path.
+                    // If the device was not connected, it connects first and then seeks again on
+                    // the open stream when packetNumber is past packet 0.
                     Connect();
+                    if (_isConnected && packetNumber > 0)
+                    {
+                        return Seek(packetNumber);
+                    }
                 }
                 else
                 {
