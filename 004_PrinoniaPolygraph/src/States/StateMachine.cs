@@ -245,6 +245,7 @@ namespace Prinonia.Polygraph.States
                         {
                             // break the attempt loop
                             writeFinished = true;
+                            _hasFailed = true;
                         }
                         
                         break;
@@ -255,7 +256,7 @@ namespace Prinonia.Polygraph.States
             }
 
             // The return value is true on failure, not on success. It is false when there was
-            // nothing to do, and also when the run ended only because attempts ran out.
+            // nothing to do, and true when the run ended because attempts ran out.
             OnProgress(100, _hasFailed ? FirmwareUpdateFailedText : FirmwareUpdateFinishedText);
 
             return _hasFailed;
