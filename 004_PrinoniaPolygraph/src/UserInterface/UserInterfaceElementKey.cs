@@ -63,10 +63,8 @@ namespace Prinonia.Polygraph.UserInterface
         /// <inheritdoc/>
         public static bool operator ==(UserInterfaceElementKey left, int right)
         {
-            // The int is boxed when passed to Equals, and Equals only accepts keys. So this
-            // comparison returns false for any int; compare against Id or use the implicit int
-            // conversion instead.
-            return left is object && left.Equals(right);
+            // Compares the Id of the key with the int. A null key is never equal to any int.
+            return left is object && left.Id == right;
         }
 
         /// <inheritdoc />
