@@ -40,10 +40,9 @@ namespace Prinonia.Polygraph.UserInterface
         /// <inheritdoc />
         public override bool Equals(object obj)
         {
-            // Compared without regard to case, but the hash is case-sensitive. Two snapshots that
-            // differ only in case are equal yet may hash differently.
+            // Compared with regard to case, matching the case-sensitive hash.
             return obj is UserInterfaceElementSnapshot<TElementKeyType, TValueType> other
-                   && string.Equals(_asString, other._asString, StringComparison.InvariantCultureIgnoreCase);
+                   && string.Equals(_asString, other._asString, StringComparison.Ordinal);
         }
 
         /// <inheritdoc />
