@@ -45,8 +45,8 @@ namespace UEHandling {
             }
 
             /// <summary>
-            /// Writes JSON by hand without escaping, so a value containing a quote or backslash
-            /// yields invalid JSON.
+            /// Writes JSON by hand; the param names and values, which callers fill, are escaped
+            /// for quotes and backslashes.
             /// </summary>
             public void ToJson(StringBuilder sb) {
                 sb.AppendLine("{");
@@ -97,9 +97,9 @@ namespace UEHandling {
                             sb.Append(",\n");
                         }
                         sb.Append("    \"");
-                        sb.Append(k);
+                        sb.Append(JsonEscape(k));
                         sb.Append("\": \"");
-                        sb.Append(v);
+                        sb.Append(JsonEscape(v));
                         sb.Append("\"");
                         n++;
                     }
@@ -107,6 +107,10 @@ namespace UEHandling {
                 sb.AppendLine("  }");
 
                 sb.Append("}");
+            }
+
+            private static string JsonEscape(string s) {
+                return s == null ? "" : s.Replace("\\", "\\\\").Replace("\"", "\\\"");
             }
 
             public string ToJson() {
@@ -156,18 +160,20 @@ namespace UEHandling {
         }
 
         /// <summary>
-        /// Up to 4 attempts with delays of 0.5, 1, 1.5 and 2 s. Events are cleared only after
-        /// success, so after the last failure they stay queued for the next Publish.
+        /// Up to 4 attempts with delays of 0.5, 1, 1.5 and 2 s. Events are taken from the queue
+        /// while sending and put back after the last failure, so they stay queued for the next Publish.
         /// </summary>
         public async void Publish() {
             if (_events.Count > 0) {
+                List<Event> batch = new List<Event>(_events);
+                _events.Clear();
                 for (int attemptNumber = 1; attemptNumber <= 4; attemptNumber++) {
                     try {
-                        StringContent content = new StringContent(SerializeToJson(_events), Encoding.UTF8, "application/json");
+                        StringContent content = new StringContent(SerializeToJson(batch), Encoding.UTF8, "application/json");
                         using (HttpResponseMessage r = await SharedHttpClient.PutAsync(BaseAddress + "/events", content)) {
                             r.EnsureSuccessStatusCode();
                         }
-                        _events.Clear();
+                        batch.Clear();
                         break;
                     }
                     catch (Exception e) {
@@ -175,6 +181,7 @@ namespace UEHandling {
                         await Task.Delay(TimeSpan.FromSeconds(attemptNumber * 0.5));
                     }
                 }
+                _events.InsertRange(0, batch);
             }
         }
 
@@ -187,7 +194,7 @@ namespace UEHandling {
                     if (m.Success) {
                         Version v = new Version(m.Groups[1].Value);
                         if (v.Revision == -1) {
-                            v = new Version(v.Major, v.Minor, v.Build, 0);
+                            v = new Version(v.Major, v.Minor, Math.Max(v.Build, 0), 0);
                         }
                         if (v.Build == -1) {
                             v = new Version(v.Major, v.Minor, 0, 0);
@@ -248,6 +255,7 @@ namespace UEHandling {
                     }
                     if (string.IsNullOrEmpty(id)) {
                         id = Guid.NewGuid().ToString();
+                        Directory.CreateDirectory(Path.GetDirectoryName(file));
                         File.WriteAllText(file, id);
                     }
                 }
