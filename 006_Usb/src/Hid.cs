@@ -355,7 +355,7 @@ namespace Usb
 		/// </summary>
 		public int ProductID
 		{
-			get { return _productId; }
+			get { return (ushort)_productId; }
 		}
 
 		/// <summary>
@@ -363,7 +363,7 @@ namespace Usb
 		/// </summary>
 		public int VendorID
 		{
-			get { return _vendorId; }
+			get { return (ushort)_vendorId; }
 		}
 
 		/// <summary>
