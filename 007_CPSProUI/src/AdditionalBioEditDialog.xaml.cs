@@ -177,9 +177,9 @@ namespace CPSProUI
                     comboBox.Style = (Style)FindResource("ComboBox");
 
                     // A stored value missing from the choices is shown through Text only. When the
-                    // choice list is empty, the value is added to it so it can be selected. That
-                    // add mutates the provider's own list and requires ItemsSource to be a List of
-                    // string.
+                    // choice list is empty or missing, the value is added to it so it can be selected.
+                    // That add mutates the provider's own list and requires ItemsSource to be a List of
+                    // string; any other choice list shows the value through Text only.
                     if (asip.SelectedItem != null)
                     {
                         if (asip.Choices != null && asip.Choices.Contains(asip.SelectedItem))
@@ -188,9 +188,14 @@ namespace CPSProUI
                         }
                         else
                         {
-                            if (comboBox.Items.Count == 0)
+                            if (asip.Choices == null)
                             {
-                                (comboBox.ItemsSource as List<string>).Add(asip.SelectedItem);
+                                comboBox.ItemsSource = asip.Choices = new List<string>();
+                            }
+                            List<string> choiceList = comboBox.ItemsSource as List<string>;
+                            if ((comboBox.Items.Count == 0) && (choiceList != null))
+                            {
+                                choiceList.Add(asip.SelectedItem);
                                 CollectionViewSource.GetDefaultView(comboBox.ItemsSource).Refresh();
                                 comboBox.SelectedItem = asip.SelectedItem;
                             }
