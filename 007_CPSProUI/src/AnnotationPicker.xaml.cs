@@ -111,10 +111,10 @@ namespace CPSProUI
         }
 
         /// <summary>
-        /// These events are registered with AnnotationDialog as the owner type.
+        /// These events are registered with AnnotationPicker as the owner type.
         /// </summary>
-        public static readonly RoutedEvent CompleteAcceptEvent = EventManager.RegisterRoutedEvent("CompleteAccept", RoutingStrategy.Bubble, typeof(RoutedEventHandler), typeof(AnnotationDialog));
-        public static readonly RoutedEvent CompleteCancelEvent = EventManager.RegisterRoutedEvent("CompleteCancel", RoutingStrategy.Bubble, typeof(RoutedEventHandler), typeof(AnnotationDialog));
+        public static readonly RoutedEvent CompleteAcceptEvent = EventManager.RegisterRoutedEvent("CompleteAccept", RoutingStrategy.Bubble, typeof(RoutedEventHandler), typeof(AnnotationPicker));
+        public static readonly RoutedEvent CompleteCancelEvent = EventManager.RegisterRoutedEvent("CompleteCancel", RoutingStrategy.Bubble, typeof(RoutedEventHandler), typeof(AnnotationPicker));
 
         public event RoutedEventHandler CompleteAccept
         {
