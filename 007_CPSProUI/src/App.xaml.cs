@@ -251,8 +251,11 @@ namespace CPSProUI
                 appStartupArguments = null;
             }
 
-            mSplash.Close(TimeSpan.FromMilliseconds(200));
-            mSplash = null;
+            if (mSplash != null)
+            {
+                mSplash.Close(TimeSpan.FromMilliseconds(200));
+                mSplash = null;
+            }
         }
 
         protected override void OnExit(ExitEventArgs e)
