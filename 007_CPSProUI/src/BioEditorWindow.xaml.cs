@@ -341,8 +341,10 @@ namespace CPSProUI
         {
             Log.Debug("Key", "BioEditDialog KeyDown");
             // Return anywhere in the window accepts, but only while Accept is enabled, which also
-            // stops the ID prompt from being submitted.
-            if (e.Key == Key.Return && btnAccept.IsEnabled)
+            // stops the ID prompt from being submitted, and no combo drop-down is open.
+            if (e.Key == Key.Return && btnAccept.IsEnabled
+                && !(cmbSex.IsDropDownOpen || cmbMaritalStatus.IsDropDownOpen
+                     || cmbEducation.IsDropDownOpen || cmbEthnicity.IsDropDownOpen))
             {
                 AcceptSubject(e);
                 // Marking the key handled stops it from reaching the focused control.
