@@ -386,6 +386,7 @@ namespace CPSProUI
             _isRecording = false;
             btnRecord.Content = I18n.tr("cpsproi18n_camerawin__start_recording");
             btnRecord.IsEnabled = true;
+            btnCameraDevice.IsEnabled = true;
             ellipseRecording.Visibility = Visibility.Collapsed;
 
             audioLevelIndicatorA.UpdateStatus(_isRecording, 0.0f, 0.0f, false);
@@ -439,8 +440,8 @@ namespace CPSProUI
         {
             btnRecord.Content = I18n.tr("cpsproi18n_camerawin__stop_recording");
             btnRecord.IsEnabled = true;
-            // Changing devices during a recording is blocked. Nothing shown here enables the
-            // button again after recording stops.
+            // Changing devices during a recording is blocked. The button is enabled again in
+            // HandleAfterRecordingStopped.
             btnCameraDevice.IsEnabled = false;
 
             _isRecording = true;
