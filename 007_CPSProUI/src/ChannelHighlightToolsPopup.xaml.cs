@@ -77,6 +77,11 @@ namespace CPSProUI
             base.OnOpened(e);
 
             m_owner.IsVisibleChanged += new DependencyPropertyChangedEventHandler(m_owner_IsVisibleChanged);
+            if (m_channelCanvas != null)
+            {
+                m_channelCanvas.ChannelSelectionChanged -= new EventHandler(m_channelCanvas_ChannelSelectionChanged);
+                m_channelCanvas.ChannelSelectionChanged += new EventHandler(m_channelCanvas_ChannelSelectionChanged);
+            }
 
             Window window = Window.GetWindow(m_owner);
             window.Deactivated += new EventHandler(ChannelHighlightToolsPopup_Deactivated);
@@ -110,6 +115,8 @@ namespace CPSProUI
             // and method. Null is checked here because the owner may already be detached from its
             // window.
             m_owner.IsVisibleChanged -= new DependencyPropertyChangedEventHandler(m_owner_IsVisibleChanged);
+            if (m_channelCanvas != null)
+                m_channelCanvas.ChannelSelectionChanged -= new EventHandler(m_channelCanvas_ChannelSelectionChanged);
 
             Window window = Window.GetWindow(m_owner);
             if (window != null)
