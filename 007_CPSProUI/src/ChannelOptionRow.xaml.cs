@@ -197,9 +197,9 @@ namespace CPSProUI
                             // property.
                             theBinding.Converter = new StringToDoubleConverter();
                             theChannelOptionRow.npThickness.SetBinding(Prinonia.Controls.NumberPicker.NumberProperty, theBinding);
-                            // This requires Value to be a boxed int, or the cast throws. The
+                            // Value may be an int, or whatever the converter wrote back. The
                             // assigned number is then pushed back through the two-way binding.
-                            theChannelOptionRow.npThickness.Number = (int)theChild.Value;
+                            theChannelOptionRow.npThickness.Number = (int)Convert.ToDouble(theChild.Value);
                         }
                         #endregion
 
