@@ -291,8 +291,9 @@ namespace CPSProUI.ChartController
 					upcomingQuestion = nextQuestion;
 					break;
 				}
-				if (onset > (double)playPosition)
+				if (onset >= (double)playPosition)
 				{
+					upcomingQuestion = question;
 					break;
 				}
 			}
