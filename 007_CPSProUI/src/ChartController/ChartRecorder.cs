@@ -222,11 +222,21 @@ public class ChartRecorder : ChartRecorderBase
 
     public override double[] GetOriginalBPData()
     {
+        if (m_OriginalBPData == null)
+        {
+            return new double[0];
+        }
+
         return m_OriginalBPData.Data;
     }
 
     public override double[] GetOriginalEDAData()
     {
+        if (m_OriginalEDAData == null)
+        {
+            return new double[0];
+        }
+
         return m_OriginalEDAData.Data;
     }
 
@@ -262,7 +272,7 @@ public class ChartRecorder : ChartRecorderBase
         {
             case CollectChannelTypes.AbdominalRespirationPiezo:
             {
-                Log.LogMessage("ARz --> calibration data: " + data.AR.Debug);
+                Log.LogMessage("ARz --> calibration data: " + data.AR?.Debug);
 
                 InputSource bpLPF = null;
                 if (PolygraphDeviceType == PolygraphDeviceType.CPSElite)
@@ -319,7 +329,7 @@ public class ChartRecorder : ChartRecorderBase
             }
             case CollectChannelTypes.AbdominalRespirationPneumatic:
             {
-                Log.LogMessage("ARp --> calibration data: " + data.AR.Debug);
+                Log.LogMessage("ARp --> calibration data: " + data.AR?.Debug);
 
                 InputSource bpLPF = null;
                 if (PolygraphDeviceType == PolygraphDeviceType.CPSElite)
@@ -373,7 +383,7 @@ public class ChartRecorder : ChartRecorderBase
             }
             case CollectChannelTypes.ThoracicRespirationPiezo:
             {
-                Log.LogMessage("TRz --> calibration data: " + data.TR.Debug);
+                Log.LogMessage("TRz --> calibration data: " + data.TR?.Debug);
 
                 InputSource bpLPF = null;
                 if (PolygraphDeviceType == PolygraphDeviceType.CPSElite)
@@ -417,7 +427,7 @@ public class ChartRecorder : ChartRecorderBase
             }
             case CollectChannelTypes.ThoracicRespirationPneumatic:
             {
-                Log.LogMessage("TRp --> calibration data: " + data.TR.Debug);
+                Log.LogMessage("TRp --> calibration data: " + data.TR?.Debug);
 
                 RollingAverageSmoothingFilter bpLPF = null;
                 if (PolygraphDeviceType == PolygraphDeviceType.CPSElite)
@@ -705,7 +715,10 @@ public class ChartRecorder : ChartRecorderBase
                 var sensitivity =
                     (string)ActiveConfigProvider.Instance.GetValue("channels.electrodermal.sensitivity");
                 var sensitivityMultiplier = 1d;
-                double.TryParse(sensitivity, out sensitivityMultiplier);
+                if (!double.TryParse(sensitivity, out sensitivityMultiplier))
+                {
+                    sensitivityMultiplier = 1d;
+                }
 
                 InputSource scLimited = null;
                 if (PolygraphDeviceType == PolygraphDeviceType.CPSElite)
