@@ -173,6 +173,11 @@ namespace CPSProUI.ChartController
         /// </summary>
         public override double[] GetOriginalBPData()
         {
+            if (m_OriginalBPData == null)
+            {
+                return new double[0];
+            }
+
             return m_OriginalBPData.Data;
         }
 
@@ -182,6 +187,11 @@ namespace CPSProUI.ChartController
         /// </summary>
         public override double[] GetOriginalEDAData()
         {
+            if (m_OriginalEDAData == null)
+            {
+                return new double[0];
+            }
+
             return m_OriginalEDAData.Data;
         }
 
