@@ -218,6 +218,9 @@ namespace CPSProUI.ChartController.Wpf
         /// </summary>
         private async void root_Loaded(object sender, RoutedEventArgs e)
         {
+            ActiveConfigProvider.Instance.PropertyChanged -= ActiveConfiguration_PropertyChanged;
+            ActiveConfigProvider.Instance.PropertyChanged += ActiveConfiguration_PropertyChanged;
+
             // Return if we have no subject
             //
             if (!UIContext.CurrentContext.HasSubject || PrimaryChartControl == null)
@@ -231,6 +234,7 @@ namespace CPSProUI.ChartController.Wpf
             //
             PrimaryChartControl.ChartChanged += PrimaryChartControl_ChartChanged;
             // This handler must be removed in Dispose, which runs on Unloaded.
+            theChartSelector.Items.Clear();
             foreach (CPSCore.CPS.Chart chart in CPSProUI.Providers.SubjectProvider.ActiveSubject.Charts)
             {
                 ChartSelectorItem item = new ChartSelectorItem(chart, OnChartSelectorChanged);
@@ -268,8 +272,8 @@ namespace CPSProUI.ChartController.Wpf
         }
 
         /// <summary>
-        /// Unloading disposes the view, so a reload after an unload runs without the config
-        /// subscription.
+        /// Unloading disposes the view; a reload after an unload subscribes to the config again
+        /// in root_Loaded.
         /// </summary>
         private void root_Unloaded(object sender, RoutedEventArgs e)
         {
@@ -318,7 +322,7 @@ namespace CPSProUI.ChartController.Wpf
 
         /// <summary>
         /// Detaches both event handlers and disposes the added charts. The primary chart is not
-        /// disposed here, and m_charts is not cleared.
+        /// disposed here; the added charts are removed from the grid and m_charts is cleared.
         /// </summary>
         public void Dispose()
         {
@@ -332,7 +336,10 @@ namespace CPSProUI.ChartController.Wpf
             foreach (ChartControl control in m_charts)
             {
                 control.Dispose();
+                theChartsGrid.Children.Remove(control);
+                theChartsGrid.RowDefinitions.RemoveAt(theChartsGrid.RowDefinitions.Count - 1);
             }
+            m_charts.Clear();
         }
         #endregion // *** IDisposable Members ***
 
