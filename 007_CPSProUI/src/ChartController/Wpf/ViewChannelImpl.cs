@@ -166,7 +166,7 @@ namespace CPSProUI.ChartController.Wpf
 			int prefillBySamples = (int)(0.25 * channel.Frequency);
 			double[] data = new double[channel.Data.Count + prefillBySamples];
 			channel.Data.CopyTo(data, 0, channel.Data.Count, prefillBySamples);
-			for (int i = 0; i < prefillBySamples; i++)
+			for (int i = 0; i < prefillBySamples && channel.Data.Count > 0; i++)
 			{
 				// The padding repeats the first real sample so the trace starts level instead of
 				// jumping from zero.
@@ -465,7 +465,7 @@ namespace CPSProUI.ChartController.Wpf
 				// samples and 100 Hz gives 25.
 				double[] data = new double[Model.Data.Count + prefillBySamples];
 				Model.Data.CopyTo(data, 0, Model.Data.Count, prefillBySamples);
-				for (int i = 0; i < prefillBySamples; i++)
+				for (int i = 0; i < prefillBySamples && Model.Data.Count > 0; i++)
 				{
 					data[i] = data[prefillBySamples];
 				}
