@@ -480,6 +480,13 @@ namespace CPSProUI.ChartController.Wpf
                 }
             }
 
+            // Both indices are kept inside the recorded data.
+            startIndx = Math.Max(0, Math.Min(startIndx, channelData.Length));
+            if (endIndx > 0)
+            {
+                endIndx = Math.Max(startIndx, Math.Min(endIndx, channelData.Length));
+            }
+
             // The window passed on is [startIndx, endIndx) when an end is set, otherwise from
             // startIndx to the last sample. With 30 Hz data of 3000 samples and a start 10 s
             // before the end, startIndx is 3000 - 300 = 2700 and the count is 300.
