@@ -522,6 +522,10 @@ namespace CPSProUI.Commands
                 if (m_chart != null)
                 {
                     m_chart.SelectionChanged += m_chart_SelectionChanged;
+                    if (m_chart.Selection != null)
+                    {
+                        selectedChannelIsDigital = m_chart.Selection.Channel == null || m_chart.Selection.Channel.IsDigital;
+                    }
                 }
                 RefreshCommands();
             }
