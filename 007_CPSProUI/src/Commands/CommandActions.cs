@@ -61,7 +61,7 @@ namespace CPSProUI.Commands
 
             if (server != null)
             {
-                lock (pipeServer)
+                lock (server)
                 {
                     _messageBuilder.Clear(); //reset the internal message string
 
@@ -77,12 +77,19 @@ namespace CPSProUI.Commands
 
             int numRead;
             // Calling EndRead throws if Close disposed the stream while a read was pending.
-            numRead = server.EndRead(result);
+            try
+            {
+                numRead = server.EndRead(result);
+            }
+            catch
+            {
+                numRead = 0;
+            }
 
             // Normal disconnection reports itself as 0 bytes read, but an error can also present this way
             if (numRead > 0)
             {
-                lock (pipeServer)
+                lock (server)
                 {
                     _messageBuilder.Append(Encoding.UTF8.GetString(_internalReadBuffer, 0, numRead));
                     if (server.IsMessageComplete)
@@ -91,9 +98,6 @@ namespace CPSProUI.Commands
                         messageReceived = _messageBuilder.ToString(0, _messageBuilder.Length - 1); 
                         _messageBuilder.Clear(); //reset the internal message string
                     }
-
-                    // The next read is queued before the received message is handed to listeners.
-                    server.BeginRead(_internalReadBuffer, 0, _internalReadBuffer.Length, OnPipeReadComplete, server);
 
                 }
             }
@@ -112,6 +116,16 @@ namespace CPSProUI.Commands
                 _allMessageLogBuilder.AppendLine(messageReceived);
                 
                 this.OnMesssageReceived?.Invoke(this, new MessageReceivedEventArgs(messageReceived));
+            }
+
+            if (numRead > 0)
+            {
+                // The next read is queued after the received message is handed to listeners.
+                try
+                {
+                    server.BeginRead(_internalReadBuffer, 0, _internalReadBuffer.Length, OnPipeReadComplete, server);
+                }
+                catch (ObjectDisposedException) { }
             }
         }
 
@@ -372,7 +386,10 @@ namespace CPSProUI.Commands
             if (this._redoStack.Count > 0)
             {
                 var redoCommand = this._redoStack.Pop();
-                redoCommand.Redo();
+                if (redoCommand.CanRedo)
+                    redoCommand.Redo();
+                else
+                    redoCommand.Execute();
                 this._undoStack.Push(redoCommand);
                 RaiseUndoRedoChanged();
             }
