@@ -203,7 +203,7 @@ namespace CPSProUI.Controls
             }
 
 
-            Key currentKey = e.Key;
+            Key currentKey = (e.Key == Key.System ? e.SystemKey : e.Key);
             // A lone modifier press is swallowed so the user can hold it and then press the real
             // key.
             switch (currentKey)
