@@ -53,12 +53,18 @@ namespace CPSProUI.Controls
             _fileSystem = Global.FileSystem;
             InitializeComponent();
             this.Unloaded += AttachmentsListing_Unloaded;
+            this.Loaded += AttachmentsListing_Loaded;
+        }
+
+        private void AttachmentsListing_Loaded(object sender, RoutedEventArgs e)
+        {
+            OnPathPropertyChanged(this, new DependencyPropertyChangedEventArgs(PathProperty, Path, Path));
         }
 
         private void AttachmentsListing_Unloaded(object sender, RoutedEventArgs e)
         {
             // Detaching on unload stops folder notifications from reaching a control that is no
-            // longer shown; the Path callback attaches them again when Path next changes.
+            // longer shown; they are attached again when the control is loaded or Path changes.
             _fileSystem.FileSystemMonitor.DetachAllEvents(this);
         }
         #endregion // Constructors
@@ -439,7 +445,15 @@ namespace CPSProUI.Controls
 
         private void btnAddAttachment_Click(object sender, RoutedEventArgs e)
         {
-            AddAttachment();
+            try
+            {
+                AddAttachment();
+            }
+            catch (Exception ex)
+            {
+                Log.LogError("Error adding attachments: ", ex);
+                NavigationManager.ShowError(ex.Message, I18n.tr("cpsproi18n_global__general_error_title"));
+            }
         }
 
         /// <summary>
