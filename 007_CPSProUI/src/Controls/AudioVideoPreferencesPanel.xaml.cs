@@ -205,7 +205,7 @@ namespace CPSProUI.Controls
         }
 
         // this ensures that we don't access 'combobox' when the UI is already torn down
-        if (IsVisible)
+        if (!Dispatcher.HasShutdownStarted)
         {
           try
           {
@@ -238,7 +238,7 @@ namespace CPSProUI.Controls
           }
           finally
           {
-            // Set even when loading failed, but only when the panel was still visible.
+            // Set even when loading failed, but only when the UI was not being torn down.
             IsUIReady = true;
           }
         }
