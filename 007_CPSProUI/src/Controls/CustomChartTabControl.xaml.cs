@@ -295,8 +295,16 @@ namespace CPSProUI.Controls
                         item.LabelTextChanged -= new TextChangedEventHandler(result_LabelTextChanged);
                         item.LabelTextEditorShown -= new RoutedEventHandler(result_LabelTextEditorShown);
                         item.LabelTextEditorHidden -= new RoutedEventHandler(result_LabelTextEditorHidden);
+                        if (item == SelectedItem)
+                        {
+                            SelectedItem = null;
+                        }
                         item.Destroy();
                         TabGrid.Children.Remove(item);
+                        if (SelectedItem != null)
+                        {
+                            SelectedIndex = GetTabIndex(SelectedItem);
+                        }
 
                         ReadjustTabIndents();
                         ReadjustScrollButtons();
@@ -322,8 +330,16 @@ namespace CPSProUI.Controls
                 item.LabelTextChanged -= new TextChangedEventHandler(result_LabelTextChanged);
                 item.LabelTextEditorShown -= new RoutedEventHandler(result_LabelTextEditorShown);
                 item.LabelTextEditorHidden -= new RoutedEventHandler(result_LabelTextEditorHidden);
+                if (item == SelectedItem)
+                {
+                    SelectedItem = null;
+                }
                 item.Destroy();
                 TabGrid.Children.RemoveAt(theTabIndex);
+                if (SelectedItem != null)
+                {
+                    SelectedIndex = GetTabIndex(SelectedItem);
+                }
 
                 ReadjustTabIndents();
                 ReadjustScrollButtons();
