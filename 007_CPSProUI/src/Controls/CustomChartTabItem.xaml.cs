@@ -160,7 +160,7 @@ namespace CPSProUI.Controls
                 thisItem.UseNormalHeader();
 
                 // Shows contents below the header.
-                if (thisItem.mControl.IsCollapsed == false)
+                if (thisItem.mControl != null && thisItem.mControl.IsCollapsed == false)
                 {
                     thisItem.LoadChart();
                 }
@@ -335,9 +335,9 @@ namespace CPSProUI.Controls
 
         private void root_Unloaded(object sender, RoutedEventArgs e)
         {
-            // Being taken out of the visual tree releases the chart and its handlers. A tab that
-            // is removed and added back again has to reload its chart.
-            Destroy();
+            // Being taken out of the visual tree releases the loaded view, player and their
+            // handlers. A tab that is removed and added back again has to reload its chart.
+            UnloadChart();
         }
 
         /// <summary>
