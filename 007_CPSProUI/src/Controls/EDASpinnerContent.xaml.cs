@@ -41,6 +41,7 @@ namespace CPSProUI.Controls
 			{
 				value = Math.Abs(value);
 				lblRateValue.Content = $"{value:0.00}";
+				_spinner.ActionsDelegate?.ToggleError(false);
 			}
 		}
 
@@ -59,6 +60,7 @@ namespace CPSProUI.Controls
 			{
 				value = Math.Abs(value);
 				lblRateValue.Content = $"{value:0.00}";
+				_spinner.ActionsDelegate?.ToggleError(false);
 			}
 		}
 
