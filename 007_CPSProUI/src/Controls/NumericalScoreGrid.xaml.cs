@@ -74,11 +74,15 @@ namespace CPSProUI.Controls
         {
             NumericalScoreGrid nsg = o as NumericalScoreGrid;
 
-            nsg.RaiseEvent(new RoutedEventArgs(NumericalScoreGrid.SelectionChangedEvent, nsg));
+
             
             // column and row labels
             NumericalPicker oldPick = e.OldValue as NumericalPicker;
             NumericalPicker newPick= e.NewValue as NumericalPicker;
+            if (newPick != null)
+                nsg.SetSelection(((int)newPick.GetValue(Grid.RowProperty)) - 1, ((int)newPick.GetValue(Grid.ColumnProperty)) - 1);
+            nsg.RaiseEvent(new RoutedEventArgs(NumericalScoreGrid.SelectionChangedEvent, nsg));
+            if (newPick == null) return;
             // With no previous picker both headers are lit and both row and column events are
             // raised, even though nothing was unhighlighted.
             if (oldPick == null)
