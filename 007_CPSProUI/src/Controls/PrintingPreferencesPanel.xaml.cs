@@ -342,6 +342,9 @@ namespace CPSProUI.Controls
 				Directory.CreateDirectory(prefsPath);
 			}
 
+			if (SelectedChartPrintQueue == null)
+			{ return; }
+
 			string queueFilename = GenerateQueueFilename(SelectedChartPrintQueue.FullName);
 			// Each queue has its own chart settings file in the profile's printing folder, and the
 			// general settings use a separate suffix.
@@ -403,6 +406,9 @@ namespace CPSProUI.Controls
 			{
 				Directory.CreateDirectory(prefsPath);
 			}
+
+			if (SelectedGeneralPrintQueue == null)
+			{ return; }
 
 			string queueFilename = GenerateQueueFilename(SelectedGeneralPrintQueue.FullName);
 			string printTicketFile = Path.Combine(prefsPath, queueFilename + ".general-print-settings.xml");
