@@ -160,7 +160,7 @@ namespace CPSProUI.Controls
                     // The bound Content is refreshed from the new node value and then replaced
                     // with name and size. For example, Arial at 10 points shows "Arial, 10pt".
                     BindingOperations.GetBindingExpression((System.Windows.Controls.Button)sender, System.Windows.Controls.Button.ContentProperty).UpdateTarget();
-                    ((System.Windows.Controls.Button)sender).Content = $"{fd.Font.Name}, {fd.Font.SizeInPoints}pt";
+                    ((System.Windows.Controls.Button)sender).SetCurrentValue(System.Windows.Controls.Button.ContentProperty, $"{fd.Font.Name}, {fd.Font.SizeInPoints}pt");
                 }
             }
         }
