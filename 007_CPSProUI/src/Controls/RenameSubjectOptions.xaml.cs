@@ -74,7 +74,7 @@ namespace CPSProUI.Controls
 
             // The variable is true when no file-name-invalid character is present, so the ID can
             // be used in a file name.
-            bool hasInvalidChars = ( rso.NewSubjectID.IndexOfAny( Path.GetInvalidFileNameChars() ) < 0 );
+            bool hasInvalidChars = ( ( rso.NewSubjectID ?? string.Empty ).IndexOfAny( Path.GetInvalidFileNameChars() ) < 0 );
             if(!hasInvalidChars)
                 rso.SubjectIDErrors = i18n.I18n.tr("cpsproi18n_renamesubjectid_idcontainsinvalidcharacters");
 
