@@ -18,8 +18,10 @@ namespace CPSProUI
         private const int S_OK = 0;
         private const int S_FALSE = 1;
         private const int E_NOTIMPL = unchecked((int)0x80004001);
+        private const int DV_E_FORMATETC = unchecked((int)0x80040064);
 
         StringBuilder mFilePaths;
+        bool mFormatEnumerated;
 
         public DropTargetDataObject(IEnumerable<string> filePaths)
         {
@@ -56,7 +58,10 @@ namespace CPSProUI
         public IEnumFORMATETC EnumFormatEtc(DATADIR direction)
         {
             if (direction == DATADIR.DATADIR_GET)
+            {
+                mFormatEnumerated = false;
                 return this;
+            }
             else
                 return null;
         }
@@ -72,7 +77,7 @@ namespace CPSProUI
             if (format.cfFormat != CF_HDROP)
             {
                 medium = new STGMEDIUM();
-                return;
+                throw new COMException(null, DV_E_FORMATETC);
             }
 
             DROPFILES df = new DROPFILES();
@@ -100,7 +105,7 @@ namespace CPSProUI
             medium.tymed = TYMED.TYMED_HGLOBAL;
             medium.unionmember = memory;
             // With no release object, the receiver frees the HGLOBAL after taking the medium.
-            medium.pUnkForRelease = 0;
+            medium.pUnkForRelease = null;
         }
 
         public void GetDataHere(ref FORMATETC format, ref STGMEDIUM medium)
@@ -124,11 +129,17 @@ namespace CPSProUI
         }
 
         /// <summary>
-        /// Always fills only the first slot with the one HDROP format and always returns S_OK,
-        /// whatever celt is.
+        /// Fills only the first slot with the one HDROP format; returns S_FALSE once it has been
+        /// handed out, or when celt asks for more than one.
         /// </summary>
         public int Next(int celt, FORMATETC[] rgelt, int[] pceltFetched)
         {
+            if (mFormatEnumerated)
+            {
+                if (pceltFetched != null && pceltFetched.Length > 0)
+                    pceltFetched[0] = 0;
+                return S_FALSE;
+            }
             rgelt[0].cfFormat = CF_HDROP;
             rgelt[0].dwAspect = DVASPECT.DVASPECT_CONTENT;
             rgelt[0].lindex = -1;
@@ -137,7 +148,8 @@ namespace CPSProUI
             if (pceltFetched != null && pceltFetched.Length > 0)
                 pceltFetched[0] = 1;
             
-            return S_OK;
+            mFormatEnumerated = true;
+            return celt == 1 ? S_OK : S_FALSE;
         }
 
         public int Reset()
