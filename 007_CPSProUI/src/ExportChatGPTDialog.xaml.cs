@@ -370,14 +370,14 @@ namespace CPSProUI
                         // UTF-8 is used for entry names and always applied, so non-ASCII subject
                         // ids keep their names inside the archive. Zip64 is only used when the
                         // size needs it.
-                        using (var zip = new ZipFile(filepath, Encoding.UTF8))
+                        using (var zip = new ZipFile(Encoding.UTF8))
                         {
                             zip.UseZip64WhenSaving = Zip64Option.AsNecessary;
                             zip.AlternateEncoding = Encoding.UTF8;
                             zip.AlternateEncodingUsage = Ionic.Zip.ZipOption.Always;
                             zip.CompressionLevel = Ionic.Zlib.CompressionLevel.BestCompression;
                             zip.AddFile(tempFile, "");
-                            zip.Save();
+                            zip.Save(filepath);
                         }
                     }
                     finally
