@@ -164,14 +164,21 @@ namespace CPSProUI {
             // Create the folder if it does not exist
             try {
                 // The folder is created on the UI thread first so a bad path is reported before
-                // the worker starts. On failure the function returns, leaving every control
-                // disabled.
+                // the worker starts. On failure the controls are enabled again and the function
+                // returns.
                 if (!Directory.Exists(filepath)) {
                     Directory.CreateDirectory(filepath);
                 }
             } catch (Exception ex) {
                 NavigationManager.ShowError($"{string.Format(I18n.tr("cpsproi18n_exportdaca__error_creating_directory",filepath))}.\r\n\r\n{ex.ToString()}",
                 I18n.tr("cpsproi18n_exportdaca__error_title"));
+                btnAccept.IsEnabled = true;
+                btnCancel.IsEnabled = true;
+                btnBrowse.IsEnabled = true;
+                btnSelectAll.IsEnabled = true;
+                btnUnselectAll.IsEnabled = true;
+                theSubjectTree.IsEnabled = true;
+                txtFilepath.IsEnabled = true;
                 return;
             }
 
