@@ -252,7 +252,8 @@ namespace CPSProUI
             }
 
             //If we are allowing checking on parent nodes, then set the parent to the same value that this item is being set to
-            if (EnableParentChecking && Parent != null && Parent.GetType() == typeof(GeneralListingItem))
+            if (EnableParentChecking && Parent != null && Parent.GetType() == typeof(GeneralListingItem)
+                && (value || ((GeneralListingItem)Parent).GetCheckedItems().Count == 0))
             {
                 ((GeneralListingItem)Parent).SetChecked(value, callingItem);
             }
