@@ -82,6 +82,10 @@ namespace CPSProUI
             {
                 // Only a checked radio button is expected to write back, returning the enum named
                 // by its parameter; parsing here is case-sensitive.
+                if (value is bool && !(bool)value)
+                {
+                    return Binding.DoNothing;
+                }
                 return (IgnoreEditType)System.Enum.Parse(typeof(IgnoreEditType), parameter.ToString());
             }
         }
