@@ -276,10 +276,10 @@ namespace CPSProUI
 
         private void SetChecked(bool value, ListingItem callingItem)
         {
-            // Returns early when both the check box and _isChecked already hold the value. The
-            // check box handlers call back into SetChecked, and without this guard that round trip
-            // would propagate and raise the event again.
-            if (m_CheckBox != null && m_CheckBox.IsChecked == value && _isChecked == value)
+            // Returns early when _isChecked, and the check box if there is one, already hold the
+            // value. The check box handlers call back into SetChecked, and without this guard that
+            // round trip would propagate and raise the event again.
+            if ((m_CheckBox == null || m_CheckBox.IsChecked == value) && _isChecked == value)
             {
                 return;
             }
