@@ -93,13 +93,22 @@ namespace CPSProUI
 
                 // FileShare.ReadWrite lets the file be read while the logger still holds it open
                 // for writing.
-                using (FileStream src = File.Open(file, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+                try
                 {
-                    using (StreamReader reader = new StreamReader(src))
+                    using (FileStream src = File.Open(file, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
                     {
-                        txt = reader.ReadToEnd();
-                        reader.Close();
+                        using (StreamReader reader = new StreamReader(src))
+                        {
+                            txt = reader.ReadToEnd();
+                            reader.Close();
+                        }
                     }
+                }
+                catch (Exception ex) when (ex is IOException || ex is UnauthorizedAccessException)
+                {
+                    // A file that cannot be read is skipped and gets no tab.
+                    Log.LogError("Unable to read log file " + file + ".", ex);
+                    return;
                 }
 
                 this.Dispatcher.BeginInvoke(new Action(() =>
