@@ -90,8 +90,11 @@ namespace CPSProUI
 
         #region Public Methods
         //==========================================
+        private Prinonia.Polygraph.Analysis.Chart lastChart;
+        //==========================================
         public void SetChart(Prinonia.Polygraph.Analysis.Chart theChart)
         {
+            lastChart = theChart;
             ClearBars();
             ClearYAxis();
             if (theChart == null) { return; }
@@ -226,8 +229,8 @@ namespace CPSProUI
                     {
                         // Height is the magnitude's share of MaxY; e.g. Tag 0.5, MaxY 1.0 and a
                         // 200 px grid give 100 px. Values above MaxY overflow the grid, and
-                        // negative values give a negative height, which WPF rejects.
-                        double h = ((double)((Rectangle)o).Tag / MaxY) * (theContentGrid.ActualHeight);
+                        // negative values are drawn with zero height.
+                        double h = Math.Max(0.0, ((double)((Rectangle)o).Tag / MaxY) * (theContentGrid.ActualHeight));
                         ((Rectangle)o).MaxHeight = h;
                         ((Rectangle)o).MinHeight = h;
                         ((Rectangle)o).Height = h;
@@ -286,6 +289,11 @@ namespace CPSProUI
         //==========================================
         private void UserControl_Loaded(object sender, RoutedEventArgs e)
         {
+            if (lastChart != null && theContentGrid.Children.Count == 0 && theYAxisGrid.Children.Count == 0)
+            {
+                this.SetChart(lastChart);
+                return;
+            }
             this.RecalculateBars();
         }
         //==========================================
