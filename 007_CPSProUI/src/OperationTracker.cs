@@ -54,19 +54,27 @@ namespace CPSProUI
             PushOperationFrame();
         }
         /// <summary>
-        /// Runs on a thread-pool thread without taking the lock, and records a timeout even when
+        /// Runs on a thread-pool thread and takes the lock, and records a timeout even when
         /// the operations already finished.
         /// </summary>
         private void TimeoutHandler(object sender, System.Timers.ElapsedEventArgs e)
         {
-            _watchDog.Stop();
-            _watchDog.Elapsed -= new System.Timers.ElapsedEventHandler(TimeoutHandler);
-            _exceptions.Add(new TimeoutException("Operation Timed Out"));
-            if (!_isComplete)
+            AggregateException errors = null;
+            lock (_lockObject)
+            {
+                _watchDog.Stop();
+                _watchDog.Elapsed -= new System.Timers.ElapsedEventHandler(TimeoutHandler);
+                _exceptions.Add(new TimeoutException("Operation Timed Out"));
+                if (!_isComplete)
+                {
+                    errors = ConsolidateErrors();
+                    _isComplete = true;
+                }
+            }
+            if (errors != null)
             {
                 // Invoke marshals the callback onto the UI thread and blocks until it returns.
-                System.Windows.Application.Current.Dispatcher.Invoke(_continuationDelegate, ConsolidateErrors());
-                _isComplete = true;
+                System.Windows.Application.Current.Dispatcher.Invoke(_continuationDelegate, errors);
             }
         }
 
@@ -123,6 +131,7 @@ namespace CPSProUI
         /// </summary>
         public void PopOperationFrame()
         {
+            AggregateException errors = null;
             lock (_lockObject)
             {
                 _pendingOperationCount--;
@@ -132,12 +141,16 @@ namespace CPSProUI
                     _watchDog.Elapsed -= new System.Timers.ElapsedEventHandler(TimeoutHandler);
                     if (!_isComplete)
                     {
-                        // Called under the lock, so other threads that push or pop wait until the
-                        // UI thread finishes the continuation.
-                        System.Windows.Application.Current.Dispatcher.Invoke(_continuationDelegate, ConsolidateErrors());
+                        errors = ConsolidateErrors();
                         _isComplete = true;
                     }
                  }
+            }
+            if (errors != null)
+            {
+                // Called outside the lock, so other threads that push or pop do not wait for the
+                // UI thread to finish the continuation.
+                System.Windows.Application.Current.Dispatcher.Invoke(_continuationDelegate, errors);
             }
         }
     }
