@@ -42,7 +42,7 @@ namespace CPSProUI.PageControls
             // The constructor fills the labels at once; FillChartPages later replaces the examiner
             // label with a fallback text when the name is empty.
             lblDateOfExam.Content = m_responseScores.GetDateTimeOfExam().ToString("yyyy/MM/dd");
-            lblTimeOfExam.Content = m_responseScores.GetDateTimeOfExam().ToString("hh:mm.ss");
+            lblTimeOfExam.Content = m_responseScores.GetDateTimeOfExam().ToString("HH:mm.ss");
             lblExaminerName.Content = m_responseScores.GetExaminerName();
             lblSubjectId.Content = SubjectProvider.ActiveSubject.FullNameOrID;
 
