@@ -479,12 +479,14 @@ namespace CPSProUI.PageControls
             // at the top whatever the direction.
             theSubjectListBox.Items.SortDescriptions.Add(new SortDescription("IsCreateNew", ListSortDirection.Descending));
             theSubjectListBox.Items.SortDescriptions.Add(new SortDescription("ID", direction));
+            theSubjectListBox.Items.GroupDescriptions.Clear();
             theSubjectListBox.Items.GroupDescriptions.Add(new PropertyGroupDescription("IDFirstLetter"));
         }
 
         public void SortAlphabeticallyFirstName(ListSortDirection direction)
         {
             theSubjectListBox.Items.SortDescriptions.Clear();
+            theSubjectListBox.Items.GroupDescriptions.Clear();
             theSubjectListBox.Items.SortDescriptions.Add(new SortDescription("IsCreateNew", ListSortDirection.Descending));
             // Subjects that have a first name come before those without one, in either direction.
             // Last name then breaks ties.
@@ -496,6 +498,7 @@ namespace CPSProUI.PageControls
         public void SortAlphabeticallyLastName(ListSortDirection direction)
         {
             theSubjectListBox.Items.SortDescriptions.Clear();
+            theSubjectListBox.Items.GroupDescriptions.Clear();
             theSubjectListBox.Items.SortDescriptions.Add(new SortDescription("IsCreateNew", ListSortDirection.Descending));
             theSubjectListBox.Items.SortDescriptions.Add(new SortDescription("HasLastName", ListSortDirection.Descending));
             theSubjectListBox.Items.SortDescriptions.Add(new SortDescription("LastName", direction));
@@ -505,6 +508,7 @@ namespace CPSProUI.PageControls
         public void SortByCreatedDate(ListSortDirection direction)
         {
             theSubjectListBox.Items.SortDescriptions.Clear();
+            theSubjectListBox.Items.GroupDescriptions.Clear();
             theSubjectListBox.Items.SortDescriptions.Add(new SortDescription("IsCreateNew", ListSortDirection.Descending));
             theSubjectListBox.Items.SortDescriptions.Add(new SortDescription("Created", direction));
         }
@@ -512,6 +516,7 @@ namespace CPSProUI.PageControls
         public void SortByModifiedDate(ListSortDirection direction)
         {
             theSubjectListBox.Items.SortDescriptions.Clear();
+            theSubjectListBox.Items.GroupDescriptions.Clear();
             theSubjectListBox.Items.SortDescriptions.Add(new SortDescription("IsCreateNew", ListSortDirection.Descending));
             theSubjectListBox.Items.SortDescriptions.Add(new SortDescription("LastModified", direction));
         }
