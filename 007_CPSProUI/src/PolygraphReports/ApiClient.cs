@@ -33,7 +33,8 @@ namespace CPSProUI.PolygraphReports
 		private readonly HttpClient _httpClient;
 
 		/// <summary>
-		/// Sent as the Secret field in the body of every login and registration request.
+		/// Sent as the Secret field in the body of every login request, and of every registration
+		/// request that supplies no secret.
 		/// </summary>
 		private const string ApiKey = "YOUR_API_SECRET";
 
@@ -152,8 +153,8 @@ namespace CPSProUI.PolygraphReports
 				Name = name,
 				Email = email,
 				Password = password,
-				ClientName = "Prinonia",
-				Secret = ApiKey
+				ClientName = clientName,
+				Secret = secret ?? ApiKey
 			};
 
 			var json = JsonConvert.SerializeObject(request);
