@@ -76,7 +76,7 @@ namespace CPSProUI
             // Login returns null on every failure and shows its own message, so a null result
             // leaves the dialog open for another attempt.
             var authDetails = await this.Login();
-            if (null != authDetails)
+            if (null != authDetails && !this._taskCompletionSource.Task.IsCompleted)
             {
                 // The accept event is raised and navigation happens before the task result is set,
                 // so code awaiting the result runs after the dialog has been dismissed.
@@ -194,7 +194,7 @@ namespace CPSProUI
             base.OnPreviewKeyUp(e);
             // Key-up is handled during the preview phase, so Return starts a login from any child
             // control, including while the focus is on the Cancel button.
-            if (e.Key == Key.Return)
+            if (e.Key == Key.Return && this.btnAccept.IsEnabled)
             {
                 this.btnAccept_Click(this, new RoutedEventArgs());
             }
