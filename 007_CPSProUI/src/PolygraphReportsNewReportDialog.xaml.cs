@@ -23,6 +23,7 @@ namespace CPSProUI
         private readonly ApiClient _apiClient = null;
         private readonly AuthDetails _authDetails = null;
         private readonly TaskCompletionSource<Report> _taskCompletionSource;
+        private bool _isCreating = false;
 
         public static readonly DependencyProperty HeaderProperty = DependencyProperty.Register(nameof(Header), typeof(string), typeof(PolygraphReportsNewReportDialog), new FrameworkPropertyMetadata(I18n.tr("cpsproi18n_polygraphreports_create_report"), FrameworkPropertyMetadataOptions.None));
         public static readonly DependencyProperty ReportNameProperty = DependencyProperty.Register(nameof(ReportName), typeof(string), typeof(PolygraphReportsNewReportDialog), new FrameworkPropertyMetadata(string.Empty, FrameworkPropertyMetadataOptions.None, (DependencyObject d, DependencyPropertyChangedEventArgs e) =>
@@ -162,6 +163,11 @@ namespace CPSProUI
 
         private async void btnAccept_Click(object sender, RoutedEventArgs e)
         {
+            if (this._isCreating)
+            {
+                return;
+            }
+            this._isCreating = true;
             try
             {
                 this.lblStatusMessage.Content = I18n.tr("cpsproi18n_polygraphreports_creating_new_report");
@@ -172,6 +178,8 @@ namespace CPSProUI
                     EnhancedTranscription = this.EnhancedTranscription
                 };
                 var report = await this._apiClient.CreateReportAsync(this._authDetails, createReportRequest);
+                // Cancel was clicked while the request ran: the dialog is already dismissed.
+                if (this._taskCompletionSource.Task.IsCompleted) return;
                 this.lblStatusMessage.Content = I18n.tr("cpsproi18n_polygraphreports_creating_new_report_success");
                 // On success, the result is set before the dialog is dismissed below.
                 this._taskCompletionSource.SetResult(report);
@@ -182,10 +190,12 @@ namespace CPSProUI
                 this.lblStatusMessage.Content = I18n.tr("cpsproi18n_polygraphreports_creating_new_report_no_credits");
                 // Running out of credits keeps the dialog open and the task pending, so the user
                 // can cancel or try again.
+                this._isCreating = false;
                 return;
             }
             catch (Exception err)
             {
+                if (this._taskCompletionSource.Task.IsCompleted) return;
                 var message = err.Message;
                 NavigationManager.ShowToast(message, NotificationType.Error, true);
                 // Any other error is passed to the awaiting caller, and the dialog then closes
