@@ -42,6 +42,7 @@ namespace CPSProUI
         private AuthDetails _authDetails;
         private TaskCompletionSource<Report> _taskCompletionSource;
         private CancellationTokenSource _globalCancellationTokenSource;
+        private bool _cancelRequested;
         public PolygraphReportsUploadDialog(
             UserProfileManager profileManager,
             IFileSystem fileSystem,
@@ -174,10 +175,19 @@ namespace CPSProUI
             // same instance the caller handed in.
             var tcs = _taskCompletionSource;
             // UploadDocuments returns null on validation failure, failed or cancelled uploads, or
-            // any exception, so the caller's task completes with null in those cases.
+            // any exception; unless the dialog was cancelled, Accept is enabled again so the user
+            // can correct the input and retry.
             var result = await UploadDocuments();
 
+            if (result == null && !_cancelRequested)
+            {
+                btnAccept.IsEnabled = true;
+                return;
+            }
+
             tcs.SetResult(result);
+
+            if (_cancelRequested) return;
 
             RaiseCompleteAcceptEvent();
             NavigationManager.Navigate();
@@ -188,6 +198,7 @@ namespace CPSProUI
             var result = await NavigationManager.ShowConfirmationDialogAsync("Are you sure you want to cancel this report?");
             if (result)
             {
+                _cancelRequested = true;
                 try
                 {
                     await _apiClient.DeleteReportAsync(_authDetails, ReportDetails.Id);
@@ -262,7 +273,7 @@ namespace CPSProUI
             {
                 Title = "Select file for " + documentItem.DocumentName,
                 Filter = GetFileFilter(documentItem.GeneralFileType),
-                InitialDirectory = Path.GetFullPath(startingDir)
+                InitialDirectory = string.IsNullOrEmpty(startingDir) ? null : Path.GetFullPath(startingDir)
             };
 
             if (openFileDialog.ShowDialog() == true)
