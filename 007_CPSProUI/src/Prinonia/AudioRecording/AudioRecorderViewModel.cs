@@ -502,7 +502,7 @@ namespace Prinonia.AudioRecording
                     }
                     else
                     {
-                        this.waveIn.WaveFormat = new WaveFormat(44000, 16, 1);
+                        this.waveIn.WaveFormat = new WaveFormat(44100, 16, 1);
                     }
 
                     // create the target file
@@ -649,6 +649,16 @@ namespace Prinonia.AudioRecording
                     this._wmaWriter = null;
                 }
                 this._targetFileStream = null;
+                if (this.waveOut != null)
+                {
+                    this.waveOut.Dispose();
+                    this.waveOut = null;
+                }
+                if (this.waveIn != null)
+                {
+                    this.waveIn.Dispose();
+                    this.waveIn = null;
+                }
             }
             catch (Exception ex)
             {
