@@ -35,7 +35,7 @@ namespace Prinonia.AudioRecording
             if (matchKHz.Success && matchKHz.Groups[1].Success)
             {
                 double kHz = 0;
-                double.TryParse(matchKHz.Groups[1].Value, out kHz);
+                double.TryParse(matchKHz.Groups[1].Value, NumberStyles.Float, CultureInfo.InvariantCulture, out kHz);
                 // Fractional rates are truncated, so "44.1 kHz" becomes 44; an unparsable value
                 // leaves KHz at 0.
                 this.KHz = (int)kHz;
@@ -51,7 +51,7 @@ namespace Prinonia.AudioRecording
             if (matchChan.Success && matchChan.Groups[1].Success)
             {
                 decimal chan = 0.0M;
-                if (decimal.TryParse(matchChan.Groups[1].Value, out chan))
+                if (decimal.TryParse(matchChan.Groups[1].Value, NumberStyles.Number, CultureInfo.InvariantCulture, out chan))
                 {
                     this.Channels = (int)chan;
                     // A fractional channel count rounds up, so "5.1 chan" gives Channels = 6 while
