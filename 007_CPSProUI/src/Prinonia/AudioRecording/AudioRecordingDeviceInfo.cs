@@ -3,12 +3,13 @@ namespace Prinonia.AudioRecording
     public class AudioRecordingDeviceInfo
     {
         /// <summary>
-        /// The isDefault argument is never stored, so IsDefault always stays false.
+        /// The isDefault argument is stored in IsDefault.
         /// </summary>
         public AudioRecordingDeviceInfo(string deviceName, int numChannels, bool isDefault)
         {
             this.DeviceName = deviceName;
             this.Channels = numChannels;
+            this.IsDefault = isDefault;
         }
 
         public string DeviceName { get; private set; }
