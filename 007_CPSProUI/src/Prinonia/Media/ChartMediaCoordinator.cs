@@ -147,8 +147,8 @@ namespace Prinonia.Media
 
         /// <summary>
         /// Pauses and detaches the current chart player and controls, and unhooks the events so the
-        /// old player can no longer call back here. The cached media lists and the sync counter are
-        /// reset too. m_cachedChartId is kept.
+        /// old player can no longer call back here. The cached media lists, the chart id and the
+        /// sync counter are reset too.
         /// </summary>
         public void ClearReferences()
         {
@@ -171,6 +171,7 @@ namespace Prinonia.Media
             this.m_cachedChartAudioFiles = null;
             this.m_cachedRelevantChartAudioFiles = null;
             this.m_positionChangedCounter = 0;
+            this.m_cachedChartId = null;
         }
 
         /// <summary>
@@ -626,7 +627,7 @@ namespace Prinonia.Media
                         coordinatedPlayer.Play(false);
                     }
 
-                    TimeSpan newPosition = mediaOffsetTimeSpan.Subtract(chartPosition);
+                    TimeSpan newPosition = chartPosition.Subtract(mediaOffsetTimeSpan);
                     this.SetPlaybackPosition(coordinatedPlayer, newPosition);
                 }
             }
@@ -802,6 +803,7 @@ namespace Prinonia.Media
                                     {
                                         this.m_cachedChartVideoFiles = null;
                                         this.m_cachedRelevantChartVideoFiles = null;
+                                        this.m_cachedChartId = null;
                                         return;
                                     }
 
@@ -859,6 +861,7 @@ namespace Prinonia.Media
                                 {
                                     this.m_cachedChartAudioFiles = null;
                                     this.m_cachedRelevantChartAudioFiles = null;
+                                    this.m_cachedChartId = null;
                                     return;
                                 }
 
