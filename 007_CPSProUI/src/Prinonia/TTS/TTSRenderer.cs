@@ -22,6 +22,7 @@ namespace Prinonia.TTS
         private bool _lastWordSpokenFired;
         private string voice;
         private TaskCompletionSource<bool> speakCompletionSource;
+        private Prompt currentPrompt;
         private readonly EventHandler<SpeakStartedEventArgs> speakStartedHandler;
         private readonly EventHandler<SpeakCompletedEventArgs> speakCompletedHandler;
         private readonly EventHandler<SpeakProgressEventArgs> speakProgressHandler;
@@ -91,6 +92,9 @@ namespace Prinonia.TTS
             {
                 lock (speakLock)
                 {
+                    // A replaced utterance's completion must not touch the current one
+                    if (e.Prompt != currentPrompt) return;
+
                     // Fire LastWordSpoken if not already fired (for short messages)
                     if (_currentWords != null && !_lastWordSpokenFired && _currentWords.Count > 0)
                     {
@@ -153,19 +157,20 @@ namespace Prinonia.TTS
             lock (speakLock)  // Ensure thread-safety
             {
                 // Initialize completion tracking for this speak session
+                var previousCompletionSource = speakCompletionSource;
                 speakCompletionSource = new TaskCompletionSource<bool>();
 
-                // Cancelling the previous utterance makes its completed event fire; the task
-                // source is replaced first, so the old awaiter may stay pending rather than be
-                // completed.
+                // Cancelling the previous utterance makes its completed event fire; that event is
+                // ignored for the new utterance, so the old awaiter is completed here.
                 synth.SpeakAsyncCancelAll();  // Clear any existing speech
+                previousCompletionSource?.TrySetResult(true);
 
                 // Initialize word tracking
                 _currentWords = text.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries).ToList();
                 _currentWordIndex = 0;
                 _lastWordSpokenFired = false; // Reset flag
 
-                synth.SpeakAsync(text);  // Start asynchronous speech
+                currentPrompt = synth.SpeakAsync(text);  // Start asynchronous speech
             }
             Task completion;
             lock (speakLock)
