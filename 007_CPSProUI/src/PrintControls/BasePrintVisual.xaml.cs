@@ -120,7 +120,7 @@ namespace CPSProUI.PrintControls
                     headerGrid.Children.Add(theLabel);
 
                     theLabel = new Label();
-                    theLabel.Content = value2;
+                    theLabel.Content = value2.Replace("_", "__");
                     theLabel.Padding = new Thickness(0, 0, 0, 0);
                     theLabel.Margin = new Thickness(2);
                     theLabel.SetValue(Grid.RowProperty, headerGrid.RowDefinitions.Count - 1);
@@ -156,7 +156,7 @@ namespace CPSProUI.PrintControls
             {
                 foreach (System.Windows.Controls.RowDefinition rd in this.RDRows)
                 {
-                    rd.Height = new System.Windows.GridLength(maxwidth / System.Convert.ToDouble(this.RDCols.Count));
+                    rd.Height = new System.Windows.GridLength(maxwidth / System.Convert.ToDouble(this.RDCols != null ? this.RDCols.Count : 1));
                 }
             }
 
