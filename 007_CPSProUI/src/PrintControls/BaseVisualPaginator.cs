@@ -72,7 +72,12 @@ namespace CPSProUI.PrintControls
             //to avoid problems, we remove the theVisual from any container other then our scroller.
             if (m_PrintVisual.Parent != null)
             {
-                (m_PrintVisual.Parent as Panel).Children.Remove(m_PrintVisual);
+                if (m_PrintVisual.Parent is Panel)
+                    (m_PrintVisual.Parent as Panel).Children.Remove(m_PrintVisual);
+                else if (m_PrintVisual.Parent is ContentControl)
+                    (m_PrintVisual.Parent as ContentControl).Content = null;
+                else if (m_PrintVisual.Parent is Decorator)
+                    (m_PrintVisual.Parent as Decorator).Child = null;
             }
 
             m_PrintVisual.HorizontalAlignment = HorizontalAlignment.Left;
@@ -591,6 +596,7 @@ namespace CPSProUI.PrintControls
                         if (currentBlock is Section)
                         {
                             currentBlock.BreakPageBefore = true;
+                            m_rtb.Document.Blocks.Add(theNewBlock);
                             currentBlock = currentBlock.NextBlock;
                         }
                         else
@@ -602,9 +608,14 @@ namespace CPSProUI.PrintControls
                             // taking the Section branch.
                             Section sec = new Section(currentBlock);
                             sec.BreakPageBefore = true;
-                            // Assumes a previous block exists; the first block reaching here has
-                            // none.
-                            theDoc.Blocks.InsertAfter(prevBlock, sec);
+                            // The first block reaching here has no previous block, so it goes
+                            // back at the start of the document.
+                            if (prevBlock != null)
+                                theDoc.Blocks.InsertAfter(prevBlock, sec);
+                            else if (theDoc.Blocks.FirstBlock != null)
+                                theDoc.Blocks.InsertBefore(theDoc.Blocks.FirstBlock, sec);
+                            else
+                                theDoc.Blocks.Add(sec);
                             currentBlock = sec;
                         }
                     }
