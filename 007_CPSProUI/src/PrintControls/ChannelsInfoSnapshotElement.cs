@@ -125,7 +125,7 @@ namespace CPSProUI.PrintControls
                 // name1 "Lo" and value1 "5", the line is "Gain Lo 5". The start is 4+2+2=8, but
                 // "5" sits at index 8 only because the space after the title is also counted. The
                 // +3 for the second pair covers ", " and the space after name2.
-                int start = title != null ? title.Length : 0;
+                int start = string.IsNullOrEmpty(title) ? -1 : title.Length;
                 if (name1 != null && value1 != null)
                 {
                     start += name1.Length + 2;
