@@ -32,14 +32,13 @@ namespace CPSProUI.PrintControls
 			if (m_responseScores != null)
 			{
 				var examDate = m_responseScores.GetDateTimeOfExam().ToString("yyyy/MM/dd");
-				// "hh" is a 12-hour clock with no AM/PM marker, so morning and evening times print
-				// the same.
-				var examTime = m_responseScores.GetDateTimeOfExam().ToString("hh:mm.ss");
+				// "HH" is a 24-hour clock, so morning and evening times print differently.
+				var examTime = m_responseScores.GetDateTimeOfExam().ToString("HH:mm.ss");
 				var examinerName = m_responseScores.GetExaminerName();
 				var subjectId = m_subjectProvider.ID;
 				var subjectName = m_subjectProvider.FullName;
 				var printDate = DateTime.Now.ToString("yyyy/MM/dd");
-				var printTime = DateTime.Now.ToString("hh:mm.ss");
+				var printTime = DateTime.Now.ToString("HH:mm.ss");
 
 				LoadHeaderRow("Response Magnitudes", subjectId, subjectName, examDate, examTime, printDate, printTime, examinerName);
 
