@@ -297,7 +297,7 @@ namespace CPSProUI.Providers
                 // A component that is not an ActiveConfigProvider makes provider null, and the
                 // next line throws.
                 var provider = component as ActiveConfigProvider;
-                return provider.GetValue(Name);
+                return provider.m_config.GetValue(Node.GetNodePath());
             }
 
             public override bool IsReadOnly
@@ -321,7 +321,7 @@ namespace CPSProUI.Providers
                 // A component that is not an ActiveConfigProvider makes provider null, and the
                 // next line throws.
                 var provider = component as ActiveConfigProvider;
-                provider.SetValue(Name, value);
+                provider.m_config.SetValue(Node.GetNodePath(), value);
             }
 
             public override bool ShouldSerializeValue(object component)
