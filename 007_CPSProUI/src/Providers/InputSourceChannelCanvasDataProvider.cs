@@ -114,7 +114,7 @@ namespace CPSProUI.Providers
         {
             try
             {
-                ChannelProxy.InsertDataRange(data, destinationIndex, count, sourceFrequency, ValueGain, ValueOffset);
+                ChannelProxy.InsertDataRange(data, destinationIndex, count, sourceFrequency, gain, offset);
             }
             catch (NullReferenceException ex)
             {
