@@ -69,6 +69,7 @@ namespace CPSProUI.Providers
             if (importedFromValue != null)
             {
                 ImportedFrom = importedFromValue;
+                Fusion2ProfilesImported = false;
                 Save();
             }
         }
