@@ -96,7 +96,7 @@ namespace CPSProUI.Providers
             }
 
             var translatedName = name;
-            translatedName.ToLower().Replace(" ", "");
+            translatedName = translatedName.ToLower().Replace(" ", "");
             translatedName = I18n.tr("cpsproi18n_subjectinfosection__" + translatedName);
 
             if (translatedName != null && translatedName != "")
