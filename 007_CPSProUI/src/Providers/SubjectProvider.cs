@@ -376,6 +376,7 @@ namespace CPSProUI.Providers
                         bool tryAgain = false;
                         do
                         {
+                            tryAgain = false;
                             try
                             {
                                 if (!c.RequiresNewerSoftware)
@@ -1892,7 +1893,7 @@ namespace CPSProUI.Providers
             }
             string lookup = name;
             // Translated string dictionaries contain the name of the original section in the default language as the translation key.
-            lookup.ToLower().Replace(" ", "");
+            lookup = lookup.ToLower().Replace(" ", "");
             lookup = CPSProUI.i18n.I18n.tr("cpsproi18n_subjectinfosection__" + lookup);
            
             if (lookup != null && lookup != "")
