@@ -118,7 +118,13 @@ namespace CPSProUI.Providers
                 return string.Empty;
             }
 
-            // Any value other than an item, including null, throws.
+            // A null value (no selection) converts back to an empty string.
+            if (value == null)
+            {
+                return string.Empty;
+            }
+
+            // Any other value that is not an item throws.
             throw new NotImplementedException();
         }
 
