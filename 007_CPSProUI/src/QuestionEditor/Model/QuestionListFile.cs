@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.IO;
 using System.Xml.Linq;
 
@@ -34,7 +35,7 @@ namespace CPSProUI.QuestionEditor.Model
             var attr = theDoc.Root.Attribute("Version");
             // A Version that fails to parse becomes 0, not 1.0, because TryParse overwrites the
             // default on failure.
-            double.TryParse(attr != null ? attr.Value : "1.0", out version);
+            double.TryParse(attr != null ? attr.Value : "1.0", NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out version);
 
             Version = version;
 
