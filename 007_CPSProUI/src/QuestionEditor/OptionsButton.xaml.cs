@@ -48,7 +48,7 @@ namespace CPSProUI.QuestionEditor
 
             // The "fromCurrentSubject" item is left out of what this menu offers and out of the
             // ItemsSource set below.
-            menuItems = menuItems.Where(i => i.Id != "fromCurrentSubject");
+            menuItems = menuItems.Where(i => i.Id != "fromCurrentSubject").ToList();
 
             foreach (object item in menuItems)
             {
