@@ -149,10 +149,11 @@ namespace CPSProUI.QuestionEditor
         /// <param name="questionID">The question ID</param>
         public static void DeleteQuestion(string questionID)
         {
-            // Only the in-memory list is changed here; no Save is called.
+            // The list is changed and saved while holding the lock, as in AddQuestion.
             lock (_questionLibrary)
             {
                 _questionLibrary.DeleteQuestionById(questionID);
+                _questionLibrary.Save();
             }
         }
 
