@@ -58,7 +58,15 @@ namespace CPSProUI.QuestionEditor
             // including an empty one, is loaded as plain text.
             if (content.StartsWith(@"{\rtf"))   // RTF handling
             {
-                rtb.SetRtfContent(content);
+                try
+                {
+                    rtb.SetRtfContent(content);
+                }
+                catch
+                {
+                    rtb._ignoreContentSet = false;
+                    throw;
+                }
 
                 // update the plain text data members
                 var textRange = new TextRange(rtb.Document.ContentStart, rtb.Document.ContentEnd);
@@ -256,7 +264,15 @@ namespace CPSProUI.QuestionEditor
                     // The flag is raised before Load so that the text change events from loading
                     // do not mark the box dirty.
                     _ignoreContentSet = true;
-                    textRange.Load(stream, type);
+                    try
+                    {
+                        textRange.Load(stream, type);
+                    }
+                    catch
+                    {
+                        _ignoreContentSet = false;
+                        throw;
+                    }
                 }
             }
 
