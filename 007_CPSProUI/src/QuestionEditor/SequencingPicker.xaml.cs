@@ -426,13 +426,20 @@ namespace CPSProUI.QuestionEditor
                                 System.IO.Directory.CreateDirectory(questionPath);
                             }
                             string nameToUse = string.Format("{0}.ques", template.Name);
-                            // The suffix is the count of files starting with the template name.
+                            // The suffix starts at the count of files starting with the template
+                            // name and rises past any name already taken.
                             // Example: with "Base.ques" and "Base1.ques" present the copy becomes
                             // "Base2.ques". Other files sharing that prefix raise the count too.
                             string[] answerFiles = System.IO.Directory.GetFiles(questionPath, string.Format("{0}*.ques", template.Name));
                             if (answerFiles.Length > 0)
                             {
-                                nameToUse = string.Format("{0}{1}.ques", template.Name, answerFiles.Length);
+                                int suffix = answerFiles.Length;
+                                nameToUse = string.Format("{0}{1}.ques", template.Name, suffix);
+                                while (System.IO.File.Exists(System.IO.Path.Combine(questionPath, nameToUse)))
+                                {
+                                    suffix++;
+                                    nameToUse = string.Format("{0}{1}.ques", template.Name, suffix);
+                                }
                             }
                             template.SaveAsQuestionList(System.IO.Path.Combine(questionPath, nameToUse), true);
                             // The subject's list is refreshed before QuestionList is set, so the
