@@ -117,10 +117,19 @@ namespace CPSProUI
             // Stride counts padded row bytes. For example, a 100-pixel-wide 24bpp image has a
             // stride of 300, so 50 rows give a 15000-byte buffer. Fixed 96 DPI makes one pixel
             // equal one device-independent unit.
+            // Formats without a direct WPF match are read back as 32bpp ARGB.
+            System.Drawing.Imaging.PixelFormat lockFormat = bitmap.PixelFormat;
+            if (lockFormat != System.Drawing.Imaging.PixelFormat.Format24bppRgb &&
+                lockFormat != System.Drawing.Imaging.PixelFormat.Format32bppArgb &&
+                lockFormat != System.Drawing.Imaging.PixelFormat.Format32bppRgb)
+            {
+                lockFormat = System.Drawing.Imaging.PixelFormat.Format32bppArgb;
+            }
+
             BitmapData bitmapData = bitmap.LockBits(
                 new Rectangle(0, 0, bitmap.Width, bitmap.Height),
                 ImageLockMode.ReadOnly,
-                bitmap.PixelFormat);
+                lockFormat);
 
             var format = bitmapData.PixelFormat;
 
