@@ -69,8 +69,8 @@ namespace CPSProUI.ReportControls.Analysis
 
         /// <summary>
         /// Picks a score from a separate modal listing. Only the last selected item is kept.
-        /// DetermineValidity is not called afterwards, so the warning panel and IsValid keep their
-        /// previous state until another event refreshes them.
+        /// DetermineValidity is called afterwards, so the warning panel and IsValid reflect the
+        /// chosen score.
         /// </summary>
         private void Button_Click(object sender, RoutedEventArgs e)
         {
@@ -90,6 +90,8 @@ namespace CPSProUI.ReportControls.Analysis
                     _score.AssignToContainerObject(serialization, Config, SubjectInfo.Subject);
                     txtScoresheetName.Text = Path.GetFileNameWithoutExtension(filePath).Trim();
                 }
+
+                DetermineValidity();
             }, (cancelObject, ev) =>
             {
 
