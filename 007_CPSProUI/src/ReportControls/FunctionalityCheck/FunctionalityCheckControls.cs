@@ -15,8 +15,8 @@ namespace CPSProUI.ReportControls.FunctionalityCheck
     {
         /// <summary>
         /// Field identifier this section registers under; the three sections in this file share
-        /// category, icon and OrderIndex 22 and differ only by this ID and the provider value they
-        /// write.
+        /// category, icon and OrderIndex 22 and differ by this ID, their title and the provider
+        /// value they write.
         /// </summary>
         const string ID = "LastSensorInfo";
 
@@ -26,8 +26,8 @@ namespace CPSProUI.ReportControls.FunctionalityCheck
             // No options panel: the value always comes from the current instrument check, so there
             // is nothing to configure and the section is usable as soon as it is added.
             this.HasOptions = false;
-            this.SetTitle("Exam Date");
-            this.SetShortTitle("Exam Date");
+            this.SetTitle("Sensor Info");
+            this.SetShortTitle("Sensor Info");
         }
         
         /// <summary>
@@ -82,8 +82,8 @@ namespace CPSProUI.ReportControls.FunctionalityCheck
         {
             InitializeComponent();
             this.HasOptions = false;
-            this.SetTitle("Exam Date");
-            this.SetShortTitle("Exam Date");
+            this.SetTitle("Examiner");
+            this.SetShortTitle("Examiner");
         }
 
         /// <summary>
