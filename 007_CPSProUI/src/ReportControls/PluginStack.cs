@@ -156,6 +156,11 @@ namespace CPSProUI.ReportControls
                 CurrentPlugin.Plugin.ValidationChanged += Plugin_ValidationChanged;
                 CurrentPlugin.Plugin.NotifyNavigate();
             }
+            else if (_previousPlugin != null)
+            {
+                _previousPlugin.Plugin.ValidationChanged -= Plugin_ValidationChanged;
+                _previousPlugin = null;
+            }
             if (CurrentPluginChanged != null)
             {
                 CurrentPluginChanged(this, e);
@@ -245,6 +250,10 @@ namespace CPSProUI.ReportControls
             if (index < 0)
                 return false;
             _items.RemoveAt(index);
+            if ((item == CurrentPlugin) && (_items.Count > 0))
+                CurrentPlugin = _items[Math.Min(index, _items.Count - 1)];
+            else if (index < _currentIndex)
+                _currentIndex--;
             HasPrevious     = (_currentIndex > 0) ? true : false;
             HasNext         = (_currentIndex < _items.Count - 1) ? true : false;
             SetIsValid();
@@ -261,6 +270,8 @@ namespace CPSProUI.ReportControls
         {
             this.CheckReentrancy();
             _items.Insert(index, item);
+            if (index <= _currentIndex)
+                _currentIndex++;
             HasPrevious     = (_currentIndex > 0) ? true : false;
             HasNext         = (_currentIndex < _items.Count - 1) ? true : false;
             SetIsValid();
@@ -277,6 +288,10 @@ namespace CPSProUI.ReportControls
             this.CheckReentrancy();
             PluginStackItem item = _items[index];
             _items.RemoveAt(index);
+            if ((item == CurrentPlugin) && (_items.Count > 0))
+                CurrentPlugin = _items[Math.Min(index, _items.Count - 1)];
+            else if (index < _currentIndex)
+                _currentIndex--;
             HasPrevious     = (_currentIndex > 0) ? true : false;
             HasNext         = (_currentIndex < _items.Count - 1) ? true : false;
             SetIsValid();
