@@ -38,7 +38,7 @@ namespace CPSProUI.ReportControls.SubjectInfo
 		}
 
 		/// <summary>
-		/// Keys must match SubjectInformationItem.Name values exactly, because GenerateContent
+		/// Keys must match SubjectInformationItem.Name values, ignoring case, because GenerateContent
 		/// indexes this dictionary with the item name and throws KeyNotFoundException on any other
 		/// name.
 		/// </summary>
@@ -46,7 +46,7 @@ namespace CPSProUI.ReportControls.SubjectInfo
 
 		static BioSectionPlugin()
 		{
-			ItemProxies = new Dictionary<String, ItemProxy>();
+			ItemProxies = new Dictionary<String, ItemProxy>(StringComparer.CurrentCultureIgnoreCase);
 			// Insertion order sets the order of the checkboxes and of the table rows, since the
 			// constructor walks these keys in turn.
 			ItemProxies.Add("FirstName", new ItemProxy("cpsproi18n_biosection__firstname",   "FirstName"));
