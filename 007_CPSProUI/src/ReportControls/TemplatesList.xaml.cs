@@ -15,6 +15,7 @@ namespace CPSProUI.ReportControls
 
         public TemplatesList()
         {
+            this.Templates = new ObservableCollection<TemplateListItem>();
             InitializeComponent();
 
             // The constructor adds a "Test Item" entry with no real file. It stays until the
@@ -27,8 +28,8 @@ namespace CPSProUI.ReportControls
         #region Templates DependencyProperty
 
         /// <summary>
-        /// The default collection is created once and shared by every TemplatesList that never
-        /// assigns its own Templates. Clearing or adding in one of them changes all of them.
+        /// The metadata default collection is created once; each TemplatesList therefore assigns
+        /// its own collection in the constructor so instances do not share items.
         /// </summary>
         public static readonly DependencyProperty TemplatesProperty = DependencyProperty.Register("Templates",
             typeof(ObservableCollection<TemplateListItem>),
