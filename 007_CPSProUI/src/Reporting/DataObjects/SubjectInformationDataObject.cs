@@ -105,12 +105,12 @@ namespace CPSProUI.Reporting.DataObjects
         }
 
         /// <summary>
-        /// Recursively renders a list item. A list with exactly one child collapses to that child's
-        /// table.
+        /// Recursively renders a list item. A list whose only child has children of its own
+        /// collapses to that child's table.
         /// </summary>
         private Table getItemsTable(SubjectInformationItem item)
         {
-            if (item.InformationItemsCount == 1)
+            if (item.InformationItemsCount == 1 && item.InformationItems.First().InformationItems != null && item.InformationItems.First().InformationItemsCount > 0)
             {
                 return getItemsTable(item.InformationItems.First());
             }
@@ -229,8 +229,7 @@ namespace CPSProUI.Reporting.DataObjects
                             {
                                 string s = item2.TextItems.First().Value;
                                 // Text that begins with the RTF header is parsed into a temporary
-                                // document, and only its first block is moved into the cell. Any
-                                // further blocks are dropped.
+                                // document, and all its blocks are moved into the cell.
                                 if (s.StartsWith(@"{\rtf"))
                                 {
                                     FlowDocument document = getDocument();
@@ -239,7 +238,10 @@ namespace CPSProUI.Reporting.DataObjects
                                     MemoryStream ms = new MemoryStream(Encoding.UTF8.GetBytes(s));
                                     range.Load(ms, DataFormats.Rtf);
                                     ms.Dispose();
-                                    cell.Blocks.Add(document.Blocks.FirstBlock);
+                                    foreach (Block b in new List<Block>(document.Blocks))
+                                    {
+                                        cell.Blocks.Add(b);
+                                    }
                                     row.Cells.Add(cell);
                                 }
                                 else
