@@ -306,7 +306,7 @@ namespace CPSProUI.SequenceManagement
                 UndoAllActions();
                 TextPointer start = GetTextPointerAtOffset(theRtfBox.Document.ContentStart, startIndex);
                 // The end is counted from the start pointer, so length is measured in text
-                // characters only, skipping element boundaries between runs.
+                // characters, with each paragraph end counted as a line break as in the plain text.
                 TextPointer end = GetTextPointerAtOffset(start, length);
                 if (start != null && end != null && start.CompareTo(end) < 0)
                 {
@@ -349,6 +349,17 @@ namespace CPSProUI.SequenceManagement
                         return pointer.GetPositionAtOffset(offset - counted);
                     }
                     counted += runLength;
+                }
+                else if (pointer.GetPointerContext(LogicalDirection.Forward) == TextPointerContext.ElementEnd
+                    && pointer.GetAdjacentElement(LogicalDirection.Forward) is Paragraph)
+                {
+                    // A paragraph end counts as a line break, as it does in the range's plain text.
+                    int breakLength = Environment.NewLine.Length;
+                    if (counted + breakLength >= offset)
+                    {
+                        return counted + breakLength > offset ? pointer : pointer.GetNextContextPosition(LogicalDirection.Forward);
+                    }
+                    counted += breakLength;
                 }
             }
             // Returned when the offset lies beyond all text after start; HighlightText then
