@@ -292,7 +292,7 @@ namespace CPSProUI.SequenceManagement
         {
             StopAnswerTimeoutTimer();
             StopCountdown();
-            StopAnswerTimeoutTimer();
+            StopOnsetToOnsetTimer();
             m_askedQuestions.Clear();
             this.m_JumpedFromStage = QuestionStage.None;
 
