@@ -701,7 +701,7 @@ namespace CPSProUI
                 {
                     if (listItem == theItem)
                     {
-                        ScrollToLocation(scrollToVerticalOffset);
+                        ScrollToLocation(scrollToVerticalOffset - (ScrollViewer != null ? ScrollViewer.VerticalOffset : 0.0));
                         return;
                     }
                     if (listItem.Visibility == Visibility.Visible)
