@@ -48,6 +48,8 @@ namespace CPSProUI
 
             DisableAllToolbarButtons();
             HideAllToolbarButtons();
+            // An empty start raises no TextChanged, so Accept is set from the text here too.
+            btnAccept.IsEnabled = !string.IsNullOrEmpty(txtText.Text);
 
             // Focus goes to the text box last so typing can start as soon as the dialog appears.
             this.txtText.Focus();
@@ -144,7 +146,7 @@ namespace CPSProUI
             if (btnAccept != null)
             {
                 // Only allow Accept button to be enabled when there is a text value
-                if (txtText.Text == null)
+                if (string.IsNullOrEmpty(txtText.Text))
                 {
                     btnAccept.IsEnabled = false;
                 }
