@@ -309,7 +309,7 @@ namespace CPSProUI
                     renamedSheet.AssignToContainerObject(_serialization, _profileManager.CurrentProfile.Config, _activeSubjectProvider.Subject);
 
                     //then, re-save the model with the appropriate name - we MUST do this before re-selecting the model below.
-                    renamedSheet.Name = System.IO.Path.GetFileNameWithoutExtension(newName);
+                    renamedSheet.Name = System.IO.Path.GetFileNameWithoutExtension(newPath);
                     // The sheet is marked dirty so that Save actually writes the new name.
                     renamedSheet.IsDirty = true;
                     renamedSheet.Save(SerializerKind.CPSpro2010);
@@ -440,13 +440,15 @@ namespace CPSProUI
                     //Name the file based on the serialized name of the questionlist,
                     //appending a number if necessary to prevent clobbering an existing questionlist file
                     var newQuestionListFilename = qlp.Name;
-                    // The wildcard counts every file starting with the name. For example, with
-                    // "Intake.ques" already present the count is 1 and the moved file becomes
-                    // "Intake1.ques".
+                    // The wildcard counts every file starting with the name, and the suffix rises
+                    // past any name already taken. For example, with "Intake.ques" already present
+                    // the count is 1 and the moved file becomes "Intake1.ques".
                     var existingQuestionListFiles = Directory.GetFiles(questionListsDir, $"{newQuestionListFilename}*.ques");
                     if (existingQuestionListFiles.Length > 0)
                     {
-                        newQuestionListFilename = $"{newQuestionListFilename}{existingQuestionListFiles.Length}";
+                        var suffix = existingQuestionListFiles.Length;
+                        while (File.Exists(Path.Combine(questionListsDir, $"{newQuestionListFilename}{suffix}.ques"))) suffix++;
+                        newQuestionListFilename = $"{newQuestionListFilename}{suffix}";
                     }
                     var newQuestionListFullPath = Path.Combine(questionListsDir, $"{newQuestionListFilename}.ques");
                     File.Move(legacyQuestionListFile, newQuestionListFullPath);
