@@ -148,8 +148,8 @@ namespace CPSProUI
             };
             // The measuring TextBlock is never added to the tree. It copies the margin, padding,
             // font and text, so its desired width includes the margin and padding and can be
-            // compared with the available width. Measuring is limited to 300 by 300.
-            dummyTB.Measure(new Size(300, 300));
+            // compared with the available width. Measuring is not limited in size.
+            dummyTB.Measure(new Size(double.PositiveInfinity, double.PositiveInfinity));
             Size desiredSize = dummyTB.DesiredSize;
             double width = desiredSize.Width;
             if (width > availableSize.Width)
@@ -466,10 +466,10 @@ namespace CPSProUI
         public static bool IsComboBoxSelectedValueNull(ComboBox thebox)
         {
             if (thebox == null || thebox.SelectedItem == null) return true;
-            // Assumes the selected item is a ComboBoxItem. Any other kind of item makes the cast
-            // throw.
-            if (((ComboBoxItem)thebox.SelectedItem).Content == null) return true;
-            string theval = ((ComboBoxItem)thebox.SelectedItem).Content.ToString();
+            // A ComboBoxItem is tested by its Content. Any other kind of item is tested itself.
+            object content = thebox.SelectedItem is ComboBoxItem ? ((ComboBoxItem)thebox.SelectedItem).Content : thebox.SelectedItem;
+            if (content == null) return true;
+            string theval = content.ToString();
             if (theval == null || theval == "") return true;
             return false;
         }
