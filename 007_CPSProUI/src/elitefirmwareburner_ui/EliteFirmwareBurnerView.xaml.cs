@@ -53,7 +53,15 @@ namespace elitefirmwareburner_ui
             // ShowDialog returns bool?, and only true means a file was chosen.
             if (result == true)
             {
-                VM?.SelectFirmwareBundle(openFileDialog.FileName);
+                try
+                {
+                    VM?.SelectFirmwareBundle(openFileDialog.FileName);
+                }
+                catch
+                {
+                    MessageBox.Show(this, CPSProUI.i18n.I18n.tr("cpsproi18n_general_error_loading_file", openFileDialog.FileName),
+                        CPSProUI.i18n.I18n.tr("cpsproi18n_global__general_error_title"), MessageBoxButton.OK, MessageBoxImage.Error);
+                }
             }
         }
 
