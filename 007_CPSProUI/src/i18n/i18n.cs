@@ -330,14 +330,25 @@ namespace CPSProUI.i18n
             return null;
         }
 
+        [System.Runtime.InteropServices.DllImport("gdi32.dll")]
+        private static extern bool DeleteObject(System.IntPtr hObject);
+
         static System.Windows.Media.Imaging.BitmapSource loadBitmap(System.Drawing.Bitmap source)
         {
-            // GetHbitmap creates a GDI handle for every call, and nothing here releases it.
-            return System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(
-                          source.GetHbitmap(),
-                          System.IntPtr.Zero,
-                          System.Windows.Int32Rect.Empty,
-                          System.Windows.Media.Imaging.BitmapSizeOptions.FromEmptyOptions());
+            // GetHbitmap creates a GDI handle for every call; it is released once copied.
+            System.IntPtr hBitmap = source.GetHbitmap();
+            try
+            {
+                return System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(
+                              hBitmap,
+                              System.IntPtr.Zero,
+                              System.Windows.Int32Rect.Empty,
+                              System.Windows.Media.Imaging.BitmapSizeOptions.FromEmptyOptions());
+            }
+            finally
+            {
+                DeleteObject(hBitmap);
+            }
         }
 
         public static string tr(string key)
