@@ -455,15 +455,15 @@ namespace CPSProUI
             }
         }
         /// <summary>
-        /// Runs before each bound editing command executes, so the buttons reflect the selection as
-        /// it was before the command.
+        /// Runs before each bound editing command executes and queues a refresh, so the buttons
+        /// reflect the selection as it is after the command.
         /// </summary>
         private void command_PreviewExecuted(object sender, ExecutedRoutedEventArgs e)
         {
             // Force the format toolbar to update so that any indicator light buttons
             // get updated when toolbar commands are executed, i.e., Bold button will light up when
             // you highlight some text then make it bold
-            UpdateFormatToolbar();
+            Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Background, new Action(() => UpdateFormatToolbar()));
         }
     }
 }
