@@ -55,6 +55,8 @@ namespace Prinonia.Polygraph.Inputs
 
         protected override void OnReset()
         {
+            _samplesCounted = 0;
+            _countReached = _samplesCounted == NumberOfSamples;
         }
 
         protected override double AddDataPoint(double originalData)
