@@ -55,7 +55,7 @@ namespace Prinonia.Polygraph.Inputs
 
 				Fourier.Inverse( xfrmBuffer, FourierOptions.NoScaling );
 
-				r = xfrmBuffer[samplePos].Magnitude;
+				r = xfrmBuffer[sps / 2].Magnitude;
 
 
 				Array.Copy( zeroCopyBuffer, xfrmBuffer, fftLength );
