@@ -97,6 +97,9 @@ namespace Prinonia.Polygraph.Inputs
                         }
                     }
 
+                    m_data.Clear();
+                    m_data.AddRange(_data);
+
                     // A flat signal gives zero gain instead of dividing by zero.
                     var gain = max - min != 0 ? m_range / (max - min) : 0;
 
