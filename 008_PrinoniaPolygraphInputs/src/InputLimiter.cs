@@ -12,11 +12,11 @@ namespace Prinonia.Polygraph.Inputs
             : base(source)
         {
             // Bounds are ordered here so swapped arguments still give a valid range; NaN becomes
-            // an open bound below.
+            // an open bound first.
+            minValue = double.IsNaN(minValue) ? double.NegativeInfinity : minValue;
+            maxValue = double.IsNaN(maxValue) ? double.PositiveInfinity : maxValue;
             MinValue = Math.Min(minValue, maxValue);
             MaxValue = Math.Max(minValue, maxValue);
-            MinValue = double.IsNaN(MinValue) ? double.NegativeInfinity : MinValue;
-            MaxValue = double.IsNaN(MaxValue) ? double.PositiveInfinity : MaxValue;
         }
 
         public double MinValue
