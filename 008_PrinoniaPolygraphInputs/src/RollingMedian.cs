@@ -68,6 +68,7 @@ namespace Prinonia.Polygraph.Inputs
         protected override double AddDataPoint(double originalData)
         {
             var oldValue = _data[_index];
+            var wasFull = _full;
             _data[_index] = originalData;
             if (_index < _size - 1)
                 ++_index;
@@ -84,7 +85,7 @@ namespace Prinonia.Polygraph.Inputs
             else
                 InsertInOrder(_lowerHalf, originalData);
 
-            if (_full)
+            if (wasFull)
             {
                 // The value leaving the window is removed from whichever half can hold it;
                 // LinkedList.Remove drops one matching occurrence, so duplicates stay counted
