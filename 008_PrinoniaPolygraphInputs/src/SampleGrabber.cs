@@ -88,9 +88,8 @@ namespace Prinonia.Polygraph.Inputs
                 sqstdsum += (_data[sampleCount - i - 1] - avg) * (_data[sampleCount - i - 1] - avg);
             }
 
-            // Divides by nSamples minus one even when fewer samples exist, so short histories give
-            // a smaller deviation.
-            double std_dev = Math.Sqrt(sqstdsum / Math.Max(1, nSamples - 1));
+            // Divides by the number of samples used minus one.
+            double std_dev = Math.Sqrt(sqstdsum / Math.Max(1, Math.Min(sampleCount, nSamples) - 1));
 
             return std_dev;
         }
@@ -98,6 +97,7 @@ namespace Prinonia.Polygraph.Inputs
         protected override void OnReset()
         {
             _data.Clear();
+            _lastIndexToWrite = 0;
         }
 
         public void Serialize(Stream stream, char delimiter)
@@ -120,8 +120,8 @@ namespace Prinonia.Polygraph.Inputs
 
         public void Flush(int threshold)
         {
-            // Tracks how far the stream has been written; OnReset clears the data without
-            // resetting this index.
+            // Tracks how far the stream has been written; OnReset clears the data and resets
+            // this index.
             var newElements = _data.Count - _lastIndexToWrite;
 
             if (_streamWriter != null && newElements >= threshold)
@@ -142,6 +142,7 @@ namespace Prinonia.Polygraph.Inputs
             // Closes the output writer before detaching so no more samples reach it.
             if (_streamWriter != null)
             {
+                Flush();
                 _streamWriter.Dispose();
                 _streamWriter = null;
             }
