@@ -735,6 +735,7 @@ namespace Prinonia.Core.Config
             if (this.m_checkout != null)
             {
                 this.m_checkout.RemoveNode(node);
+                return;
             }
 
             base.RemoveNode(node);
