@@ -120,9 +120,8 @@ namespace Prinonia.Core.Firmware
 
             using (Stream entryStream = _mainFirmwareEntry.Open())
             {
-                mainFirmware.Serialize(entryStream);
+                MainFirmware.Serialize(entryStream);
             }
-            MainFirmware = mainFirmware;
         }
 
         public void AddDisplayFirmware(FirmwareFile displayFirmware, Action<byte[]> blockSigner)
@@ -151,9 +150,8 @@ namespace Prinonia.Core.Firmware
 
             using (Stream entryStream = _displayFirmwareEntry.Open())
             {
-                displayFirmware.Serialize(entryStream);
+                DisplayFirmware.Serialize(entryStream);
             }
-            DisplayFirmware = displayFirmware;
         }
 
         public void AddScreenAsset(ScreenAssetFile screenAsset, Action<byte[]> blockSigner)
