@@ -287,6 +287,11 @@ namespace Prinonia.Core.Firmware
             return Equals(this, other as FirmwareMetadata);
         }
 
+        public override int GetHashCode()
+        {
+            return GetHashCode(this);
+        }
+
         public bool Equals(IComponentMetadata x, IComponentMetadata y)
         {
             var meta1 = x as FirmwareMetadata;
@@ -319,7 +324,20 @@ namespace Prinonia.Core.Firmware
 
         public int GetHashCode(IComponentMetadata obj)
         {
-            return obj.GetHashCode();
+            var meta = obj as FirmwareMetadata;
+            if (meta == null)
+            {
+                return obj.GetHashCode();
+            }
+
+            int hash = (int)meta.FirmwareType;
+            hash = (hash * 397) ^ meta.SizeInBlocks;
+            hash = (hash * 397) ^ (meta.Version?.GetHashCode() ?? 0);
+            hash = (hash * 397) ^ (meta.Vendor?.GetHashCode() ?? 0);
+            hash = (hash * 397) ^ (meta.BundleVersion?.GetHashCode() ?? 0);
+            hash = (hash * 397) ^ meta.StartAddress;
+            hash = (hash * 397) ^ (meta.IsOfficialBuild ? 1 : 0);
+            return hash;
         }
     }
 }
