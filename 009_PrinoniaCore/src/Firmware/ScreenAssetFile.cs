@@ -83,7 +83,7 @@ namespace Prinonia.Core.Firmware
             SignedMetadataBlock = new byte[1024];
             meta.ToBytes(SignedMetadataBlock, 0);
             Array.Copy(SignedMetadataBlock, 0, rawBytes, rawBytes.Length - SignedMetadataBlock.Length, SignedMetadataBlock.Length);
-            MemoryBlocks[MemoryBlocks.Count - 1] = MemoryBlock.Create(blockAddress, rawBytes);
+            MemoryBlocks[MemoryBlocks.Count - 1] = MemoryBlock.Create(blockAddress - 1, rawBytes);
         }
 
         private static List<byte[]> ReadMemoryBlocks(Stream stream)
