@@ -178,7 +178,7 @@ namespace Prinonia.Core.Firmware
 
             var name = Encoding.UTF8.GetString(buffer, offset, 20).Trim();
             if (name.IndexOf('\0') > 0) name = name.Substring(0, name.IndexOf('\0'));
-            if (name.LastIndexOf("_screen") != name.Length - 7) name += "_screen";
+            if (!name.EndsWith("_screen", StringComparison.Ordinal)) name += "_screen";
             offset += 20;
 
             int startAddress = (int)((buffer[offset++] << 8) + buffer[offset++]);
@@ -250,6 +250,11 @@ namespace Prinonia.Core.Firmware
             return Equals(this, other as ScreenAssetMetadata);
         }
 
+        public override int GetHashCode()
+        {
+            return GetHashCode(this);
+        }
+
         public bool Equals(IComponentMetadata x, IComponentMetadata y)
         {
             if (!(x is ScreenAssetMetadata) || !(y is ScreenAssetMetadata)) return false;
@@ -285,7 +290,9 @@ namespace Prinonia.Core.Firmware
 
         public int GetHashCode(IComponentMetadata obj)
         {
-            return obj.GetHashCode();
+            var meta = obj as ScreenAssetMetadata;
+            if (meta == null) return obj.GetHashCode();
+            return (meta.Name?.GetHashCode() ?? 0) ^ meta.StartAddress;
         }
     }
 
