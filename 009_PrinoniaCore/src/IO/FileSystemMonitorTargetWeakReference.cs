@@ -39,7 +39,7 @@ namespace Prinonia.Core.IO
                 e = e.Substring(0, e.Length - 3);
             }
 
-            return $"{Target.TargetFriendlyID}: {e}";
+            return $"{Target?.TargetFriendlyID}: {e}";
         }
     }
 }
