@@ -260,10 +260,10 @@ namespace Prinonia.Core.IO
 
             public override void Flush()
             {
-                // Stores only the bytes before the current Position, not Length. For example,
-                // after writing 10 bytes and seeking back to 4, Flush stores 4 bytes. GetBuffer
+                // Stores all bytes up to Length, whatever the current Position. For example,
+                // after writing 10 bytes and seeking back to 4, Flush still stores 10 bytes. GetBuffer
                 // avoids copying the whole internal buffer first.
-                var location = new byte[_memoryStream.Position];
+                var location = new byte[_memoryStream.Length];
                 Array.Copy(_memoryStream.GetBuffer(), 0, location, 0, location.Length);
                 _fileSystem.SetFileContents(_filePath, location);
             }
@@ -694,7 +694,7 @@ namespace Prinonia.Core.IO
                                 if (childNode.IsFile)
                                 {
                                     DeleteFile(childNode.FullPath);
-                                    _allNodes.Remove(cPath);
+                                    _allNodes.Remove(childNode.FullPath);
                                 }
                                 else
                                 {
@@ -875,7 +875,7 @@ namespace Prinonia.Core.IO
                 ftLastAccessTime = DateTimeToFileTime(_allNodes[cPath].LastAccessTimeUtc),
                 ftLastWriteTime = DateTimeToFileTime(_allNodes[cPath].LastWriteTimeUtc),
                 nFileSizeHigh = 0u,
-                nFileSizeLow = (uint)_allNodes[cPath].GetContent().Length
+                nFileSizeLow = _allNodes[cPath].IsFile ? (uint)_allNodes[cPath].GetContent().Length : 0u
             };
             return true;
         }
@@ -934,10 +934,10 @@ namespace Prinonia.Core.IO
                     throw new IOException("The directory name is invalid");
                 }
                 // Turns the wildcard into a regex: '.' is literal, '*' becomes ".*" and '?'
-                // becomes ".?". The regex is not anchored, so it can match anywhere in the name;
-                // "*.txt" also matches "a.txt.bak". Matching ignores case, and other regex
+                // becomes ".?". The regex is anchored, so it must match the whole name;
+                // "*.txt" does not match "a.txt.bak". Matching ignores case, and other regex
                 // characters pass through unescaped.
-                var regexFromPattern = new System.Text.RegularExpressions.Regex(pattern.Replace(".", "\\.").Replace("*", ".*").Replace("?", ".?"), System.Text.RegularExpressions.RegexOptions.IgnoreCase);
+                var regexFromPattern = new System.Text.RegularExpressions.Regex("^" + pattern.Replace(".", "\\.").Replace("*", ".*").Replace("?", ".?") + "$", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
                 var queue = new Queue<TreeNode>();
                 queue.Enqueue(node);
                 while (queue.Count > 0)
@@ -975,7 +975,7 @@ namespace Prinonia.Core.IO
                 {
                     throw new IOException("The directory name is invalid");
                 }
-                var regexFromPattern = new System.Text.RegularExpressions.Regex(pattern.Replace(".", "\\.").Replace("*", ".*").Replace("?", ".?"), System.Text.RegularExpressions.RegexOptions.IgnoreCase);
+                var regexFromPattern = new System.Text.RegularExpressions.Regex("^" + pattern.Replace(".", "\\.").Replace("*", ".*").Replace("?", ".?") + "$", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
                 var queue = new Queue<TreeNode>();
                 queue.Enqueue(node);
                 while (queue.Count > 0)
@@ -1014,7 +1014,7 @@ namespace Prinonia.Core.IO
                 {
                     throw new IOException("The directory name is invalid");
                 }
-                var regexFromPattern = new System.Text.RegularExpressions.Regex(pattern.Replace(".", "\\.").Replace("*", ".*").Replace("?", ".?"), System.Text.RegularExpressions.RegexOptions.IgnoreCase);
+                var regexFromPattern = new System.Text.RegularExpressions.Regex("^" + pattern.Replace(".", "\\.").Replace("*", ".*").Replace("?", ".?") + "$", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
                 var queue = new Queue<TreeNode>();
                 queue.Enqueue(node);
                 while (queue.Count > 0)
