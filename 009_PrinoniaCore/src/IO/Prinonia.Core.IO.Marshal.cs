@@ -54,7 +54,7 @@ namespace Prinonia.Core.IO
                             {
                                 if (i < o.Length)
                                 {
-                                    m.StructureToPtr(o.GetValue(i), (IntPtr)((int)ptr + j), false);
+                                    m.StructureToPtr(o.GetValue(i), new IntPtr(ptr.ToInt64() + j), false);
                                 }
                                 // The stride is the element type's size. With SizeConst 4 and an
                                 // int element type, 16 bytes are always returned, however long the
@@ -85,7 +85,7 @@ namespace Prinonia.Core.IO
                             // after the previous one, with no padding. Its size is taken again
                             // from the element itself, so nested records and strings get their
                             // real length.
-                            StructureToPtr(o.GetValue(i), (IntPtr)((int)ptr + j));
+                            StructureToPtr(o.GetValue(i), new IntPtr(ptr.ToInt64() + j));
                             j += SizeOf(o.GetValue(i));
                         }
                         return j;
@@ -136,9 +136,7 @@ namespace Prinonia.Core.IO
                         }
                         for (int i = 0; i < data.Length; i++)
                         {
-                            // The pointer is cast to int here, so this arithmetic assumes
-                            // addresses fit in 32 bits.
-                            System.Runtime.InteropServices.Marshal.WriteByte((IntPtr)((int)ptr + i), data[i]);
+                            System.Runtime.InteropServices.Marshal.WriteByte(new IntPtr(ptr.ToInt64() + i), data[i]);
                         }
                         return data.Length;
                     default:
@@ -183,7 +181,7 @@ namespace Prinonia.Core.IO
                         // remaining bytes are left as they were, with no zero fill.
                         for (int i = 0; i < Math.Min(data.Length, attr.SizeConst * chars); i++)
                         {
-                            System.Runtime.InteropServices.Marshal.WriteByte((IntPtr)((int)ptr + i), data[i]);
+                            System.Runtime.InteropServices.Marshal.WriteByte(new IntPtr(ptr.ToInt64() + i), data[i]);
                         }
                         // The full fixed width is always reported, whatever the string length. For
                         // example, SizeConst 8 with Unicode gives 16.
@@ -191,6 +189,17 @@ namespace Prinonia.Core.IO
                     default:
                         throw new ArgumentException("Don't know how to handle attribute: " + attr.ToString());
                 }
+            }
+            else if (field.FieldType.IsEnum)
+            {
+                object v = Convert.ChangeType(structure, Enum.GetUnderlyingType(field.FieldType));
+                m.StructureToPtr(v, ptr, false);
+                return m.SizeOf(v);
+            }
+            else if (structure != null)
+            {
+                StructureToPtr(structure, ptr);
+                return SizeOf(structure);
             }
             else
             {
@@ -232,7 +241,7 @@ namespace Prinonia.Core.IO
                 }
                 for (int i = 0; i < data.Length; i++)
                 {
-                    System.Runtime.InteropServices.Marshal.WriteByte((IntPtr)((int)ptr + i), data[i]);
+                    System.Runtime.InteropServices.Marshal.WriteByte(new IntPtr(ptr.ToInt64() + i), data[i]);
                 }
                 return;
             }
@@ -262,7 +271,7 @@ namespace Prinonia.Core.IO
                 {
                     // Each field is packed right after the previous one using the size it reports,
                     // not at its OffsetOf value. Any padding in the type is therefore ignored.
-                    offset += StructureToPtr(f.GetValue(structure), f, (IntPtr)((int)ptr + offset));
+                    offset += StructureToPtr(f.GetValue(structure), f, new IntPtr(ptr.ToInt64() + offset));
                 }
             }
             catch (Exception)
@@ -333,13 +342,12 @@ namespace Prinonia.Core.IO
                     case UnmanagedType.InPlaceLPStr:
                         // string that does not carry its length in its memory, so we will need to propogate it.
                         string str = string.Empty;
-                        // Unlike the write path, a null value is not guarded here, so a null
-                        // StringBuilder throws.
-                        if (field.FieldType == typeof(string))
+                        // As in the write path, a null value gives an empty string.
+                        if (structure != null && field.FieldType == typeof(string))
                         {
                             str = (string)structure;
                         }
-                        else if (field.FieldType == typeof(StringBuilder))
+                        else if (structure != null && field.FieldType == typeof(StringBuilder))
                         {
                             str = ((StringBuilder)structure).ToString();
                         }
@@ -372,6 +380,14 @@ namespace Prinonia.Core.IO
                     default:
                         throw new ArgumentException("Don't know how to handle attribute: " + attr.ToString());
                 }
+            }
+            else if (field.FieldType.IsEnum)
+            {
+                return m.SizeOf(Enum.GetUnderlyingType(field.FieldType));
+            }
+            else if (structure != null)
+            {
+                return SizeOf(structure);
             }
             else
             {
