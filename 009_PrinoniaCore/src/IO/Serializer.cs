@@ -165,7 +165,7 @@ namespace Prinonia.Core.IO
 			// Serializes into a uniquely named temp file only to hash the output. The file is
 			// always deleted. An empty return means hashing failed, and that empty value never
 			// equals a real file hash.
-			var tempPath = Path.Combine(Path.GetTempPath(), "Prinonia" + typeof(T).Name.Replace(" ", "") + "_" + Path.GetFileName(Path.GetTempFileName()));
+			var tempPath = Path.Combine(Path.GetTempPath(), "Prinonia" + typeof(T).Name.Replace(" ", "") + "_" + Path.GetRandomFileName());
 
 			try
 			{
@@ -375,7 +375,7 @@ namespace Prinonia.Core.IO
 
 				// Writes only when the content differs from the file on disk and no temp copy with
 				// that hash exists yet. The SetModified timestamp is truncated to the minute.
-				if (fileHash != objHash && !_serialization.FileSystem.FileExists(workingHashFile))
+				if ((fileHash != objHash || string.IsNullOrEmpty(objHash)) && !_serialization.FileSystem.FileExists(workingHashFile))
 				{
 					using (Stream fileStream = _serialization.FileSystem.OpenFile(workingPath, mode, FileAccess.Write, FileShare.None))
 					{
