@@ -136,6 +136,7 @@ namespace Prinonia.Core
 
 							if(output != null)
 							{
+								anyOutput = true;
 								outputBuilder.AppendLine(output);
 								processOutputReceivedCallback?.Invoke(output, STD_OUT);
 							}
@@ -148,6 +149,7 @@ namespace Prinonia.Core
 
 							if (error != null)
 							{
+								anyOutput = true;
 								errorOutputBuilder.AppendLine(error);
 								processOutputReceivedCallback?.Invoke(error, STD_ERR);
 
@@ -195,9 +197,8 @@ namespace Prinonia.Core
 					var outputStr = outputBuilder.ToString();
 					var errOutputStr = errorOutputBuilder.ToString();
 					// The stdout buffer always holds at least one newline from the earlier
-					// AppendLine, so anyOutput is always true here and the no-output exception
-					// cannot fire.
-					anyOutput = outputStr != "" || errOutputStr != "";
+					// AppendLine, so anyOutput is taken from what the process actually wrote.
+					anyOutput = anyOutput || output.Length > 0 || error.Length > 0;
 
                     var result = resultBuilder.WithOutput(outputBuilder.ToString())
                                   .WithNoOutput(!anyOutput)
