@@ -114,12 +114,19 @@ namespace Prinonia.Core
 			}
 
 			// Blocks until Complete is called and the queue has been drained; an exception from a
-			// work item ends the loop.
+			// work item is logged and the loop continues.
 			foreach (var workItem in m_queue.GetConsumingEnumerable())
 			{
 				Interlocked.Decrement(ref _numOutstandingOperations);
 				logger.Debug("Executing next task on background thread {0}", _backgroundThread.ManagedThreadId);
-				workItem.Key(workItem.Value);
+				try
+				{
+					workItem.Key(workItem.Value);
+				}
+				catch (Exception e)
+				{
+					logger.Error("Synchronization context ({0}): work item threw an unhandled exception", Name, e);
+				}
 			}
 
 			logger.Info("Single threaded synchronization context ({0}) queue stopped", this.Name);
