@@ -69,7 +69,7 @@ namespace Prinonia.Polygraph.Analysis {
 				Enum[] descriptors = _descTypes[i];
 
 				// Min and max are taken per area across all selected composite charts and
-				// questions. A question with no usable channel still contributes 0 to them.
+				// questions. A question with no usable channel does not contribute to them.
 				double channelMin = Double.MaxValue;
 				double channelMax = Double.MinValue;
 
@@ -112,11 +112,11 @@ namespace Prinonia.Polygraph.Analysis {
 
 
 
-						if (curSum < channelMin) {
+						if (foundChannel && curSum < channelMin) {
 							channelMin = curSum;
 						}
 
-						if (curSum > channelMax) {
+						if (foundChannel && curSum > channelMax) {
 							channelMax = curSum;
 						}
 
