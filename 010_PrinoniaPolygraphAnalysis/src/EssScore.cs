@@ -279,17 +279,16 @@ namespace Prinonia.Polygraph.Analysis
                         // first control it finds is always at an earlier position.
                         for (int k = i; k >= 0; k--)
                         {
-                            if (score_array_list[k].Question.Type == QuestionType.Control)
+                            if (score_array_list[k].Question.Type == QuestionType.Control && !score_array_list[k].Question.IsIgnored)
                             {
                                 cq1_value = score_array_list[k].Measurement;
                                 break;
                             }
                         }
-                        // The search can find an ignored control, because only the count check
-                        // above excludes ignored controls.
+                        // Both searches skip ignored controls, like the count check above.
                         for (int k = i; k < score_array_list.Count; k++)
                         {
-                            if (score_array_list[k].Question.Type == QuestionType.Control)
+                            if (score_array_list[k].Question.Type == QuestionType.Control && !score_array_list[k].Question.IsIgnored)
                             {
                                 cq2_value = score_array_list[k].Measurement;
                                 break;
