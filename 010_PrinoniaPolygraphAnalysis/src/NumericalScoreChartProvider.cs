@@ -497,9 +497,9 @@ namespace Prinonia.Polygraph.Analysis
                         foreach (int groupChartsIndex in totals.ChartsIndexes)
                         {
                             Chart chart = m_scoresheet.GetChart(groupChartsIndex);
-                            // Unlike grouping, this reads chart.Model without a null check; the
-                            // catch below then skips the rest of that group.
-                            if (chart.Selected && chart.Model.ChartId != "0")
+                            // As in grouping, a chart with no model is counted; only the global
+                            // chart is skipped.
+                            if (chart.Selected && (chart.Model == null || chart.Model.ChartId != "0"))
                             {
                                 foreach (Prinonia.Polygraph.Analysis.Question question in chart.Questions)
                                 {
