@@ -143,11 +143,11 @@ namespace Prinonia.Polygraph.Analysis.NumericalScoresheetSerialization
                     F90.read(inputStream, newLine, 0, 2);
                 }
 
-                // In the first flag row, entry 0 is the chart's own selection. Entries 1 to 14
-                // select questions through questionNumbers.
+                // In the first flag row, entry 0 is the chart's own selection. Entries 1 to 6
+                // select questions through questionNumbers; later entries have no question number.
                 chart.Selected = booleanArray[0][0];
 
-                for (int j = 1; j < 15; j++)
+                for (int j = 1; j <= questionNumbers.Length; j++)
                 {
                     if (booleanArray[0][j] == true)
                     {
