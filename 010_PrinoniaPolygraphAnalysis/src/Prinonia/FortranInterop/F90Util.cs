@@ -283,9 +283,9 @@ namespace Prinonia.FortranInterop
             int[] arr = new int[rangeEnd];
             for (int i = 0; i < rangeEnd; i++)
             {
-                // The ranged dimension is filled from index 0 up to the range length, so From does
-                // not shift the start. A range 2..5 returns elements 0, 1 and 2.
-                coords[rangeDimIndex] = i;
+                // The ranged dimension is filled from From up to the range length, so From shifts
+                // the start. A range 2..5 returns elements 2, 3 and 4.
+                coords[rangeDimIndex] = sliceSpecs[rangeDimIndex].From + i;
                 arr[i] = (int)mdarray.GetValue(coords);
             }
             return arr;
