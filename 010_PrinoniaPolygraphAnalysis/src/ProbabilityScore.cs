@@ -242,11 +242,12 @@ namespace Prinonia.Polygraph.Analysis
                             // channel's source.
                             if (channel.Model.SignalDescriptor.Method != SignalDescriptor.DescriptorMethod.None)
                             {
-                                ggrChannel = new Channel(ggrChannels[0].Model);
+                                ggrChannel = new Channel(channel.Model);
                                 ggrChannel.ControlMeanZScore = m_zcmean[1];
                                 ggrChannel.MeanZScoreDiff = m_zdiff[1];
 
                                 TotalsChart.AddChannel(ggrChannel);
+                                break;
                             }
                         }
                     }
@@ -443,13 +444,13 @@ namespace Prinonia.Polygraph.Analysis
                     int j = 0;
                     foreach (var question in chart.Questions)
                     {
-                        if (question.IsRelevantQuestion)
+                        int k = Array.FindIndex(m_relevantLabels, label => string.Compare(question.Label, label, ignoreCase: true) == 0);
+                        if (question.IsRelevantQuestion && k >= 0)
                         {
                             var placeholder = new Question(question.Model);
                             placeholder.PriorProbability = m_prior;
-                            // Here m_ppt is indexed by the order of relevant questions in the
-                            // first qualifying chart, not by m_relevantLabels.
-                            placeholder.ProbabilityTruthful = m_ppt[j];
+                            // m_ppt is indexed by the question's position in m_relevantLabels.
+                            placeholder.ProbabilityTruthful = m_ppt[k];
                             TotalsChart.AddQuestion(placeholder);
 
                             j++;
