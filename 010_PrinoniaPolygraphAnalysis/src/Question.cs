@@ -197,7 +197,7 @@ namespace Prinonia.Polygraph.Analysis
 
         public override string ToString()
         {
-            return string.Format("{0} ({1} {2})", Model, Selected ? "Selected" : "Not Selected", IsIgnored ? "Ignored" : "");
+            return string.Format("{0} ({1} {2})", Model, Selected ? "Selected" : "Not Selected", m_chart != null && IsIgnored ? "Ignored" : "");
         }
     }
 }
