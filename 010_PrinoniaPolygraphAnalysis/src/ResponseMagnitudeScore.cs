@@ -431,7 +431,7 @@ namespace Prinonia.Polygraph.Analysis {
 						}
 
 						// Attach score to this question
-						for (int n = 0; n < 200 && rqlabl[n] != "\0\0\0"; n++)
+						for (int n = 0; k + off < 16 && n < 200 && rqlabl[n] != "\0\0\0"; n++)
 						{
 							// Try to match the labels
 							if (String.Compare(q.Label, rqlabl[n], ignoreCase: true) == 0 && q.Selected)
