@@ -590,7 +590,7 @@ namespace Prinonia.Polygraph.Analysis
                 var sscore = scoringManager.CreateCompositeScoresheet(SerializerKind.CPSpro2010, subject, charts);
                 if (!sscore.IsScored)
                 {
-                     sscore.Rescore();
+                     await sscore.Score();
                 }
                 return sscore;
             }
@@ -633,13 +633,19 @@ namespace Prinonia.Polygraph.Analysis
             lock (typeof(Scoresheet)) //dunno if we need this; since Score() is async, make sure we only do this once before the IsScored flag gets hit.
             {
                 // Checked again inside the lock because another call may have scored during the
-                // delay. m_isScoring is set around MarshalAndScore and cleared only if it returns
-                // normally.
+                // delay. m_isScoring is set around MarshalAndScore and cleared whether or not it
+                // returns normally.
                 if (!this.IsScored && !m_isScoring)
                 {
                     m_isScoring = true;
-                    this.MarshalAndScore();
-                    this.m_isScoring = false;
+                    try
+                    {
+                        this.MarshalAndScore();
+                    }
+                    finally
+                    {
+                        this.m_isScoring = false;
+                    }
                     this.IsScored = true;
                     // ScoresUpdated is raised only after IsScored becomes true, so handlers see
                     // the new state.
@@ -913,7 +919,7 @@ namespace Prinonia.Polygraph.Analysis
                 // Charts go into slots by position. Slot 0 is used only by a chart whose id is
                 // "0", and every later chart follows on from it. Example: charts "0","1","2" fill
                 // slots 0,1,2; charts "1","2","3" fill slots 1,2,3.
-                while (index <= ChartsCount && enumerator.MoveNext())
+                while (index < 16 && index <= ChartsCount && enumerator.MoveNext())
                 {
                     var sChart = enumerator.Current;
                     var chart = enumerator.Current.Model;
@@ -1226,7 +1232,7 @@ namespace Prinonia.Polygraph.Analysis
                 {
                     var chart = enumerator.Current;
 
-                    if (chart == null)
+                    if (chart == null || chart.Model == null)
                         continue;
 
                     // The first chart may start with an id of "0"
