@@ -80,8 +80,14 @@ namespace Prinonia.Polygraph.Analysis
                     Array.Copy(cstrSource, cstr, cstrSource.Length);
                     Int32 iresult = 0;
                     // The chart must be read before dspusermeasure, which measures the chart
-                    // loaded by this call; the error code is not checked.
+                    // loaded by this call; a nonzero error code stops the measurement.
                     rdchrt(cstr, ref iresult);
+                    if (iresult != 0)
+                    {
+                        this.HasError = true;
+                        _error = "Unavailable (Chart Read Error " + iresult + ")";
+                        return;
+                    }
 
                     var reqChanIdx = (Single)startIndex;
                     var reqChanIdxEnd = (Single)endIndex;
