@@ -226,12 +226,12 @@ namespace Prinonia.Media.Playback {
         /// "wmv", "wma" or "asf" are opened as ASF, all others as MP4.
         /// </summary>
         public static IPlayableMedia FromFile(String path, DSFilterManager filterManager) {
-            // The match is case-sensitive and has no dot, so "CLIP.WMV" opens as MP4 and any name
+            // The match ignores case and has no dot, so any name
             // ending in "asf" counts as ASF. Everything unrecognised, including an empty path,
             // goes to PlayableMP4. A null path throws NullReferenceException.
-            if (path.EndsWith("wmv") ||
-                path.EndsWith("wma") ||
-                path.EndsWith("asf")) {
+            if (path.EndsWith("wmv", StringComparison.OrdinalIgnoreCase) ||
+                path.EndsWith("wma", StringComparison.OrdinalIgnoreCase) ||
+                path.EndsWith("asf", StringComparison.OrdinalIgnoreCase)) {
 
                 return new PlayableASF(path, filterManager);
             }
