@@ -38,11 +38,11 @@ namespace Prinonia.Media.Recording {
         public static VideoInputProperty Zoom = new VideoInputProperty(3, "Zoom", false);
         public static VideoInputProperty Exposure = new VideoInputProperty(4, "Exposure", false);
         /// <summary>
-        /// Iris and FocusBrightness are flagged as video properties, even though they share the
+        /// Iris and FocusBrightness are camera control properties, and they share the
         /// code range that Pan to Exposure use.
         /// </summary>
-        public static VideoInputProperty Iris = new VideoInputProperty(5, "Iris", true);
-        public static VideoInputProperty FocusBrightness = new VideoInputProperty(6, "FocusBrightness", true);
+        public static VideoInputProperty Iris = new VideoInputProperty(5, "Iris", false);
+        public static VideoInputProperty FocusBrightness = new VideoInputProperty(6, "FocusBrightness", false);
 
         
         #region Support Members
