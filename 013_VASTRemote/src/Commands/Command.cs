@@ -135,9 +135,9 @@ namespace VASTRemote.Commands
             string result = $"{id:X2}{Guid:X6}";
             if (IsResponse)
             {
-                // A response adds a status byte: 00 for success, and for a failure the code capped
-                // at 1.
-                result += IsFailed ? ((Math.Min(1, FailureCode)) & 0xFF).ToString("X2") : "00";
+                // A response adds a status byte: 00 for success, and for a failure the code, which
+                // is at least 1.
+                result += IsFailed ? ((Math.Max(1, FailureCode)) & 0xFF).ToString("X2") : "00";
             }
             result += SerializeParameters();
             // The checksum is the sum of the encoded bytes, sent as 4 hex digits. Only the low 16
