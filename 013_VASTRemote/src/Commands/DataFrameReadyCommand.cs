@@ -32,9 +32,9 @@ namespace VASTRemote.Commands
         /// <returns>The serialized parameter string.</returns>
         protected override string SerializeParameters()
         {
-            // Rent may return a larger array; only bytes 0 through 708 are written, but the whole
-            // rented array is encoded.
+            // Rent may return a larger array; only bytes 0 through 708 are cleared and encoded.
             byte[] buffer = ArrayPool<byte>.Shared.Rent(710);
+            Array.Clear(buffer, 0, 709);
             //print params as hex string:
             buffer[0] = (byte)(Params.Seq >> 16);
             buffer[1] = (byte)(Params.Seq >> 8);
@@ -47,10 +47,9 @@ namespace VASTRemote.Commands
                 buffer[i * 39 + 4] = (byte)(Params.Samples[i].MicroSecondsOffset >> 8 & 0xFF);
                 buffer[i * 39 + 5] = (byte)(Params.Samples[i].MicroSecondsOffset & 0xFF);
 
-                buffer[i * 39 + 6] = (byte)(Params.Samples[i].PLE >> 24 & 0xFF);
-                buffer[i * 39 + 7] = (byte)(Params.Samples[i].PLE >> 16 & 0xFF);
-                buffer[i * 39 + 8] = (byte)(Params.Samples[i].PLE >> 8 & 0xFF);
-                buffer[i * 39 + 9] = (byte)(Params.Samples[i].PLE & 0xFF);
+                buffer[i * 39 + 6] = (byte)(Params.Samples[i].PLE >> 16 & 0xFF);
+                buffer[i * 39 + 7] = (byte)(Params.Samples[i].PLE >> 8 & 0xFF);
+                buffer[i * 39 + 8] = (byte)(Params.Samples[i].PLE & 0xFF);
             }
             // The clock values go through D2B, and deserialization reads them back as two decimal
             // digits per byte, hundredths first.
@@ -59,7 +58,7 @@ namespace VASTRemote.Commands
             buffer[707] = D2B(Params.RTC.Minutes);
             buffer[708] = D2B(Params.RTC.Hours);
 
-            var result = HexEncoder.GetString(buffer);
+            var result = HexEncoder.GetString(buffer, 0, 709);
             ArrayPool<byte>.Shared.Return(buffer);
             return result;
         }
