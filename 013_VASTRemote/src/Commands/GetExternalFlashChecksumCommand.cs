@@ -78,9 +78,9 @@ namespace VASTRemote.Commands
         {
             if (IsResponse)
             {
-                // The response form adds four zero digits before the checksums, matching the
+                // The response form adds six zero digits before the checksums, matching the
                 // 6-byte header that deserialization skips.
-                string ret = FirstBlockIndex.ToString("X4") + NumberOfBlocks.ToString("X2") + "0000";
+                string ret = FirstBlockIndex.ToString("X4") + NumberOfBlocks.ToString("X2") + "000000";
                 if (BlockMetadata != null)
                 {
                     for (int i = 0; i < BlockMetadata.Count; i++)
