@@ -73,9 +73,9 @@ namespace VASTRemote.Commands
         protected override void OnDeserializeParams(byte[] buffer, int length)
         {
             byte[] data = buffer;
-            // The Length of the buffer is tested, not the length argument. If the check fails,
-            // Time keeps its default and no error is recorded.
-            if (data.Length > 7)
+            // The length argument is tested, not the Length of the buffer. If the check fails,
+            // Time keeps its default and an error is recorded.
+            if (length > 7)
             {
                 // Packed BCD with masks that drop the non-digit bits of each register. For example
                 // seconds use 0x70, so a high bit set in that byte is ignored.
@@ -99,6 +99,10 @@ namespace VASTRemote.Commands
                 {
                     _errorMessage = "Invalid RTC buffer: [" + HexEncoder.GetString(buffer, 0, length) + "]";
                 }
+            }
+            else
+            {
+                _errorMessage = "Invalid RTC buffer: [" + HexEncoder.GetString(buffer, 0, length) + "]";
             }
         }
 
