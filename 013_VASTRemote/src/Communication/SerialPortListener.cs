@@ -499,18 +499,28 @@ namespace VASTRemote.Communication
                 {
                     if (CommandSpecAttribute.Of(cmd).Behavior == Behavior.RequestOnly)
                     {
-                        m_remoteCommandsQueue.Dequeue();
-                        NotifyResult(executableCommand, cmd);
-                        logger.Debug("Dequeue next command: {0} commands left in queue.", m_remoteCommandsQueue.Count);
-#if _EXEC_NEXT
-                        if (m_remoteCommandsQueue.Count > 0)
+                        lock (m_syncRoot)
                         {
-                            executableCommand = m_remoteCommandsQueue.Peek();
+                            if (m_remoteCommandsQueue.Count > 0 && m_remoteCommandsQueue.Peek() == executableCommand)
+                            {
+                                m_remoteCommandsQueue.Dequeue();
+                                NotifyResult(executableCommand, cmd);
+                                logger.Debug("Dequeue next command: {0} commands left in queue.", m_remoteCommandsQueue.Count);
+#if _EXEC_NEXT
+                                if (m_remoteCommandsQueue.Count > 0)
+                                {
+                                    executableCommand = m_remoteCommandsQueue.Peek();
 
-                            marker = "EXEC-AUTO-DEQUE";
-                            running = true;
-                        }
+                                    marker = "EXEC-AUTO-DEQUE";
+                                    running = true;
+                                }
 #endif
+                            }
+                            else
+                            {
+                                NotifyResult(executableCommand, cmd);
+                            }
+                        }
 
                     }
                 }
@@ -560,6 +570,8 @@ namespace VASTRemote.Communication
                                         _bptemperature = statusArgs.BPTemperature;
                                         _artemperature = statusArgs.ARTemperature;
                                         _trtemperature = statusArgs.TRTemperature;
+
+                                        _ambienttemperature = statusArgs.AmbientTemp;
 
                                         RaiseEvent(StatusUpdated, statusArgs);
                                     }
@@ -789,7 +801,7 @@ namespace VASTRemote.Communication
                     catch (Exception ex)
                     {
                         logger.Error("Command handler for " + command + " failed: " + ex.Message);
-                        command.ExceptionCallback(ex);
+                        command.ExceptionCallback?.Invoke(ex);
                     }
                 });
             }
