@@ -34,11 +34,10 @@ namespace VASTRemote
                 _lock.EnterWriteLock();
                 lockTaken = true;
                 _current = time;
-                // _base is never assigned here, so it stays TimeSpan.Zero and elapsed time equals
-                // the last value passed in.
+                // The first value passed in becomes _base, so elapsed time is measured from it.
                 if (!_started)
                 {
-                    _current = time;
+                    _base = time;
                     _started = true;
                 }
             }
