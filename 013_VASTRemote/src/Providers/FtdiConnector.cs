@@ -54,7 +54,7 @@ namespace VASTRemote.Providers
         public event SerialErrorReceivedEventHandler ErrorReceived;
 
         /// <summary>
-        /// IsOpen is left true after closing.
+        /// IsOpen is cleared after closing.
         /// </summary>
         public void Close()
         {
@@ -72,6 +72,7 @@ namespace VASTRemote.Providers
                 {
                     logger.Warn(ex, "An error occurred while attempting to close the underlying FTDI device handle");
                 }
+                IsOpen = false;
             }
         }
 
@@ -187,7 +188,7 @@ namespace VASTRemote.Providers
                     buff = new byte[count];
                     Array.Copy(buffer, offset, buff, 0, count);
                 }
-                FTDI.FT_STATUS ftStatus = _ftdiDevice.Write(buff, buff.Length, ref numBytesWritten);
+                FTDI.FT_STATUS ftStatus = _ftdiDevice.Write(buff, count, ref numBytesWritten);
                 if (ftStatus != FTDI.FT_STATUS.FT_OK)
                 {
                     throw new IOException("Error writing to the FTDI device: " + ftStatus);
