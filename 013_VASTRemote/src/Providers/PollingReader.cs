@@ -116,6 +116,7 @@ namespace VASTRemote.Providers
                 catch (System.IO.IOException ex)
                 {
                     logger.Warn("Polling reader shutting down due to IO Error: " + ex.Message);
+                    m_portReaderRunning.Reset();
                     break;
                 }
             }
