@@ -43,11 +43,13 @@ namespace VASTRemote.Providers
         public bool IsOpen => serialPort.IsOpen;
 
         /// <summary>
-        /// Handlers are attached after opening; reopening adds them again, so events fire twice.
+        /// Handlers are attached after opening; any earlier attachment is removed first, so events fire once.
         /// </summary>
         public void Open()
         {
             serialPort.Open();
+            serialPort.DataReceived -= serialPort_DataReceived;
+            serialPort.ErrorReceived -= SerialPort_ErrorReceived;
             serialPort.DataReceived += serialPort_DataReceived;
             serialPort.ErrorReceived += SerialPort_ErrorReceived;
         }
