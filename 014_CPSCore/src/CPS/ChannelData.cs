@@ -109,9 +109,12 @@ namespace CPSCore.CPS
         {
             m_data.Add(data);
             EnsureGoodData();
-            // Only widens the cached range with the new value; a tail overwritten by
+            // Only widens the cached range with the stored last value; a tail overwritten by
             // EnsureGoodData reuses an existing value, so no full pass is needed.
-            CalcMinMax(data);
+            if (m_data.Count == 1)
+                CalcMinMax();
+            else
+                CalcMinMax(m_data[m_data.Count - 1]);
         }
 
         public void SetDataFromBinary64ByteArray(byte[] bytes)
