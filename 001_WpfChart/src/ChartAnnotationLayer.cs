@@ -222,7 +222,7 @@ namespace WpfChart {
 
             // The clip starts at the divider so nothing spills into the left pane. It reaches 40
             // below the virtual height because labels sit 16 or 22 units below the bottom edge.
-            ctx.PushClip(new RectangleGeometry(new Rect(_dividerLocation.X, 0, _virtualSize.Width - _dividerLocation.X, _virtualSize.Height + 40)));
+            ctx.PushClip(new RectangleGeometry(new Rect(_dividerLocation.X, 0, Math.Max(_virtualSize.Width - _dividerLocation.X, 0), _virtualSize.Height + 40)));
             QuestionVisual popupVisible = null;
             for (int qi = 0; qi < _questionSource.QuestionsCount; qi++) {
                 QuestionVisual qv = _questionSource.GetQuestion(qi);
@@ -381,7 +381,7 @@ namespace WpfChart {
             double cutoff = _virtualOffset.X + pointsLimit * _scaleX;
             cutoff = Math.Min(_virtualSize.Width, cutoff);
 
-            ctx.PushClip(new RectangleGeometry(new Rect(_dividerLocation.X, 0, _virtualSize.Width - _dividerLocation.X, _virtualSize.Height)));
+            ctx.PushClip(new RectangleGeometry(new Rect(_dividerLocation.X, 0, Math.Max(_virtualSize.Width - _dividerLocation.X, 0), _virtualSize.Height)));
 
 
             Pen drawingPen = GetDrawingPen();
@@ -573,7 +573,7 @@ namespace WpfChart {
             if (newSize != _virtualSize) {
                 _virtualSize = newSize;
                 _clipRectangle.X = _dividerLocation.X;
-                _clipRectangle.Width = _virtualSize.Width - _dividerLocation.X;
+                _clipRectangle.Width = Math.Max(_virtualSize.Width - _dividerLocation.X, 0);
                 _clipRectangle.Height = _virtualSize.Height;
                 _clipGeometry.Rect = _clipRectangle;
                 InvalidateVisual();
@@ -594,7 +594,7 @@ namespace WpfChart {
             if (_dividerLocation != newLocation) {
                 _dividerLocation = newLocation;
                 _clipRectangle.X = _dividerLocation.X;
-                _clipRectangle.Width = _virtualSize.Width - _dividerLocation.X;
+                _clipRectangle.Width = Math.Max(_virtualSize.Width - _dividerLocation.X, 0);
                 _clipRectangle.Height = _virtualSize.Height;
                 _clipGeometry.Rect = _clipRectangle;
                 InvalidateVisual();
