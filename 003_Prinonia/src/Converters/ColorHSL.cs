@@ -84,8 +84,7 @@ namespace Prinonia.Converters
                 dH++;
             }
 
-            // The clamp only matters for hues that start outside 0..1, such as an absolute "H="
-            // value from ColorConverter.
+            // The clamp only matters for hues that start outside 0..1.
             return new ColorHSL(Math.Max(Math.Min(dH, 1.0), 0.0), originalColor.S, originalColor.L, originalColor.A);
         }
 
