@@ -65,6 +65,47 @@ namespace Prinonia.Polygraph.Tests
         });
 
         [Fact]
+        public Task LongRecordingIsReplayedFromASoughtPacketUntilStopped() => UiThread.Run(async () =>
+        {
+            // A recording long enough to span many reads of the compressed stream.
+            var folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Prinonia", "CPS", "devices", "CPSproSimulator", "sources");
+            Directory.CreateDirectory(folder);
+            Func<int, double> value = i => i + Math.Sin(i) * 1000;
+            var recorder = new RawDataRecorder(40, folder);
+            var channels = new List<PhysicalChannelSource> { new PhysicalChannelSource(PhysicalChannelType.AR), new PhysicalChannelSource(PhysicalChannelType.TR) };
+            var recordingDevice = PolygraphDevice.GetDevice(PolygraphDeviceType.CPSproSimulator, null, _logger);
+            for (int i = 0; i < 3000; i++)
+            {
+                var packet = recorder.CreateDataPointPacket(recordingDevice, channels);
+                packet.SetValue(0, value(i));
+                packet.SetValue(1, -value(i));
+                recorder.RecordDataPoint(packet);
+            }
+            string path = recorder.Close();
+            try
+            {
+                var source = PolygraphDevice.EnumerateSources(PolygraphDeviceType.CPSproSimulator, _logger).Single(s => s.Location == path);
+                var simulator = PolygraphDevice.GetDevice(PolygraphDeviceType.CPSproSimulator, source, _logger);
+                Assert.True(simulator.Seek(2990));
+                var ar = new PhysicalChannelSource(PhysicalChannelType.AR);
+                var replayed = new List<double>();
+                ar.Tracer += (s, valueIn, valueOut) => { lock (replayed) replayed.Add(valueIn); };
+                var enough = new TaskCompletionSource();
+                new DataSampleCounter(5, false, () => enough.TrySetResult(), ar);
+                var collecting = simulator.StartCollecting(new[] { ar });
+                await enough.Task.WaitAsync(Wait);
+                await simulator.StopCollecting().WaitAsync(Wait);
+                await collecting.WaitAsync(Wait);
+                simulator.Disconnect();
+                lock (replayed) Assert.Equal(Enumerable.Range(2990, 5).Select(value), replayed.Take(5));
+            }
+            finally
+            {
+                File.Delete(path);
+            }
+        });
+
+        [Fact]
         public Task EliteInstrumentReportsStatusFirmwareAndCalibrationAndStreamsThroughChains() => UiThread.Run(async () =>
         {
             using (EliteStandIn.Start())
@@ -148,6 +189,27 @@ namespace Prinonia.Polygraph.Tests
                     Assert.Equal(PolygraphDeviceOperatingMode.Boot, device.OperatingMode);
                     // An instrument left in boot mode refuses to collect.
                     await Assert.ThrowsAsync<CommandUnavailableException>(() => device.StartCollecting(null));
+                }
+                finally
+                {
+                    device.Disconnect();
+                }
+            }
+        });
+
+        [Fact]
+        public Task RefusedFirmwareSaveEndsTheUpdateAsFailed() => UiThread.Run(async () =>
+        {
+            using (EliteStandIn.Start("--refuse", "86"))
+            {
+                var device = await EliteStandIn.Connect(_logger);
+                try
+                {
+                    var steps = new List<string>();
+                    var machine = CreateMachine(device, CreateBundle(new Version(2, 5)));
+                    machine.ExecuteFinishedEvent += (s, e) => steps.Add(e.StepInfo);
+                    Assert.True(await machine.StartMachine().WaitAsync(TimeSpan.FromSeconds(100)));
+                    Assert.Equal("Firmware Update Failed", steps.Last());
                 }
                 finally
                 {

@@ -58,5 +58,13 @@ namespace UEHandling.Tests {
             Assert.Contains("\"Language\": \"en\"", body);
             Assert.Equal(new Version(3, 2, 1, 0), await telemetry.GetLatestVersion("cps-v3"));
         }
+
+        [Fact]
+        public async Task Telemetry_ReadsATwoPartLatestVersion() {
+            using var server = new TelemetryServer.TelemetryServer();
+            server.Releases["cps-v3"] = "3.2";
+            Telemetry.BaseAddress = server.BaseAddress;
+            Assert.Equal(new Version(3, 2, 0, 0), await new Telemetry().GetLatestVersion("cps-v3"));
+        }
     }
 }
