@@ -4,6 +4,8 @@ using System.IO.Compression;
 using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
 using Prinonia.Core;
 using Prinonia.Core.Firmware;
 using Prinonia.Core.IO;
@@ -122,6 +124,19 @@ namespace Prinonia.Core.Tests
         }
 
         [Fact]
+        public void BundleCarriesTheSignedFirmware()
+        {
+            var stream = new MemoryStream();
+            using (var bundle = FirmwareBundle.Create(stream, new Version(5, 0), new DateTimeOffset(2024, 6, 1, 0, 0, 0, TimeSpan.Zero)))
+                bundle.AddMainFirmware(MakeMainFirmware(), block => block[0] = 0xA5);
+
+            stream.Position = 0;
+            var main = FirmwareBundle.Load(stream).MainFirmware;
+            Assert.Equal(0xA5, main.MetadataBlock.Data[0]);
+            Assert.Equal(new Version(5, 0), main.Metadata.BundleVersion);
+        }
+
+        [Fact]
         public void DamagedFirmwareBundleIsRejected()
         {
             var path = WriteBundle();
@@ -145,6 +160,20 @@ namespace Prinonia.Core.Tests
                 var ex = Assert.Throws<FirmwareValidationException>(() => FirmwareBundle.Load(stream));
                 Assert.Contains("MD5 checksum mismatch", ex.Message);
             }
+        }
+
+        [Fact]
+        public void AWorkItemThatThrowsLeavesTheQueueRunning()
+        {
+            var context = new SingleThreadSynchronizationContext("TEST-QUEUE");
+            var loop = Task.Run(context.RunOnCurrentThread);
+            var ran = new ManualResetEventSlim();
+            context.Post(_ => throw new InvalidOperationException("work item failed"), null);
+            context.Post(_ => ran.Set(), null);
+
+            Assert.True(ran.Wait(5000));
+            context.Complete();
+            Assert.True(loop.Wait(5000));
         }
 
         [Fact]
