@@ -68,9 +68,9 @@ namespace VASTRemote.Commands
         {
             byte[] data = buffer;
             // The echoed reply has one leading byte before the time fields, so every index is one
-            // higher than in GetTimeCommand. A buffer of exactly 8 bytes passes this check, yet
-            // data[8] then throws.
-            if (data.Length > 7)
+            // higher than in GetTimeCommand. The length argument is tested, not the Length of the
+            // buffer. If the check fails, Time keeps its default and an error is recorded.
+            if (length > 8)
             {
                 int ms = ((((data[1] & 0xF0) >> 4) * 10) + (data[1] & 0x0F)) * 10;
                 int sec = (((data[2] & 0x70) >> 4) * 10) + (data[2] & 0x0F);
@@ -89,6 +89,10 @@ namespace VASTRemote.Commands
                 {
                     _errorMessage = "Invalid RTC buffer: [" + HexEncoder.GetString(buffer, 0, length) + "]";
                 }
+            }
+            else
+            {
+                _errorMessage = "Invalid RTC buffer: [" + HexEncoder.GetString(buffer, 0, length) + "]";
             }
         }
 
