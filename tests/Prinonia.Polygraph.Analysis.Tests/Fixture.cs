@@ -64,12 +64,18 @@ namespace Prinonia.Polygraph.Analysis.Tests
 
             Subject = Subject.CreateNewSubject(Serialization, Profiles.CurrentProfile.Config, "s-1");
             Subject.Save(Kind);
+            Chart = AddChart("1");
+        }
+
+        /// <summary>Adds a chart of the five questions and six channels below to the subject.</summary>
+        public CPSCore.CPS.Chart AddChart(string id)
+        {
             var start = new DateTime(2024, 5, 1, 10, 0, 0);
-            Chart = Subject.CreateNewChart("1", new ChartUpdateInfo { ExamStart = start, ExamEnd = start.AddSeconds(60), ExaminerName = "Ann" });
+            var chart = Subject.CreateNewChart(id, new ChartUpdateInfo { ExamStart = start, ExamEnd = start.AddSeconds(60), ExaminerName = "Ann" });
             for (int q = 0; q < Questions.Length; q++)
             {
                 var onset = TimeSpan.FromSeconds(5 + 10 * q);
-                Chart.Questions.Add(new CPSCore.CPS.Question(onset, onset.Add(TimeSpan.FromSeconds(2)), onset.Add(TimeSpan.FromSeconds(3)), TimeSpan.FromSeconds(10),
+                chart.Questions.Add(new CPSCore.CPS.Question(onset, onset.Add(TimeSpan.FromSeconds(2)), onset.Add(TimeSpan.FromSeconds(3)), TimeSpan.FromSeconds(10),
                     Answer.No, Questions[q].Label, Questions[q].Type, "question " + Questions[q].Label, null));
             }
             // 60 s at 30 Hz: a 0.3 Hz wave whose swing follows the question under way (50 before the first).
@@ -81,9 +87,10 @@ namespace Prinonia.Polygraph.Analysis.Tests
                     double swing = i < 150 || q >= Questions.Length ? 50 : Questions[q].Swing;
                     return Math.Round(5000 + slot * 1000 + swing * Math.Sin(2 * Math.PI * 0.3 * i / 30.0));
                 }).ToArray();
-                Chart.AddChannel(new CPSCore.CPS.Channel(SignalDescriptor.FromLegacyIndex(slot), data, 1, 0, 30));
+                chart.AddChannel(new CPSCore.CPS.Channel(SignalDescriptor.FromLegacyIndex(slot), data, 1, 0, 30));
             }
-            Subject.AddObject(Chart);
+            Subject.AddObject(chart);
+            return chart;
         }
 
         private static string Offset(string relativeTo, int ms) =>

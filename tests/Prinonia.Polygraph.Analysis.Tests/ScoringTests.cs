@@ -150,6 +150,28 @@ namespace Prinonia.Polygraph.Analysis.Tests
         }
 
         [Fact]
+        public void ASheetOfSixteenChartsIsScored()
+        {
+            for (int id = 2; id <= 16; id++) _f.AddChart(id.ToString());
+            Scoresheet sheet = ScoringManager.Manager.CreateEmptyScoresheet(Fixture.Kind, _f.Subject);
+
+            Assert.True(sheet.Score().Wait(TimeSpan.FromSeconds(30)) && sheet.IsScored);
+            Assert.Equal(0, sheet.GetChart(14).FindChannel(Eda).GetScore(0).ScoringError);
+        }
+
+        [Fact]
+        public void UserMeasurementOfAChartTheEngineHasNotReadIsAnError()
+        {
+            _f.ScoredSheet();
+            CPSCore.CPS.Chart second = _f.AddChart("2");
+            CPSCore.CPS.Channel eda = second.GetChannel(2);
+            UserMeasurement m = new UserMeasurementBuilder().SetChartInfo(second.ChartId, 2, second.Version)
+                .SetChannelInfo(eda.SignalDescriptor, eda.RawData, eda.Frequency).CreateMeasurement(6.0, 12.0, 10, 0);
+
+            Assert.True(m.HasError);
+        }
+
+        [Fact]
         public void UserMeasurementOfAnActivityChannelIsUnavailable()
         {
             CPSCore.CPS.Channel activity = _f.Chart.GetChannel(5);
