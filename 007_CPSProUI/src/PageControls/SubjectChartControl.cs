@@ -1900,7 +1900,15 @@ namespace CPSProUI.PageControls
 
         private void btnPaperclip_Click(object sender, RoutedEventArgs e)
         {
-            lstAttachments.AddAttachment();
+            try
+            {
+                lstAttachments.AddAttachment();
+            }
+            catch (Exception ex)
+            {
+                Log.LogError("Error adding attachments: ", ex);
+                NavigationManager.ShowError(ex.Message, I18n.tr("cpsproi18n_global__general_error_title"));
+            }
         }
 
         public void RefreshScoringMarkers()
