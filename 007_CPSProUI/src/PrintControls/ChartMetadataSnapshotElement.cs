@@ -375,7 +375,7 @@ namespace CPSProUI.PrintControls
                     this.txtChartRecordedWhen = MakeText(_recordingStartDate.HasValue ? _recordingStartDate.Value.ToString("MMM dd, yyyy") : null, TextSize, TextBrush);
                     if (this.txtChartRecordedWhen != null)
                         this.txtChartRecordedWhen.SetFontWeight(FontWeights.Bold);
-                    this.txtChartStartTime = MakeText(_recordingStartDate.HasValue ? _recordingStartDate.Value.ToString("hh:mm:ss") : null, TextSize, TextBrush);
+                    this.txtChartStartTime = MakeText(_recordingStartDate.HasValue ? _recordingStartDate.Value.ToString("HH:mm:ss") : null, TextSize, TextBrush);
 
                     // update chart duration text
                     string durationText = null;
@@ -398,7 +398,7 @@ namespace CPSProUI.PrintControls
                     _recordingEndDate = value;
 
                     // update chart text
-                    this.txtChartEndTime = MakeText(_recordingEndDate.HasValue ? _recordingEndDate.Value.ToString("hh:mm:ss") : null, TextSize, TextBrush);
+                    this.txtChartEndTime = MakeText(_recordingEndDate.HasValue ? _recordingEndDate.Value.ToString("HH:mm:ss") : null, TextSize, TextBrush);
                     
                     // update chart duration text
                     string durationText = null;
