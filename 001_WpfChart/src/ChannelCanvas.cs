@@ -565,7 +565,8 @@ namespace WpfChart
 			// The loop bound is the target range, count rescaled to the chart rate, so it walks
 			// blocks until that range runs out. The index checks inside keep each block within
 			// the source buffer.
-			for( int idx = 0; idx * destFrequency < count * destFrequency / sourceFrequency; ++idx )
+			int targetCount = count * destFrequency / sourceFrequency;
+			for( int idx = 0; idx * destFrequency < targetCount; ++idx )
 			{
 				if( destFrequency == 1 )
 				{
@@ -634,7 +635,7 @@ namespace WpfChart
 
 			// One can see that when upsampling, some points might not be updated (replaced) and retain their old value
 			// This section ensures that the last few points retain their correct value
-			_points[destinationIndex + count * destFrequency / sourceFrequency - 1] = new Point( destinationIndex + count * destFrequency / sourceFrequency - 1, srcBuffer[sourceIndex + count - 1] * gain + offset );
+			_points[destinationIndex + targetCount - 1] = new Point( destinationIndex + targetCount - 1, srcBuffer[sourceIndex + count - 1] * gain + offset );
 
 			//Prepare the baseline
 			double summation = 0;

@@ -348,21 +348,6 @@ namespace Prinonia.Polygraph
                 }
             }
 
-            private static bool ReadFully(Stream stream, byte[] buffer)
-            {
-                int total = 0;
-                while (total < buffer.Length)
-                {
-                    int n = stream.Read(buffer, total, buffer.Length - total);
-                    if (n <= 0)
-                    {
-                        return false;
-                    }
-                    total += n;
-                }
-                return true;
-            }
-
             public static DataPointPacket Deserialize(Stream stream, int numberOfChannels)
             {
                 DataPointPacket output = null;
@@ -370,13 +355,13 @@ namespace Prinonia.Polygraph
                 try
                 {
                     byte[] tmp = new byte[4];
-                    if (!ReadFully(stream, tmp))
+                    if (stream.ReadAtLeast(tmp, tmp.Length, false) != tmp.Length)
                     {
                         return null;
                     }
                     int sequenceNumber = BitConverter.ToInt32(tmp, 0);
 
-                    if (!ReadFully(stream, tmp))
+                    if (stream.ReadAtLeast(tmp, tmp.Length, false) != tmp.Length)
                     {
                         return null;
                     }
@@ -387,7 +372,7 @@ namespace Prinonia.Polygraph
                     for (int i = 0; i < output.NumberOfChannels; i++)
                     {
                         tmp = new byte[8];
-                        if (!ReadFully(stream, tmp))
+                        if (stream.ReadAtLeast(tmp, tmp.Length, false) != tmp.Length)
                         {
                             return null;
                         }

@@ -193,11 +193,11 @@ namespace UEHandling {
                     Match m = Regex.Match(await SharedHttpClient.GetStringAsync(BaseAddress + "/" + appName + "/release"), @"""version""\s*:\s*""(\d+\.\d+[\.\d]*)""");
                     if (m.Success) {
                         Version v = new Version(m.Groups[1].Value);
-                        if (v.Revision == -1) {
-                            v = new Version(v.Major, v.Minor, Math.Max(v.Build, 0), 0);
-                        }
                         if (v.Build == -1) {
                             v = new Version(v.Major, v.Minor, 0, 0);
+                        }
+                        if (v.Revision == -1) {
+                            v = new Version(v.Major, v.Minor, v.Build, 0);
                         }
                         return v;
                     }

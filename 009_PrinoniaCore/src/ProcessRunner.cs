@@ -200,9 +200,9 @@ namespace Prinonia.Core
 					// AppendLine, so anyOutput is taken from what the process actually wrote.
 					anyOutput = anyOutput || output.Length > 0 || error.Length > 0;
 
-                    var result = resultBuilder.WithOutput(outputBuilder.ToString())
+                    var result = resultBuilder.WithOutput(outputStr)
                                   .WithNoOutput(!anyOutput)
-                                  .WithErrorOutput(errorOutputBuilder.ToString())
+                                  .WithErrorOutput(errOutputStr)
                                   .WithExitCode(p.ExitCode)
                                   .WithRunTime(p.ExitTime - p.StartTime)
                                   .Build();

@@ -249,17 +249,7 @@ namespace CPSProUI.ReportControls
             int index = _items.IndexOf(item);
             if (index < 0)
                 return false;
-            _items.RemoveAt(index);
-            if ((item == CurrentPlugin) && (_items.Count > 0))
-                CurrentPlugin = _items[Math.Min(index, _items.Count - 1)];
-            else if (index < _currentIndex)
-                _currentIndex--;
-            HasPrevious     = (_currentIndex > 0) ? true : false;
-            HasNext         = (_currentIndex < _items.Count - 1) ? true : false;
-            SetIsValid();
-            OnPropertyChanged(CountString);
-            OnPropertyChanged(IndexerName);
-            OnCollectionChanged(NotifyCollectionChangedAction.Remove, item, index);
+            RemoveAt(index);
             return true;
         }
         public int IndexOf(PluginStackItem item)
