@@ -41,6 +41,12 @@ namespace CPSProUI.Tests
                         var source = PolygraphDevice.EnumerateSources(PolygraphDeviceType.CPSElite, Log.GetPolygraphLogger()).Single();
                         device = PolygraphDevice.GetDevice(PolygraphDeviceType.CPSElite, source, Log.GetPolygraphLogger());
                         Assert.True(await device.Connect().WaitAsync(Wait));
+                        // As ChartRecorderBase.ConnectToDevice: a status request, answered before calibration starts.
+                        var status = new TaskCompletionSource();
+                        device.StatusReceived += (s, e) => status.TrySetResult();
+                        await device.RequestStatus().WaitAsync(Wait);
+                        await status.Task.WaitAsync(Wait);
+                        Assert.Equal(PolygraphDeviceOperatingMode.Idle, device.OperatingMode);
                         var elite = (ICPSEliteInstrument)device;
                         var builder = new CalibrationData.Builder();
                         builder.SetEliteCalibrationData(await elite.LoadCalibration().WaitAsync(Wait));
