@@ -74,7 +74,6 @@ namespace VASTRemote.Communication
                 changed = !found.SetEquals(_ports);
                 _ports = found;
             }
-            IsReady = true;
             if (changed)
             {
                 AvailablePortsChanged?.Invoke(this, EventArgs.Empty);
@@ -84,6 +83,8 @@ namespace VASTRemote.Communication
                 logger.Info("Remote detected on {0}", port);
                 RemoteDetected?.Invoke(this, new RemoteDetectedEventArgs(port));
             }
+            // Ready once the first scan's ports have been handed on, so a caller waiting for it lists them.
+            IsReady = true;
         }
     }
 }
