@@ -105,9 +105,8 @@ namespace CPSCore.CPS
 
         public bool IsChannelIgnore()
         {
-            // && binds tighter than ||, so any edit with both values 0 counts here, whatever its
-            // type.
-            return Type == EditType.Ignore && Onset > 0 && Offset < 0 || Onset == 0 && Offset == 0;
+            // An Ignore edit with both values 0 also counts here.
+            return Type == EditType.Ignore && (Onset > 0 && Offset < 0 || Onset == 0 && Offset == 0);
         }
 
         public bool IsQuestionIgnore()
