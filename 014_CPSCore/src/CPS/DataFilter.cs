@@ -134,7 +134,7 @@ namespace CPSCore.CPS
             // The input is copied into a fresh buffer, so filtering never changes the upstream
             // data.
             FilteredData = new double[this.Data.Count];
-            this.Data.CopyTo(this.FilteredData);
+            this.Data.CopyTo(m_filteredData);
             ApplyFilter();
         }
  

@@ -60,7 +60,7 @@ namespace CPSCore.CPS
 
         protected override void ApplyFilter()
         {
-            CPSUtil.ApplyEdit(m_edit, m_type, FilteredData, (int)Data.Frequency, m_chartVersion);
+            CPSUtil.ApplyEdit(m_edit, m_type, base.FilteredData, (int)Data.Frequency, m_chartVersion);
         }
 
     }
