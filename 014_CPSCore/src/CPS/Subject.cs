@@ -1546,7 +1546,7 @@ namespace CPSCore.CPS
 			// Non-short-circuit '&' so the existence check always runs; with auto-increment on, a
 			// taken "Bob" tries "Bob.2", "Bob.3" and so on until a free directory is found. With
 			// it off the loop never runs and the existing-directory check below throws instead.
-			while (fileSys.DirectoryExists(newSubjDir) & autoIncremenetOnDuplicate)
+			while ((string.Compare(thisSubjDir, newSubjDir, true) != 0) & fileSys.DirectoryExists(newSubjDir) & autoIncremenetOnDuplicate)
 			{
 				newIdWithIncrement = $"{newId}.{counter}";
 				newSubjDir = Path.Combine(parentDir, newIdWithIncrement);
@@ -1554,7 +1554,7 @@ namespace CPSCore.CPS
 			}
 			newId = newIdWithIncrement;
 
-			if(fileSys.DirectoryExists(newSubjDir))
+			if(string.Compare(thisSubjDir, newSubjDir, true) != 0 && fileSys.DirectoryExists(newSubjDir))
             {
 				throw new InvalidOperationException("Cannot rename subject \"" + this.m_id + "\" to \"" + newId + "\". A subject with the same ID already exists.");
             }
