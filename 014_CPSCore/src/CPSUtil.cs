@@ -146,9 +146,9 @@ namespace CPSCore
             List<DataRange> ranges = new List<DataRange>();
 
             // The start index must be at least incrementDots + 2 so that ix - incrementDots - 2
-            // stays in bounds. At low frequencies increment can be smaller than that, and the
-            // first read goes negative.
-            for (int ix = increment; ix + incrementDots + 2 < buffer.Length; ix += incrementDots)
+            // stays in bounds. At low frequencies increment can be smaller than that, so the
+            // start is raised to it.
+            for (int ix = Math.Max(increment, incrementDots + 2); ix + incrementDots + 2 < buffer.Length; ix += incrementDots)
             {
                 avgA = buffer[ix - 2] + buffer[ix] + buffer[ix + 2];
                 avgB = buffer[ix - incrementDots - 2] + buffer[ix - incrementDots] + buffer[ix - incrementDots + 2];
@@ -272,16 +272,18 @@ namespace CPSCore
                     // upper limit (min) or the lower limit (max).
                     if (count <= negCount)
                     {
+                        max = min;
                         min = (double)edit.Onset;
                     }
                     else if (count > negCount)
                     {
+                        min = max;
                         max = (double)edit.Onset;
                     }
 
                     // Each sample is clamped against min first and then max. Only one of the two
-                    // was replaced by the clip level, so the other stays at the data's own extreme
-                    // and has no effect.
+                    // was replaced by the clip level, so the other is set to the data's opposite
+                    // extreme and has no effect.
                     for (int ix = 0; ix < (int)data.Length; ix++)
                     {
                         if (data[ix] > (double)min)
@@ -388,8 +390,8 @@ namespace CPSCore
                     int RESPIRATION_BLEBEP_PIXEL_HEIGHT = (int)((double)(0.12 * (double)frequency));
 
                     // When no trough lies past the offset, the last beat is forced to end 0.12 s
-                    // before the buffer's end, at onset's level. This reads ranges[beginMinIx -
-                    // 1], so beginMinIx must be at least 1 here.
+                    // before the buffer's end, at onset's level. This reads the peak of the beat
+                    // before beginMinIx, or beat 0 when there is none.
                     if (endMinIx <= 0)
                     {
                         endMinIx = ranges.Length - 1;
@@ -397,7 +399,7 @@ namespace CPSCore
                         // Last one.
                         CPSUtil.DataRange dr = ranges[ranges.Length - 1];
                         dr.Min = ranges[beginMinIx].Min;
-                        dr.Max = ranges[beginMinIx - 1].Max;
+                        dr.Max = ranges[beginMinIx - 1 < 0 ? 0 : beginMinIx - 1].Max;
                         dr.MaxIndex = data.Length - 1;
                         dr.MinIndex = dr.MaxIndex - RESPIRATION_BLEBEP_PIXEL_HEIGHT;
 
@@ -519,6 +521,10 @@ namespace CPSCore
                 {
                     // For other signals, a move flattens the span to onset's value and shifts the
                     // rest down by the jump. The trace then carries on with no step.
+                    if (onset < 0)
+                    {
+                        onset = 0;
+                    }
                     if (edit.Type == EditType.Move)
                     {
                         double delta = (double)(data[offset] - data[onset]);
@@ -1063,7 +1069,7 @@ namespace CPSCore
                 sum /= 16.0d;
 
                 // distort the waveform
-                iData[ix] = (int)(sum + (0.5D * (sum / System.Math.Abs(sum))));
+                iData[ix] = (int)(sum + (0.5D * System.Math.Sign(sum)));
             }
 
             iData.CopyTo(data, 0);
