@@ -97,7 +97,7 @@ namespace CPSCore.IO.Chart
 				Event currentEvent = null;
 				bool empty = false;
 				int offset = 16;
-				for (; !reader.EndOfStream && line != null; line = reader.ReadLine())
+				for (; line != null; line = reader.ReadLine())
 				{
 					if (string.IsNullOrWhiteSpace(line))
 					{
@@ -306,16 +306,10 @@ namespace CPSCore.IO.Chart
 									int number = 0;
 									int.TryParse(matchEvent.Groups[1].Value, out number);
 									string label = matchEvent.Groups[2].Value.Trim();
-									if (line.Length > offset)
-									{
-										string statement = line.Substring(offset).Trim();
-										if (statement.Length > 0)
-										{
-											currentEvent = new Event(label, statement, 0, 0, 0);
-											// A duplicate event number makes Dictionary.Add throw.
-											events.Add(number, currentEvent);
-										}
-									}
+									string statement = line.Length > offset ? line.Substring(offset).Trim() : string.Empty;
+									currentEvent = new Event(label, statement, 0, 0, 0);
+									// A duplicate event number makes Dictionary.Add throw.
+									events.Add(number, currentEvent);
 								}
 								else
 								{
@@ -455,8 +449,8 @@ namespace CPSCore.IO.Chart
 				else
 				{
 					// The answer word is taken from the mark closest to the event's answer sample.
-					// If there are no marks, or the mark is "no", the answer is No.
-					Answer answerLabel = FindAnswerBySample(answers, e.Answer);
+					// If there is no answer sample, no marks, or the mark is "no", the answer is No.
+					Answer answerLabel = e.Answer > 0 ? FindAnswerBySample(answers, e.Answer) : null;
 					CPSCore.CPS.Answer answer = CPSCore.CPS.Answer.No;
 					if (answerLabel != null)
 					{
