@@ -765,6 +765,7 @@ namespace CPSCore.IO.Chart
                                         case "attribute":
                                             attributeName = "";
                                             attributeValue = "";
+                                            processAttribute = null;
                                             if (channelReader.HasAttributes)
                                             {
                                                 for (int i = 0; i < channelReader.AttributeCount; i++)
@@ -787,9 +788,7 @@ namespace CPSCore.IO.Chart
                                                             attributeValue = channelReader.Value;
                                                             // The mmHg conversion runs only when a known name
                                                             // came before the value in attribute order. The
-                                                            // setter is not reset between attribute elements, so
-                                                            // a later unknown attribute whose value is read
-                                                            // after that name would reuse the previous setter.
+                                                            // setter is reset for each attribute element.
                                                             if (processAttribute != null)
                                                             {
                                                                 int milliVolts = CPSUtil.GetMmHg(channelReader.Value);
