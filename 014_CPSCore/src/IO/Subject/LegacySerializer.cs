@@ -671,7 +671,7 @@ namespace CPSCore.IO.Subject
             try
             {
                 DateTime dob = DateTime.Parse(str);
-                stream.Write(myCode.GetBytes(dob.ToString("yyyy/MM/dd").PadRight(14)), 0, 14);
+                stream.Write(myCode.GetBytes(dob.ToString("yyyy/MM/dd", System.Globalization.CultureInfo.InvariantCulture).PadRight(14)), 0, 14);
                 // This age uses 365.25-day years and is written to the field that Deserialize
                 // discards. It stays 0 when there is no parseable date of birth.
                 statage = (int)((DateTime.Now - dob).TotalDays / 365.25);
