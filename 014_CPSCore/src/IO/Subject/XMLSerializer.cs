@@ -90,6 +90,7 @@ namespace CPSCore.IO.Subject
             XmlReaderSettings settings = new XmlReaderSettings();
             settings.IgnoreComments = true;
             settings.IgnoreWhitespace = true;
+            settings.CheckCharacters = false;
             settings.Schemas.Add(schema);
             settings.ValidationType = Validate ? ValidationType.Schema : ValidationType.None;
 
@@ -513,9 +514,9 @@ namespace CPSCore.IO.Subject
             doc.AppendChild(docElement);
             XmlWriterSettings settings = new XmlWriterSettings();
             // Characters that are not valid in XML are written rather than rejected. Newlines in
-            // values are written unchanged, not normalized or entitized.
+            // values are entitized where a reader would otherwise normalize them.
             settings.CheckCharacters = false;
-            settings.NewLineHandling = NewLineHandling.None;
+            settings.NewLineHandling = NewLineHandling.Entitize;
             settings.Encoding = Encoding.UTF8;
             settings.Indent = true;
             XmlWriter xmlWriter = XmlTextWriter.Create(stream, settings);
