@@ -49,6 +49,7 @@ namespace CPSCore.Tests
         [Fact]
         public void ChartIsSavedAndLoadedInXmlWithItsDigest()
         {
+            _chart.GetChannel(3).SetAttribute("site", "left arm");   // written after the cuff's two pressures
             _subject.AddObject(_chart);
             string digest = _chart.Metadata.Single(m => m.StartsWith("digest-v1="));
 
@@ -62,7 +63,7 @@ namespace CPSCore.Tests
             Assert.Equal("cough", loaded.Annotations.Single().Text);
             Edit edit = loaded.GetChannel(0).GetEditsEnumerable().Single();
             Assert.Equal((EditType.Interpolate, 30, 60), (edit.Type, edit.Onset, edit.Offset));
-            Assert.Equal(60, loaded.BeginCuffPressure);
+            Assert.Equal((60, 55), (loaded.BeginCuffPressure, loaded.EndCuffPressure));
 
             // The stored digest is the one the loaded content gives again when written.
             Assert.Contains(digest, loaded.Metadata);
@@ -74,6 +75,10 @@ namespace CPSCore.Tests
         public void DacaExportWritesEveryChannelAndEventAndReadsBack()
         {
             string path = Path.Combine(_f.Dir, "export", "D#-s-2-X.01A");
+            // The answer mark nearest the start is a yes; a question answered with neither yes nor no has no mark of its own.
+            _chart.Questions.Insert(1, new Question(TimeSpan.FromSeconds(3.2), TimeSpan.FromSeconds(3.5), TimeSpan.FromSeconds(3.7), TimeSpan.FromSeconds(20), Answer.Yes, "C2", QuestionType.Control, "Is it Monday?", null));
+            _chart.Questions.Add(new Question(TimeSpan.FromSeconds(9.2), TimeSpan.FromSeconds(9.6), TimeSpan.FromSeconds(9.8), TimeSpan.FromSeconds(20), Answer.None, "R7", QuestionType.Relevant, "Did you?", null));
+            _chart.Annotations.Add(new Annotation(7000, 0, "XX", _chart.Version, ""));
             _f.Serialization.GetSerializer<Chart>(SerializerKind.DACA).Serialize(_chart, path);
 
             string[] lines = ReadText(path).Split(new[] { "\r\n", "\n" }, StringSplitOptions.None);
@@ -86,7 +91,9 @@ namespace CPSCore.Tests
 
             Chart imported = _f.Serialization.GetSerializer<Chart>(SerializerKind.DACA).Deserialize(path);
             Assert.Equal(new[] { 0, 1, 2, 3, 5, 4 }, imported.GetChannelsEnumerable().Select(c => c.LegacyIndex));   // in column order
-            Assert.Equal(new[] { "Relevant/No", "Control/Yes" }, imported.Questions.Select(q => q.Type.Name + "/" + q.Answer.Name));
+            Assert.Equal(new[] { "Relevant/No", "Control/Yes", "Control/Yes", "Relevant/No" }, imported.Questions.Select(q => q.Type.Name + "/" + q.Answer.Name));
+            Assert.Equal(new[] { "CO", "XX" }, imported.Annotations.Select(a => a.Label));
+            Assert.Equal(101, imported.GetChannel(0).RawData.Count);   // 10 s at 10 Hz, both ends included
         }
 
         [Fact]

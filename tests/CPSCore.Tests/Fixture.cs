@@ -6,6 +6,9 @@ using Prinonia.Core;
 using Prinonia.Core.Config;
 using Prinonia.Core.IO;
 
+// Every subject, chart and channel is listed in CPSCore.ObjTracker's process-wide lists, which take no lock.
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
 namespace CPSCore.Tests
 {
     /// <summary>

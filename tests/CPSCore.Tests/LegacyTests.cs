@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -69,6 +70,41 @@ namespace CPSCore.Tests
             Question q = read.Questions.Single();
             Assert.Equal(("R5", "Relevant", "Yes", "Did you?", 3.0), (q.Label, q.Type.Name, q.Answer.Name, q.Text, q.TimeAnswer.TotalSeconds));
             Assert.Equal(chart.ExamStart, read.ExamStart);
+        }
+
+        [Fact]
+        public void ClipOnAnOldChartCapsOnlyThePeaks()
+        {
+            Subject subject = Subject.CreateNewSubject(_f.Serialization, _f.Config, "l-9");
+            Chart chart = subject.CreateNewChart("c1", new ChartUpdateInfo { ExamStart = new DateTime(2003, 6, 15, 9, 30, 0) });
+            chart.AddChannel(new Channel(SignalDescriptor.FromLegacyIndex(1), new double[] { 10, -20, 30 }, 1, 0, 30));
+            string path = Path.Combine(_f.Dir, "legacy", "L-9.C01");
+            var legacy = _f.Serialization.GetSerializer<Chart>(SerializerKind.Legacy);
+            legacy.Serialize(chart, path);
+            // A chart written before version 6 keeps clip levels in data units.
+            using (Stream file = _f.FileSystem.OpenFile(path, FileMode.Open, FileAccess.Write, FileShare.None))
+                file.Write(Encoding.ASCII.GetBytes(" 5.00"), 0, 5);
+            Channel channel = legacy.Deserialize(path, Encoding.ASCII).GetChannelsEnumerable().Single();
+
+            channel.AddEdit(Edit.CreateClipEdit(15));
+            channel.FilterMask = DataFilterType.Edits;
+
+            Assert.Equal(new[] { 10.0, -20, 15 }, channel.Data.ToArray());
+        }
+
+        [Fact]
+        public void LegacyBioKeepsTheBirthDateInADotCulture()
+        {
+            Subject subject = Subject.CreateNewSubject(_f.Serialization, _f.Config, "l-10");
+            subject.CreateInformationItem("dateofbirth", "date", "1975-03-09", false);
+            string path = Path.Combine(_f.Dir, "legacy", "l-10", "l-10.BIO");
+            var legacy = _f.Serialization.GetSerializer<Subject>(SerializerKind.Legacy);
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try { legacy.Serialize(subject, path); }
+            finally { CultureInfo.CurrentCulture = culture; }
+
+            Assert.Equal("1975-03-09", legacy.Deserialize(path, Encoding.ASCII).GetInformationItemValue("dateofbirth"));
         }
     }
 }

@@ -17,6 +17,7 @@ namespace CPSCore.Tests
         {
             Subject subject = Subject.CreateNewSubject(_f.Serialization, _f.Config, "s-1");
             subject.CreateInformationItem("lastname", "string", "Doe", false);
+            subject.CreateInformationItem("address", "string", "1 Main Street\nSpringfield", false);
             subject.CreateInformationItem("educations", "list", string.Empty, false).CreateInformationItem("education", "string", "College", false);
             subject.AddDataSection("health", "Other Health Problems").AddItem(new DateTime(2024, 5, 1, 10, 0, 0), "text/plain", "none known");
             subject.Save(SerializerKind.CPSpro2010);
@@ -28,11 +29,23 @@ namespace CPSCore.Tests
 
             Subject loaded = Subject.GetSubject(_f.Serialization, _f.Config, "s-1");
             Assert.Equal("Doe", loaded.GetInformationItemValue("lastname"));
+            Assert.Equal("1 Main Street\nSpringfield", loaded.GetInformationItemValue("address"));
             Assert.Equal("College", loaded.GetInformationItemValue("educations.education"));
             SubjectDataItem item = loaded.GetDataSection("health").Items.Single();
             Assert.Equal(new DateTime(2024, 5, 1, 10, 0, 0), item.Created);
             Assert.Equal("none known", item.TextItems.Single().Value);
             Assert.True(loaded.RequiresReview);
+        }
+
+        [Fact]
+        public void SubjectIdCanChangeInLetterCaseOnly()
+        {
+            Subject subject = Subject.CreateNewSubject(_f.Serialization, _f.Config, "s-5");
+            subject.Save(SerializerKind.CPSpro2010);
+
+            subject.Rename("S-5", false);
+
+            Assert.Equal("S-5", Subject.GetSubject(_f.Serialization, _f.Config, "s-5").Id);
         }
     }
 }
