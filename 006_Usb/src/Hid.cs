@@ -2,9 +2,9 @@ using System;
 using System.Runtime.InteropServices;
 using System.ComponentModel;
 using System.IO;
-using D = Native.Devices;
-using A = Native.Hid;
-using PQ = Native.FileIO;
+using NativeDevices = Native.Devices;
+using NativeHid = Native.Hid;
+using NativeFileIO = Native.FileIO;
 using System.Threading;
 using Microsoft.Win32.SafeHandles;
 using Native;
@@ -29,7 +29,7 @@ namespace Usb
 		/// </summary>
 		private const int HIDP_STATUS_SUCCESS = 0x00110000;
 
-		private A.HIDP_CAPS _capabilities;
+		private NativeHid.HIDP_CAPS _capabilities;
 
 		private short _productId;
 
@@ -65,7 +65,7 @@ namespace Usb
 			{
 				// Runs once, before any use of ClassGUID. A failure here surfaces as a
 				// TypeInitializationException on first use of Hid.
-				A.HidD_GetHidGuid(ref ClassGUID);
+				NativeHid.HidD_GetHidGuid(ref ClassGUID);
 			}
 			catch (Exception ex)
 			{
@@ -84,13 +84,13 @@ namespace Usb
 			if (devicePathName == null)
 				throw new ArgumentNullException("devicePathName", "A valid, non-null device path must be passed in.");
 
-			A.HIDD_ATTRIBUTES attributes = new A.HIDD_ATTRIBUTES();
+			NativeHid.HIDD_ATTRIBUTES attributes = new NativeHid.HIDD_ATTRIBUTES();
 
 			try
 			{
 				// HidD_GetAttributes requires Size to be set before the call.
 				attributes.Size = Marshal.SizeOf(attributes);
-				if (A.HidD_GetAttributes(hidHandle, ref attributes))
+				if (NativeHid.HidD_GetAttributes(hidHandle, ref attributes))
 				{
 					_productId = attributes.ProductID;
 					_vendorId = attributes.VendorID;
@@ -164,7 +164,7 @@ namespace Usb
 				{
 					// Zero desired access is enough for the attribute and capability queries, and
 					// it needs no read or write rights.
-					SafeFileHandle hidHandle = PQ.CreateFile(devicePath, 0, PQ.SharingMode.FILE_SHARE_READ | PQ.SharingMode.FILE_SHARE_WRITE, IntPtr.Zero, PQ.FileMode.OPEN_EXISTING, 0, 0);
+					SafeFileHandle hidHandle = NativeFileIO.CreateFile(devicePath, 0, NativeFileIO.SharingMode.FILE_SHARE_READ | NativeFileIO.SharingMode.FILE_SHARE_WRITE, IntPtr.Zero, NativeFileIO.FileMode.OPEN_EXISTING, 0, 0);
 
 					// A device that cannot be opened is skipped, not reported.
 					if (hidHandle.IsInvalid || hidHandle.IsClosed)
@@ -216,12 +216,12 @@ namespace Usb
 
 			try
 			{
-				success = A.HidD_GetPreparsedData(_hidHandle, ref preparsedData);
-				_capabilities = new A.HIDP_CAPS();
+				success = NativeHid.HidD_GetPreparsedData(_hidHandle, ref preparsedData);
+				_capabilities = new NativeHid.HIDP_CAPS();
 				
 
 				// Must run before the finally block frees preparsedData, which HidP_GetCaps reads.
-				A.HidP_GetCaps(preparsedData, ref _capabilities);
+				NativeHid.HidP_GetCaps(preparsedData, ref _capabilities);
 			}
 			catch (Exception ex)
 			{
@@ -230,7 +230,7 @@ namespace Usb
 			finally
 			{
 				if (preparsedData != IntPtr.Zero)
-					A.HidD_FreePreparsedData(preparsedData);
+					NativeHid.HidD_FreePreparsedData(preparsedData);
 			}
 		}
 
@@ -242,35 +242,35 @@ namespace Usb
 		/// <remarks>
 		/// Commonly utilized inside this class via _capabilities.
 		/// </remarks>
-		public A.HIDP_CAPS Capabilities { get { return _capabilities; } }
+		public NativeHid.HIDP_CAPS Capabilities { get { return _capabilities; } }
 
 		/// <summary>
 		/// Information about the Input Report capabilities of the HID device.
 		/// </summary>
-		public A.HidP_Value_Caps[] GetInputValueCaps()
+		public NativeHid.HidP_Value_Caps[] GetInputValueCaps()
 		{
 			IntPtr preparsedData = IntPtr.Zero;
 			// Taken from the capabilities cached at construction. Zero returns an empty array
 			// without querying the device.
 			int valueCapsLength = Capabilities.NumberInputValueCaps;
 			if (valueCapsLength == 0)
-				return new A.HidP_Value_Caps[0];	// Return empty set
-			A.HidP_Value_Caps[] retVal = null;
+				return new NativeHid.HidP_Value_Caps[0];	// Return empty set
+			NativeHid.HidP_Value_Caps[] retVal = null;
 			int i = 0;
 			try
 			{
 				preparsedData = new IntPtr();
 
-				A.HidD_GetPreparsedData(_hidHandle, ref preparsedData);
+				NativeHid.HidD_GetPreparsedData(_hidHandle, ref preparsedData);
 
-				retVal = new A.HidP_Value_Caps[valueCapsLength];
+				retVal = new NativeHid.HidP_Value_Caps[valueCapsLength];
 
 				for (; i < valueCapsLength; ++i)
-					retVal[i] = new A.HidP_Value_Caps();
+					retVal[i] = new NativeHid.HidP_Value_Caps();
 
 				// valueCapsLength goes in as the array capacity and comes back as the count
 				// written. The returned array keeps its allocated length.
-				A.HidPStatus valueCapsError = A.HidP_GetValueCaps(A.HidPReportType.HidP_Input, retVal, ref valueCapsLength, preparsedData);
+				NativeHid.HidPStatus valueCapsError = NativeHid.HidP_GetValueCaps(NativeHid.HidPReportType.HidP_Input, retVal, ref valueCapsLength, preparsedData);
 
 				
 				/*
@@ -288,32 +288,32 @@ namespace Usb
 			finally
 			{
 				if (preparsedData != IntPtr.Zero)
-					A.HidD_FreePreparsedData(preparsedData);
+					NativeHid.HidD_FreePreparsedData(preparsedData);
 			}
 		}
 		/// <summary>
 		/// Information about the Output Report capabilities of the HID device.
 		/// </summary>
-		public A.HidP_Value_Caps[] GetOutputValueCaps()
+		public NativeHid.HidP_Value_Caps[] GetOutputValueCaps()
 		{
 			IntPtr preparsedData = IntPtr.Zero;
 			int valueCapsLength = Capabilities.NumberOutputValueCaps;
 			if (valueCapsLength == 0)
-				return new A.HidP_Value_Caps[0];	// Return empty set
-			A.HidP_Value_Caps[] retVal = null;
+				return new NativeHid.HidP_Value_Caps[0];	// Return empty set
+			NativeHid.HidP_Value_Caps[] retVal = null;
 			int i = 0;
 			try
 			{
 				preparsedData = new IntPtr();
 
-				A.HidD_GetPreparsedData(_hidHandle, ref preparsedData);
+				NativeHid.HidD_GetPreparsedData(_hidHandle, ref preparsedData);
 
-				retVal = new A.HidP_Value_Caps[valueCapsLength];
+				retVal = new NativeHid.HidP_Value_Caps[valueCapsLength];
 
 				for (; i < valueCapsLength; ++i)
-					retVal[i] = new A.HidP_Value_Caps();
+					retVal[i] = new NativeHid.HidP_Value_Caps();
 
-				A.HidPStatus valueCapsError = A.HidP_GetValueCaps(A.HidPReportType.HidP_Output, retVal, ref valueCapsLength, preparsedData);
+				NativeHid.HidPStatus valueCapsError = NativeHid.HidP_GetValueCaps(NativeHid.HidPReportType.HidP_Output, retVal, ref valueCapsLength, preparsedData);
 
 				/*
 				 * HIDP_STATUS_SUCCESS is defined as 0x00110000 in hidpi.h, not 0x00
@@ -330,7 +330,7 @@ namespace Usb
 			finally
 			{
 				if (preparsedData != IntPtr.Zero)
-					A.HidD_FreePreparsedData(preparsedData);
+					NativeHid.HidD_FreePreparsedData(preparsedData);
 			}
 		}
 
@@ -446,7 +446,7 @@ namespace Usb
 				// 98/ME:  Supports 2
 				bufferCount = 2;
 			}
-			else if (!A.HidD_GetNumInputBuffers(_hidHandle, ref bufferCount))     // Get the number of input buffers
+			else if (!NativeHid.HidD_GetNumInputBuffers(_hidHandle, ref bufferCount))     // Get the number of input buffers
 				throw new HIDException("Error obtaining the number of input buffers.");
 
 			return bufferCount;
@@ -461,7 +461,7 @@ namespace Usb
 			if (CheckOSVersion(osver_98SE))        // Is OS 98 or ME?
 				throw new NotSupportedException("This operation requires Windows XP or later");
 			else
-				return A.HidD_SetNumInputBuffers(_hidHandle, inputBuffersCount);
+				return NativeHid.HidD_SetNumInputBuffers(_hidHandle, inputBuffersCount);
 		}
 
 		/// <summary>
@@ -496,7 +496,7 @@ namespace Usb
 
 			retBytes[0] = featureReportID;
 
-			bool rptResult = A.HidD_GetFeature(_hidHandle, retBytes, retBytes.Length);
+			bool rptResult = NativeHid.HidD_GetFeature(_hidHandle, retBytes, retBytes.Length);
 
 			if (!rptResult)
 				throw new HIDException("Error getting feature report from USB HID Device.\r\n\r\n" +
@@ -525,7 +525,7 @@ namespace Usb
 
 			retBytes[0] = inputReportID;
 
-			bool rptResult = A.HidD_GetInputReport(_hidHandle, retBytes, retBytes.Length);
+			bool rptResult = NativeHid.HidD_GetInputReport(_hidHandle, retBytes, retBytes.Length);
 
 			if (!rptResult)
 				throw new HIDException("Error reading an input report from USB HID Device.\r\n\r\n" +
@@ -544,7 +544,7 @@ namespace Usb
 		{
 			// The whole buffer is sent, and its first byte is the report ID. A null buffer throws
 			// NullReferenceException before the native call.
-			bool rptResult = A.HidD_SetFeature(_hidHandle, featureReportBuffer, featureReportBuffer.Length);
+			bool rptResult = NativeHid.HidD_SetFeature(_hidHandle, featureReportBuffer, featureReportBuffer.Length);
 
 			if (!rptResult)
 				throw new HIDException("Error sending feature report to the USB HID Device.\r\n\r\n" +
@@ -559,7 +559,7 @@ namespace Usb
 		/// </param>
 		public void SendOutputReport(byte[] outputReportBuffer)
 		{
-			bool rptResult = A.HidD_SetOutputReport(_hidHandle, outputReportBuffer, outputReportBuffer.Length);
+			bool rptResult = NativeHid.HidD_SetOutputReport(_hidHandle, outputReportBuffer, outputReportBuffer.Length);
 
 			if (!rptResult)
 				throw new HIDException("Error sending an Output Report to the USB HID device.\r\n\r\n" +
@@ -573,7 +573,7 @@ namespace Usb
 		public void FlushInputBuffers()
 		{
 			// After Close has cleared the handle, this silently does nothing.
-			if (_hidHandle != null && !A.HidD_FlushQueue(_hidHandle))
+			if (_hidHandle != null && !NativeHid.HidD_FlushQueue(_hidHandle))
 				throw new HIDException("Error flushing the USB HID device Input Report buffers.");
 		}
 
@@ -594,9 +594,9 @@ namespace Usb
 							// A second handle, opened with read/write access and the overlapped
 							// flag; the construction handle has no access rights. ForceClose
 							// releases it.
-							_originalIOHandle = PQ.CreateFile(DevicePathName, (uint)(PQ.EFileAccess.GenericWrite | PQ.EFileAccess.GenericRead),
-							PQ.SharingMode.FILE_SHARE_READ | PQ.SharingMode.FILE_SHARE_WRITE, IntPtr.Zero, PQ.FileMode.OPEN_EXISTING,
-							(int)PQ.EFileAttributes.Overlapped, 0);
+							_originalIOHandle = NativeFileIO.CreateFile(DevicePathName, (uint)(NativeFileIO.EFileAccess.GenericWrite | NativeFileIO.EFileAccess.GenericRead),
+							NativeFileIO.SharingMode.FILE_SHARE_READ | NativeFileIO.SharingMode.FILE_SHARE_WRITE, IntPtr.Zero, NativeFileIO.FileMode.OPEN_EXISTING,
+							(int)NativeFileIO.EFileAttributes.Overlapped, 0);
 							// isAsync true must agree with the overlapped flag above, or
 							// FileStream rejects the handle.
 							_ioStream = new FileStream(_originalIOHandle, FileAccess.ReadWrite, 8, true);
@@ -700,10 +700,10 @@ namespace Usb
 			/// </summary>
 			internal static ReportStream Create(Hid hid)
 			{
-				SafeFileHandle ioHandle = PQ.CreateFile(hid.DevicePathName,
-						(uint)(PQ.EFileAccess.GenericWrite | PQ.EFileAccess.GenericRead),
-						PQ.SharingMode.FILE_SHARE_READ | PQ.SharingMode.FILE_SHARE_WRITE, IntPtr.Zero, PQ.FileMode.OPEN_EXISTING,
-						(int)PQ.EFileAttributes.Overlapped, 0);
+				SafeFileHandle ioHandle = NativeFileIO.CreateFile(hid.DevicePathName,
+						(uint)(NativeFileIO.EFileAccess.GenericWrite | NativeFileIO.EFileAccess.GenericRead),
+						NativeFileIO.SharingMode.FILE_SHARE_READ | NativeFileIO.SharingMode.FILE_SHARE_WRITE, IntPtr.Zero, NativeFileIO.FileMode.OPEN_EXISTING,
+						(int)NativeFileIO.EFileAttributes.Overlapped, 0);
 
 				ReportStream stream = new ReportStream(ioHandle, hid);
 

@@ -85,14 +85,14 @@ namespace Usb
 				 * The final param flgs value depends on what handle is stored in the first param:  'hwnd' for a window (i.e.
 				 * Form.Handle) or a service Status Handle.  Here it is a window handle.
 				 */
-				IntPtr ntRawPtr = Native.Devices.RegisterDeviceNotification(frmHandle, devIFPtr, DEVICE_NOTIFY_WINDOW_HANDLE);//0 = DEVICE_NOTIFY_WINDOW_HANDLE
+				IntPtr notificationHandle = Native.Devices.RegisterDeviceNotification(frmHandle, devIFPtr, DEVICE_NOTIFY_WINDOW_HANDLE);//0 = DEVICE_NOTIFY_WINDOW_HANDLE
 
 				Marshal.PtrToStructure(devIFPtr, devIF);
 
 				// A failed registration returns null rather than throwing; the last error is not
 				// read.
-				if (ntRawPtr != IntPtr.Zero)
-					return new HidMonitor(ntRawPtr, devicePathName);
+				if (notificationHandle != IntPtr.Zero)
+					return new HidMonitor(notificationHandle, devicePathName);
 				else
 					return null;
 			}
