@@ -192,10 +192,10 @@ namespace UEHandling {
             sb.Append(roundedMemory);
             sb.Append(" MB");
             sb.AppendLine();
-            Process pmemory = Process.GetCurrentProcess();
-            long procMem = pmemory.VirtualMemorySize64;
-            int numThreads = pmemory.Threads.Count;
-            var runningTime = DateTime.Now - pmemory.StartTime;
+            Process currentProcess = Process.GetCurrentProcess();
+            long procMem = currentProcess.VirtualMemorySize64;
+            int numThreads = currentProcess.Threads.Count;
+            var runningTime = DateTime.Now - currentProcess.StartTime;
             sb.Append("Total Virtual Memory:\t");
             roundedMemory = Math.Round(((procMem / 1024.0) / 1024.0), 2);
             sb.Append(roundedMemory);
@@ -206,7 +206,7 @@ namespace UEHandling {
             sb.Append(" (");
             // CPU time divided by wall time, rounded to four places then scaled, e.g. 3 s of CPU
             // over 60 s gives 5 %. On multi-core machines it can exceed 100.
-            sb.Append(100 * Math.Round((pmemory.TotalProcessorTime.TotalMilliseconds / runningTime.TotalMilliseconds), 4));
+            sb.Append(100 * Math.Round((currentProcess.TotalProcessorTime.TotalMilliseconds / runningTime.TotalMilliseconds), 4));
             sb.Append(" % processor utilization)");
             sb.AppendLine();
             sb.Append("Managed Memory Allocated:\t");
@@ -216,7 +216,7 @@ namespace UEHandling {
             sb.AppendLine();
             sb.Append(numThreads);
             sb.Append(" threads and ");
-            sb.Append(pmemory.HandleCount);
+            sb.Append(currentProcess.HandleCount);
             sb.Append(" handles in memory at this time");
             sb.AppendLine();
             sb.Append("Current UI Culture: ");
@@ -250,9 +250,9 @@ namespace UEHandling {
                     // The collection time is treated as UTC, so the age is computed against
                     // UtcNow.
                     if (string.Compare(pair.Key, "Last Stat Collection Time", true) == 0) {
-                        DateTime test = DateTime.UtcNow;
-                        if (DateTime.TryParse(pair.Value, out test)) {
-                            sb.Append(string.Format(" UTC ({0} minutes ago)", Math.Round((DateTime.UtcNow - test).TotalMinutes, 2)));
+                        DateTime collectionTime = DateTime.UtcNow;
+                        if (DateTime.TryParse(pair.Value, out collectionTime)) {
+                            sb.Append(string.Format(" UTC ({0} minutes ago)", Math.Round((DateTime.UtcNow - collectionTime).TotalMinutes, 2)));
                         }
                     }
                     else if (string.Compare(pair.Key, "Examiner Email", true) == 0) {
