@@ -1726,8 +1726,8 @@ public class CaptureCtrlWrapper
         if (config.Camera1Name != "None")
         {
             ILMMixCapSrcStream stream = MixedCapture.GetStream(config.Camera1StreamIndex);
-            ILMMixCapSrcDevices i = stream.VideoDevices;
-            i.Selection = i.Find(config.Camera1GUID);
+            ILMMixCapSrcDevices videoDevices = stream.VideoDevices;
+            videoDevices.Selection = videoDevices.Find(config.Camera1GUID);
             ConfigureScreenCaptureDevice(stream, config.Camera1GUID);
             AddLabelToStream(stream, config.TextCam1Label);
         }
@@ -1735,8 +1735,8 @@ public class CaptureCtrlWrapper
         if (config.Camera2Name != "None")
         {
             ILMMixCapSrcStream stream = MixedCapture.GetStream(config.Camera2StreamIndex);
-            ILMMixCapSrcDevices i = stream.VideoDevices;
-            i.Selection = i.Find(config.Camera2GUID);
+            ILMMixCapSrcDevices videoDevices = stream.VideoDevices;
+            videoDevices.Selection = videoDevices.Find(config.Camera2GUID);
             ConfigureScreenCaptureDevice(stream, config.Camera2GUID);
             AddLabelToStream(stream, config.TextCam2Label);
         }
@@ -1744,8 +1744,8 @@ public class CaptureCtrlWrapper
         if (config.Camera3Name != "None")
         {
             ILMMixCapSrcStream stream = MixedCapture.GetStream(config.Camera3StreamIndex);
-            ILMMixCapSrcDevices i = stream.VideoDevices;
-            i.Selection = i.Find(config.Camera3GUID);
+            ILMMixCapSrcDevices videoDevices = stream.VideoDevices;
+            videoDevices.Selection = videoDevices.Find(config.Camera3GUID);
             ConfigureScreenCaptureDevice(stream, config.Camera3GUID);
             AddLabelToStream(stream, config.TextCam3Label);
         }
