@@ -36,9 +36,7 @@ namespace Usb
 
 			Marshal.PtrToStructure(devBcastInterfacePtr, bcastInterface);
 
-			string deviceName = new string(bcastInterface.dbcc_name, 0, nameSize);
-
-			return deviceName;
+			return new string(bcastInterface.dbcc_name, 0, nameSize);
 
 		}
 

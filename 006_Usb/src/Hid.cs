@@ -705,9 +705,7 @@ namespace Usb
 						NativeFileIO.SharingMode.FILE_SHARE_READ | NativeFileIO.SharingMode.FILE_SHARE_WRITE, IntPtr.Zero, NativeFileIO.FileMode.OPEN_EXISTING,
 						(int)NativeFileIO.EFileAttributes.Overlapped, 0);
 
-				ReportStream stream = new ReportStream(ioHandle, hid);
-
-				return stream;
+				return new ReportStream(ioHandle, hid);
 			}
 
 			public bool IsClosed
