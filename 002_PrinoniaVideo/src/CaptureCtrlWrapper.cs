@@ -1038,8 +1038,7 @@ public class CaptureCtrlWrapper
             return;
         }
         // 0 Auto, 1 Horizontal, 2 Vertical
-        int layout =  config.CameraLayout;
-        switch (layout)
+        switch (config.CameraLayout)
         {
             case 0:
                 Logger.Info("Setting camera layout to Auto");

@@ -115,8 +115,7 @@ namespace Prinonia.Video
             {
                 // Out-of-range values are clamped rather than passed to Value, because the base
                 // ProgressBar rejects values outside Minimum to Maximum.
-                var output = Math.Max(Minimum, Math.Min(value, Maximum));
-                Value = output;
+                Value = Math.Max(Minimum, Math.Min(value, Maximum));
                 Invalidate(false);
             }
         }
