@@ -140,8 +140,8 @@ namespace Prinonia.Converters
         public System.Windows.Media.Color ToRGB()
         {
             double dRed = 0;
-            double dBlue = 0;
             double dGreen = 0;
+            double dBlue = 0;
 
             // With zero saturation every channel equals the lightness. Example: L 0.5 gives 127 on
             // each channel after truncation.
@@ -149,8 +149,8 @@ namespace Prinonia.Converters
             {
                 // Grey
                 dRed = this.L;
-                dBlue = this.L;
                 dGreen = this.L;
+                dBlue = this.L;
             }
             else
             {
@@ -161,13 +161,13 @@ namespace Prinonia.Converters
                 // Hue plus one third, the hue itself, and hue minus one third give the red, green
                 // and blue positions. FromArgb takes the values in that same R, G, B order.
                 dRed = Hue2RGBComponent(p, q, this.H + (1.0 / 3.0));
-                dBlue = Hue2RGBComponent(p, q, this.H);
-                dGreen = Hue2RGBComponent(p, q, this.H - (1.0 / 3.0));
+                dGreen = Hue2RGBComponent(p, q, this.H);
+                dBlue = Hue2RGBComponent(p, q, this.H - (1.0 / 3.0));
             }
 
             // The byte casts truncate rather than round, so a round trip through FromRGB can lose
             // one step per channel.
-            return System.Windows.Media.Color.FromArgb((byte)(this.A * 255), (byte)(dRed * 255), (byte)(dBlue * 255), (byte)(dGreen * 255));
+            return System.Windows.Media.Color.FromArgb((byte)(this.A * 255), (byte)(dRed * 255), (byte)(dGreen * 255), (byte)(dBlue * 255));
         }
 
         /// <summary>
@@ -176,26 +176,26 @@ namespace Prinonia.Converters
         public System.Windows.Media.Color ToARGB(double alpha)
         {
             double dRed = 0;
-            double dBlue = 0;
             double dGreen = 0;
+            double dBlue = 0;
 
             if (Math.Abs(this.S) < double.Epsilon)
             {
                 // Grey
                 dRed = this.L;
-                dBlue = this.L;
                 dGreen = this.L;
+                dBlue = this.L;
             }
             else
             {
                 double q = this.L < 0.5 ? this.L * (1.0 + this.S) : this.L + this.S - this.L * this.S;
                 double p = 2.0 * this.L - q;
                 dRed = Hue2RGBComponent(p, q, this.H + (1.0 / 3.0));
-                dBlue = Hue2RGBComponent(p, q, this.H);
-                dGreen = Hue2RGBComponent(p, q, this.H - (1.0 / 3.0));
+                dGreen = Hue2RGBComponent(p, q, this.H);
+                dBlue = Hue2RGBComponent(p, q, this.H - (1.0 / 3.0));
             }
 
-            return System.Windows.Media.Color.FromArgb((byte)(alpha * 255), (byte)(dRed * 255), (byte)(dBlue * 255), (byte)(dGreen * 255));
+            return System.Windows.Media.Color.FromArgb((byte)(alpha * 255), (byte)(dRed * 255), (byte)(dGreen * 255), (byte)(dBlue * 255));
         }
 
         /// <summary>
