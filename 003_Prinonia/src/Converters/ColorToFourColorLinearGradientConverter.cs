@@ -20,11 +20,11 @@ namespace Prinonia.Converters
             int i = 16;
             // Example: R 100 gives 84, 68 and 52 across the three derived stops. The source alpha
             // is kept only on the first stop.
-            Color Underline = System.Windows.Media.Color.FromArgb(255, (byte)Math.Max(0, col.R - i), (byte)Math.Max(0, col.G - (byte)i), (byte)Math.Max(0, col.B - (byte)i));
-            Color verybottom = System.Windows.Media.Color.FromArgb(255, (byte)Math.Max(0, Underline.R - i), (byte)Math.Max(0, Underline.G - (byte)i), (byte)Math.Max(0, Underline.B - (byte)i));
-            // Despite its name, this stop is the darkest, and it sits at the bottom (offset 1.0).
-            Color lighttop = System.Windows.Media.Color.FromArgb(255, (byte)Math.Max(0, verybottom.R - i), (byte)Math.Max(0, verybottom.G - (byte)i), (byte)Math.Max(0, verybottom.B - (byte)i));
-            return new LinearGradientBrush(new GradientStopCollection(4) { new GradientStop(col, 0.0), new GradientStop(Underline, 0.45), new GradientStop(verybottom, 0.55), new GradientStop(lighttop, 1.0) }, new Point(.5, 0), new Point(.5, 1));
+            Color upperMiddle = System.Windows.Media.Color.FromArgb(255, (byte)Math.Max(0, col.R - i), (byte)Math.Max(0, col.G - (byte)i), (byte)Math.Max(0, col.B - (byte)i));
+            Color lowerMiddle = System.Windows.Media.Color.FromArgb(255, (byte)Math.Max(0, upperMiddle.R - i), (byte)Math.Max(0, upperMiddle.G - (byte)i), (byte)Math.Max(0, upperMiddle.B - (byte)i));
+            // This stop is the darkest, and it sits at the bottom (offset 1.0).
+            Color bottom = System.Windows.Media.Color.FromArgb(255, (byte)Math.Max(0, lowerMiddle.R - i), (byte)Math.Max(0, lowerMiddle.G - (byte)i), (byte)Math.Max(0, lowerMiddle.B - (byte)i));
+            return new LinearGradientBrush(new GradientStopCollection(4) { new GradientStop(col, 0.0), new GradientStop(upperMiddle, 0.45), new GradientStop(lowerMiddle, 0.55), new GradientStop(bottom, 1.0) }, new Point(.5, 0), new Point(.5, 1));
         }
 
         public Object ConvertBack(Object value, Type targetType,
