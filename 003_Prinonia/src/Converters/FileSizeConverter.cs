@@ -28,15 +28,15 @@ namespace Prinonia.Converters
 
                 if (iValue < 1024 * 1024)
                 {
-                    return Math.Round(((double)iValue / 1024), 1).ToString() + " KB";
+                    return Math.Round((iValue / 1024), 1).ToString() + " KB";
                 }
 
                 if (iValue < 1024 * 1024 * 1024)
                 {
-                    return Math.Round(((double)iValue / 1024 / 1024), 2).ToString() + " MB";
+                    return Math.Round((iValue / 1024 / 1024), 2).ToString() + " MB";
                 }
 
-                return Math.Round(((double)iValue / 1024 / 1024 / 1024), 2).ToString() + " GB";
+                return Math.Round((iValue / 1024 / 1024 / 1024), 2).ToString() + " GB";
             }
             else
             {
