@@ -33,7 +33,7 @@ namespace WpfChart {
 		#region Colors
 
 		private Pen _gridPen;
-		private Pen _pringintGridPen;
+		private Pen _printingGridPen;
 		private Brush _debugTextBrush;
 
 		private Pen _borderPenLeft;
@@ -47,7 +47,7 @@ namespace WpfChart {
 		private Pen _whitePen;
 
 		private Pen _dividerPen;
-		private Pen _pringintDividerPen;
+		private Pen _printingDividerPen;
 
 		private Brush _backgroundBrush;
 
@@ -208,12 +208,12 @@ namespace WpfChart {
 			}
 
 			if (ViewportManager != null && ViewportManager.ChartState == ChartState.Printing) {
-				if (_pringintGridPen == null) {
-					_pringintGridPen = new Pen(Brushes.Black, 1);
-					_pringintGridPen.DashStyle = DashStyles.Dash;
-					_pringintGridPen.Freeze();
+				if (_printingGridPen == null) {
+					_printingGridPen = new Pen(Brushes.Black, 1);
+					_printingGridPen.DashStyle = DashStyles.Dash;
+					_printingGridPen.Freeze();
 				}
-				return _pringintGridPen;
+				return _printingGridPen;
 			}
 
 			return _gridPen;
@@ -315,12 +315,12 @@ namespace WpfChart {
 			}
 
 			if (ViewportManager != null && ViewportManager.ChartState == ChartState.Printing) {
-				if (_pringintDividerPen == null) {
-					_pringintDividerPen = new Pen(Brushes.Black, 1);
-					_pringintDividerPen.DashStyle = DashStyles.Dash;	
-					_pringintDividerPen.Freeze();
+				if (_printingDividerPen == null) {
+					_printingDividerPen = new Pen(Brushes.Black, 1);
+					_printingDividerPen.DashStyle = DashStyles.Dash;	
+					_printingDividerPen.Freeze();
 				}
-				return _pringintDividerPen;
+				return _printingDividerPen;
 			}
 
 			return _dividerPen;
@@ -361,12 +361,12 @@ namespace WpfChart {
 						GetDebugTextBrush());
 			}
 
-            Brush _blankBrush = GetBackgroundBrush();
+            Brush blankBrush = GetBackgroundBrush();
 
 			Rect background = new Rect(0, 0, _virtualSize.Width, _virtualSize.Height);
 			// The background is drawn first so that borders, watermark, divider and indicators all
 			// paint over it.
-			drawingContext.DrawRectangle(_blankBrush, GetWhitePen(), background);
+			drawingContext.DrawRectangle(blankBrush, GetWhitePen(), background);
 
 			// Each border is drawn only when its thickness is positive, so a zero side gets no
 			// line.
@@ -415,7 +415,7 @@ namespace WpfChart {
 							_watermarkOptions.Text = string.Empty;
 						}
 
-						FormattedText privatePlantText = new FormattedText(
+						FormattedText watermarkText = new FormattedText(
 							_watermarkOptions.Text,
 							System.Globalization.CultureInfo.CurrentUICulture,
 							System.Windows.FlowDirection.LeftToRight,
@@ -424,13 +424,13 @@ namespace WpfChart {
 							frozenBrush
 						);
 						
-						privatePlantText.SetFontWeight(FontWeights.ExtraBold);
+						watermarkText.SetFontWeight(FontWeights.ExtraBold);
 						
-						double x1 = Math.Max((_virtualSize.Width - privatePlantText.Width) / 2, 0);
+						double x1 = Math.Max((_virtualSize.Width - watermarkText.Width) / 2, 0);
 									
 						drawingContext.DrawText(
-							privatePlantText,
-							new Point(x1, (_virtualSize.Height - privatePlantText.Height) / 2)
+							watermarkText,
+							new Point(x1, (_virtualSize.Height - watermarkText.Height) / 2)
 						);
 					} else if(_watermarkOptions.WatermarkType == WatermarkType.Image) {
 						drawingContext.DrawRectangle(
@@ -450,13 +450,13 @@ namespace WpfChart {
 							SimulationIndicatorGeometry);
 				} 
 				else if(_watermarkOptions.WatermarkType == WatermarkType.Text) {
-					FormattedText privatePlantText = _watermarkOptions.CachedFormattedText;
+					FormattedText watermarkText = _watermarkOptions.CachedFormattedText;
 								
 					drawingContext.DrawText(
-						privatePlantText,
+						watermarkText,
 						new Point(
-							Math.Max((_virtualSize.Width - privatePlantText.Width) / 2, 0), 
-							(_virtualSize.Height - privatePlantText.Height) / 2)
+							Math.Max((_virtualSize.Width - watermarkText.Width) / 2, 0), 
+							(_virtualSize.Height - watermarkText.Height) / 2)
 					);
 				} else if(_watermarkOptions.WatermarkType == WatermarkType.Image) {
 					drawingContext.DrawRectangle(
