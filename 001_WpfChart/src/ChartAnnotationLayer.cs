@@ -292,36 +292,36 @@ namespace WpfChart {
                     // Answer types map as 0 to NO, 1 to YES and 3 to SILENT; any other value shows
                     // NO ANSWER. The marks drawn above use "-" for every type other than 1 and 3.
                     string answer = "Answer: " + (popupVisible.AnswerType == 0 ? "NO" : popupVisible.AnswerType == 1 ? "YES" : popupVisible.AnswerType == 3 ? "SILENT" : "NO ANSWER");
-                    string questionMark = popupVisible.QuestionLabel + ": " + popupVisible.QuestionText + "\r\n" + answer;
-                    FormattedText popupText = new FormattedText(questionMark, System.Globalization.CultureInfo.CurrentUICulture, FlowDirection.LeftToRight, new Typeface("Arial"), 12, Brushes.DimGray);
+                    string popupString = popupVisible.QuestionLabel + ": " + popupVisible.QuestionText + "\r\n" + answer;
+                    FormattedText popupText = new FormattedText(popupString, System.Globalization.CultureInfo.CurrentUICulture, FlowDirection.LeftToRight, new Typeface("Arial"), 12, Brushes.DimGray);
                     popupText.MaxTextWidth = _virtualSize.Width;
                     popupText.SetFontWeight(System.Windows.FontWeights.Bold);
-                    // The answer line is the tail of questionMark. It is set to 10 pt, and its
+                    // The answer line is the tail of popupString. It is set to 10 pt, and its
                     // first 7 characters ("Answer:") are set back to normal weight after the whole
                     // text was made bold.
-                    popupText.SetFontSize(10, questionMark.Length - answer.Length, answer.Length);
-                    popupText.SetFontWeight(System.Windows.FontWeights.Normal, questionMark.Length - answer.Length, 7);
+                    popupText.SetFontSize(10, popupString.Length - answer.Length, answer.Length);
+                    popupText.SetFontWeight(System.Windows.FontWeights.Normal, popupString.Length - answer.Length, 7);
 
 
                     // The popup box's bottom sits 25 units below the virtual height, and its
                     // height is the text plus 16 of padding.
-                    double qty = _virtualSize.Height + 25 - popupText.Height - 16;
-                    double qtx = popupText.Width + 24;
+                    double boxTop = _virtualSize.Height + 25 - popupText.Height - 16;
+                    double boxWidth = popupText.Width + 24;
                     // The box is shifted left so it does not run past the right edge of the
                     // window.
-                    if (questionx + qtx > _virtualSize.Width) {
-                        questionx = _virtualSize.Width - qtx;
+                    if (questionx + boxWidth > _virtualSize.Width) {
+                        questionx = _virtualSize.Width - boxWidth;
                     }
 
                     var emphasizedPen = new Pen(Brushes.DimGray, 2.0);
-                    ctx.DrawRectangle(Brushes.Snow, emphasizedPen, new Rect(questionx, qty, qtx, popupText.Height + 16));
+                    ctx.DrawRectangle(Brushes.Snow, emphasizedPen, new Rect(questionx, boxTop, boxWidth, popupText.Height + 16));
 
                     // The small swatch repeats the question's own shading brush, but only when one
                     // is set.
                     if (popupVisible.QuestionShadingBrush != null) {
-                        ctx.DrawRectangle(popupVisible.QuestionShadingBrush, drawingPen, new Rect(questionx + 6, qty + 10, 6, 10));
+                        ctx.DrawRectangle(popupVisible.QuestionShadingBrush, drawingPen, new Rect(questionx + 6, boxTop + 10, 6, 10));
                     }
-                    ctx.DrawText(popupText, new Point(questionx + 16, qty + 8));
+                    ctx.DrawText(popupText, new Point(questionx + 16, boxTop + 8));
                 }
             }
         }
@@ -407,11 +407,11 @@ namespace WpfChart {
                 // Below scale 0.1 the padding is smaller: 4 wide and 2 high instead of 6 and 4,
                 // with the text inset by 1.5 and 1 instead of 3 and 2.
                 double lblWidth = _scaleX < 0.1 ? av.AnnotationFormattedText.Width + 4 : av.AnnotationFormattedText.Width + 6;
-                double notWidth = 0;
-                if (av.NoteFormattedText != null) notWidth += av.NoteFormattedText.Width;
+                double noteWidth = 0;
+                if (av.NoteFormattedText != null) noteWidth += av.NoteFormattedText.Width;
                 // The left test subtracts the label and note widths, so a box starting left of the
                 // divider is still drawn while part of it would show.
-                if (avi.X > _dividerLocation.X - lblWidth - notWidth && avi.X < cutoff) {
+                if (avi.X > _dividerLocation.X - lblWidth - noteWidth && avi.X < cutoff) {
 
                     double lblHeight = _scaleX < 0.1 ? av.AnnotationFormattedText.Height + 2 : av.AnnotationFormattedText.Height + 4;
                     double lblX = _scaleX < 0.1 ? avi.X + 1.5 : avi.X + 3;
