@@ -46,9 +46,9 @@ namespace WpfChart {
 					continue;
 				// Built only to measure the gain line's height; it must match the text drawn in
 				// TakeSnapshot so the measured and drawn boxes agree.
-				FormattedText garbage = MakeText("s=" + chan.SignalVisualGain.ToString("0.0"), 9);
+				FormattedText gainText = MakeText("s=" + chan.SignalVisualGain.ToString("0.0"), 9);
 				// Box height is the moniker, a 6 pixel gap, the gain line and 4 pixels of padding.
-				double textCenterDistance = chan.ChannelMonikerFormattedText.Height + 6 + garbage.Height + 4;
+				double textCenterDistance = chan.ChannelMonikerFormattedText.Height + 6 + gainText.Height + 4;
 				double center = chan.ChannelVerticalOffset;
 				if (top > center)
 					top = center;
@@ -71,8 +71,8 @@ namespace WpfChart {
 				if (chan.Visibility != System.Windows.Visibility.Visible)
 					continue;
 
-				FormattedText garbage = MakeText("s=" + chan.SignalVisualGain.ToString("0.0"), 9);
-				double textCenterDistance = chan.ChannelMonikerFormattedText.Height + 6 + garbage.Height + 4;
+				FormattedText gainText = MakeText("s=" + chan.SignalVisualGain.ToString("0.0"), 9);
+				double textCenterDistance = chan.ChannelMonikerFormattedText.Height + 6 + gainText.Height + 4;
 				// The box is centred vertically on the channel's offset.
 				Point outlineUpperLeft = new Point(bounds.Left + 2, bounds.Top + (chan.ChannelVerticalOffset - (textCenterDistance / 2)));
 				context.DrawRoundedRectangle(null, outlinePen, new Rect(outlineUpperLeft, new Size(bounds.Width - 8, textCenterDistance)), 3, 3);
@@ -80,7 +80,7 @@ namespace WpfChart {
 				context.DrawLine(outlinePen, new Point(bounds.Right - 8 - 10, outlineUpperLeft.Y), new Point(bounds.Right - 8 - 10, outlineUpperLeft.Y + textCenterDistance));
 				context.DrawLine(dotPen, new Point(bounds.Left + 2, outlineUpperLeft.Y + (chan.ChannelMonikerFormattedText.Height + 4)), new Point(bounds.Right - 8 - 10, outlineUpperLeft.Y + (chan.ChannelMonikerFormattedText.Height + 4)));
 				context.DrawText(chan.ChannelMonikerFormattedText, new Point(bounds.Right - chan.ChannelMonikerFormattedText.Width - 12 - 10, outlineUpperLeft.Y));
-				context.DrawText(garbage, new Point(bounds.Left + 6, outlineUpperLeft.Y + (chan.ChannelMonikerFormattedText.Height + 5)));
+				context.DrawText(gainText, new Point(bounds.Left + 6, outlineUpperLeft.Y + (chan.ChannelMonikerFormattedText.Height + 5)));
 
 				// An 18 pixel tall triangle centred in the box, pointing right toward the edge.
 				Geometry triangle = MakeTriangle(new Point(bounds.Right - 15, outlineUpperLeft.Y + ((textCenterDistance - 18) / 2)), new Point(bounds.Right - 8, outlineUpperLeft.Y + (textCenterDistance / 2)), new Point(bounds.Right - 15, outlineUpperLeft.Y + ((textCenterDistance + 18) / 2)));
