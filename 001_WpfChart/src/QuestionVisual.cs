@@ -420,11 +420,11 @@ namespace WpfChart {
     /// <summary>Type converter for EDA optimization presentation property</summary>
     [ValueConversion(typeof(OptimizationMode), typeof(string))]
     public class OptimizationModeConverter : IValueConverter {
-        private OptimizationMode _defalut;
+        private OptimizationMode _default;
         private string _defaultString;
         /// <summary>Default ctor</summary>
         public OptimizationModeConverter() {
-            _defalut = OptimizationMode.Balanced;
+            _default = OptimizationMode.Balanced;
             _defaultString = "balanced";
         }
         public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture) {
@@ -460,7 +460,7 @@ namespace WpfChart {
                 }
                 return rs;
             }
-            return _defalut;
+            return _default;
         }
         public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture) {
             // Mirrors Convert: an enum value with a string target is passed to Convert.
@@ -474,7 +474,7 @@ namespace WpfChart {
             // Matching ignores case, so "None" and "NONE" both give None. Any other string,
             // including an empty one, gives Maximum rather than the default.
             if(value is string) {
-                OptimizationMode rs = _defalut;
+                OptimizationMode rs = _default;
                 if(String.Compare((string)value, "none", true) == 0)
                     rs = OptimizationMode.None;
                 else if(String.Compare((string)value, "recording-only", true) == 0)
@@ -486,7 +486,7 @@ namespace WpfChart {
                 return rs;
             }
             // Null and values of other types fall back to Balanced.
-            return _defalut;
+            return _default;
         }
     }
 }
