@@ -172,17 +172,17 @@ namespace WpfChart {
           }
           var elementWidth = snapshotElements[i].GetRequiredSize().Width;
           var translateOffset = 0.0;
-          var fullyArranged = true;
+          var arranging = true;
 
           // Loops until the element is placed; a wrapped element goes around again with its width
           // reduced by what was placed.
-          while(fullyArranged) {
+          while(arranging) {
             // The element fits in what is left of the current page.
             if((offset + elementWidth) <= printWidth) {
               var asi = new ArrangedSnapshotElement(snapshotElements[i], pageCount, offset, translateOffset, elementWidth);
               result.Add(asi);
               offset = offset + elementWidth;
-              fullyArranged = false;
+              arranging = false;
             }
             else {
               // We must either wordwrap the data or move it to a new page...
@@ -200,7 +200,7 @@ namespace WpfChart {
                 var asi = new ArrangedSnapshotElement(snapshotElements[i], pageCount, 0, translateOffset, elementWidth);
                 result.Add(asi);
                 offset = elementWidth;
-                fullyArranged = false;
+                arranging = false;
               }
               else {
                 // We're going to have to word wrap it...
@@ -210,7 +210,7 @@ namespace WpfChart {
                 elementWidth -= remainingPageSpace;
                 pageCount++;
                 offset = 0;
-                fullyArranged = true;
+                arranging = true;
               }
             }
           }
