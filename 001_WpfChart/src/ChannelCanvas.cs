@@ -1652,7 +1652,7 @@ namespace WpfChart
                         {
                             // Get rid of the extra points that aren't in the visible area
                             trimmedCount -= startindex;
-                            int temptCount = trimmedCount;
+                            int visibleCount = trimmedCount;
                             double clipDistance = trimmedCount * _scaleX;
                             // The usable width is the area right of the divider. When the content
                             // is shifted right of the divider, that shift is taken off the width
@@ -1667,9 +1667,9 @@ namespace WpfChart
                             {
                                 if (clipDistance > channelCutOff + 1)
                                 {
-                                    temptCount = (int)(channelCutOff / _scaleX);
+                                    visibleCount = (int)(channelCutOff / _scaleX);
                                 }
-                                NoPointsVisible = temptCount;
+                                NoPointsVisible = visibleCount;
 
                                 int firstVisibleIndex = (int)((_dividerX - _virtualOffset.X) / _scaleX);
                                 int lastVisibleIndex = (int)((_virtualSize.Width - _virtualOffset.X) / _scaleX);
@@ -2172,11 +2172,11 @@ namespace WpfChart
 				// With the point shifted to the segment start, this compares the squared
 				// projection against (p² + q² − r²)(1 + k²), which decides whether the line
 				// through the segment passes within r.
-				double PI = p + k * q;
-				double PI2 = PI * PI;
+				double projection = p + k * q;
+				double projectionSquared = projection * projection;
 				double tmp = p * p + q * q - r * r;
 				tmp = tmp * (k * k + 1);
-				return PI2 >= tmp;
+				return projectionSquared >= tmp;
 			}
 			else
 			{
@@ -2920,10 +2920,10 @@ namespace WpfChart
         /// <param name="dpcea"></param>
 		public static void VisibilityPropertyChanged( DependencyObject o, DependencyPropertyChangedEventArgs dpcea )
 		{
-			ChannelCanvas interceptor = o as ChannelCanvas;
-			if( interceptor != null && interceptor.Parent is FrameworkElement )
+			ChannelCanvas channel = o as ChannelCanvas;
+			if( channel != null && channel.Parent is FrameworkElement )
 			{
-				( interceptor.Parent as FrameworkElement ).InvalidateArrange();
+				( channel.Parent as FrameworkElement ).InvalidateArrange();
 			}
 		}
 		#endregion
