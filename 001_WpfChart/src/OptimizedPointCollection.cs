@@ -238,21 +238,21 @@ namespace WpfChart
 
                     // Compares in gained units because MinCutoff and MaxCutoff are expressed after
                     // UserGain.
-                    double _yInBaseline = (_previousPoint2.Y * SignalTransformations.UserGain);
-                    double _baseline = (MinCutoff + MaxCutoff) / 2;
-                    if (_yInBaseline > _baseline)
+                    double yInBaseline = (_previousPoint2.Y * SignalTransformations.UserGain);
+                    double baseline = (MinCutoff + MaxCutoff) / 2;
+                    if (yInBaseline > baseline)
                     {
                         // The offset is stored in raw units, so the gap is divided back by
                         // UserGain. For example, with gain 2, y 50 and band 0 to 40, the baseline
                         // is 20, the gap is 80, and the offset drops by 40.
-                        _recenteringOffset += (-(_yInBaseline - _baseline) / SignalTransformations.UserGain);
+                        _recenteringOffset += (-(yInBaseline - baseline) / SignalTransformations.UserGain);
                         // The mark records the X where the shift takes effect so regeneration can
                         // replay it without auto-fit.
                         _pointsRecenteredMarks.Add(new RecenteringMark(_previousPoint2.X, PointsRecenteredDirection.Down, _recenteringOffset));
                     }
-                    else if (_yInBaseline < _baseline)
+                    else if (yInBaseline < baseline)
                     {
-                        _recenteringOffset += (-(_yInBaseline - _baseline) / SignalTransformations.UserGain);
+                        _recenteringOffset += (-(yInBaseline - baseline) / SignalTransformations.UserGain);
                         _pointsRecenteredMarks.Add(new RecenteringMark(_previousPoint2.X, PointsRecenteredDirection.Up, _recenteringOffset));
                     }
                 }
