@@ -333,7 +333,7 @@ namespace WpfChart
     {
       // Pixels per second of chart time, because frequency is samples per second and scale is
       // pixels per sample.
-      var freq = _freq * _scaleX;
+      var pixelsPerSecond = _freq * _scaleX;
 
       var gridPen = GetGridPen();
       if (IsGridVisible && gridPen != null)
@@ -397,7 +397,7 @@ namespace WpfChart
 
         // Whole seconds from the chart origin. Example: at 40 Hz and scale 1, h - offset = 2400 px
         // gives 60, which is a minute tick labelled 01:00.
-        int pos = (int)Math.Round((h - _virtualOffset.X) / freq);
+        int pos = (int)Math.Round((h - _virtualOffset.X) / pixelsPerSecond);
 
         if (pos % 60 == 0)
         {
@@ -410,7 +410,7 @@ namespace WpfChart
           ctx.DrawLine(this.drawingPen, new Point(h, 0), new Point(h, 6));
           // Labels between minutes appear only when a second spans more than 8 px. Below that they
           // would overlap.
-          if (freq > 8)
+          if (pixelsPerSecond > 8)
           {
             FormattedText flab = new FormattedText(FormatTick(pos), CultureInfo.CurrentCulture, System.Windows.FlowDirection.LeftToRight, new Typeface("Arial"), 9, this.drawingPen.Brush);
             ctx.DrawText(flab, new Point(h - 5, 6));
