@@ -1209,14 +1209,14 @@ namespace WpfChart
                 startIndex = tempint;
             }
 
-            if (startIndex > (int)margin)
-                startIndex -= (int)margin;
+            if (startIndex > margin)
+                startIndex -= margin;
             else
                 startIndex = 0;
             // The end is treated as exclusive in the loop, so with the margin clamped the scan
             // stops at the last stored point.
-            if (endIndex < _points.Count - (int)margin)
-                endIndex += (int)margin;
+            if (endIndex < _points.Count - margin)
+                endIndex += margin;
             else
                 endIndex = _points.Count;
             
@@ -1855,8 +1855,8 @@ namespace WpfChart
                                 {
                                     // Edit onset and offset are in milliseconds. Example: 2500 ms
                                     // at 200 Hz gives sample 500.
-                                    int enabledFrom = ((int)ce.Onset * ViewportManager.Frequency) / 1000;
-                                    int enabledTo = ((int)ce.Offset * ViewportManager.Frequency) / 1000;
+                                    int enabledFrom = (ce.Onset * ViewportManager.Frequency) / 1000;
+                                    int enabledTo = (ce.Offset * ViewportManager.Frequency) / 1000;
 
                                     var porange = OptimizedPointsRange.From( _optimizedPoints, enabledFrom, enabledTo );
                                     porange.ApplyScaleAndOffset( _virtualOffset.X, _virtualOffset.Y, _scaleX, _verticalInvert );
@@ -1889,8 +1889,8 @@ namespace WpfChart
                                     }
                                     else
                                     {
-                                        int enabledFrom = (Math.Abs((int)ce.Onset) * ViewportManager.Frequency) / 1000;
-                                        int enabledTo = (Math.Abs((int)ce.Offset) * ViewportManager.Frequency) / 1000;
+                                        int enabledFrom = (Math.Abs(ce.Onset) * ViewportManager.Frequency) / 1000;
+                                        int enabledTo = (Math.Abs(ce.Offset) * ViewportManager.Frequency) / 1000;
 
                                         var porange = OptimizedPointsRange.From( _optimizedPoints, enabledFrom, enabledTo );
                                         porange.ApplyScaleAndOffset( _virtualOffset.X, _virtualOffset.Y, _scaleX, _verticalInvert );
@@ -2847,7 +2847,7 @@ namespace WpfChart
 
 		public static readonly DependencyProperty StrokeDashOffsetProperty =
 						DependencyProperty.Register( "StrokeDashOffset", typeof( double ), typeof( ChannelCanvas ),
-							new FrameworkPropertyMetadata( (double)0.0,
+							new FrameworkPropertyMetadata( 0.0,
 							FrameworkPropertyMetadataOptions.AffectsMeasure | FrameworkPropertyMetadataOptions.AffectsRender, OnPenChanged ) // Apply other rules to default value
         );
 
@@ -2865,7 +2865,7 @@ namespace WpfChart
 
 		public static readonly DependencyProperty StrokeMiterLimitProperty =
 						DependencyProperty.Register( "StrokeMiterLimit", typeof( double ), typeof( ChannelCanvas ),
-							new FrameworkPropertyMetadata( (double)10.0,
+							new FrameworkPropertyMetadata( 10.0,
 							FrameworkPropertyMetadataOptions.AffectsMeasure | FrameworkPropertyMetadataOptions.AffectsRender, OnPenChanged ) // Apply other rules to default value
         );
 
@@ -2884,7 +2884,7 @@ namespace WpfChart
 
 		public static readonly DependencyProperty StrokeThicknessProperty =
 						DependencyProperty.Register( "StrokeThickness", typeof( double ), typeof( ChannelCanvas ),
-							new FrameworkPropertyMetadata( (double)1.0,
+							new FrameworkPropertyMetadata( 1.0,
 							FrameworkPropertyMetadataOptions.AffectsMeasure | FrameworkPropertyMetadataOptions.AffectsRender, OnPenChanged ) // Apply other rules to default value
         );
 
@@ -2896,7 +2896,7 @@ namespace WpfChart
 
         public static readonly DependencyProperty SharesProperty =
                         DependencyProperty.Register( "Shares", typeof( int ), typeof( ChannelCanvas ),
-                            new FrameworkPropertyMetadata( (int)10,
+                            new FrameworkPropertyMetadata( 10,
                             FrameworkPropertyMetadataOptions.AffectsRender, OnSharesChanged ) // Apply other rules to default value
         );
 

@@ -356,7 +356,7 @@ namespace WpfChart
           // Horizontal grid rows are 20 px apart and shift with the vertical offset modulo 20, so
           // they scroll with the content.
           int numLines = (int)Math.Floor(_virtualSize.Height / 20);
-          int yOffset = (int)_virtualOffset.Y % (int)20;
+          int yOffset = (int)_virtualOffset.Y % 20;
           for (int i = 0; i < numLines; i++)
           {
             ctx.DrawLine(gridPen, new Point(0, i * 20 + yOffset), new Point(_virtualSize.Width, i * 20 + yOffset));
@@ -374,7 +374,7 @@ namespace WpfChart
           }
 
           int numLines = (int)Math.Floor(_virtualSize.Height / 20);
-          int yOffset = (int)_virtualOffset.Y % (int)20;
+          int yOffset = (int)_virtualOffset.Y % 20;
           for (int i = 0; i < numLines; i++)
           {
             ctx.DrawLine(gridPen, new Point(0, i * 20 + yOffset), new Point(_virtualSize.Width, i * 20 + yOffset));
