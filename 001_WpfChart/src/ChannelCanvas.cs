@@ -184,8 +184,7 @@ namespace WpfChart
                 // A total offset change moves the channel's zero line. The on-screen value is the
                 // viewport Y plus the offset, negated by _verticalInvert because screen Y grows
                 // downward.
-                double newOffset = _virtualOffset.Y + (_signalTransformation.TotalOffset * _verticalInvert);
-                InternalSetChannelVerticalOffset(newOffset);
+                InternalSetChannelVerticalOffset(_virtualOffset.Y + (_signalTransformation.TotalOffset * _verticalInvert));
                 InvalidateVisual();
             }
         }
@@ -769,8 +768,7 @@ namespace WpfChart
         public void ResetGainAndOffset()
         {
             _signalTransformation.ResetUserGainAndOffset();
-            double newOffset = _virtualOffset.Y + (_signalTransformation.TotalOffset * _verticalInvert);
-            InternalSetChannelVerticalOffset(newOffset);
+            InternalSetChannelVerticalOffset(_virtualOffset.Y + (_signalTransformation.TotalOffset * _verticalInvert));
             _optimizedPoints.RegeneratePoints(_points);
             InvalidateVisual();
             OnSignalVisualGainChanged();
@@ -2434,8 +2432,7 @@ namespace WpfChart
                 // Maps the offset into 0..1 between the scaled metric extremes. Example: a min of
                 // -50, a max of 50 and an offset of 0 give 0.5. If min equals max, this divides by
                 // zero.
-                double normalizedY = (_clipLineOffset - min) / (max - min);
-                return normalizedY;
+                return (_clipLineOffset - min) / (max - min);
             }
             set
             {
@@ -2606,8 +2603,7 @@ namespace WpfChart
             {
                 if( newOffset.Y != _virtualOffset.Y)
                 {
-                    double newOffset1 = newOffset.Y + (_signalTransformation.TotalOffset * _verticalInvert);
-                    InternalSetChannelVerticalOffset(newOffset1);
+                    InternalSetChannelVerticalOffset(newOffset.Y + (_signalTransformation.TotalOffset * _verticalInvert));
                 }
                 // The vertical offset is recomputed from the new Y before the field is assigned,
                 // because the comparison needs the old Y.
@@ -2705,8 +2701,7 @@ namespace WpfChart
                     _virtualOffset = new Point( _viewportManager.OffsetX, _viewportManager.OffsetY );
                     _scaleX = _viewportManager.ScaleX;
                     _optimizedPoints.ScaleX = _scaleX;
-                    double newOffset = _virtualOffset.Y + (_signalTransformation.TotalOffset * _verticalInvert);
-                    InternalSetChannelVerticalOffset(newOffset);
+                    InternalSetChannelVerticalOffset(_virtualOffset.Y + (_signalTransformation.TotalOffset * _verticalInvert));
                     _pointsLimit = _viewportManager.PointsLimit;
                 }
             }

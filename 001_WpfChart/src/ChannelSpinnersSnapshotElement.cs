@@ -30,10 +30,9 @@ namespace WpfChart {
 			triangle.IsClosed = true;
 			triangle.IsFilled = true;
 
-			PathGeometry geo = new PathGeometry() {
+			return new PathGeometry() {
 				Figures = { triangle }
 			};
-			return geo;
 		}
 
 		public Size GetRequiredSize() {

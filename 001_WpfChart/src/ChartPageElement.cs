@@ -179,8 +179,7 @@ namespace WpfChart {
           while(arranging) {
             // The element fits in what is left of the current page.
             if((offset + elementWidth) <= printWidth) {
-              var asi = new ArrangedSnapshotElement(snapshotElements[i], pageCount, offset, translateOffset, elementWidth);
-              result.Add(asi);
+              result.Add(new ArrangedSnapshotElement(snapshotElements[i], pageCount, offset, translateOffset, elementWidth));
               offset = offset + elementWidth;
               arranging = false;
             }
@@ -197,15 +196,13 @@ namespace WpfChart {
               // A narrower element moves whole onto a new page rather than being split.
               if(elementWidth < printWidth) {
                 pageCount++;
-                var asi = new ArrangedSnapshotElement(snapshotElements[i], pageCount, 0, translateOffset, elementWidth);
-                result.Add(asi);
+                result.Add(new ArrangedSnapshotElement(snapshotElements[i], pageCount, 0, translateOffset, elementWidth));
                 offset = elementWidth;
                 arranging = false;
               }
               else {
                 // We're going to have to word wrap it...
-                var asi = new ArrangedSnapshotElement(snapshotElements[i], pageCount, offset, translateOffset, remainingPageSpace);
-                result.Add(asi);
+                result.Add(new ArrangedSnapshotElement(snapshotElements[i], pageCount, offset, translateOffset, remainingPageSpace));
                 translateOffset += remainingPageSpace;
                 elementWidth -= remainingPageSpace;
                 pageCount++;
@@ -424,9 +421,8 @@ namespace WpfChart {
       if(string.IsNullOrWhiteSpace(text)) {
         return null;
       }
-      var ft = new FormattedText(text, CultureInfo.CurrentCulture,
+      return new FormattedText(text, CultureInfo.CurrentCulture,
                        FlowDirection.LeftToRight, new Typeface("Tahoma"), emSize, Brushes.Black);
-      return ft;
     }
     #endregion
 

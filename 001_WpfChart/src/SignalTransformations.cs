@@ -186,7 +186,7 @@ namespace WpfChart
         /// </summary>
         public object Clone()
         {
-            SignalTransformations clone =
+            return
                 new SignalTransformations(Channel)
                 {
                     _userGain = _userGain,
@@ -196,7 +196,6 @@ namespace WpfChart
                     _totalGain = _totalGain,
                     _verticalScaleFactor = _verticalScaleFactor
                 };
-            return clone;
         }
 
         public event PropertyChangedEventHandler PropertyChanged;

@@ -83,9 +83,7 @@ namespace WpfChart
                     var brush = new SolidColorBrush(TextColor);
                     brush.Opacity = this.Opacity;
                     brush.Freeze();
-                    double fontSize = this.TextSize;
-
-                    _cachedFormattedText = new FormattedText(this.Text ?? string.Empty, System.Globalization.CultureInfo.CurrentUICulture, FlowDirection.LeftToRight, new Typeface("Arial"), fontSize, brush);
+                    _cachedFormattedText = new FormattedText(this.Text ?? string.Empty, System.Globalization.CultureInfo.CurrentUICulture, FlowDirection.LeftToRight, new Typeface("Arial"), this.TextSize, brush);
                     _cachedFormattedText.SetFontWeight(FontWeights.ExtraBold);
                 }
 
