@@ -8,7 +8,7 @@ namespace Prinonia.Media.Filters
     internal class DSFilterInfo : IDSFilterInfo
     {
         private Guid _filterGuid;
-        private string _filterDllPah;
+        private string _filterDllPath;
         private string _friendlyName;
         
         private DSFilterType _filterType;
@@ -16,7 +16,7 @@ namespace Prinonia.Media.Filters
         public DSFilterInfo(Guid filterGuid, string filterDllPath, string friendlyName, DSFilterType filterType)
         {
             _filterGuid = filterGuid;
-            _filterDllPah = filterDllPath;
+            _filterDllPath = filterDllPath;
             _friendlyName = friendlyName;
             _filterType = filterType;
         }
@@ -33,7 +33,7 @@ namespace Prinonia.Media.Filters
         {
             get
             {
-                return _filterDllPah;
+                return _filterDllPath;
             }
         }
 

@@ -48,9 +48,9 @@ namespace Prinonia.Media.Playback {
 		/// <summary>
 		/// Gets the information for the particular audio track.
 		/// </summary>
-		/// <param name="videoTrackIndex">The audio track index.</param>
+		/// <param name="audioTrackIndex">The audio track index.</param>
 		/// <returns>An AudioTrackInfo structure containing the availiable information, or null if the track does not exist or cannot be opened.</returns>
-		AudioTrackInfo GetAudioTrackInfo(int videoTrackIndex);
+		AudioTrackInfo GetAudioTrackInfo(int audioTrackIndex);
 
 		/// <summary>
 		/// Renders a video track of the media.

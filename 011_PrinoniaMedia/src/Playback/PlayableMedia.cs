@@ -285,10 +285,9 @@ namespace Prinonia.Media.Playback {
         /// <summary>
         /// Gets the <see cref="AudioTrackInfo"/> for the Nth audio track.
         /// </summary>
-        public virtual AudioTrackInfo GetAudioTrackInfo(int videoTrackIndex) {
+        public virtual AudioTrackInfo GetAudioTrackInfo(int audioTrackIndex) {
             using (Lock l = new Lock(SynchRoot)) {
-                // The parameter name says video, but it indexes the audio track list.
-                return _audioTracks[videoTrackIndex];
+                return _audioTracks[audioTrackIndex];
             }
         }
 
