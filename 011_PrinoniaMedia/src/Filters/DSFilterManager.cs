@@ -196,9 +196,7 @@ namespace Prinonia.Media.Filters
                         return null;
                     }
                         
-                    IDSFilterFactory directFactory = _factories[filterGuid];
-                    
-                    return directFactory;
+                    return _factories[filterGuid];
                 }
                 
                 // Only an alias explicitly mapped to null reaches here, since RegisterFilterAlias
@@ -229,9 +227,7 @@ namespace Prinonia.Media.Filters
                     return null;
                 }
                     
-                IDSFilterFactory internalFactory = _factories[filterInfo.GUID];
-                    
-                return internalFactory;
+                return _factories[filterInfo.GUID];
             }
         }
         

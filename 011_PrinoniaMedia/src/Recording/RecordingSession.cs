@@ -179,8 +179,7 @@ namespace Prinonia.Media.Recording {
             ai.AudioIn = inputDevice.Create();
             ai.Delegate = d;
             ai.Tee = null;
-            AudioConfiguration cfg = inputDevice.Config;
-            ai.Config = cfg;
+            ai.Config = inputDevice.Config;
             _audioSources.Add(ai);
 
             RenderPreviews();
