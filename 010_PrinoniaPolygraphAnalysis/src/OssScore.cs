@@ -133,22 +133,22 @@ namespace Prinonia.Polygraph.Analysis
 					if (channel.Model.SignalDescriptor.HasLegacyIndex())
 					{
                         // Legacy indexes are 1-based; subtracting 1 gives the native channel slot.
-                        int chanWeights = channel.Model.SignalDescriptor.ToLegacyIndex() - 1;
+                        int channelIndex = channel.Model.SignalDescriptor.ToLegacyIndex() - 1;
 						// Breaks instead of continuing, so any channels after the first one past
 						// slot 5 in this chart are not scored either.
-						if (chanWeights > 5) break; // No more score. We only have scores for 6 channels. 
+						if (channelIndex > 5) break; // No more score. We only have scores for 6 channels. 
                         int groupIndex = 0;
-						int mounatsuIndex = 0;
+						int measurementIndex = 0;
                         int ratioIndex = 0;
 						// Scores are taken by position, so the channel's score order must match
 						// the native question order.
-						for (int tenIndex = 0; tenIndex < channel.ScoresCount; tenIndex++)
+						for (int scoreIndex = 0; scoreIndex < channel.ScoresCount; scoreIndex++)
 						{
-							Score score = channel.GetScore(tenIndex);
-							score.Value = cpsSCORE[chartIndex, chanWeights, tenIndex];
+							Score score = channel.GetScore(scoreIndex);
+							score.Value = cpsSCORE[chartIndex, channelIndex, scoreIndex];
 							// Measurements and ratios exist only for the first 4 channels,
 							// matching the array sizes.
-							if (chanWeights < 4)
+							if (channelIndex < 4)
 							{
                                 if (score.Question.Type == QuestionType.Relevant || score.Question.Type == QuestionType.Control)
 								{
@@ -157,9 +157,9 @@ namespace Prinonia.Polygraph.Analysis
 										// Measurement and ratio slots advance only for used
 										// questions: measurements for non-ignored relevant and
 										// control questions, ratios for relevant ones only.
-										score.Measurement = cpsMMatrix[chartIndex, chanWeights, mounatsuIndex++];
+										score.Measurement = cpsMMatrix[chartIndex, channelIndex, measurementIndex++];
 										if (score.Question.Type == QuestionType.Relevant)
-											score.Ratio = cpsRatio[chartIndex, chanWeights, ratioIndex++];
+											score.Ratio = cpsRatio[chartIndex, channelIndex, ratioIndex++];
                                     }
 								}
 							}
