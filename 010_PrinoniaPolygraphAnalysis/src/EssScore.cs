@@ -122,8 +122,8 @@ namespace Prinonia.Polygraph.Analysis
             // When the first chart's id is not "0", chart index j lines up with native slot j + 1,
             // so every lookup below is shifted by one.
             int count_zero = 0;
-            Chart last_chart = this.GetChart(0);
-            if (last_chart != null && last_chart.Model.ChartId != "0")
+            Chart first_chart = this.GetChart(0);
+            if (first_chart != null && first_chart.Model.ChartId != "0")
             {
                 count_zero = 1;
             }

@@ -261,10 +261,10 @@ namespace Prinonia.Polygraph.Analysis
 
             // We don't need tr's and ar's here, this method should get information from
             // the numerical scoresheet about the way numerical scores are computed.
-            bool physSeparateRespScoring = !m_scoresheet.ScoreRespirationChannelsSeparately;
-            bool plethyIsPresent = m_scoresheet.ScorePlethysmograph;
+            bool combinedRespScoring = !m_scoresheet.ScoreRespirationChannelsSeparately;
+            bool scorePlethysmograph = m_scoresheet.ScorePlethysmograph;
             m_scores = new Dictionary<string, RowDescriptor>();
-            if (physSeparateRespScoring)
+            if (combinedRespScoring)
             {
                 Channel[] channels = m_chart.GetChannels(new Enum[] { SignalDescriptor.DescriptorType.Respiration,
                  SignalDescriptor.DescriptorArea.Abdominal });
@@ -312,7 +312,7 @@ namespace Prinonia.Polygraph.Analysis
                 }
                 // The PLE row is added only when the scoresheet asks for plethysmograph scoring,
                 // even if such a channel exists.
-                if (plethyIsPresent)
+                if (scorePlethysmograph)
                 {
                     channels = m_chart.GetChannels(new Enum[] { SignalDescriptor.DescriptorType.Cardiovascular,
                         SignalDescriptor.DescriptorMethod.Photoplethysmography });

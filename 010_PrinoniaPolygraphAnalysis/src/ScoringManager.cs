@@ -115,16 +115,16 @@ namespace Prinonia.Polygraph.Analysis
 
         public EssScore CreateEssScore(SerializerKind serializerKind, Scoresheet scoresheet)
         {
-            var newOss = new EssScore(_serialization, serializerKind, scoresheet, _profileManager);
-            Track(newOss);
-            return newOss;
+            var newEss = new EssScore(_serialization, serializerKind, scoresheet, _profileManager);
+            Track(newEss);
+            return newEss;
         }
 
         public EssScore CreateEssScore(SerializerKind serializerKind, String filePath)
         {
-            var newOss = new EssScore(_serialization, serializerKind, filePath, _profileManager);
-            Track(newOss);
-            return newOss;
+            var newEss = new EssScore(_serialization, serializerKind, filePath, _profileManager);
+            Track(newEss);
+            return newEss;
         }
 
         public NumericalScore CreateNumericalScore(SerializerKind serializerKind, String fileName)
