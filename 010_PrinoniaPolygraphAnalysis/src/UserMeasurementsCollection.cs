@@ -140,8 +140,8 @@ namespace Prinonia.Polygraph.Analysis
         public DateTime Created { get { return _serializable.Created; } }
         public String GetNewName(SerializerKind serializerKind)
         {
-            var contractId = Subject == null ? null : Subject.Id;
-            return _serializable.GetNewName(serializerKind, contractId);
+            var subjectId = Subject == null ? null : Subject.Id;
+            return _serializable.GetNewName(serializerKind, subjectId);
         }
         #endregion
 
@@ -174,15 +174,15 @@ namespace Prinonia.Polygraph.Analysis
             /// </summary>
             public String GetNewName(SerializerKind serializerKind, String name)
             {
-                String contractId = String.IsNullOrWhiteSpace(name) ? Path.GetRandomFileName() : name;
+                String newName = String.IsNullOrWhiteSpace(name) ? Path.GetRandomFileName() : name;
                 Int32 tryCounter = 1;
                 String subjectsfolder = Path.Combine(RootDirectoryPath, GetDirectoryName(serializerKind));
                 // Suffixes are appended to the original name argument, so a blank name yields
                 // names such as "_1" rather than suffixed random names.
-                while (File.Exists(Path.Combine(subjectsfolder, String.Format("{0}.{1}", contractId, GetFileNameExtension(serializerKind)))))                   
-                    contractId = String.Format("{0}_{1}", name, tryCounter++);
+                while (File.Exists(Path.Combine(subjectsfolder, String.Format("{0}.{1}", newName, GetFileNameExtension(serializerKind)))))                   
+                    newName = String.Format("{0}_{1}", name, tryCounter++);
 
-                return contractId;
+                return newName;
             }
         }
     }

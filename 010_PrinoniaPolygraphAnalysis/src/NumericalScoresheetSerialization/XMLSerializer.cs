@@ -255,45 +255,45 @@ namespace Prinonia.Polygraph.Analysis.NumericalScoresheetSerialization
                                         case "channel":
 
                                             //create a separate reader for the channel
-                                            XmlReader chanUtilzation = chartReader.ReadSubtree();
-                                            chanUtilzation.Read();
+                                            XmlReader channelReader = chartReader.ReadSubtree();
+                                            channelReader.Read();
 
                                             string channelID = "-1";
 
 
-                                            for (int i = 0; i < chanUtilzation.AttributeCount; i++)
+                                            for (int i = 0; i < channelReader.AttributeCount; i++)
                                             {
-                                                chanUtilzation.MoveToAttribute(i);
-                                                string channelAttribName = chanUtilzation.LocalName;
+                                                channelReader.MoveToAttribute(i);
+                                                string channelAttribName = channelReader.LocalName;
 
                                                 switch (channelAttribName)
                                                 {
                                                     case "id":
-                                                        channelID = chanUtilzation.Value;
+                                                        channelID = channelReader.Value;
                                                         break;
                                                     case "control-mean-zscore":
                                                         // These values are parsed only so that malformed
                                                         // numbers throw. The results are discarded, and the
                                                         // channel gets none of them.
-                                                        double.Parse(chanUtilzation.Value);
+                                                        double.Parse(channelReader.Value);
                                                         break;
                                                     case "mean-zscore-diff":
-                                                        double.Parse(chanUtilzation.Value);
+                                                        double.Parse(channelReader.Value);
                                                         break;
                                                 }
                                             }
 
                                             Channel channel = new Channel(channelID);
 
-                                            while (chanUtilzation.Read())
+                                            while (channelReader.Read())
                                             {
-                                                if (chanUtilzation.NodeType == XmlNodeType.Element) //found begin tag
+                                                if (channelReader.NodeType == XmlNodeType.Element) //found begin tag
                                                 {
-                                                    switch (chanUtilzation.LocalName)
+                                                    switch (channelReader.LocalName)
                                                     {
                                                         case "scores":
                                                            
-                                                            XmlReader scoreReader = chanUtilzation.ReadSubtree();
+                                                            XmlReader scoreReader = channelReader.ReadSubtree();
 
                                                             while (scoreReader.Read())
                                                             {
@@ -374,13 +374,13 @@ namespace Prinonia.Polygraph.Analysis.NumericalScoresheetSerialization
                                                         // score list.
                                                         case "relevantmeanzscores":
 
-                                                            XmlReader relevantmeangzscoreReader = chanUtilzation.ReadSubtree();
+                                                            XmlReader relevantMeanZScoreReader = channelReader.ReadSubtree();
 
                                                             //we're going to do the same thing for channel.scores but place this in a diff collection
                                                             //keep this in a sep while loop we need to loop each property of this node differently
-                                                            while (relevantmeangzscoreReader.Read())
+                                                            while (relevantMeanZScoreReader.Read())
                                                             {
-                                                                if (relevantmeangzscoreReader.LocalName == "score")
+                                                                if (relevantMeanZScoreReader.LocalName == "score")
                                                                 {
                                                                     string question = "";
                                                                     int measurement = 0;
@@ -392,37 +392,37 @@ namespace Prinonia.Polygraph.Analysis.NumericalScoresheetSerialization
                                                                     int start = 0;
                                                                     int end = 0;
 
-                                                                    for (int i = 0; i < relevantmeangzscoreReader.AttributeCount; i++)
+                                                                    for (int i = 0; i < relevantMeanZScoreReader.AttributeCount; i++)
                                                                     {
-                                                                        relevantmeangzscoreReader.MoveToAttribute(i);
-                                                                        switch (relevantmeangzscoreReader.LocalName)
+                                                                        relevantMeanZScoreReader.MoveToAttribute(i);
+                                                                        switch (relevantMeanZScoreReader.LocalName)
                                                                         {
                                                                             case "question":
-                                                                                question = relevantmeangzscoreReader.Value;
+                                                                                question = relevantMeanZScoreReader.Value;
                                                                                 break;
                                                                             case "measurement":
-                                                                                measurement = int.Parse(relevantmeangzscoreReader.Value);
+                                                                                measurement = int.Parse(relevantMeanZScoreReader.Value);
                                                                                 break;
                                                                             case "rawmeasurement":
-                                                                                rawMeasurement = int.Parse(relevantmeangzscoreReader.Value);
+                                                                                rawMeasurement = int.Parse(relevantMeanZScoreReader.Value);
                                                                                 break;
                                                                             case "relativemeasurement":
-                                                                                relmeasurement = double.Parse(relevantmeangzscoreReader.Value);
+                                                                                relmeasurement = double.Parse(relevantMeanZScoreReader.Value);
                                                                                 break;
                                                                             case "value":
-                                                                                value = double.Parse(relevantmeangzscoreReader.Value);
+                                                                                value = double.Parse(relevantMeanZScoreReader.Value);
                                                                                 break;
                                                                             case "zscore":
-                                                                                zscore = double.Parse(relevantmeangzscoreReader.Value);
+                                                                                zscore = double.Parse(relevantMeanZScoreReader.Value);
                                                                                 break;
                                                                             case "ratio":
-                                                                                ratio = double.Parse(relevantmeangzscoreReader.Value);
+                                                                                ratio = double.Parse(relevantMeanZScoreReader.Value);
                                                                                 break;
                                                                             case "start":
-                                                                                start = int.Parse(relevantmeangzscoreReader.Value);
+                                                                                start = int.Parse(relevantMeanZScoreReader.Value);
                                                                                 break;
                                                                             case "end":
-                                                                                end = int.Parse(relevantmeangzscoreReader.Value);
+                                                                                end = int.Parse(relevantMeanZScoreReader.Value);
                                                                                 break;
                                                                         }
                                                                     }
@@ -444,7 +444,7 @@ namespace Prinonia.Polygraph.Analysis.NumericalScoresheetSerialization
 
                                                             break;
                                                         case "comment":
-                                                            string comments = chanUtilzation.ReadString();
+                                                            string comments = channelReader.ReadString();
                                                             channel.Comments = comments;
                                                             break;
                                                     }
@@ -522,25 +522,25 @@ namespace Prinonia.Polygraph.Analysis.NumericalScoresheetSerialization
             root.Attributes.Append(attrib);
 
             //version is a child node of the root node
-            XmlElement version = null;
+            XmlElement childElement = null;
 
-            version = scoreDoc.CreateElement("name", xns);
-            version.AppendChild(scoreDoc.CreateTextNode(obj.Name));
-            root.AppendChild(version);
+            childElement = scoreDoc.CreateElement("name", xns);
+            childElement.AppendChild(scoreDoc.CreateTextNode(obj.Name));
+            root.AppendChild(childElement);
 
-            version = scoreDoc.CreateElement("version", xns);
-            version.AppendChild(scoreDoc.CreateTextNode("6.0"));
-            root.AppendChild(version);
+            childElement = scoreDoc.CreateElement("version", xns);
+            childElement.AppendChild(scoreDoc.CreateTextNode("6.0"));
+            root.AppendChild(childElement);
 
 
             //metadata loop
             foreach (string meta in obj.Metadata)
             {
-                version = scoreDoc.CreateElement("metadata", xns);
+                childElement = scoreDoc.CreateElement("metadata", xns);
                 // Metadata is trimmed on save, so surrounding whitespace does not survive a round
                 // trip.
-                version.AppendChild(scoreDoc.CreateTextNode(meta.Trim()));
-                root.AppendChild(version);
+                childElement.AppendChild(scoreDoc.CreateTextNode(meta.Trim()));
+                root.AppendChild(childElement);
             }
 
 

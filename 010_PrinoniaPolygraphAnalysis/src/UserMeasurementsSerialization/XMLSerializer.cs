@@ -46,25 +46,25 @@ namespace Prinonia.Polygraph.Analysis.UserMeasurementsSerialization
                 // Normalizing CRLF lets the exact declaration match below work for files saved
                 // with Windows line endings.
                 docType = docType.Replace("\r\n", "\n");
-                string subject;
+                string rootName;
                 // The declaration must match exactly: double quotes, lowercase "utf-8" and nothing
                 // else before the newline. Any other form falls through to the branch that treats
                 // the first character as "<".
                 if (docType.StartsWith("<?xml version=\"1.0\" encoding=\"utf-8\"?>\n"))
                 {
-                    subject = docType.Substring(docType.IndexOf('\n') + 1);
+                    rootName = docType.Substring(docType.IndexOf('\n') + 1);
                     // The root name runs from just after "<" up to the first space. For
                     // "<usermeasurements xmlns=..." this gives "usermeasurements".
-                    subject = subject.Substring(1, subject.IndexOf(' ') - 1);
+                    rootName = rootName.Substring(1, rootName.IndexOf(' ') - 1);
                 }
                 else
                 {
                     // If no space is present, IndexOf returns -1 and Substring throws. The catch
                     // below then turns that into false.
-                    subject = docType.Substring(1, docType.IndexOf(' ') - 1);
+                    rootName = docType.Substring(1, docType.IndexOf(' ') - 1);
                 }
                 // The root name is compared case-insensitively.
-                return String.Compare("usermeasurements", subject, true) == 0;
+                return String.Compare("usermeasurements", rootName, true) == 0;
             }
             catch
             {
