@@ -309,14 +309,14 @@ namespace Prinonia.FortranInterop
                     offset += lastRead;
                 }
 
-                for (int byteOffset = 0; byteOffset < count; byteOffset++)
+                for (int valueIndex = 0; valueIndex < count; valueIndex++)
                 {
                     short value = 0;
                     for (int shiftCount = 0; shiftCount < 2; shiftCount++)
                     {
-                        value |= (short)(bytes[byteOffset * 2 + shiftCount] << (shiftCount * 8));
+                        value |= (short)(bytes[valueIndex * 2 + shiftCount] << (shiftCount * 8));
                     }
-                    data[byteOffset] = value;
+                    data[valueIndex] = value;
                 }
                 return data;
             }

@@ -248,21 +248,21 @@ namespace Prinonia.FortranInterop
 
             long[] coords = new long[mdarray.Rank];
 
-            int rangeEnd = -1;
+            int rangeLength = -1;
             int rangeDimIndex = -1;
 
             for (int i = 0; i < sliceSpecs.Length; i++)
             {
                 if (sliceSpecs[i].Index == -1)
                 {
-                    if (rangeEnd != -1)
+                    if (rangeLength != -1)
                         throw new ArgumentException("Slice spec would return another multidimensional array.");
                     // The range length is To minus From. Only the length is checked against the
                     // dimension, though.
-                    rangeEnd = sliceSpecs[i].To - sliceSpecs[i].From;
+                    rangeLength = sliceSpecs[i].To - sliceSpecs[i].From;
                     rangeDimIndex = i;
 
-                    if (rangeEnd > mdarray.GetLength(rangeDimIndex))
+                    if (rangeLength > mdarray.GetLength(rangeDimIndex))
                         throw new ArgumentException("The range specified (from: " + sliceSpecs[i].From + ", to: " + sliceSpecs[i].To + ") is invalid.");
                 }
                 else
@@ -280,8 +280,8 @@ namespace Prinonia.FortranInterop
                 return new[] { (int)mdarray.GetValue(coords) };
             }
 
-            int[] arr = new int[rangeEnd];
-            for (int i = 0; i < rangeEnd; i++)
+            int[] arr = new int[rangeLength];
+            for (int i = 0; i < rangeLength; i++)
             {
                 // The ranged dimension is filled from From up to the range length, so From shifts
                 // the start. A range 2..5 returns elements 2, 3 and 4.
