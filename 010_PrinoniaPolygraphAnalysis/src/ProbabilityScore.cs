@@ -651,7 +651,7 @@ namespace Prinonia.Polygraph.Analysis
             {
             }
             public SerializableObjectImpl(ISerialization serialization, ProbabilityScore obj, string rootPath, string fileNameWithoutExtension)
-                : base(serialization, (SerializableObjectImpl<ProbabilityScore>)null, obj, rootPath, fileNameWithoutExtension)
+                : base(serialization, null, obj, rootPath, fileNameWithoutExtension)
             {
             }
 

@@ -94,7 +94,7 @@ namespace Prinonia.Polygraph.Analysis.EssScoreSerialization
                     {
                         case "EssScore":
 
-                            essScore = (EssScore)ScoringManager.Manager.CreateEssScore(SerializerKind.CPSpro2010, this.FilePath);
+                            essScore = ScoringManager.Manager.CreateEssScore(SerializerKind.CPSpro2010, this.FilePath);
 
                             //read attibutes
                             for (int i = 0; i < reader.AttributeCount; i++)

@@ -106,7 +106,7 @@ namespace Prinonia.Polygraph.Analysis.NumericalScoresheetSerialization
                             
                             // The root element creates the result object. Any child that is read
                             // before this point, other than version, would dereference null.
-                            numericalScore = (NumericalScore)ScoringManager.Manager.CreateNumericalScore(SerializerKind.CPSpro2010, this.FilePath);
+                            numericalScore = ScoringManager.Manager.CreateNumericalScore(SerializerKind.CPSpro2010, this.FilePath);
 
                             //read attibutes
                             for (int i = 0; i < reader.AttributeCount; i++)

@@ -108,7 +108,7 @@ namespace Prinonia.Polygraph.Analysis.UserMeasurementsSerialization
                             // Only "created" and "modified" are read from the root. Other root
                             // attributes, such as "version", are ignored on load.
                             reader.MoveToAttribute(i);
-                            switch ((string)reader.LocalName)
+                            switch (reader.LocalName)
                             {
                                 case "created":
                                     // TryParse replaces the DateTime.Now default even when parsing
@@ -163,7 +163,7 @@ namespace Prinonia.Polygraph.Analysis.UserMeasurementsSerialization
                                 subReader.MoveToAttribute(i);
                                 // Unknown item attributes are ignored, and attributes may appear
                                 // in any order.
-                                switch ((string)subReader.LocalName)
+                                switch (subReader.LocalName)
                                 {
                                     case "channel":
                                         channel = subReader.Value;
