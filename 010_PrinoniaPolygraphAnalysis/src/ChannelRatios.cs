@@ -143,8 +143,7 @@ namespace Prinonia.Polygraph.Analysis {
 							avg_score = (value / channels.Length) + 0.5;
 						this.m_columns.Add(new Column(signalDescriptor, question, avg_score));
 					} else {
-						double value = this.m_channel.GetScore(question).Measurement;
-						this.m_columns.Add(new Column(signalDescriptor, question, value));
+						this.m_columns.Add(new Column(signalDescriptor, question, this.m_channel.GetScore(question).Measurement));
 					} // end else
 				} else {
 					this.m_columns.Add(new Column(signalDescriptor, question, channel.GetScore(question).Measurement));
@@ -165,8 +164,7 @@ namespace Prinonia.Polygraph.Analysis {
 							avg_score = (value / channels.Length) + 0.5;
 						this.m_rows.Add(new Row(signalDescriptor, question, avg_score));
 					} else {
-						double value = this.m_channel.GetScore(question).Measurement;
-						this.m_rows.Add(new Row(signalDescriptor, question, value));
+						this.m_rows.Add(new Row(signalDescriptor, question, this.m_channel.GetScore(question).Measurement));
 					} // end else
 				} else {
 					this.m_rows.Add(new Row(signalDescriptor, question, channel.GetScore(question).Measurement));

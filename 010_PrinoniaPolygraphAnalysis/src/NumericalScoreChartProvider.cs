@@ -423,8 +423,7 @@ namespace Prinonia.Polygraph.Analysis
             List<NumericalScoresheetTotals> scoresheetTotals = new List<NumericalScoresheetTotals>();
             for (int i = 0; i < chartLabelGroups.Count; i++)
             {
-                NumericalScoresheetTotals chartGroup = new NumericalScoresheetTotals(chartLabelGroups[i], chartIndexGroups[i]);
-                scoresheetTotals.Add(chartGroup);
+                scoresheetTotals.Add(new NumericalScoresheetTotals(chartLabelGroups[i], chartIndexGroups[i]));
             }
             return scoresheetTotals;
         }

@@ -146,8 +146,7 @@ namespace Prinonia.Polygraph.Analysis
             var ser = _serialization.GetSerializer<NumericalScore>(serializerKind);
             // Path is subject directory, then the serializer's directory, then "name.ext"; the
             // file is not checked for existence.
-            String pathToSaveNum = System.IO.Path.Combine(subject.GetSubjectDirectory(), ser.GetSerializationDirectoryName(), String.Format("{0}.{1}", scoresheetName, ser.GetFileExtension()));
-            return pathToSaveNum;
+            return System.IO.Path.Combine(subject.GetSubjectDirectory(), ser.GetSerializationDirectoryName(), String.Format("{0}.{1}", scoresheetName, ser.GetFileExtension()));
         }
 
         public String GetNewLocalNumericalScoreFileNameFrom(SerializerKind serializerKind, Subject subject, String scoresheetName)

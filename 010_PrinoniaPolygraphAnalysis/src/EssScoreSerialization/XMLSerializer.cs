@@ -126,8 +126,7 @@ namespace Prinonia.Polygraph.Analysis.EssScoreSerialization
                                         essScore.LowerCutoffScore = lowerCutoff;
                                         break;
                                     case "decision":
-                                        string decision = reader.Value;
-                                        essScore.Decision = decision; 
+                                        essScore.Decision = reader.Value;
                                         break;
                                     case "total":
                                         int total = 0;

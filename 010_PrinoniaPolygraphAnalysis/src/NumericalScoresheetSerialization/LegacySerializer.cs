@@ -69,8 +69,7 @@ namespace Prinonia.Polygraph.Analysis.NumericalScoresheetSerialization
 
                 for (int j = 0; j < 6; j++)
                 {
-                    string num = F90.readString(inputStream, 3, encoding);
-                    questionNumbers[j] = int.Parse(num);
+                    questionNumbers[j] = int.Parse(F90.readString(inputStream, 3, encoding));
                 }
 
                 F90.read(inputStream, newLine, 0, 2);
@@ -92,8 +91,7 @@ namespace Prinonia.Polygraph.Analysis.NumericalScoresheetSerialization
                 int[] timings = new int[3];
                 for (int j = 0; j < 3; j++)
                 {
-                    string num = F90.readString(inputStream, 2, encoding);
-                    timings[j] = int.Parse(num);
+                    timings[j] = int.Parse(F90.readString(inputStream, 2, encoding));
                 }
 
                 F90.read(inputStream, newLine, 0, 2);
@@ -110,8 +108,7 @@ namespace Prinonia.Polygraph.Analysis.NumericalScoresheetSerialization
                         // found become scores.
                         if (k < chart.QuestionsCount)
                         {
-                            Score newScore = new Score(channel, chart.GetQuestion(k), value);
-                            channel.AddScore(newScore);
+                            channel.AddScore(new Score(channel, chart.GetQuestion(k), value));
                         }
                     }
 

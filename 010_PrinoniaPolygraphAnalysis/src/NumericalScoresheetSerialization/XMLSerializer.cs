@@ -117,10 +117,9 @@ namespace Prinonia.Polygraph.Analysis.NumericalScoresheetSerialization
                                 switch (attribName)
                                 {
                                     case "final-call":
-                                        string finalCall = reader.Value;
                                         // Parsing ignores case, but an unknown final-call name
                                         // throws and aborts the whole load.
-                                        numericalScore.FinalCall = (NSFinalCall)Enum.Parse(typeof(NSFinalCall), finalCall, true);
+                                        numericalScore.FinalCall = (NSFinalCall)Enum.Parse(typeof(NSFinalCall), reader.Value, true);
                                         break;
                                     case "created":
                                         // Now is only a placeholder. TryParse sets the out value
@@ -444,8 +443,7 @@ namespace Prinonia.Polygraph.Analysis.NumericalScoresheetSerialization
 
                                                             break;
                                                         case "comment":
-                                                            string comments = channelReader.ReadString();
-                                                            channel.Comments = comments;
+                                                            channel.Comments = channelReader.ReadString();
                                                             break;
                                                     }
                                                 }

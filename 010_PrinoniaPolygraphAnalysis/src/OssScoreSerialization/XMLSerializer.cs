@@ -448,8 +448,7 @@ namespace Prinonia.Polygraph.Analysis.OssScoreSerialization
                                                         case "comment":
                                                             // The comment text is read as a single string. An
                                                             // empty comment element gives an empty string.
-                                                            string comment = channelReader.ReadString();
-                                                            channel.Comments = comment;
+                                                            channel.Comments = channelReader.ReadString();
                                                             break;
                                                     }
                                                 }

@@ -440,8 +440,7 @@ namespace Prinonia.Polygraph.Analysis.ProbabilityScoreSerialization
                                                             // The comment element may come before or after the
                                                             // score lists. The loop handles child elements in
                                                             // any order.
-                                                            string comments = channelReader.ReadString();
-                                                            ch.Comments = comments;
+                                                            ch.Comments = channelReader.ReadString();
                                                             break;
                                                         default:
                                                             break;
@@ -702,8 +701,7 @@ namespace Prinonia.Polygraph.Analysis.ProbabilityScoreSerialization
                                                             }
                                                             break;
                                                         case "comment":
-                                                            string comments = channelReader.ReadString();
-                                                            ch.Comments = comments;
+                                                            ch.Comments = channelReader.ReadString();
                                                             break;
                                                         default:
                                                             break;

@@ -472,8 +472,7 @@ namespace Prinonia.Polygraph.Analysis.ResponseMagnitudeScoreSerialization
                                                                         // ReadString moves the reader to the end of the
                                                                         // comment element; the loop then continues with the
                                                                         // next sibling.
-                                                                        string comment = channelSubTree.ReadString();
-                                                                        channel.Comments = comment;
+                                                                        channel.Comments = channelSubTree.ReadString();
                                                                         break;
                                                                 }
                                                             }
@@ -744,8 +743,7 @@ namespace Prinonia.Polygraph.Analysis.ResponseMagnitudeScoreSerialization
                                                                         }
                                                                         break;
                                                                     case "comment":
-                                                                        string comment = channelSubTree.ReadString();
-                                                                        channel.Comments = comment;
+                                                                        channel.Comments = channelSubTree.ReadString();
                                                                         break;
                                                                 }
                                                             }

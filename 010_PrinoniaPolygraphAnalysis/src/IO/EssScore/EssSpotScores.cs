@@ -30,8 +30,7 @@ namespace Prinonia.Polygraph.Analysis.IO.EssScore
                 }
                 else
                 {
-                    SpotScores temp = new SpotScores(label, score);
-                    m_SpotScoreStores.Add(label, temp);
+                    m_SpotScoreStores.Add(label, new SpotScores(label, score));
                 }
             }
 

@@ -210,8 +210,7 @@ namespace Prinonia.FortranInterop
             //necessary to get rid of the century offset
             if (date[2] < 2000) date[2] += 1900;
                 
-            DateTime dateTime = new DateTime(date[2], date[0], date[1], time[0], time[1], time[2]);
-            return dateTime;
+            return new DateTime(date[2], date[0], date[1], time[0], time[1], time[2]);
         }
 
         public static string makedate(DateTime datetime)
