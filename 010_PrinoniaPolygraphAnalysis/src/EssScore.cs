@@ -132,20 +132,20 @@ namespace Prinonia.Polygraph.Analysis
             // BeginScoring reads the charts.
             for (int j = 0; j < ChartsCount; j++)
             {
-                Chart testCharts = GetChart(j);
-                if (testCharts.Selected)
+                Chart chart = GetChart(j);
+                if (chart.Selected)
                 {
-                    for (int i = 0; i < testCharts.QuestionsCount; i++)
+                    for (int i = 0; i < chart.QuestionsCount; i++)
                     {
-                        Question question = testCharts.GetQuestion(i);
+                        Question question = chart.GetQuestion(i);
 
                         // Channel slot 0 is skipped and only slots 1 to 4 are copied, because the
                         // native array's second dimension holds 5 entries.
-                        for (int k = 1; k < testCharts.ChannelsCount; k++)
+                        for (int k = 1; k < chart.ChannelsCount; k++)
                         {
                             if (k < 5)
                             {
-                                Channel channel = testCharts.FindChannel(SignalDescriptor.FromLegacyIndex(k));
+                                Channel channel = chart.FindChannel(SignalDescriptor.FromLegacyIndex(k));
                                 if (channel != null)
                                 {
                                     Score score = channel.GetScore(i);
@@ -246,13 +246,13 @@ namespace Prinonia.Polygraph.Analysis
                 List<Score> score_array_list = channel.Scores.Where(i => i.Question.Type == QuestionType.Relevant || i.Question.Type == QuestionType.Control).ToList();
 
                 // Calculate our highest rel count
-                int temp_count = score_array_list.Where(
+                int relevantCount = score_array_list.Where(
                     i => i.Question.Type == QuestionType.Relevant && !i.Question.IsIgnored).Count<Score>();
                 // ReleventQuestionCount keeps the highest count seen across all channels and
                 // charts. It is never reset, so it only grows.
-                if (temp_count > ReleventQuestionCount)
+                if (relevantCount > ReleventQuestionCount)
                 {
-                    ReleventQuestionCount = temp_count;
+                    ReleventQuestionCount = relevantCount;
                 }
 
                 int controlScoreCount = score_array_list.Where(
