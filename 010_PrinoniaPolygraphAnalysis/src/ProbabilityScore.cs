@@ -194,7 +194,7 @@ namespace Prinonia.Polygraph.Analysis
         {
             TotalsChart = new Chart();
             Channel uppChannel = null;
-            Channel ggrChannel = null;
+            Channel gsrChannel = null;
             Channel casChannel = null;
             List<string> controlLabels = new List<string>();
 
@@ -233,20 +233,20 @@ namespace Prinonia.Polygraph.Analysis
                             TotalsChart.AddChannel(uppChannel);
                         }
                     }
-                    var ggrChannels = chart.GetChannels(SignalDescriptor.DescriptorType.Electrodermal);
-                    if (ggrChannels.Length > 0 && ggrChannel == null)
+                    var gsrChannels = chart.GetChannels(SignalDescriptor.DescriptorType.Electrodermal);
+                    if (gsrChannels.Length > 0 && gsrChannel == null)
                     {
-                        foreach (var channel in ggrChannels)
+                        foreach (var channel in gsrChannels)
                         {
                             // Electrodermal channels without a sensing method (derived channels) are not used as the summary
                             // channel's source.
                             if (channel.Model.SignalDescriptor.Method != SignalDescriptor.DescriptorMethod.None)
                             {
-                                ggrChannel = new Channel(channel.Model);
-                                ggrChannel.ControlMeanZScore = m_zcmean[1];
-                                ggrChannel.MeanZScoreDiff = m_zdiff[1];
+                                gsrChannel = new Channel(channel.Model);
+                                gsrChannel.ControlMeanZScore = m_zcmean[1];
+                                gsrChannel.MeanZScoreDiff = m_zdiff[1];
 
-                                TotalsChart.AddChannel(ggrChannel);
+                                TotalsChart.AddChannel(gsrChannel);
                                 break;
                             }
                         }
@@ -293,10 +293,10 @@ namespace Prinonia.Polygraph.Analysis
                                 uppChannel.RelevantMeanZScores.Add(
                                     new Score(uppChannel, placeholder, m_zrmean[0, j]));
                             }
-                            if (ggrChannel != null)
+                            if (gsrChannel != null)
                             {
-                                ggrChannel.RelevantMeanZScores.Add(
-                                    new Score(ggrChannel, placeholder, m_zrmean[1, j]));
+                                gsrChannel.RelevantMeanZScores.Add(
+                                    new Score(gsrChannel, placeholder, m_zrmean[1, j]));
                             }
                             if (casChannel != null)
                             {
@@ -312,7 +312,7 @@ namespace Prinonia.Polygraph.Analysis
 
             // Count the number of each relevant question represented in the charts where there is a corresponding score
             // for each channel
-            Channel[] channels = new Channel[] { uppChannel, ggrChannel, casChannel };
+            Channel[] channels = new Channel[] { uppChannel, gsrChannel, casChannel };
             // For each label and channel, counts the selected, non-ignored scores of that label
             // across charts, taking only the first channel of that type in each chart that is not
             // a derived channel without a sensing method.
@@ -354,7 +354,7 @@ namespace Prinonia.Polygraph.Analysis
             }
 
             // Count the number of Control questions represented in the charts and assign these to the respective channels
-            foreach (var channel in new Channel[] { uppChannel, ggrChannel, casChannel })
+            foreach (var channel in new Channel[] { uppChannel, gsrChannel, casChannel })
             {
                 int maxControlQuestionCount = 0;
                 if (channel != null)
