@@ -18,7 +18,7 @@ namespace VASTRemote.Commands
 
         public override Int32 GetIdentifier()
         {
-            return (Int32)CommandType.ReadExternalFlash;
+            return CommandType.ReadExternalFlash;
         }
 
         public ReadExternalFlashCommand(CommandTarget target, Int32 blockIndex)
@@ -144,7 +144,7 @@ namespace VASTRemote.Commands
 
         public override Int32 GetIdentifier()
         {
-            return (Int32)CommandType.GetByteSequence;
+            return CommandType.GetByteSequence;
         }
 
         /// <summary>
@@ -360,7 +360,7 @@ namespace VASTRemote.Commands
 
         public override Int32 GetIdentifier()
         {
-            return (Int32)CommandType.WriteExternalFlash;
+            return CommandType.WriteExternalFlash;
         }
 
         internal WriteExternalFlashCommand(Int32 blockIndex, byte[] data, CommandTarget target)

@@ -45,9 +45,9 @@ namespace VASTRemote.Commands
         {
             // Bit 0 is ARP, bit 2 is TRP and bit 3 is EDA; bit 1 is left clear. All three on gives
             // 0x0D, sent as "0D00".
-            int value = (UseARPneumo ? (int)1 : (int)0) + 
-                ((UseTRPneumo ? (int)1 : (int)0) << 2) +
-                ((UseEDAResistance ? (int)1 : (int)0) << 3);
+            int value = (UseARPneumo ? 1 : 0) + 
+                ((UseTRPneumo ? 1 : 0) << 2) +
+                ((UseEDAResistance ? 1 : 0) << 3);
             return value.ToString("X2") + "00";
         }
 

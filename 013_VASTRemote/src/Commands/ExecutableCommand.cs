@@ -22,7 +22,7 @@ namespace VASTRemote.Commands
                 _command = command;
                 // The command's own identifier is always acceptable as a response, so callers only
                 // add extra identifiers.
-                _acceptableResults.Add((Int32)command.GetIdentifier());
+                _acceptableResults.Add(command.GetIdentifier());
             }
 
             public Builder WithAcceptableResults(HashSet<Int32> results)

@@ -20,7 +20,7 @@ namespace VASTRemote.Commands
 
         public override int GetIdentifier()
         {
-            return (Int32)CommandType.ExitBootloader;
+            return CommandType.ExitBootloader;
         }
 
         public ExitBootLoaderModeCommand(CommandTarget target)
@@ -53,7 +53,7 @@ namespace VASTRemote.Commands
             var pendingTask = new TaskCompletionSource<byte[]>(this);
 
             ExecutableCommand cmd = ExecutableCommand.BuilderFrom(this)
-                .WithAcceptableResults((Int32)CommandType.ExitBootloader)
+                .WithAcceptableResults(CommandType.ExitBootloader)
                 .WithExceptionCallback((e) =>
                 {
                     return pendingTask.TrySetException(e);

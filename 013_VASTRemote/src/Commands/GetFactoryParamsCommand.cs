@@ -17,7 +17,7 @@ namespace VASTRemote.Commands
 
         public override int GetIdentifier()
         {
-            return (Int32)CommandType.GetFactoryParams;
+            return CommandType.GetFactoryParams;
         }
 
         public GetFactoryParamsCommand(CommandTarget target, InstrumentFactoryParams factoryParams)

@@ -17,7 +17,7 @@ namespace VASTRemote.Commands
 
         public override int GetIdentifier()
         {
-            return (Int32)CommandType.GetFirmwareInfo;
+            return CommandType.GetFirmwareInfo;
         }
 
         public override TimeSpan ExecutionTimeAllowed { get { return TimeSpan.FromSeconds(3); } }

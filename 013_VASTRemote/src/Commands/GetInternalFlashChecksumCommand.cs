@@ -16,7 +16,7 @@ namespace VASTRemote.Commands
 
         public override int GetIdentifier()
         {
-            return (Int32)CommandType.GetInternalFlashChecksum;
+            return CommandType.GetInternalFlashChecksum;
         }
 
         public GetInternalFlashChecksumCommand(CommandTarget target, Int32 blockIndex) : base(target)
