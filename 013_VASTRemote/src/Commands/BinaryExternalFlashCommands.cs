@@ -181,74 +181,74 @@ namespace VASTRemote.Commands
 
             private String FormatOutput()
             {
-                // incBreak is the first index where a byte differs from the previous one, which
-                // breaks the "all equal" pattern. decBreak is the first index where a byte is not
+                // equalBreak is the first index where a byte differs from the previous one, which
+                // breaks the "all equal" pattern. sequenceBreak is the first index where a byte is not
                 // the previous byte plus one with wraparound, which breaks the counting pattern.
                 // Zero means no break was found.
-                Int32 incBreak = 0;
-                Int32 decBreak = 0;
+                Int32 equalBreak = 0;
+                Int32 sequenceBreak = 0;
 
                 for (int i = 0; i < Data.Length; i++)
                 {
-                    if ((i > 0) && (Data[i] != Data[i - 1]) && (incBreak == 0))
+                    if ((i > 0) && (Data[i] != Data[i - 1]) && (equalBreak == 0))
                     {
-                        incBreak = i;
+                        equalBreak = i;
                     }
                     // The modulo lets the counting pattern wrap. For example, 0xFF followed by
                     // 0x00 still counts as in sequence.
-                    if ((i > 0) && (Data[i] != (byte)((Data[i - 1]+1)%256)) && (decBreak == 0))
+                    if ((i > 0) && (Data[i] != (byte)((Data[i - 1]+1)%256)) && (sequenceBreak == 0))
                     {
-                        decBreak = i;
+                        sequenceBreak = i;
                     }
                 }
 
                 // When both patterns break, the later break decides which pattern the data
                 // followed. The data matched that pattern for longer, so its break is reported.
-                if ((incBreak > 0) && (decBreak > 0))
+                if ((equalBreak > 0) && (sequenceBreak > 0))
                 {
-                    if (incBreak > decBreak)
+                    if (equalBreak > sequenceBreak)
                     {
-                        BreakPosition = incBreak;
+                        BreakPosition = equalBreak;
                         // Short buffers are printed in full. Longer ones show the head, the tail
                         // and, where possible, eight bytes around the break.
                         if (Data.Length < 16)
                         {
                             return "AEQ-BROKEN:[" + HexEncoder.GetString(Data) + "] x" + Data.Length.ToString() + "bytes";
                         }
-                        else if (incBreak < 8)
+                        else if (equalBreak < 8)
                         {
                             return "AEQ-BROKEN:[" + HexEncoder.GetString(Data, 0, 8) + ".." + HexEncoder.GetString(Data, Data.Length - 4, 4) + "] x" + Data.Length.ToString() + "bytes";
                         }
-                        else if (incBreak > (Data.Length - 8))
+                        else if (equalBreak > (Data.Length - 8))
                         {
                             return "AEQ-BROKEN:[" + HexEncoder.GetString(Data, 0, 4) + ".." + HexEncoder.GetString(Data, Data.Length - 8, 8) + "] x" + Data.Length.ToString() + "bytes";
                         }
                         else
                         {
                             // The break is at least 8 bytes in and more than 8 bytes from the end
-                            // here, so the window from incBreak-4 to incBreak+4 stays inside the
+                            // here, so the window from equalBreak-4 to equalBreak+4 stays inside the
                             // buffer.
-                            return "AEQ-BROKEN:[" + HexEncoder.GetString(Data, 0, 4) + ".." + HexEncoder.GetString(Data, incBreak - 4, 8) + ".." + HexEncoder.GetString(Data, Data.Length - 4, 4) + "] x" + Data.Length.ToString() + "bytes";
+                            return "AEQ-BROKEN:[" + HexEncoder.GetString(Data, 0, 4) + ".." + HexEncoder.GetString(Data, equalBreak - 4, 8) + ".." + HexEncoder.GetString(Data, Data.Length - 4, 4) + "] x" + Data.Length.ToString() + "bytes";
                         }
                     }
                     else
                     {
-                        BreakPosition = decBreak;
+                        BreakPosition = sequenceBreak;
                         if (Data.Length < 16)
                         {
                             return "SEQ-BROKEN:[" + HexEncoder.GetString(Data) + "] x" + Data.Length.ToString() + "bytes";
                         }
-                        else if (decBreak < 8)
+                        else if (sequenceBreak < 8)
                         {
                             return "SEQ-BROKEN:[" + HexEncoder.GetString(Data, 0, 8) + ".." + HexEncoder.GetString(Data, Data.Length - 4, 4) + "] x" + Data.Length.ToString() + "bytes";
                         }
-                        else if (decBreak > (Data.Length - 8))
+                        else if (sequenceBreak > (Data.Length - 8))
                         {
                             return "SEQ-BROKEN:[" + HexEncoder.GetString(Data, 0, 4) + ".." + HexEncoder.GetString(Data, Data.Length - 8, 8) + "] x" + Data.Length.ToString() + "bytes";
                         }
                         else
                         {
-                            return "SEQ-BROKEN:[" + HexEncoder.GetString(Data, 0, 4) + ".." + HexEncoder.GetString(Data, decBreak - 4, 8) + ".." + HexEncoder.GetString(Data, Data.Length - 4, 4) + "] x" + Data.Length.ToString() + "bytes";
+                            return "SEQ-BROKEN:[" + HexEncoder.GetString(Data, 0, 4) + ".." + HexEncoder.GetString(Data, sequenceBreak - 4, 8) + ".." + HexEncoder.GetString(Data, Data.Length - 4, 4) + "] x" + Data.Length.ToString() + "bytes";
                         }
                     }
                 }
@@ -256,7 +256,7 @@ namespace VASTRemote.Commands
                 {
                     // At least one pattern held through the whole buffer. An empty or one-byte
                     // buffer reports AEQ-GOOD, and BreakPosition stays 0.
-                    if (incBreak == 0)
+                    if (equalBreak == 0)
                     {
                         if (Data.Length < 16)
                         {

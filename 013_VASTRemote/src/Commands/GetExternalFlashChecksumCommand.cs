@@ -100,12 +100,12 @@ namespace VASTRemote.Commands
         /// <param name="length">Payload byte count to inspect.</param>
         protected override void OnDeserializeParams(byte[] buffer, int length)
         {
-            var fistBlockReturned = (buffer[0] << 8) + buffer[1];
+            var firstBlockReturned = (buffer[0] << 8) + buffer[1];
             // A block count of 0 in the response is treated as 1.
             var numberBlocksReturned = (buffer[2] > 0) ? buffer[2] : 1;
             // Reading stops at whichever comes first, the reported block count or the last whole
             // 16-byte checksum; the two trailing checksum bytes can never form a full block.
-            for (int i = 6, block = fistBlockReturned; (i+16) <= length && (block < fistBlockReturned + numberBlocksReturned); i += 16, block++)
+            for (int i = 6, block = firstBlockReturned; (i+16) <= length && (block < firstBlockReturned + numberBlocksReturned); i += 16, block++)
             {
                 var chksum = new byte[16];
                 Array.Copy(buffer, i, chksum, 0, chksum.Length);

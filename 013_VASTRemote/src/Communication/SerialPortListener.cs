@@ -51,7 +51,7 @@ namespace VASTRemote.Communication
         private decimal _ambienttemperature;
         private static readonly NLog.ILogger logger = LogManager.GetCurrentClassLogger();
         private static readonly NLog.ILogger wireLogger = LogManager.GetLogger(string.Concat("WIRE-", logger.Name)); 
-        private long timeBasis;
+        private long processDataCalls;
 
         private static readonly IMetrics metrics = MetricsManager.GetCurrentClassMetrics();
         
@@ -158,16 +158,16 @@ namespace VASTRemote.Communication
 
         public string GetSerialNumber()
         {
-            var remote = m_serPort;
-            if(remote?.PortName != null)
+            var port = m_serPort;
+            if(port?.PortName != null)
             {
                 var extractor = new System.Text.RegularExpressions.Regex(@"\w*\.[0-9]+\.(.*)");
-                var match = extractor.Match(remote.PortName);
+                var match = extractor.Match(port.PortName);
                 if (match.Success)
                 {
                     return match.Groups[1].Value;
                 }
-                return remote.PortName;
+                return port.PortName;
             }
             return null;
         }
@@ -551,8 +551,8 @@ namespace VASTRemote.Communication
                     {
                         GetByteSequenceCommand debugCommand = new GetByteSequenceCommand(CommandTarget.Remote, 512, false, 0xAB, 0);
 
-                        GetStatusCommand randomCmd = new GetStatusCommand();
-                        if (m_remoteCommandsQueue.Count == 0 || m_remoteCommandsQueue.Last().Command.GetType() != randomCmd.GetType())
+                        GetStatusCommand statusCommand = new GetStatusCommand();
+                        if (m_remoteCommandsQueue.Count == 0 || m_remoteCommandsQueue.Last().Command.GetType() != statusCommand.GetType())
                         {
                             GetStatusCommand.Execute(this, "HEARTBEAT")
                                 .ContinueWith(t1 =>
@@ -613,7 +613,7 @@ namespace VASTRemote.Communication
                 var t1 = m_refClock.ElapsedTime.Ticks;
                 lock (m_syncRoot)
                 {
-                    timeBasis++;
+                    processDataCalls++;
                     var t2 = m_refClock.ElapsedTime.Ticks;
                     metrics.AddTime("LockTime", m_refClock.ElapsedTime.Ticks - t1);
                     if(buffer.Length > 4096)
@@ -729,10 +729,10 @@ namespace VASTRemote.Communication
                         }
                     }
                     metrics.AddTime("ProcessTime", m_refClock.ElapsedTime.Ticks - t2);
-                    if (timeBasis % 400 == 0)
+                    if (processDataCalls % 400 == 0)
                     {
                         logger.Info("Serial Port Metrics: {0} calls; lock time: {1:0.000}; proc time: {2:0.000}; SOP counter: main {3}, display {4}",
-                            timeBasis, TimeSpan.FromTicks((long)metrics.GetMetric<double>("LockTime").GetMean()).TotalMilliseconds,
+                            processDataCalls, TimeSpan.FromTicks((long)metrics.GetMetric<double>("LockTime").GetMean()).TotalMilliseconds,
                             TimeSpan.FromTicks((long)metrics.GetMetric<double>("ProcessTime").GetMean()).TotalMilliseconds,
                             metrics.GetMetric<long>("SOPCount#main").GetValue(), metrics.GetMetric<long>("SOPCount#display").GetValue()
                             );
