@@ -345,7 +345,7 @@ namespace Prinonia.Polygraph
                 var rem = sender as IRemote;
                 if (rem?.FactoryParams != null)
                 {
-                    var bootloaderVersion = rem.FactoryParams.BootloaerVersion;
+                    var bootloaderVersion = rem.FactoryParams.BootloaderVersion;
                     var version = rem.FactoryParams.FirmwareBundleVersion;
                     // The info is rebuilt only when the bundle or bootloader version changes,
                     // which keeps the main and display details.

@@ -74,7 +74,7 @@ namespace VASTRemote.Tests
                 {
                     var f = ((GetFactoryParamsCommand)c).FactoryParams;
                     // raw = C5*Q5 + 32000 -> (2000 + 32000 * 32768 / 2097152) / 100 = 25 C
-                    return $"{f.BPCoefficients.PressureSensitivity_C1}/{f.TRCoefficients.ReferenceTemp_C5}/{f.BootloaerVersion}/{f.FirmwareBundleVersion}/{f.GetTemperature(32000 * 128 + 32000, f.BPCoefficients)}";
+                    return $"{f.BPCoefficients.PressureSensitivity_C1}/{f.TRCoefficients.ReferenceTemp_C5}/{f.BootloaderVersion}/{f.FirmwareBundleVersion}/{f.GetTemperature(32000 * 128 + 32000, f.BPCoefficients)}";
                 },
                 "4369/1/3.0/258.0/25");
 

@@ -112,8 +112,8 @@ namespace VASTRemote.Commands
                     (Byte)((FactoryParams.ARCoefficients.TemperatureSensitivity_C6 >> 8) & 0x00FF),
                     (Byte)((FactoryParams.ARCoefficients.TemperatureSensitivity_C6 >> 0) & 0x00FF),
 
-                    (Byte)((FactoryParams.BootloaerVersion.Major >> 8) & 0x00FF),
-                    (Byte)((FactoryParams.BootloaerVersion.Major >> 0) & 0x00FF),
+                    (Byte)((FactoryParams.BootloaderVersion.Major >> 8) & 0x00FF),
+                    (Byte)((FactoryParams.BootloaderVersion.Major >> 0) & 0x00FF),
                     (Byte)((FactoryParams.FirmwareBundleVersion.Major >> 8) & 0x00FF),
                     (Byte)((FactoryParams.FirmwareBundleVersion.Major >> 0) & 0x00FF)
                 });
@@ -157,12 +157,12 @@ namespace VASTRemote.Commands
                 // versions instead of parsed ones.
                 if (length < 48)
                 {
-                    FactoryParams.BootloaerVersion = new Version(((buffer[36]) << 8) + buffer[37], 0);
+                    FactoryParams.BootloaderVersion = new Version(((buffer[36]) << 8) + buffer[37], 0);
                     FactoryParams.FirmwareBundleVersion = new Version(((buffer[38]) << 8) + buffer[39], 0);
                 }
                 else
                 {
-                    FactoryParams.BootloaerVersion = new Version(0, 0);
+                    FactoryParams.BootloaderVersion = new Version(0, 0);
                     FactoryParams.FirmwareBundleVersion = new Version(0, 0);
                 }
             }

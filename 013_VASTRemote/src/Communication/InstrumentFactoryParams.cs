@@ -30,7 +30,7 @@ namespace VASTRemote.Communication
         public PressureCoefficients BPCoefficients { get; set; } = new PressureCoefficients();
         public PressureCoefficients ARCoefficients { get; set; } = new PressureCoefficients();
         public PressureCoefficients TRCoefficients { get; set; } = new PressureCoefficients();
-        public Version BootloaerVersion { get; set; } = new Version(0, 0);
+        public Version BootloaderVersion { get; set; } = new Version(0, 0);
         public Version FirmwareBundleVersion { get; set; } = new Version(0, 0);
 
         /// <summary>
