@@ -352,7 +352,7 @@ namespace Prinonia.Polygraph
 
 			// The declared length is capped by the bytes actually present after the 31-byte
 			// header, so a large declared length cannot overrun the buffer.
-			byte[] dataToParse = new byte[Math.Min((int)((buffer[13] << 8) + buffer[14]), buffer.Length - 31)];
+			byte[] dataToParse = new byte[Math.Min((buffer[13] << 8) + buffer[14], buffer.Length - 31)];
 			byte[] storedHash = new byte[16];
 			Array.Copy(buffer, 15, storedHash, 0, storedHash.Length);
 			Array.Copy(buffer, 31, dataToParse, 0, dataToParse.Length);

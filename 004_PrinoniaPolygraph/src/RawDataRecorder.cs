@@ -336,7 +336,7 @@ namespace Prinonia.Polygraph
 
                         for (int i = 0; i < values.Length; i++)
                         {
-                            data = BitConverter.GetBytes((double)values[i]);
+                            data = BitConverter.GetBytes(values[i]);
                             stream.Write(data, 0, data.Length);
                         }
 

@@ -734,7 +734,7 @@ namespace Prinonia.Polygraph.Simulators
         /// <param name="bit">The bit.</param>
         private Double GetDigitalValue(UInt32 value, Int32 bit)
         {
-            if (((UInt32)value & ((UInt32)0x01 << bit)) != 0)
+            if ((value & ((UInt32)0x01 << bit)) != 0)
             {
                 return 1.0;
             }
