@@ -187,8 +187,7 @@ namespace Prinonia.Polygraph
             // An unknown value is registered as a new instance with an empty name, so later casts
             // of the same value return that instance. Because the registry is a plain Dictionary
             // without a lock, this path is not synchronized.
-            var result = new PolygraphDeviceOperatingMode(m, "");
-            return result;
+            return new PolygraphDeviceOperatingMode(m, "");
         }
 
         /// <summary>

@@ -113,8 +113,7 @@ namespace Prinonia.Polygraph.States
                                                      " attempts left)"));
                         }
 
-                        var a0 = attempts;
-                        attempts = a0 - 1;
+                        attempts--;
 
                         if (attempts == 0)
                         {
@@ -149,8 +148,7 @@ namespace Prinonia.Polygraph.States
                         Logger.Log(LogLevel.Debug, "WriteFirmwareState", "writing metadata block failed (" + (attempts - 1) + " attempts left)");
                     }
 
-                    var a0 = attempts;
-                    attempts = a0 - 1;
+                    attempts--;
 
                     if (attempts == 0)
                     {
