@@ -87,7 +87,7 @@ namespace Prinonia.Polygraph
 			{
 				if (_logger != null)
 				{
-					_logger.LogException(1, "CPSCommand", "An attempt to flush IO buffers failed.", e);
+					_logger.LogException(LogLevel.Error, "CPSCommand", "An attempt to flush IO buffers failed.", e);
 				}
 			}
 		}
@@ -103,7 +103,7 @@ namespace Prinonia.Polygraph
 				{
 					if (_logger != null)
 					{
-						_logger.Log(0, "CPSCommand", string.Format("Attempted to write a disposed CPSCommand [{0}] -> An exception will be thrown", OutCode));
+						_logger.Log(LogLevel.Critical, "CPSCommand", string.Format("Attempted to write a disposed CPSCommand [{0}] -> An exception will be thrown", OutCode));
 					}
 					throw new ObjectDisposedException(typeof(CPSCommand).FullName);
 				}
@@ -133,7 +133,7 @@ namespace Prinonia.Polygraph
 				{
 					if (_logger != null)
 					{
-						_logger.LogException(2, "CPSCommand", "An operation cancelled occurred attempting to begin an asynchronous write to the USB hardware. This was likely caused by the device being closed somewhere else (maybe removed)", e);
+						_logger.LogException(LogLevel.Warning, "CPSCommand", "An operation cancelled occurred attempting to begin an asynchronous write to the USB hardware. This was likely caused by the device being closed somewhere else (maybe removed)", e);
 					}
 					// A cancelled write signals the event so the wait returns at once instead of
 					// timing out.
@@ -143,7 +143,7 @@ namespace Prinonia.Polygraph
 				{
 					if (_logger != null)
 					{
-						_logger.LogException(0, "CPSCommand", "An IO error occurred attempting to begin an asynchronous write to the USB hardware", ex);
+						_logger.LogException(LogLevel.Critical, "CPSCommand", "An IO error occurred attempting to begin an asynchronous write to the USB hardware", ex);
 					}
 					throw;
 				}
@@ -151,7 +151,7 @@ namespace Prinonia.Polygraph
 				{
 					if (_logger != null)
 					{
-						_logger.LogException(0, "CPSCommand", "An unexpected error occurred attempting to begin an asynchronous write to the USB hardware", ex);
+						_logger.LogException(LogLevel.Critical, "CPSCommand", "An unexpected error occurred attempting to begin an asynchronous write to the USB hardware", ex);
 					}
 					throw;
 				}
@@ -206,7 +206,7 @@ namespace Prinonia.Polygraph
 				{
 					if (_logger != null)
 					{
-						_logger.Log(0, "CPSCommand", string.Format("Attempted to read a disposed CPSCommand [{0}] -> An exception will be thrown", OutCode));
+						_logger.Log(LogLevel.Critical, "CPSCommand", string.Format("Attempted to read a disposed CPSCommand [{0}] -> An exception will be thrown", OutCode));
 					}
 					throw new ObjectDisposedException("Prinonia.Polygraph.Command");
 				}
@@ -225,7 +225,7 @@ namespace Prinonia.Polygraph
 				{
 					if(!_device.IOStream.CanRead && _logger != null)
 					{
-						_logger.Log(0, "CPSCommand", string.Format("Attempted to read a CPSCommand [{0}], but the IOStream was not readable.", OutCode));
+						_logger.Log(LogLevel.Critical, "CPSCommand", string.Format("Attempted to read a CPSCommand [{0}], but the IOStream was not readable.", OutCode));
 					}
 					result = _device.IOStream.BeginRead(_inReport, 0, _inReport.Length, ReadCallback, this);
 					TryFlushDeviceIOBuffers(); // See note above in write concerning flushing
@@ -236,7 +236,7 @@ namespace Prinonia.Polygraph
 				{
 					if (_logger != null)
 					{
-						_logger.LogException(2, "CPSCommand", "An operation cancelled occurred attempting to begin an asynchronous read from the USB hardware. This was likely caused by the device being closed somewhere else (maybe removed)", e);
+						_logger.LogException(LogLevel.Warning, "CPSCommand", "An operation cancelled occurred attempting to begin an asynchronous read from the USB hardware. This was likely caused by the device being closed somewhere else (maybe removed)", e);
 					}
 					_readEvent.Set();
 				}
@@ -244,7 +244,7 @@ namespace Prinonia.Polygraph
 				{
 					if (_logger != null)
 					{
-						_logger.LogException(0, "CPSCommand", "An IO error occurred attempting to begin an asynchronous read from the USB hardware", ex);
+						_logger.LogException(LogLevel.Critical, "CPSCommand", "An IO error occurred attempting to begin an asynchronous read from the USB hardware", ex);
 					}
 					throw;
 				}
@@ -252,7 +252,7 @@ namespace Prinonia.Polygraph
 				{
 					if (_logger != null)
 					{
-						_logger.LogException(0, "CPSCommand", "An unexpected error occurred attempting to begin an asynchronous read from the USB hardware", ex);
+						_logger.LogException(LogLevel.Critical, "CPSCommand", "An unexpected error occurred attempting to begin an asynchronous read from the USB hardware", ex);
 					}
 				}
 

@@ -33,7 +33,7 @@ namespace Prinonia.Polygraph
         #region Private Functions
         private void LogException(string message, Exception exc)
         {
-            _logger?.LogException(1, _loggerSource, message, exc);
+            _logger?.LogException(LogLevel.Error, _loggerSource, message, exc);
         }
 
         private void Debug(string message)

@@ -577,7 +577,7 @@ namespace Prinonia.Polygraph.Simulators
             }
             catch (Exception ex)
             {
-                this.Logger?.LogException(LogLevel.Error, "CPSproSimulator", string.Format("[CPSUsb] Simulator/{0}: Error executing command {1}", _degiceGUID, cmd?.OutCode ?? (CommandCode)(-1)), ex);
+                this.Logger?.LogException(LogLevel.Error, "CPSproSimulator", string.Format("[CPSUsb] Simulator/{0}: Error executing command {1}", _degiceGUID, cmd?.OutCode ?? CommandCode.NoOp), ex);
                 // The flag keeps OnReceiveTimedout from firing twice for one failure. The command
                 // is disposed so the awaiting SendCommand does not hang.
                 if (_isTimedout == false)
