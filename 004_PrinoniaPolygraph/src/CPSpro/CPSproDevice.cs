@@ -608,10 +608,10 @@ namespace Prinonia.Polygraph.CPSpro {
             IFileSystem fileSystem,
             ILogger iLogger) {
             List<Version> pResults = new List<Version>();
-            string pos = GetFirmwarePath();
+            string firmwarePath = GetFirmwarePath();
 
-            if (Directory.Exists(pos)) {
-                foreach (string pFile in fileSystem.EnumerateFiles(pos, "*.dld")) {
+            if (Directory.Exists(firmwarePath)) {
+                foreach (string pFile in fileSystem.EnumerateFiles(firmwarePath, "*.dld")) {
                     var pFileName = Path.GetFileNameWithoutExtension(pFile);
                     var colMatches = rexVersion.Match(pFileName);
                     if (colMatches.Success && colMatches.Groups.Count > 0 &&

@@ -74,9 +74,9 @@ namespace Prinonia.Polygraph.Simulators
         private System.Diagnostics.Stopwatch _deviceFrequencyStopwatch;
 
         /// <summary>
-        /// The degice GUID
+        /// The device GUID
         /// </summary>
-        private Guid _degiceGUID;
+        private Guid _deviceGUID;
 
         /// <summary>
         /// The input stream
@@ -116,7 +116,7 @@ namespace Prinonia.Polygraph.Simulators
             _operatingMode = PolygraphDeviceOperatingMode.Idle;
             _stopCollecting = false;
             _deviceFrequencyStopwatch = new System.Diagnostics.Stopwatch();
-            _degiceGUID = Guid.NewGuid();
+            _deviceGUID = Guid.NewGuid();
 
             this.FirmwareInfo = new InstrumentFirmwareInfo(new Version(0,1));
         }
@@ -231,15 +231,15 @@ namespace Prinonia.Polygraph.Simulators
         /// </summary>
         public override Task<bool> Connect()
         {
-            this.Logger?.Log(LogLevel.Trace, "CPSproSimulator", string.Format("[CPSUsb] Simulator/{0}: Attempting to connect", _degiceGUID));
-            Console.WriteLine(string.Format("[CPSUsb] Simulator/{0}: Attempting to connect (src = {1})", _degiceGUID, this.Source?.Location ?? "NULL"));
+            this.Logger?.Log(LogLevel.Trace, "CPSproSimulator", string.Format("[CPSUsb] Simulator/{0}: Attempting to connect", _deviceGUID));
+            Console.WriteLine(string.Format("[CPSUsb] Simulator/{0}: Attempting to connect (src = {1})", _deviceGUID, this.Source?.Location ?? "NULL"));
             lock (this.SynchRoot)
             {
                 _synchLockInfo = "Connect";
                 if (!this.IsConnected)
                 {
                    
-                    String msg = String.Format("[CPSUsb] Simulator/{0}: Device is not already connected --> connecting to source [{1}] .. ", _degiceGUID, this.Source?.DisplayName ?? "-N/A-");
+                    String msg = String.Format("[CPSUsb] Simulator/{0}: Device is not already connected --> connecting to source [{1}] .. ", _deviceGUID, this.Source?.DisplayName ?? "-N/A-");
                     if (_inputStream == null && this.Source != null && this.Source.Location != null)
                     {
                         Int32 packetStartOffset = 0;
@@ -306,7 +306,7 @@ namespace Prinonia.Polygraph.Simulators
 
                 else
                 {
-                    this.Logger?.Log(LogLevel.Debug, "CPSproSimulator", string.Format("[CPSUsb] Simulator/{0}: Device already connected --> No need to do anything.", _degiceGUID));
+                    this.Logger?.Log(LogLevel.Debug, "CPSproSimulator", string.Format("[CPSUsb] Simulator/{0}: Device already connected --> No need to do anything.", _deviceGUID));
                 }
 
                 _synchLockInfo = "--";
@@ -327,7 +327,7 @@ namespace Prinonia.Polygraph.Simulators
             lock (this.SynchRoot)
             {
                 _synchLockInfo = "Disconnect";
-                this.Logger?.Log(LogLevel.Trace, "CPSproSimulator", string.Format("[CPSUsb] Simulator/{0}: Disconnect", _degiceGUID));
+                this.Logger?.Log(LogLevel.Trace, "CPSproSimulator", string.Format("[CPSUsb] Simulator/{0}: Disconnect", _deviceGUID));
                 try
                 {
                     if (this.IsConnected)
@@ -577,7 +577,7 @@ namespace Prinonia.Polygraph.Simulators
             }
             catch (Exception ex)
             {
-                this.Logger?.LogException(LogLevel.Error, "CPSproSimulator", string.Format("[CPSUsb] Simulator/{0}: Error executing command {1}", _degiceGUID, cmd?.OutCode ?? CommandCode.NoOp), ex);
+                this.Logger?.LogException(LogLevel.Error, "CPSproSimulator", string.Format("[CPSUsb] Simulator/{0}: Error executing command {1}", _deviceGUID, cmd?.OutCode ?? CommandCode.NoOp), ex);
                 // The flag keeps OnReceiveTimedout from firing twice for one failure. The command
                 // is disposed so the awaiting SendCommand does not hang.
                 if (_isTimedout == false)
@@ -766,7 +766,7 @@ namespace Prinonia.Polygraph.Simulators
         /// </returns>
         public override Boolean Rewind()
         {
-            this.Logger?.Log(LogLevel.Trace, "CPSproSimulator", string.Format("[CPSUsb] Simulator/{0}: Rewinding..", _degiceGUID));
+            this.Logger?.Log(LogLevel.Trace, "CPSproSimulator", string.Format("[CPSUsb] Simulator/{0}: Rewinding..", _deviceGUID));
             lock (this.SynchRoot)
             {
                 _synchLockInfo = "rewind";
@@ -780,7 +780,7 @@ namespace Prinonia.Polygraph.Simulators
                 }
                 else
                 {
-                    this.Logger?.Log(LogLevel.Debug, "CPSproSimulator", string.Format("[CPSUsb] Simulator/{0}: Device was already connected --> resetting streams to rewind", _degiceGUID));
+                    this.Logger?.Log(LogLevel.Debug, "CPSproSimulator", string.Format("[CPSUsb] Simulator/{0}: Device was already connected --> resetting streams to rewind", _deviceGUID));
                     if (_inputStream != null)
                     {
                         try { _inputStream.Close(); }
@@ -820,7 +820,7 @@ namespace Prinonia.Polygraph.Simulators
                     _isConnected = _inputStream != null;
                 }
 
-                this.Logger?.Log(LogLevel.Debug, "CPSproSimulator", string.Format("[CPSUsb] Simulator/{0}: Device was successfully rewound", _degiceGUID));
+                this.Logger?.Log(LogLevel.Debug, "CPSproSimulator", string.Format("[CPSUsb] Simulator/{0}: Device was successfully rewound", _deviceGUID));
                 _synchLockInfo = "--";
                 return _isConnected;
             }
@@ -850,7 +850,7 @@ namespace Prinonia.Polygraph.Simulators
         /// </returns>
         public override Boolean Seek(Int32 packetNumber)
         {
-            this.Logger?.Log(LogLevel.Trace, "CPSproSimulator", string.Format("[CPSUsb] Simulator/{0}: Seeking..", _degiceGUID));
+            this.Logger?.Log(LogLevel.Trace, "CPSproSimulator", string.Format("[CPSUsb] Simulator/{0}: Seeking..", _deviceGUID));
             lock (this.SynchRoot)
             {
                 _synchLockInfo = "rewind";
@@ -867,7 +867,7 @@ namespace Prinonia.Polygraph.Simulators
                 }
                 else
                 {
-                    this.Logger?.Log(LogLevel.Debug, "CPSproSimulator", string.Format("[CPSUsb] Simulator/{0}: Device was already connected --> resetting streams to begin seeking", _degiceGUID));
+                    this.Logger?.Log(LogLevel.Debug, "CPSproSimulator", string.Format("[CPSUsb] Simulator/{0}: Device was already connected --> resetting streams to begin seeking", _deviceGUID));
                     if (_inputStream != null)
                     {
                         try { _inputStream.Close(); }
@@ -920,7 +920,7 @@ namespace Prinonia.Polygraph.Simulators
                         {
                             _inputStream.Close();
                             _inputStream = null;
-                            this.Logger?.Log(LogLevel.Warning, "CPSproSimulator", string.Format("[CPSUsb] Simulator/{0}: Attempted to seek past the end of file (prevented)", _degiceGUID));
+                            this.Logger?.Log(LogLevel.Warning, "CPSproSimulator", string.Format("[CPSUsb] Simulator/{0}: Attempted to seek past the end of file (prevented)", _deviceGUID));
                             break;
                         }
                     }
@@ -929,7 +929,7 @@ namespace Prinonia.Polygraph.Simulators
 
                 if (_isConnected)
                 {
-                    this.Logger?.Log(LogLevel.Debug, "CPSproSimulator", string.Format("[CPSUsb] Simulator/{0}: Seek successfull", _degiceGUID));
+                    this.Logger?.Log(LogLevel.Debug, "CPSproSimulator", string.Format("[CPSUsb] Simulator/{0}: Seek successfull", _deviceGUID));
                 }
                 _synchLockInfo = "--";
                 return _isConnected;

@@ -44,16 +44,16 @@ namespace Prinonia.Polygraph.States
                 // Asks for at most 32 checksums per request, starting from the index of the first
                 // block plus the offset. This assumes the indexes of the file's blocks are
                 // contiguous.
-                var mmn = await BurnableDevice.GetExternalFlashChecksum(
+                var deviceChecksums = await BurnableDevice.GetExternalFlashChecksum(
                                                                        Target,
                                                                        ((MemoryBlockMetadata)efi.MemoryBlocks[0]).Index + curBlockNbr,
                                                                        Math.Min(32, efi.MemoryBlocks.Count - curBlockNbr),
                                                                        3);
 
-                for (var n = 0; n < mmn.Count; n++)
+                for (var n = 0; n < deviceChecksums.Count; n++)
                 {
-                    allChecksums.Add(mmn[n]);
-                    if (!ChecksumMatch(((MemoryBlockMetadata)efi.MemoryBlocks[curBlockNbr + n]).MD5Checksum, mmn[n].MD5Checksum))
+                    allChecksums.Add(deviceChecksums[n]);
+                    if (!ChecksumMatch(((MemoryBlockMetadata)efi.MemoryBlocks[curBlockNbr + n]).MD5Checksum, deviceChecksums[n].MD5Checksum))
                     {
                         blocksThatDontMatch = $"{blocksThatDontMatch}{((MemoryBlockMetadata)efi.MemoryBlocks[curBlockNbr + n]).Index};";
                         numBlocksToUpdate++;
@@ -62,7 +62,7 @@ namespace Prinonia.Polygraph.States
 
                 // Moves forward by the number of checksums actually returned. If a request returns
                 // none, this loop never ends.
-                curBlockNbr += mmn.Count;
+                curBlockNbr += deviceChecksums.Count;
 
                 // we use 15 percent here because the steps in the 
                 // "WriteFirmware" state are 15% 

@@ -44,9 +44,9 @@ namespace Prinonia.Polygraph.Elite.Inputs
 
             // Integer division by Q6 happens before the decimal divide, so sub-unit precision in
             // the product is dropped.
-            var adjustedPressure = ((2000) + ((temp * _coefficients.TemperatureSensitivity_C6) / _coefficients.Q6)) / 100.0m;
+            var celsius = ((2000) + ((temp * _coefficients.TemperatureSensitivity_C6) / _coefficients.Q6)) / 100.0m;
 
-            Value = (double)adjustedPressure;
+            Value = (double)celsius;
 
             return Value;
         }
