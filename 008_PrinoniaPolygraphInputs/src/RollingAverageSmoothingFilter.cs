@@ -50,12 +50,8 @@ namespace Prinonia.Polygraph.Inputs
             }
             else
             {
-                double sum = m_sum;
-
                 // Example: size 4 with buffer 1, 2, 3, 6 gives 12 / 4 = 3.
-                double avg = sum / m_size;
-
-                return avg;
+                return m_sum / m_size;
             }
         }
 

@@ -89,9 +89,7 @@ namespace Prinonia.Polygraph.Inputs
             }
 
             // Divides by the number of samples used minus one.
-            double std_dev = Math.Sqrt(sqstdsum / Math.Max(1, Math.Min(sampleCount, nSamples) - 1));
-
-            return std_dev;
+            return Math.Sqrt(sqstdsum / Math.Max(1, Math.Min(sampleCount, nSamples) - 1));
         }
 
         protected override void OnReset()

@@ -43,9 +43,7 @@ namespace Prinonia.Polygraph.Inputs
             }
 
             // Example: bin 5 of 1000 samples at 100 Hz gives 5 * 100 / 1000 = 0.5 Hz.
-            double frequency = (dominantIndex * sampleRate) / values.Length;
-
-            return frequency;
+            return (dominantIndex * sampleRate) / values.Length;
         }
 
         /// <summary>
