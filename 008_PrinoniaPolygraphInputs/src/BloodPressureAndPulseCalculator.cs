@@ -128,20 +128,20 @@ namespace Prinonia.Polygraph.Inputs
 					if ( n > Threshold && !above )
 					{
 						above = true;
-						double minDelta = 0;
-						var numMaxDelta = Math.Min( i + skip, m_data.Length - 1 );
+						double maxDelta = 0;
+						var searchEnd = Math.Min( i + skip, m_data.Length - 1 );
 						double peakMax = m_data[( m_index + i ) % m_delta.Length];
 						int ix = i;
-						for ( var j = i; j <= numMaxDelta; j++ )
+						for ( var j = i; j <= searchEnd; j++ )
 						{
 							if ( m_data[( m_index + j ) % m_data.Length] > peakMax )
 							{
 								peakMax = m_data[( m_index + j ) % m_data.Length];
 							}
 
-							if ( m_delta[( m_index + j ) % m_delta.Length] > minDelta )
+							if ( m_delta[( m_index + j ) % m_delta.Length] > maxDelta )
 							{
-								minDelta = m_delta[( m_index + j) % m_delta.Length];
+								maxDelta = m_delta[( m_index + j) % m_delta.Length];
 								// ix is an absolute sample number, so peak spacing stays valid
 								// across ring-buffer wraps.
 								ix = m_samples + j - m_samplesPerSecond * 3;
