@@ -98,9 +98,9 @@ namespace VASTRemote
                     lockTaken = true;
                     if (_started)
                     {
-                        TimeSpan elapsedMilliseconds = _current - _base;
+                        TimeSpan elapsed = _current - _base;
                         // Truncates toward zero, e.g. 1.9 ms reads as 1.
-                        return (long)elapsedMilliseconds.TotalMilliseconds;
+                        return (long)elapsed.TotalMilliseconds;
                     }
 
                     return 0;
