@@ -258,10 +258,9 @@ namespace CPSProUI {
 		public static void PositionWindow(Window window, double left, double top) {
 			double conversionFactor = 96.0 / ((double)Win32.DPI);
 			Point mouseWPFPosition = new Point(left * conversionFactor, top * conversionFactor);
-			// issue #346: prevent this flash
+			// prevent this flash
 			window.Left = Int32.MinValue;
 			window.Top = Int32.MinValue;
-			// end issue #346
 			window.Show();
 			double windowHeight = window.Height;
 			double windowWidth = window.Width;
@@ -347,10 +346,9 @@ namespace CPSProUI {
 			Point mouseWPFPosition = Mouse.GetPosition(context);
 			mouseWPFPosition = context.PointToScreen(mouseWPFPosition);
 			mouseWPFPosition = new Point(mouseWPFPosition.X * conversionFactor, mouseWPFPosition.Y * conversionFactor);
-			// issue #346: prevent this flash
+			// prevent this flash
 			window.Left = Int32.MinValue;
 			window.Top = Int32.MinValue;
-			// end issue #346
 			window.Show();
 			double windowHeight = window.Height;
 			double windowWidth = window.Width;
