@@ -151,7 +151,7 @@ namespace CPSProUI
         //====================================
         private static void OnContentsChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            GeneralListingItem theIssue = (GeneralListingItem)d;
+            GeneralListingItem theItem = (GeneralListingItem)d;
         }
         //====================================
         public string Label
@@ -203,7 +203,7 @@ namespace CPSProUI
         //====================================
         private static void OnEnableParentCheckingChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            GeneralListingItem theIssue = (GeneralListingItem)d;
+            GeneralListingItem theItem = (GeneralListingItem)d;
         }
         //====================================
         public bool EnableChildChecking
@@ -214,7 +214,7 @@ namespace CPSProUI
         //====================================
         private static void OnEnableChildCheckingChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            GeneralListingItem theIssue = (GeneralListingItem)d;
+            GeneralListingItem theItem = (GeneralListingItem)d;
         }
         //====================================
         public bool IsChecked
