@@ -91,27 +91,27 @@ namespace CPSProUI
         /// </summary>
         private static void OnNodeChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            SubjectAdditionalOptionRow asf = (SubjectAdditionalOptionRow)d;
+            SubjectAdditionalOptionRow theRow = (SubjectAdditionalOptionRow)d;
 
             // Children is checked for null before Any(), because Any() would throw on a null
             // sequence.
-            if (asf.Node != null && asf.Node.Children != null && asf.Node.Children.Any())
+            if (theRow.Node != null && theRow.Node.Children != null && theRow.Node.Children.Any())
             {
-                foreach(IConfigNode n in asf.Node.Children)
+                foreach(IConfigNode n in theRow.Node.Children)
                 {
                     if(n.Name == "title")
                     {
                         Binding b = new Binding("Value");
                         b.Source = n;
                         b.Mode = BindingMode.TwoWay;
-                        asf.txtTitle.SetBinding(TextBox.TextProperty, b);
+                        theRow.txtTitle.SetBinding(TextBox.TextProperty, b);
                     }
                     else if (n.Name == "items")
                     {                        
                         Binding b = new Binding("Choices");
                         b.Source = n;
                         b.Mode = BindingMode.TwoWay;
-                        asf.cmbChoices.SetBinding(ComboBox.ItemsSourceProperty, b);                        
+                        theRow.cmbChoices.SetBinding(ComboBox.ItemsSourceProperty, b);                        
                     }
                 }                
             }
