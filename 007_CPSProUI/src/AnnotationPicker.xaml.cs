@@ -203,17 +203,17 @@ namespace CPSProUI
             double screenTopLimit = 0;
             double screenLeftLimit = 0;
             System.Windows.Forms.Screen s = null;
-            foreach (System.Windows.Forms.Screen x1 in System.Windows.Forms.Screen.AllScreens)
+            foreach (System.Windows.Forms.Screen screen in System.Windows.Forms.Screen.AllScreens)
             {
                 // Only the horizontal position picks the screen; the first screen whose working
                 // area spans x wins.
-                if ((x >= (x1.WorkingArea.Left * deviceRatio)) && (x <= (x1.WorkingArea.Right * deviceRatio)))
+                if ((x >= (screen.WorkingArea.Left * deviceRatio)) && (x <= (screen.WorkingArea.Right * deviceRatio)))
                 {
 
-                    s = x1;
-                    screenRightLimit = x1.WorkingArea.Right * deviceRatio;
-                    screenTopLimit = x1.WorkingArea.Top * deviceRatio;
-                    screenHeight = x1.WorkingArea.Height * deviceRatio;
+                    s = screen;
+                    screenRightLimit = screen.WorkingArea.Right * deviceRatio;
+                    screenTopLimit = screen.WorkingArea.Top * deviceRatio;
+                    screenHeight = screen.WorkingArea.Height * deviceRatio;
                     break;
                 }
             }
