@@ -80,7 +80,7 @@ namespace CPSProUI
                 string chartSubtotalString = GetChartDecision(chartSum, I18n.tr("cpsproi18n_essdia__chart_total_decision"));
                 TheGrid.Children.Add(CreateLabel(chartSubtotalString, relevantRow + 2, TheGrid.ColumnDefinitions.Count - 1));
                 TheGrid.RowDefinitions.Add(new System.Windows.Controls.RowDefinition() { Height = new System.Windows.GridLength(1, GridUnitType.Auto) });
-                TheGrid.RowDefinitions[(int)relevantRow + 3].Height = new GridLength(20);
+                TheGrid.RowDefinitions[relevantRow + 3].Height = new GridLength(20);
                 relevantRow += 5;
             }
             TheGrid.RowDefinitions.Add(new System.Windows.Controls.RowDefinition() { Height = new System.Windows.GridLength(1, GridUnitType.Auto) });
@@ -101,23 +101,23 @@ namespace CPSProUI
         private void CalculateSpotScoreRule(Prinonia.Polygraph.Analysis.IO.EssScore.EssSpotScoreData.SpotScoreContainer spotScoreData, int rowIndex)
         {
             TheGrid.RowDefinitions.Add(new System.Windows.Controls.RowDefinition() { Height = new System.Windows.GridLength(1, GridUnitType.Auto) });
-            TheGrid.Children.Add(CreateLabel(I18n.tr(""), (int)rowIndex, 0));
-            TheGrid.Children.Add(CreateLabel(I18n.tr(""), (int)rowIndex, 1));
+            TheGrid.Children.Add(CreateLabel(I18n.tr(""), rowIndex, 0));
+            TheGrid.Children.Add(CreateLabel(I18n.tr(""), rowIndex, 1));
             rowIndex++;
 
             foreach (Prinonia.Polygraph.Analysis.IO.EssScore.EssSpotScoreData.SpotScores spotScoreStores in spotScoreData.SpotScoreStores)
             {
                 TheGrid.RowDefinitions.Add(new System.Windows.Controls.RowDefinition() { Height = new System.Windows.GridLength(1, GridUnitType.Auto) });
-                TheGrid.Children.Add(CreateLabel(spotScoreStores.Label, (int)rowIndex, 0));
+                TheGrid.Children.Add(CreateLabel(spotScoreStores.Label, rowIndex, 0));
                 Label spotScoreLabel = new Label();
                 spotScoreLabel.Margin = new Thickness(0, 3, 3, 0);
-                spotScoreLabel.SetValue(Grid.RowProperty, (int)rowIndex);
+                spotScoreLabel.SetValue(Grid.RowProperty, rowIndex);
                 spotScoreLabel.SetValue(Grid.ColumnProperty, 1);
                 spotScoreLabel.Content = spotScoreStores.Scores.Sum();
                 TheGrid.Children.Add(spotScoreLabel);
                 Label decisionScoreLabel = new Label();
                 decisionScoreLabel.Margin = new Thickness(0, 3, 3, 0);
-                decisionScoreLabel.SetValue(Grid.RowProperty, (int)rowIndex);
+                decisionScoreLabel.SetValue(Grid.RowProperty, rowIndex);
                 decisionScoreLabel.SetValue(Grid.ColumnProperty, TheGrid.ColumnDefinitions.Count - 1);
                 decisionScoreLabel.Content = GetChartDecision(spotScoreStores.Scores.Sum(), I18n.tr("cpsproi18n_essdia__spot_total_decision"));
                 TheGrid.Children.Add(decisionScoreLabel);

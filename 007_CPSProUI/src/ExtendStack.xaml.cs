@@ -25,7 +25,7 @@ namespace CPSProUI
 
         public static DependencyProperty HasItemsOffScreenProperty =
             DependencyProperty.Register("HasItemsOffScreen", typeof(bool), typeof(ExtendStack),
-            new FrameworkPropertyMetadata((bool)false, FrameworkPropertyMetadataOptions.None,
+            new FrameworkPropertyMetadata(false, FrameworkPropertyMetadataOptions.None,
                 new PropertyChangedCallback(OnHasItemsOffScreenChanged)));
 
         public bool HasItemsOffScreen

@@ -1616,7 +1616,7 @@ namespace CPSProUI
 
             try
             {
-                string uilang = (string)(((IConfigNode)m_userProfilesManager.CurrentProfile.Config).GetValue("ui-flags.language")).ToString();
+                string uilang = (((IConfigNode)m_userProfilesManager.CurrentProfile.Config).GetValue("ui-flags.language")).ToString();
                 bool found = false;
 
                 if (!string.IsNullOrEmpty(uilang))

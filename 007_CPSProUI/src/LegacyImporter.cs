@@ -181,7 +181,7 @@ namespace CPSProUI {
                             continue;
                         }
 
-                        var score = (NumericalScore)legacyScoreSerializer.Deserialize(scoreFile.FullName, encoding);
+                        var score = legacyScoreSerializer.Deserialize(scoreFile.FullName, encoding);
 
                         //  serialize the score with CPS 3 serializer
                         var newSerializationDir = cpsScoreSerializer.GetSerializationDirectoryName();

@@ -85,7 +85,7 @@ namespace CPSProUI
         {
             get
             {
-                return (object)this.GetValue(ContentsProperty);
+                return this.GetValue(ContentsProperty);
             }
             set
             {

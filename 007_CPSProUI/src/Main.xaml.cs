@@ -199,7 +199,7 @@ namespace CPSProUI
             get { return (bool)GetValue(ShowMenuProperty); }
             set { SetValue(ShowMenuProperty, value); }
         }
-        public static DependencyProperty ShowMenuProperty = DependencyProperty.Register("ShowMenu", typeof(bool), typeof(Main), new FrameworkPropertyMetadata((bool)true, FrameworkPropertyMetadataOptions.None, new PropertyChangedCallback(OnShowMenuChanged)));
+        public static DependencyProperty ShowMenuProperty = DependencyProperty.Register("ShowMenu", typeof(bool), typeof(Main), new FrameworkPropertyMetadata(true, FrameworkPropertyMetadataOptions.None, new PropertyChangedCallback(OnShowMenuChanged)));
 
         private static void OnShowMenuChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
@@ -248,7 +248,7 @@ namespace CPSProUI
             get { return (bool)GetValue(ShowToolbarProperty); }
             set { SetValue(ShowToolbarProperty, value); }
         }
-        public static DependencyProperty ShowToolbarProperty = DependencyProperty.Register("ShowToolbar", typeof(bool), typeof(Main), new FrameworkPropertyMetadata((bool)true, FrameworkPropertyMetadataOptions.None, new PropertyChangedCallback(OnShowToolbarChanged)));
+        public static DependencyProperty ShowToolbarProperty = DependencyProperty.Register("ShowToolbar", typeof(bool), typeof(Main), new FrameworkPropertyMetadata(true, FrameworkPropertyMetadataOptions.None, new PropertyChangedCallback(OnShowToolbarChanged)));
 
 
         private static void OnShowToolbarChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
@@ -261,7 +261,7 @@ namespace CPSProUI
             get { return (bool)GetValue(ShowStatusBarProperty); }
             set { SetValue(ShowStatusBarProperty, value); }
         }
-        public static DependencyProperty ShowStatusBarProperty = DependencyProperty.Register("ShowStatusBar", typeof(bool), typeof(Main), new PropertyMetadata((bool)true));
+        public static DependencyProperty ShowStatusBarProperty = DependencyProperty.Register("ShowStatusBar", typeof(bool), typeof(Main), new PropertyMetadata(true));
 
         public void DisableAllToolbarButtons()
         {

@@ -58,7 +58,7 @@ namespace CPSProUI
         }
         public static DependencyProperty ShowSeparatorProperty =
             DependencyProperty.Register("ShowSeparator", typeof(bool), typeof(SubjectInfo_TextEntries),
-              new FrameworkPropertyMetadata((bool)false, FrameworkPropertyMetadataOptions.None,
+              new FrameworkPropertyMetadata(false, FrameworkPropertyMetadataOptions.None,
                 new PropertyChangedCallback(OnShowSeparatorChanged)));
         private static void OnShowSeparatorChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
@@ -72,7 +72,7 @@ namespace CPSProUI
         }
         public static DependencyProperty ShowEndSeparatorProperty =
             DependencyProperty.Register("ShowEndSeparator", typeof(bool), typeof(SubjectInfo_TextEntries),
-              new FrameworkPropertyMetadata((bool)false, FrameworkPropertyMetadataOptions.None,
+              new FrameworkPropertyMetadata(false, FrameworkPropertyMetadataOptions.None,
                 new PropertyChangedCallback(OnShowEndSeparatorChanged)));
         private static void OnShowEndSeparatorChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
@@ -87,7 +87,7 @@ namespace CPSProUI
         }
         public static DependencyProperty HeaderProperty =
             DependencyProperty.Register("Header", typeof(string), typeof(SubjectInfo_TextEntries),
-              new FrameworkPropertyMetadata((string)"", FrameworkPropertyMetadataOptions.None,
+              new FrameworkPropertyMetadata("", FrameworkPropertyMetadataOptions.None,
                 new PropertyChangedCallback(OnHeaderChanged)));
         private static void OnHeaderChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {

@@ -41,7 +41,7 @@ namespace CPSProUI
         }
         public static DependencyProperty HeaderProperty =
             DependencyProperty.Register("Header", typeof(string), typeof(SubjectInfo_TextEntry),
-              new FrameworkPropertyMetadata((string)"", FrameworkPropertyMetadataOptions.None,
+              new FrameworkPropertyMetadata("", FrameworkPropertyMetadataOptions.None,
                 new PropertyChangedCallback(OnHeaderChanged)));
         private static void OnHeaderChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {

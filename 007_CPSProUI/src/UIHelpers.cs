@@ -252,7 +252,7 @@ namespace CPSProUI
                         {
                             yield return (T)childDepObj;
                         }
-                        foreach (T childOfChildIsT in FindVisualChildren<T>((DependencyObject)child))
+                        foreach (T childOfChildIsT in FindVisualChildren<T>(child))
                         {
                             yield return childOfChildIsT;
                         }
