@@ -84,8 +84,7 @@ namespace CPSProUI
         }
         private AggregateException ConsolidateErrors()
         {
-            AggregateException aggregateExceptions = new AggregateException(_exceptions);
-            return aggregateExceptions;
+            return new AggregateException(_exceptions);
         }
         private void ResetTimer()
         {
