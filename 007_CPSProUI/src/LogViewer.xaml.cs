@@ -263,10 +263,10 @@ namespace CPSProUI
                         System.Drawing.Point pt = new System.Drawing.Point(0,0);
                         UInt32 effect = 0;
 
-                        // DragEnter must come before Drop so the handler accepts the data; 0x1 is
-                        // the MK_LBUTTON key state, as for a left-button drag.
-                        dropHandler.DragEnter(dto, 0x00000001, pt, ref effect);
-                        dropHandler.Drop(dto, 0x00000001, pt, ref effect);
+                        // DragEnter must come before Drop so the handler accepts the data; MK_LBUTTON is
+                        // the key state of a left-button drag.
+                        dropHandler.DragEnter(dto, MK_LBUTTON, pt, ref effect);
+                        dropHandler.Drop(dto, MK_LBUTTON, pt, ref effect);
                     }
                 }
             }
