@@ -162,13 +162,13 @@ namespace CPSProUI
         //====================================
         private static void OnLabelChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            GeneralListingItem theChart = (GeneralListingItem)d;
-            if (theChart.m_CheckBox != null)
+            GeneralListingItem theItem = (GeneralListingItem)d;
+            if (theItem.m_CheckBox != null)
             {
                 string n = (string)e.NewValue;
                 // The label is shown as the CheckBox content, since the CheckBox is the whole
                 // header.
-                theChart.m_CheckBox.Content = n;
+                theItem.m_CheckBox.Content = n;
             }
         }
         //====================================
