@@ -62,7 +62,7 @@ namespace CPSProUI
                 new PropertyChangedCallback(OnShowSeparatorChanged)));
         private static void OnShowSeparatorChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            SubjectInfo_TextEntries RTB = (SubjectInfo_TextEntries)d;
+            SubjectInfo_TextEntries entries = (SubjectInfo_TextEntries)d;
         }
 
         public bool ShowEndSeparator
@@ -76,7 +76,7 @@ namespace CPSProUI
                 new PropertyChangedCallback(OnShowEndSeparatorChanged)));
         private static void OnShowEndSeparatorChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            SubjectInfo_TextEntries RTB = (SubjectInfo_TextEntries)d;
+            SubjectInfo_TextEntries entries = (SubjectInfo_TextEntries)d;
         }
 
 
@@ -91,7 +91,7 @@ namespace CPSProUI
                 new PropertyChangedCallback(OnHeaderChanged)));
         private static void OnHeaderChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            SubjectInfo_TextEntries RTB = (SubjectInfo_TextEntries)d;
+            SubjectInfo_TextEntries entries = (SubjectInfo_TextEntries)d;
         }
 
         /// <summary>

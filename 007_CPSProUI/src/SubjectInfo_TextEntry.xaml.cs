@@ -45,7 +45,7 @@ namespace CPSProUI
                 new PropertyChangedCallback(OnHeaderChanged)));
         private static void OnHeaderChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            SubjectInfo_TextEntry RTB = (SubjectInfo_TextEntry)d;
+            SubjectInfo_TextEntry entry = (SubjectInfo_TextEntry)d;
         }
 
         /// <summary>
