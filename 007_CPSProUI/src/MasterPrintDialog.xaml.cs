@@ -36,7 +36,7 @@ namespace CPSProUI
         private readonly UserProfileManager _profileManager;
         private int _currentPluginIndex = -1;
         private List<PrintDialogPlugin> _pluginsList;
-        private PrintTicketContainer _currentPrintTickerContainer;
+        private PrintTicketContainer _currentPrintTicketContainer;
         #endregion
 
         #region Dependency Properties
@@ -536,7 +536,7 @@ namespace CPSProUI
                 PrintQueue queue = charts ? this.SelectedPrintQueue_Charts : this.SelectedPrintQueue_General;
                 ActiveConfigProvider.Instance.SetValue((charts ? PREFERENCEKEY_CHARTS : PREFERENCEKEY_GENERAL) + ".printer", queue.FullName);
                 string printingFolder = System.IO.Path.Combine(this._profileManager.CurrentProfile.ProfileDir, "printing");
-                this._currentPrintTickerContainer = new PrintTicketContainer(
+                this._currentPrintTicketContainer = new PrintTicketContainer(
                     charts ? PREFERENCEKEY_CHARTS : PREFERENCEKEY_GENERAL,
                     queue,
                     charts ? "chart-print-settings.xml" : "general-print-settings.xml",
@@ -544,7 +544,7 @@ namespace CPSProUI
                     charts ? this.npCopies_Charts.Number : this.npCopies_General.Number,
                     (charts ? this.chkCollate_Charts : this.chkCollate_General).IsChecked == true);
 
-                XpsDocumentWriter writer = this._currentPrintTickerContainer.XdocWriter;
+                XpsDocumentWriter writer = this._currentPrintTicketContainer.XdocWriter;
                 if (writer == null)
                 {
                     throw new InvalidOperationException(I18n.tr("cpsproi18n_general_printing_no_queue"));
@@ -558,7 +558,7 @@ namespace CPSProUI
                     progress.UserState = writer;
                     progress.CompleteCancel += printProgressDlg_CompleteCancel;
                 }
-                this._currentPrintTickerContainer.Execute(plugin);
+                this._currentPrintTicketContainer.Execute(plugin);
             }
             catch (Exception exc)
             {
