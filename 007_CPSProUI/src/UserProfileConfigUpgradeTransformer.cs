@@ -285,12 +285,12 @@ namespace CPSProUI
             {
                 // Only a missing node receives the "low" default; a quality the user already
                 // picked is left alone.
-                var videoRecodingQuality = config.GetNode("audio-video.video-recording-quality");
-                if (videoRecodingQuality == null)
+                var videoRecordingQuality = config.GetNode("audio-video.video-recording-quality");
+                if (videoRecordingQuality == null)
                 {
-                    videoRecodingQuality = config.InsertNode("audio-video.video-recording-quality", ConfigNodeValueType.Enum);
-                    videoRecodingQuality.SetChoices(new string[] { "low", "medium", "high" });
-                    videoRecodingQuality.Value = "low";
+                    videoRecordingQuality = config.InsertNode("audio-video.video-recording-quality", ConfigNodeValueType.Enum);
+                    videoRecordingQuality.SetChoices(new string[] { "low", "medium", "high" });
+                    videoRecordingQuality.Value = "low";
                 }
             }
             catch (Exception e)
