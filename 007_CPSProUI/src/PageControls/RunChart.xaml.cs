@@ -163,7 +163,6 @@ namespace CPSProUI.PageControls
             theChartControl.Reset();
 
             //subscribe to key events in the attached window
-            //fix for CPS-73
             m_theAttachedWindow = System.Windows.Window.GetWindow(this);
 
             foreach (Providers.AnnotationCommand cmd in Providers.AnnotationCommandsProvider.Instance.AnnotationCommands)
