@@ -61,7 +61,7 @@ namespace CPSProUI.ChartController
 					swAdvanceChartPosition = null;
 					// Converts a sample index to milliseconds. Sample 500 at 250 samples per
 					// second gives 2000 ms.
-					startOffset = (double)value * 1000.0 / (double)base.View.Frequency;
+					startOffset = (double)value * 1000.0 / base.View.Frequency;
 					DetermineActiveQuestion();
 					// Exceptions thrown by handlers are swallowed so a failing subscriber cannot
 					// break a seek. The same applies to every event raised here.
@@ -237,7 +237,7 @@ namespace CPSProUI.ChartController
 			}
 			else
 			{
-				startOffset = (double)Position * 1000.0 / (double)base.View.Frequency;
+				startOffset = (double)Position * 1000.0 / base.View.Frequency;
 			}
 			if (tmrPlayback != null)
 			{
@@ -383,7 +383,7 @@ namespace CPSProUI.ChartController
 
 		private void AdvanceChartPosition(object o, EventArgs e)
 		{
-			int position = (int)(startOffset * (double)base.View.Frequency / 1000.0);
+			int position = (int)(startOffset * base.View.Frequency / 1000.0);
 			// The first tick after Play or a seek only starts the stopwatch and shows the start
 			// position, so elapsed time is counted from that tick.
 			if (swAdvanceChartPosition == null)
@@ -397,7 +397,7 @@ namespace CPSProUI.ChartController
 				// it tracks real time and does not drift with how often the timer fires. At 250
 				// samples per second with startOffset 2000 ms and 400 ms elapsed, position is (400
 				// + 2000) * 250 / 1000 = 600.
-				position = (int)(((double)swAdvanceChartPosition.ElapsedMilliseconds + startOffset) * (double)base.View.Frequency / 1000.0);
+				position = (int)(((double)swAdvanceChartPosition.ElapsedMilliseconds + startOffset) * base.View.Frequency / 1000.0);
 			}
 			// Reaching or passing the last sample clamps the position to MaxDataPoints and stops
 			// the timer through Pause. PlaybackComplete is raised before this final position is

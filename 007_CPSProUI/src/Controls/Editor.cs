@@ -1918,7 +1918,7 @@ namespace CPSProUI.Controls
         {
           Table t = fce as Table;
 
-          (theView as RichTextBoxEx).SetResizable(t);
+          theView.SetResizable(t);
 
           return;
         }

@@ -148,7 +148,7 @@ namespace CPSProUI.Controls
 
             // The config is saved only when marked dirty, so a ticked don't-show-again box is kept
             // and unchanged settings cause no write.
-            IConfig config = correspondingConfigNode.GetConfig() as IConfig;
+            IConfig config = correspondingConfigNode.GetConfig();
             if(config.IsDirty)
             {
                 config.Save();

@@ -113,7 +113,7 @@ namespace CPSProUI.Controls
         {
             for (int i = 0; i < VisualTreeHelper.GetChildrenCount(obj); i++)
             {
-                DependencyObject child = VisualTreeHelper.GetChild(obj, i) as DependencyObject;
+                DependencyObject child = VisualTreeHelper.GetChild(obj, i);
                 if (child != null && child is childItem)
                     return (childItem)child;
                 else

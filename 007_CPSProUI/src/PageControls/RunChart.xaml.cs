@@ -1585,7 +1585,7 @@ namespace CPSProUI.PageControls
             Log.Debug("Sequences", "m_StageManager_StageNowOffset");
 
             QuestionEditor.Model.Question quest = CPSProUI.UIContext.CurrentContext.ActiveQuestions.ActiveQuestion;
-            CPSCore.CPS.Question question = new CPSCore.CPS.Question(TimeSpan.FromMilliseconds(((int)e.EventOffsetMS)), TimeSpan.Zero, TimeSpan.Zero, UIContext.CurrentContext.QuestionStageManager.QuestionInterval, CPSCore.CPS.Answer.FromString(quest.Answer), quest.Label, CPSCore.CPS.QuestionType.GetByName(quest.Type), quest.Text, quest.Rtf);
+            CPSCore.CPS.Question question = new CPSCore.CPS.Question(TimeSpan.FromMilliseconds(e.EventOffsetMS), TimeSpan.Zero, TimeSpan.Zero, UIContext.CurrentContext.QuestionStageManager.QuestionInterval, CPSCore.CPS.Answer.FromString(quest.Answer), quest.Label, CPSCore.CPS.QuestionType.GetByName(quest.Type), quest.Text, quest.Rtf);
             theChartControl.AddQuestion(question);
 
             btnState.Content = i18n.I18n.tr("");
@@ -2407,7 +2407,7 @@ namespace CPSProUI.PageControls
             double t1 = (System.Diagnostics.Stopwatch.GetTimestamp() * 1.0) / System.Diagnostics.Stopwatch.Frequency;
             int devcideOffsetMs = (int)(examLen.TotalMilliseconds);
             devcideOffsetMs = (int)((m_recorder.DeviceDataCount / displayedIntrumentDataSamplingRate) * 1000.0);
-            return (int)devcideOffsetMs;
+            return devcideOffsetMs;
         }
 
         private int UnpackEventMSToSampleIndex(int eventOffsetMS)

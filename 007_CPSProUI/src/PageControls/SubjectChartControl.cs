@@ -1836,7 +1836,7 @@ namespace CPSProUI.PageControls
                 return;
             }
 
-            var tb = (imgSubjectThumbnailDropDown as ToggleButton);
+            var tb = imgSubjectThumbnailDropDown;
             if (tb.IsChecked.Value) // click comes through first, this turns to to false, then don;t do anything
             {
                 tb.IsChecked = false; // get it pointed in the right direction at least, if open

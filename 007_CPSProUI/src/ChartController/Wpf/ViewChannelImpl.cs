@@ -84,7 +84,7 @@ namespace CPSProUI.ChartController.Wpf
 					// at 100 Hz give an offset of 300000 ms; with a zero frequency it is left out.
 					if (onset == 0 && offset == 0 && m_source.Frequency != 0)
 					{
-						offset = (int)((m_source.Data.Count / (double)m_source.Frequency) * 1000);
+						offset = (int)((m_source.Data.Count / m_source.Frequency) * 1000);
 						include = true;
 					}
 					else
@@ -102,7 +102,7 @@ namespace CPSProUI.ChartController.Wpf
 								offset = (int)m_source.Chart.Questions[questionIndex].TimeOnset.TotalMilliseconds * Math.Sign(offset);
 							}
 							else
-								offset = (int)((m_source.Data.Count / (double)m_source.Frequency) * 1000) * Math.Sign(offset);
+								offset = (int)((m_source.Data.Count / m_source.Frequency) * 1000) * Math.Sign(offset);
 
 							onset = (int)question.TimeOnset.TotalMilliseconds * Math.Sign(onset);
 							include = true;
