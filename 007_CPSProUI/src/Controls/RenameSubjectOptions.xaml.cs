@@ -68,19 +68,19 @@ namespace CPSProUI.Controls
                 rso.SubjectIDErrors = i18n.I18n.tr( "cpsproi18n_renamesubjectid_idcannotbeempty" );
             // The comparison ignores case: changing only the case of the current ID counts as the
             // same ID. The variable is true when the IDs differ.
-            bool idIsTheSame = ( 0 != string.Compare( rso.NewSubjectID, rso.Subject.ID, true ) );
-            if( !idIsTheSame )
+            bool idIsDifferent = ( 0 != string.Compare( rso.NewSubjectID, rso.Subject.ID, true ) );
+            if( !idIsDifferent )
                 rso.SubjectIDErrors = i18n.I18n.tr("cpsproi18n_renamesubjectid_idmustbedifferent");
 
             // The variable is true when no file-name-invalid character is present, so the ID can
             // be used in a file name.
-            bool hasInvalidChars = ( ( rso.NewSubjectID ?? string.Empty ).IndexOfAny( Path.GetInvalidFileNameChars() ) < 0 );
-            if(!hasInvalidChars)
+            bool hasNoInvalidChars = ( ( rso.NewSubjectID ?? string.Empty ).IndexOfAny( Path.GetInvalidFileNameChars() ) < 0 );
+            if(!hasNoInvalidChars)
                 rso.SubjectIDErrors = i18n.I18n.tr("cpsproi18n_renamesubjectid_idcontainsinvalidcharacters");
 
             // The non-short-circuit & runs all the checks above regardless of order. The errors
             // text is cleared only when all three checks pass.
-            rso.IsNewSubjectIDValid = isIDValid & hasInvalidChars & idIsTheSame;
+            rso.IsNewSubjectIDValid = isIDValid & hasNoInvalidChars & idIsDifferent;
             if ( rso.IsNewSubjectIDValid )
                 rso.SubjectIDErrors = string.Empty;
         }
