@@ -720,7 +720,7 @@ public class ChartRecorder : ChartRecorderBase
                     sensitivityMultiplier = 1d;
                 }
 
-                InputSource scLimited = null;
+                InputSource scSource = null;
                 if (PolygraphDeviceType == PolygraphDeviceType.CPSElite)
                 {
                     // Readings are raised to at least 1 before scaling, so the later 1000 / x
@@ -735,9 +735,9 @@ public class ChartRecorder : ChartRecorderBase
 
                     // Conductance is held between 0.5 and 80; the live value provider reads this
                     // limited signal, not the smoothed one.
-                    scLimited = new InputLimiter(0.5, 80, sc_calib);
+                    scSource = new InputLimiter(0.5, 80, sc_calib);
 
-                    var sc_lp = new EliteLowPassFilter(scLimited, EliteLowPassFilter.Corner.Hz1);
+                    var sc_lp = new EliteLowPassFilter(scSource, EliteLowPassFilter.Corner.Hz1);
                     var sc_avg = new RollingAverageSmoothingFilter(90, sc_lp);
                     m_OriginalEDAData = new DataMonitor(sc_avg);
                     // This writes into the shared calibration data; the skin resistance case
@@ -765,11 +765,11 @@ public class ChartRecorder : ChartRecorderBase
                 }
                 else
                 {
-                    // The named variable holds the unlimited conversion on this device; it still
+                    // Here scSource holds the unlimited conversion; it still
                     // feeds the live conductance value below.
-                    scLimited = new MicroSiemensProvider(1.349634e+07, 1176, phy);
+                    scSource = new MicroSiemensProvider(1.349634e+07, 1176, phy);
 
-                    var sc_lp = new LowPassFilter(LowPassFilter.Type.PassThru, scLimited);
+                    var sc_lp = new LowPassFilter(LowPassFilter.Type.PassThru, scSource);
                     var sc_avg = new RollingAverageSmoothingFilter(5 * BASE_SAMPLE_RATE, sc_lp);
                     m_OriginalEDAData = new DataMonitor(sc_avg);
                     data.EDA.Gain = 100 * sensitivityMultiplier;
@@ -789,7 +789,7 @@ public class ChartRecorder : ChartRecorderBase
 
                 // Set after either branch so the live conductance getter stops returning 0 once
                 // this channel is configured.
-                m_skinConductanceProvider = new InstantValueProvider(scLimited);
+                m_skinConductanceProvider = new InstantValueProvider(scSource);
                 cfv.DetrendOnSave = acp.GetNode("channels_electrodermal").GetBoolean("detrend-on-save");
                 if (!LocalApplicationSettingsProvider.Instance.SoftwareAnalogMode)
                 {
