@@ -598,9 +598,7 @@ namespace CPSProUI.ChartController.Wpf
 		/// </summary>
 		private double GetOffset(ChannelMetrics metrics, double gain)
 		{
-			// Initialize the signal offset
-			double offset = -metrics.Offset * gain;
-			return offset;
+			return -metrics.Offset * gain;
 		}
 
 		/// <summary>

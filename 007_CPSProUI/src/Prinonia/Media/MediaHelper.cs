@@ -440,8 +440,7 @@ namespace Prinonia.Media
             {
                 DirectoryInfo diSubject = new DirectoryInfo(subjAudio);
                 // Only .wma files count as audio recordings.
-                FileInfo[] diSubjectWAVs = diSubject.GetFiles("*.wma"); //gather this subject's audio files
-                return diSubjectWAVs;
+                return diSubject.GetFiles("*.wma"); //gather this subject's audio files
             }
             // Returns null rather than an empty array when there is no folder. The paired list
             // method below returns an empty list in that case.
@@ -544,8 +543,7 @@ namespace Prinonia.Media
             {
                 DirectoryInfo diSubject = new DirectoryInfo(subjSettings);
                 // Lists all .wmv files first, then all .mp4 files.
-                FileInfo[] diSubjectXMLList = diSubject.GetFiles("*.wmv").Concat(diSubject.GetFiles("*.mp4")).ToArray(); //gather this subject's wmv/mp4 files
-                return diSubjectXMLList;
+                return diSubject.GetFiles("*.wmv").Concat(diSubject.GetFiles("*.mp4")).ToArray(); //gather this subject's wmv/mp4 files
             }
             return null;
         }
@@ -900,8 +898,7 @@ namespace Prinonia.Media
             DateTimeOffset chartStartTime = GetChartStartTime(theChart);
             // The result is positive when the media started before the chart. For example, media
             // at 10:00:00 and a chart at 10:00:30 give 30 s into the media.
-            TimeSpan mediaOffset = chartStartTime - mediaStartTime;
-            return mediaOffset;
+            return chartStartTime - mediaStartTime;
         }
 
         /// <summary>
