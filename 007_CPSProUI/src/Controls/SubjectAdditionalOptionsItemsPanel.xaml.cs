@@ -499,13 +499,13 @@ namespace CPSProUI.Controls
             Button btn = sender as Button;
             if (btn == null) return;
 
-            var employee = btn.Tag as SubjectAdditionalOptionsItemsPanelSubItem;
-            if (employee == null) return;
+            var subItem = btn.Tag as SubjectAdditionalOptionsItemsPanelSubItem;
+            if (subItem == null) return;
             // Showing the editor before looking it up means the TextBox is visible when focus is
             // set.
-            employee.EditBoxVisi = Visibility.Visible;
+            subItem.EditBoxVisi = Visibility.Visible;
 
-            var item = lstSubItems.ItemContainerGenerator.ContainerFromItem(employee) as ListBoxItem;
+            var item = lstSubItems.ItemContainerGenerator.ContainerFromItem(subItem) as ListBoxItem;
             var cpItem = UIHelpers.FindVisualChild<ContentPresenter>(item);
             if (cpItem == null) return;
             var editContent = cpItem.ContentTemplate.FindName("txtEditor", cpItem) as TextBox;
@@ -520,8 +520,8 @@ namespace CPSProUI.Controls
             TextBox tb = sender as TextBox;
             if (tb == null) return;
 
-            var employee = tb.Tag as SubjectAdditionalOptionsItemsPanelSubItem;
-            if (employee == null) return;
+            var subItem = tb.Tag as SubjectAdditionalOptionsItemsPanelSubItem;
+            if (subItem == null) return;
 
             switch (e.Key)
             {
@@ -529,11 +529,11 @@ namespace CPSProUI.Controls
                     // Enter commits the text through the explicit binding, which writes the
                     // choice; Escape reloads the sub-item's text, discarding the edit.
                     tb.GetBindingExpression(TextBox.TextProperty).UpdateSource();
-                    employee.EditBoxVisi = Visibility.Collapsed;
+                    subItem.EditBoxVisi = Visibility.Collapsed;
                     break;
                 case Key.Escape:
                     tb.GetBindingExpression(TextBox.TextProperty).UpdateTarget();
-                    employee.EditBoxVisi = Visibility.Collapsed;
+                    subItem.EditBoxVisi = Visibility.Collapsed;
                     break;
             }
         }
