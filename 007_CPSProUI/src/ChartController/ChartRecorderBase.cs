@@ -480,9 +480,9 @@ namespace CPSProUI.ChartController
                             }
                             if (IsHubComponentEnabled("right-arm"))
                             {
-                                var astims = new PhysicalChannelSource(PhysicalChannelType.RightArmMovement);
-                                m_physicalChannels.Add(astims.PhysicalType, astims);
-                                var hub_input = ValueProviderForActivitySensor(astims, "right-arm");
+                                var arightarm = new PhysicalChannelSource(PhysicalChannelType.RightArmMovement);
+                                m_physicalChannels.Add(arightarm.PhysicalType, arightarm);
+                                var hub_input = ValueProviderForActivitySensor(arightarm, "right-arm");
                                 source_collection.Add(new SignalDescriptor(SignalDescriptor.DescriptorType.Movement, SignalDescriptor.DescriptorMethod.Piezoelectric, SignalDescriptor.DescriptorArea.RightArm).ToString(), hub_input);
                                 m_autoMotionMarker.Observe(hub_input, "RA", signalDescriptor);
                             }
