@@ -96,10 +96,10 @@ namespace CPSProUI.ChartController.Wpf
 							// the data after the last question, and the signs of the stored values
 							// are kept.
 							Question question = m_source.Chart.Questions[Math.Abs(onset)]; // Exchart+ ignore edits look like this: -10; 0
-							int questionIndex = Math.Abs(onset) + 1;
-							if (questionIndex < m_source.Chart.Questions.Count)
+							int nextQuestionIndex = Math.Abs(onset) + 1;
+							if (nextQuestionIndex < m_source.Chart.Questions.Count)
 							{
-								offset = (int)m_source.Chart.Questions[questionIndex].TimeOnset.TotalMilliseconds * Math.Sign(offset);
+								offset = (int)m_source.Chart.Questions[nextQuestionIndex].TimeOnset.TotalMilliseconds * Math.Sign(offset);
 							}
 							else
 								offset = (int)((m_source.Data.Count / m_source.Frequency) * 1000) * Math.Sign(offset);
