@@ -155,10 +155,10 @@ namespace CPSProUI.PageControls
         /// </summary>
         private static void ExcludeSubjectPropertyChanged(DependencyObject o, DependencyPropertyChangedEventArgs e)
         {
-            SubjectListControl wzctrl = o as SubjectListControl;
-            if (wzctrl != null)
+            SubjectListControl listControl = o as SubjectListControl;
+            if (listControl != null)
             {
-                ObservableCollection<SubjectProvider> observableCol = wzctrl.Subjects;
+                ObservableCollection<SubjectProvider> observableCol = listControl.Subjects;
                 SubjectProvider newSubj = e.NewValue as SubjectProvider;
                 SubjectProvider oldSubj = e.OldValue as SubjectProvider;
 
