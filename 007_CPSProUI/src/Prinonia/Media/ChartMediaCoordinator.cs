@@ -535,8 +535,8 @@ namespace Prinonia.Media
                         
                         // Position as a fraction of all data points. For example, 300 of 1200
                         // gives 0.25.
-                        double amount2 = ((double)this.m_cachedChartPlayer.Position) / ((double)this.m_cachedChartPlayer.MaxDataPoints);
-                        double positionInSecondsByPercent = this.m_cachedChartPlayer.MaxDataPoints / this.m_cachedChartPlayer.View.Frequency * amount2;
+                        double positionFraction = ((double)this.m_cachedChartPlayer.Position) / ((double)this.m_cachedChartPlayer.MaxDataPoints);
+                        double positionInSecondsByPercent = this.m_cachedChartPlayer.MaxDataPoints / this.m_cachedChartPlayer.View.Frequency * positionFraction;
 
                         String sync = "SyncVideoPosition:\n" +
                             "ExamStartEndDiff=" + (this.m_cachedChartPlayer.Model.ExamEnd - this.m_cachedChartPlayer.Model.ExamStart).ToString() + "\n" +
