@@ -721,8 +721,8 @@ namespace CPSProUI.ChartController.Wpf
                         m_edaSpinnerInfo = new EDASpinnerContent("kΩ", spinner);
                         spinner.Content = m_edaSpinnerInfo;
                         m_edaSpinnerInfo.Channel = channel.Model;
-                        double value2 = (channel.Model.Data.Max + channel.Model.Data.Min) / 2.0;
-                        m_edaSpinnerInfo.SetConductance(value2);
+                        double midConductance = (channel.Model.Data.Max + channel.Model.Data.Min) / 2.0;
+                        m_edaSpinnerInfo.SetConductance(midConductance);
                         break;
 
                     case CPSCore.CPS.SignalDescriptor.CPSMoniker.Aux1:
