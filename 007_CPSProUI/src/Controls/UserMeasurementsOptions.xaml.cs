@@ -298,18 +298,18 @@ namespace CPSProUI.Controls
         private void SaveValues()
         {
             string value = "";
-            string value2 = "";
+            string relativeTo = "";
             if (radRespirationBeginOnset.IsChecked.Value == true)
             {
-                value2 = "onset";
+                relativeTo = "onset";
             }
             else if (radRespirationBeginOffset.IsChecked.Value == true)
             {
-                value2 = "offset";
+                relativeTo = "offset";
             }
             else if (radRespirationBeginAnswer.IsChecked.Value == true)
             {
-                value2 = "answer";
+                relativeTo = "answer";
             }
             // This is the reverse of the load conversion: seconds become whole milliseconds. The
             // int cast truncates rather than rounds, so 1.5 s saves as "1500" and 0.0015 s (1.5
@@ -318,24 +318,24 @@ namespace CPSProUI.Controls
             // The offset and its relative-to word are written together, one pair of keys for each
             // window edge.
             Providers.ActiveConfigProvider.Instance.SetValue("user-measurements.respiration.window.begin.offset", value);
-            Providers.ActiveConfigProvider.Instance.SetValue("user-measurements.respiration.window.begin.relative-to", value2);
-            // value2 is reused for each window edge. Each block sets it again from its own radio
+            Providers.ActiveConfigProvider.Instance.SetValue("user-measurements.respiration.window.begin.relative-to", relativeTo);
+            // relativeTo is reused for each window edge. Each block sets it again from its own radio
             // group before it is saved.
             if (radRespirationEndOnset.IsChecked.Value == true)
             {
-                value2 = "onset";
+                relativeTo = "onset";
             }
             else if (radRespirationEndOffset.IsChecked.Value == true)
             {
-                value2 = "offset";
+                relativeTo = "offset";
             }
             else if (radRespirationEndAnswer.IsChecked.Value == true)
             {
-                value2 = "answer";
+                relativeTo = "answer";
             }
             value = ((int)TimeSpan.FromSeconds(txtRespirationEnd.Number).TotalMilliseconds).ToString();
             Providers.ActiveConfigProvider.Instance.SetValue("user-measurements.respiration.window.end.offset", value);
-            Providers.ActiveConfigProvider.Instance.SetValue("user-measurements.respiration.window.end.relative-to", value2);
+            Providers.ActiveConfigProvider.Instance.SetValue("user-measurements.respiration.window.end.relative-to", relativeTo);
             // If neither Type radio is checked, combined stays true and "True" is saved.
             bool combined = true;
             if (radRespirationCombined.IsChecked.Value == true)
@@ -352,19 +352,19 @@ namespace CPSProUI.Controls
             // respiration.
             if (radSkinConductanceBeginOnset.IsChecked.Value == true)
             {
-                value2 = "onset";
+                relativeTo = "onset";
             }
             else if (radSkinConductanceBeginOffset.IsChecked.Value == true)
             {
-                value2 = "offset";
+                relativeTo = "offset";
             }
             else if (radSkinConductanceBeginAnswer.IsChecked.Value == true)
             {
-                value2 = "answer";
+                relativeTo = "answer";
             }
             value = ((int)TimeSpan.FromSeconds(txtSkinConductanceBegin.Number).TotalMilliseconds).ToString();
             Providers.ActiveConfigProvider.Instance.SetValue("user-measurements.skin-conductance.window.begin.offset", value);
-            Providers.ActiveConfigProvider.Instance.SetValue("user-measurements.skin-conductance.window.begin.relative-to", value2);
+            Providers.ActiveConfigProvider.Instance.SetValue("user-measurements.skin-conductance.window.begin.relative-to", relativeTo);
             
             // Also sync with scoring.eda-offset.offset-seconds
             try {
@@ -382,51 +382,51 @@ namespace CPSProUI.Controls
             // Skin conductance end.
             if (radSkinConductanceEndOnset.IsChecked.Value == true)
             {
-                value2 = "onset";
+                relativeTo = "onset";
             }
             else if (radSkinConductanceEndOffset.IsChecked.Value == true)
             {
-                value2 = "offset";
+                relativeTo = "offset";
             }
             else if (radSkinConductanceEndAnswer.IsChecked.Value == true)
             {
-                value2 = "answer";
+                relativeTo = "answer";
             }
             value = ((int)TimeSpan.FromSeconds(txtSkinConductanceEnd.Number).TotalMilliseconds).ToString();
             Providers.ActiveConfigProvider.Instance.SetValue("user-measurements.skin-conductance.window.end.offset", value);
-            Providers.ActiveConfigProvider.Instance.SetValue("user-measurements.skin-conductance.window.end.relative-to", value2);
+            Providers.ActiveConfigProvider.Instance.SetValue("user-measurements.skin-conductance.window.end.relative-to", relativeTo);
             // Cardiograph begin.
             if (radCardiographBeginOnset.IsChecked.Value == true)
             {
-                value2 = "onset";
+                relativeTo = "onset";
             }
             else if (radCardiographBeginOffset.IsChecked.Value == true)
             {
-                value2 = "offset";
+                relativeTo = "offset";
             }
             else if (radCardiographBeginAnswer.IsChecked.Value == true)
             {
-                value2 = "answer";
+                relativeTo = "answer";
             }
             value = ((int)TimeSpan.FromSeconds(txtCardiographBegin.Number).TotalMilliseconds).ToString();
             Providers.ActiveConfigProvider.Instance.SetValue("user-measurements.cardiograph.window.begin.offset", value);
-            Providers.ActiveConfigProvider.Instance.SetValue("user-measurements.cardiograph.window.begin.relative-to", value2);
+            Providers.ActiveConfigProvider.Instance.SetValue("user-measurements.cardiograph.window.begin.relative-to", relativeTo);
             // Cardiograph end.
             if (radCardiographEndOnset.IsChecked.Value == true)
             {
-                value2 = "onset";
+                relativeTo = "onset";
             }
             else if (radCardiographEndOffset.IsChecked.Value == true)
             {
-                value2 = "offset";
+                relativeTo = "offset";
             }
             else if (radCardiographEndAnswer.IsChecked.Value == true)
             {
-                value2 = "answer";
+                relativeTo = "answer";
             }
             value = ((int)TimeSpan.FromSeconds(txtCardiographEnd.Number).TotalMilliseconds).ToString();
             Providers.ActiveConfigProvider.Instance.SetValue("user-measurements.cardiograph.window.end.offset", value);
-            Providers.ActiveConfigProvider.Instance.SetValue("user-measurements.cardiograph.window.end.relative-to", value2);
+            Providers.ActiveConfigProvider.Instance.SetValue("user-measurements.cardiograph.window.end.relative-to", relativeTo);
         }
     }
 }
