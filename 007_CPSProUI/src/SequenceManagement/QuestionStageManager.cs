@@ -585,7 +585,7 @@ namespace CPSProUI.SequenceManagement
             if (m_activeQuestionList == null)
                 return false;
 
-            QuestionListProvider kstepsQuestionSet = m_activeQuestionList;
+            QuestionListProvider questionList = m_activeQuestionList;
 
             //transition from question stage: None
             if (m_CurrentQuestionStage == QuestionStage.None)
@@ -597,7 +597,7 @@ namespace CPSProUI.SequenceManagement
                 if (m_PreviousQuestionStage == QuestionStage.ChartEnded)
                 {
                     //if there was a previous question stage, check because we may have an extra Sequence
-                    if (kstepsQuestionSet.ActiveQuestionIndex != -1)
+                    if (questionList.ActiveQuestionIndex != -1)
                     {
                         m_PreviousQuestionStage = m_CurrentQuestionStage;
                         m_CurrentQuestionStage = QuestionStage.Onset;
@@ -657,7 +657,7 @@ namespace CPSProUI.SequenceManagement
                 StageChartEnded(this, newStateEvent);
                 return true;
             }
-            else if (lastQuestion && kstepsQuestionSet.ActiveQuestion == null && HasNextSequence == false)
+            else if (lastQuestion && questionList.ActiveQuestion == null && HasNextSequence == false)
             {
                 // && binds tighter than ||. The exam ends either on a manual press in Answer after
                 // the inter-question countdown has run out, or on a timeout while in Wait.
@@ -666,7 +666,7 @@ namespace CPSProUI.SequenceManagement
                 {
                     StopOnsetToOnsetTimer();
 
-                    AddAskedQuestion(kstepsQuestionSet.ActiveQuestion);
+                    AddAskedQuestion(questionList.ActiveQuestion);
 
                     m_PreviousQuestionStage = m_CurrentQuestionStage;
                     m_CurrentQuestionStage = QuestionStage.ExamEnded;
@@ -678,7 +678,7 @@ namespace CPSProUI.SequenceManagement
                 }
 
             }
-            else if (lastQuestion && kstepsQuestionSet.ActiveQuestion == null && HasNextSequence == true)
+            else if (lastQuestion && questionList.ActiveQuestion == null && HasNextSequence == true)
             {
                 // This uses the same end test as the exam-end branch above. The difference is that
                 // another sequence remains, so only this chart ends.
@@ -687,7 +687,7 @@ namespace CPSProUI.SequenceManagement
                 {
                     StopOnsetToOnsetTimer();
 
-                    AddAskedQuestion(kstepsQuestionSet.ActiveQuestion);
+                    AddAskedQuestion(questionList.ActiveQuestion);
 
                     m_PreviousQuestionStage = m_CurrentQuestionStage;
                     m_CurrentQuestionStage = QuestionStage.ChartEnded;
@@ -719,7 +719,7 @@ namespace CPSProUI.SequenceManagement
                 // matters: IsAsked must still see a question asked for the first time as unasked.
                 DoQuestionProcessing();
 
-                AddAskedQuestion(kstepsQuestionSet.ActiveQuestion);
+                AddAskedQuestion(questionList.ActiveQuestion);
 
                 m_JumpedFromStage = QuestionStage.None;
                 // The inter-question countdown starts at the moment of offset. Its state decides
@@ -738,7 +738,7 @@ namespace CPSProUI.SequenceManagement
             {
                 DoQuestionProcessing();
 
-                AddAskedQuestion(kstepsQuestionSet.ActiveQuestion);
+                AddAskedQuestion(questionList.ActiveQuestion);
 
                 m_JumpedFromStage = QuestionStage.None;
                 StartCountdown(QuestionInterval);
