@@ -18,30 +18,30 @@ namespace CPSProUI.Providers
             // Defaults if a channel is absent from the settings: pneumatic respiration,
             // conductance, and arm cuff. Names are matched case-insensitively, and a later
             // duplicate overrides an earlier one.
-            bool isresp1 = false;
-            bool isEda = false;
-            bool isPressure = true;
+            bool isRespirationPiezo = false;
+            bool isEdaResistance = false;
+            bool isArmCuff = true;
             foreach (var channel in channelSettings)
             {
                 if (String.Compare(channel.Name, "respiration", true) == 0)
                 {
-                    isresp1 = String.Compare(channel.SelectedSource, "piezo", true) == 0;
+                    isRespirationPiezo = String.Compare(channel.SelectedSource, "piezo", true) == 0;
                 }
                 else if (String.Compare(channel.Name, "electrodermal", true) == 0)
                 {
-                    isEda = String.Compare(channel.SelectedSource, "resistance", true) == 0;
+                    isEdaResistance = String.Compare(channel.SelectedSource, "resistance", true) == 0;
                 }
                 else if (String.Compare(channel.Name, "blood pressure", true) == 0)
                 {
-                    isPressure = String.Compare(channel.SelectedSource, "arm", true) == 0;
+                    isArmCuff = String.Compare(channel.SelectedSource, "arm", true) == 0;
                 }
             }
             // The single "respiration" setting decides the source for both thoracic and abdominal
             // channels.
-            Channels |= isresp1 ? CPSProUI.ChartController.CollectChannelTypes.ThoracicRespirationPiezo : CPSProUI.ChartController.CollectChannelTypes.ThoracicRespirationPneumatic;
-            Channels |= isresp1 ? CPSProUI.ChartController.CollectChannelTypes.AbdominalRespirationPiezo : CPSProUI.ChartController.CollectChannelTypes.AbdominalRespirationPneumatic;
-            Channels |= isEda ? CPSProUI.ChartController.CollectChannelTypes.SkinResistance : CPSProUI.ChartController.CollectChannelTypes.SkinConductance;
-            Channels |= isPressure ? CPSProUI.ChartController.CollectChannelTypes.BloodPressure : CPSProUI.ChartController.CollectChannelTypes.FingerCuff;
+            Channels |= isRespirationPiezo ? CPSProUI.ChartController.CollectChannelTypes.ThoracicRespirationPiezo : CPSProUI.ChartController.CollectChannelTypes.ThoracicRespirationPneumatic;
+            Channels |= isRespirationPiezo ? CPSProUI.ChartController.CollectChannelTypes.AbdominalRespirationPiezo : CPSProUI.ChartController.CollectChannelTypes.AbdominalRespirationPneumatic;
+            Channels |= isEdaResistance ? CPSProUI.ChartController.CollectChannelTypes.SkinResistance : CPSProUI.ChartController.CollectChannelTypes.SkinConductance;
+            Channels |= isArmCuff ? CPSProUI.ChartController.CollectChannelTypes.BloodPressure : CPSProUI.ChartController.CollectChannelTypes.FingerCuff;
             ActivityHubSupported = false;
             SecondaryActivityMonitorSupported = false;
         }
