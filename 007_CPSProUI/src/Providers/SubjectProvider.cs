@@ -1117,8 +1117,8 @@ namespace CPSProUI.Providers
                             {
                                 byte[] bytes = Convert.FromBase64String(thumb.Value);
                                 var s = new System.IO.MemoryStream(bytes);
-                                var decedar = new PngBitmapDecoder(s, BitmapCreateOptions.None, BitmapCacheOption.Default);
-                                return decedar.Frames[0];
+                                var decoder = new PngBitmapDecoder(s, BitmapCreateOptions.None, BitmapCacheOption.Default);
+                                return decoder.Frames[0];
                             }
                             else
                             {
@@ -1674,23 +1674,23 @@ namespace CPSProUI.Providers
             // Only one profile image entry is kept. The first entry is reused and its children are
             // cleared, or a new entry named with a GUID is created.
             var item = m_subject.GetInformationItemCreate("ProfileImages", "list");
-            SubjectInformationItem imageq = null;
+            SubjectInformationItem imageEntry = null;
             if (item.InformationItemsCount > 0)
             {
-                imageq = item.InformationItems.First();
-                imageq.ClearInformationItems();
+                imageEntry = item.InformationItems.First();
+                imageEntry.ClearInformationItems();
             }
             else
             {
-                imageq = item.CreateInformationItem(Guid.NewGuid().ToString(), "list", string.Empty, false);
+                imageEntry = item.CreateInformationItem(Guid.NewGuid().ToString(), "list", string.Empty, false);
             }
-            imageq.CreateInformationItem("Name", "string", name, false);
-            imageq.CreateInformationItem("Path", "string", path, false);
-            imageq.CreateInformationItem("DateTaken", "string", dateTaken.ToString("yyyy-MM-dd"), false);
+            imageEntry.CreateInformationItem("Name", "string", name, false);
+            imageEntry.CreateInformationItem("Path", "string", path, false);
+            imageEntry.CreateInformationItem("DateTaken", "string", dateTaken.ToString("yyyy-MM-dd"), false);
 
             // ThumbNail stores the entry's name. The thumbnail getter uses that name to build the
             // ProfileImages.<name>.Data and ProfileImages.<name>.Path keys.
-            m_subject.GetInformationItemCreate("ThumbNail", "string", imageq.Name, false).Value = imageq.Name;
+            m_subject.GetInformationItemCreate("ThumbNail", "string", imageEntry.Name, false).Value = imageEntry.Name;
 
             try
             {
@@ -1705,7 +1705,7 @@ namespace CPSProUI.Providers
                 ms.Close();
                 // If PNG encoding fails, the entry keeps its Name, Path and DateTaken but has no
                 // Data, so the thumbnail falls back to the linked path.
-                imageq.CreateInformationItem("Data", "binary", imgsource, false);
+                imageEntry.CreateInformationItem("Data", "binary", imgsource, false);
             }
             catch
             {
