@@ -273,9 +273,9 @@ namespace CPSProUI.PrintControls
                 ChartPaginator paginator = null;
                 paginator = new ChartPaginator(cc.ChartCanvas, snapshotElements.ToArray(), printOptions);
                 
-                var useHalfImplementation = (bool)activeConfig.GetValue("printing.charts.use-continuous-infinite-page");
+                var useInfinitePages = (bool)activeConfig.GetValue("printing.charts.use-continuous-infinite-page");
                 
-                paginator.UseInfinitePages = useHalfImplementation;
+                paginator.UseInfinitePages = useInfinitePages;
 
                 // Set The ChartRender's beginningPageIndex
                 printOptions.FirstPageNumber = currentPageCount + 1;
