@@ -320,7 +320,7 @@ namespace CPSProUI.QuestionEditor
         }
 
 
-        public object Tagg
+        public object FontFaceComboBox
         {
             get;
             set;
@@ -423,9 +423,9 @@ namespace CPSProUI.QuestionEditor
             ComboBox combobox = sender as ComboBox;
             combobox.SelectedItem = this.Selection.GetPropertyValue(ComboBox.FontFamilyProperty);
 
-            // The combo box lives inside the popup template, so a reference is kept in Tagg for
+            // The combo box lives inside the popup template, so a reference is kept in FontFaceComboBox for
             // selection syncing.
-            Tagg = combobox;
+            FontFaceComboBox = combobox;
 
             // Removing the handler first keeps one subscription when the combo box loads again
             // each time the popup opens.
@@ -436,7 +436,7 @@ namespace CPSProUI.QuestionEditor
         void theRTB_SelectionChanged(object sender, System.Windows.RoutedEventArgs e)
         {
             EditorRichTextBox rtb = sender as EditorRichTextBox;
-            ComboBox combobox = rtb.Tagg as ComboBox;
+            ComboBox combobox = rtb.FontFaceComboBox as ComboBox;
             if (combobox == null)
                 return;
             // The combo box follows the font family of the selection as the caret moves; with
