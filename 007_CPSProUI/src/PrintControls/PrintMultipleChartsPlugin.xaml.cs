@@ -159,8 +159,8 @@ namespace CPSProUI.PrintControls
                 ChartControl cc = WpfViewFactory.CreateChart(chartElement);
 
                 // for subject info to go on chart printout
-                var chartElementCollection = CreateChartMetadataElement(cc.Model, _subjectProvider, cc.ChartCanvas, activeConfig);
-                chartElementCollection.PrintMode = "Whole Chart";
+                var chartMetadataElement = CreateChartMetadataElement(cc.Model, _subjectProvider, cc.ChartCanvas, activeConfig);
+                chartMetadataElement.PrintMode = "Whole Chart";
 
                 // Channel Visibility Overrides
                 if ((bool)activeConfig.GetValue("printing.charts.override-channels-printing"))
@@ -236,7 +236,7 @@ namespace CPSProUI.PrintControls
 
                 // Set PrintOptions' Title to identifiable information            
                 printOptions.DocumentTitle = string.Format("Subject: {0}, Chart: {1} \"{2}\"; Id: {3}",
-                    chartElementCollection.SubjectID, chartElementCollection.ChartIndex + 1, chartElementCollection.ChartName, chartElementCollection.ChartUniqueID);
+                    chartMetadataElement.SubjectID, chartMetadataElement.ChartIndex + 1, chartMetadataElement.ChartName, chartMetadataElement.ChartUniqueID);
 
                 // Create Snapshot elements for chart information, channel information and applied questions
                 // Add them to the list of snapshot elements to be printed on each page
@@ -244,13 +244,13 @@ namespace CPSProUI.PrintControls
 
                 if ((bool)activeConfig.GetValue("printing.charts.print-chart-information"))
                 {
-                    snapshotElements.Add(chartElementCollection);
+                    snapshotElements.Add(chartMetadataElement);
                 }
 
                 if ((bool)activeConfig.GetValue("printing.charts.print-channel-information"))
                 {
-                    var chartInfoElements = GenerateChannelsInformationSection(cc, activeConfig);
-                    snapshotElements.Add(chartInfoElements);
+                    var channelsInfoElement = GenerateChannelsInformationSection(cc, activeConfig);
+                    snapshotElements.Add(channelsInfoElement);
                 }
 
                 if ((bool)activeConfig.GetValue("printing.charts.print-runtime-questions"))
@@ -292,7 +292,7 @@ namespace CPSProUI.PrintControls
                 else
                     scaleValueStr = sweepsScalePer.ToString("0.0") + " in/s (" + cc.ZoomLevel.ToString("0.000") + ")";
 
-                chartElementCollection.PrintChartScale = scaleValueStr;
+                chartMetadataElement.PrintChartScale = scaleValueStr;
 
                 // store this paginator so that we can perform the page number corrections on it later
                 paginatorInfoItem.TheChartControl = cc;
