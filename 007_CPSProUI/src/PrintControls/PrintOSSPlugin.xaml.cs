@@ -111,7 +111,7 @@ namespace CPSProUI.PrintControls
 
         private DocumentPaginator _PrintMultiple(Size pageSize, Thickness pageMargin)
         {
-            List<Prinonia.Polygraph.Analysis.OssScore> bq_list = new List<Prinonia.Polygraph.Analysis.OssScore>();
+            List<Prinonia.Polygraph.Analysis.OssScore> ossScores = new List<Prinonia.Polygraph.Analysis.OssScore>();
             List<GeneralListingItem> selectedItems = _theList.GetSelectedItems();
 
             // Returns null when nothing is selected, and also when no selected file produced a
@@ -136,11 +136,11 @@ namespace CPSProUI.PrintControls
 
                 if (p != null)
                 {
-                    bq_list.Add(p);
+                    ossScores.Add(p);
                 }
             }
 
-            if (bq_list == null || bq_list.Count <= 0)
+            if (ossScores == null || ossScores.Count <= 0)
             {
                 return null;
             }
@@ -149,7 +149,7 @@ namespace CPSProUI.PrintControls
             // as one job.
             var pmp = new MultiplePaginatorContainer(pageSize, pageMargin);
 
-            foreach (Prinonia.Polygraph.Analysis.OssScore p in bq_list)
+            foreach (Prinonia.Polygraph.Analysis.OssScore p in ossScores)
             {
                 CPSProUI.Reporting.DataObjects.OSSScoreDataObject rdo = new Reporting.DataObjects.OSSScoreDataObject(_subjectProvider, p);
                 // The sheet is attached again after the data object is built from it, so the
