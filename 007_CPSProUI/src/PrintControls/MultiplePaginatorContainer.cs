@@ -14,7 +14,7 @@ namespace CPSProUI.PrintControls
     /// </summary>
     public class MultiplePaginatorContainer : System.Windows.Documents.DocumentPaginator, System.Windows.Documents.IDocumentPaginatorSource, System.Collections.Generic.IEnumerable<System.Windows.Documents.DocumentPaginator>, System.Collections.IEnumerable
     {
-        private List<System.Windows.Documents.DocumentPaginator> m_PagniatorList;
+        private List<System.Windows.Documents.DocumentPaginator> m_PaginatorList;
         private System.Windows.Size m_PageSize;
 
         public void AddPaginator(System.Windows.Documents.DocumentPaginator thePaginator)
@@ -25,36 +25,36 @@ namespace CPSProUI.PrintControls
             }
 
             // Created on demand because the size-only constructor leaves the list null.
-            if (null == m_PagniatorList)
+            if (null == m_PaginatorList)
             {
-                m_PagniatorList = new List<System.Windows.Documents.DocumentPaginator>();
+                m_PaginatorList = new List<System.Windows.Documents.DocumentPaginator>();
             }
 
-            m_PagniatorList.Add(thePaginator);
+            m_PaginatorList.Add(thePaginator);
         }
 
         public int PaginatorsCount
         {
             get
             {
-                if (null == m_PagniatorList)
+                if (null == m_PaginatorList)
                 {
                     return 0;
 
                 }
 
-                return m_PagniatorList.Count;
+                return m_PaginatorList.Count;
             }
         }
 
 
-        public MultiplePaginatorContainer(List<System.Windows.Documents.DocumentPaginator> pagniatorList,
+        public MultiplePaginatorContainer(List<System.Windows.Documents.DocumentPaginator> paginatorList,
                                           System.Windows.Size pageSize,
                                           Thickness margins)
         {
             // The passed list is stored as given, so later AddPaginator calls add to the caller's
             // list.
-            m_PagniatorList = pagniatorList;
+            m_PaginatorList = paginatorList;
             m_PageSize = pageSize;
             m_Margins = margins;
         }
@@ -72,11 +72,11 @@ namespace CPSProUI.PrintControls
         /// </summary>
         public override DocumentPage GetPage(int pageNumber)
         {
-            if (null != m_PagniatorList && m_PagniatorList.Count > 0)
+            if (null != m_PaginatorList && m_PaginatorList.Count > 0)
             {
                 int startPageNum = 0;
                 int lastTotal = 0;
-                foreach (System.Windows.Documents.DocumentPaginator DOP in m_PagniatorList)
+                foreach (System.Windows.Documents.DocumentPaginator DOP in m_PaginatorList)
                 {
                     // Null entries count as zero pages here and in PageCount, so both stay
                     // consistent.
@@ -114,10 +114,10 @@ namespace CPSProUI.PrintControls
         {
             get
             {
-                if (null != m_PagniatorList)
+                if (null != m_PaginatorList)
                 {
                     int totalPageCount = 0;
-                    foreach (System.Windows.Documents.DocumentPaginator DOP in m_PagniatorList)
+                    foreach (System.Windows.Documents.DocumentPaginator DOP in m_PaginatorList)
                     {
                         if (null == DOP)
                         {
@@ -157,12 +157,12 @@ namespace CPSProUI.PrintControls
 
         public System.Collections.Generic.IEnumerator<System.Windows.Documents.DocumentPaginator> GetEnumerator()
         {
-            if (null == m_PagniatorList)
+            if (null == m_PaginatorList)
             {
                 return Enumerable.Empty<System.Windows.Documents.DocumentPaginator>().GetEnumerator();
             }
 
-            return m_PagniatorList.GetEnumerator();
+            return m_PaginatorList.GetEnumerator();
         }
 
         System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator()
