@@ -190,12 +190,12 @@ namespace CPSProUI.PrintControls
 
             //Recalculate Print Scale
             double conversionFactor = 96 / (_activeChartControl.ZoomLevel * _activeChartControl.Frequency);
-            double reverse = 1 / (conversionFactor);
+            double inchesPerSecond = 1 / (conversionFactor);
             string parsedValue = "";
             if (conversionFactor > 1)
                 parsedValue = conversionFactor.ToString("0.0") + " s/in (" + _activeChartControl.ZoomLevel.ToString("0.000") + ")";
             else
-                parsedValue = reverse.ToString("0.0") + " in/s (" + _activeChartControl.ZoomLevel.ToString("0.000") + ")";
+                parsedValue = inchesPerSecond.ToString("0.0") + " in/s (" + _activeChartControl.ZoomLevel.ToString("0.000") + ")";
 
             chartInfoSnapshotElement.PrintChartScale = parsedValue;
 
@@ -504,13 +504,13 @@ namespace CPSProUI.PrintControls
             chartInfoSnapshotElement.PrintChartFrequency = chartView.Frequency.ToString() + "Hz";
 
             double conversionFactor = 96 / (chartView.ScaleX * chartView.Frequency);
-            double spiUPS = 1 / (conversionFactor);
+            double inchesPerSecond = 1 / (conversionFactor);
 
             string parsedScale = "";
             if (conversionFactor > 1)
                 parsedScale = conversionFactor.ToString("0.0") + " s/in (" + chartView.ScaleX.ToString("0.000") + ")";
             else
-                parsedScale = spiUPS.ToString("0.0") + " in/s (" + chartView.ScaleX.ToString("0.000") + ")";
+                parsedScale = inchesPerSecond.ToString("0.0") + " in/s (" + chartView.ScaleX.ToString("0.000") + ")";
 
             chartInfoSnapshotElement.PrintChartScale = parsedScale;
             return chartInfoSnapshotElement;
