@@ -196,7 +196,7 @@ namespace CPSProUI.QuestionEditor
             get
             {
                 /// Trim on get to prevent extraneous whitespace from COM access
-                string value = ((string)(string)GetValue(MediaPathProperty) ?? string.Empty).Trim();
+                string value = ((string)GetValue(MediaPathProperty) ?? string.Empty).Trim();
 
                 return value;
             }

@@ -106,7 +106,7 @@ namespace CPSProUI.QuestionEditor
             try
             {
 
-                parseThis = (string) rexFontString.Replace(typeface, "$1pt");
+                parseThis = rexFontString.Replace(typeface, "$1pt");
                 // A string that cannot be parsed is rethrown with both the raw and the processed
                 // text, so a bad configuration value stops initialisation.
                 fontObj = (System.Drawing.Font)System.ComponentModel.TypeDescriptor.GetConverter(typeof(System.Drawing.Font)).ConvertFromString(parseThis);

@@ -34,7 +34,7 @@ namespace CPSProUI.ReportControls
 
             // An empty string is the fallback when "folders.templates" is not set. TemplatesList
             // then shows no files.
-            var path = (string)((IConfigNode)_profileManager.CurrentProfile.Config).GetValue("folders.templates", (object)"");
+            var path = (string)((IConfigNode)_profileManager.CurrentProfile.Config).GetValue("folders.templates", "");
 
             // Setting the folder fills the list through its change callback. An unchanged value
             // would not refill it.
