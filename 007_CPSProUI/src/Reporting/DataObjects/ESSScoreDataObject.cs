@@ -54,7 +54,7 @@ namespace CPSProUI.Reporting.DataObjects
             {
                 ""
             });
-            chartTable.Tag = (object)("ChartTable - " + mScore.GetChartName(chart));
+            chartTable.Tag = "ChartTable - " + mScore.GetChartName(chart);
             List<Question> scorableAbsoluteQuestions = new List<Question>();
             foreach (Question question in chart.Questions)
             {
@@ -99,9 +99,7 @@ namespace CPSProUI.Reporting.DataObjects
                         {
                             try
                             {
-                                int num5 = item.EssValue.Respiration;
-                                string text8 = num5.ToString();
-                                tableRow.Cells.Add((TableCell)GetResource("essXChartCellNumeric", new object[1] { text8 }));
+                                tableRow.Cells.Add((TableCell)GetResource("essXChartCellNumeric", new object[1] { item.EssValue.Respiration.ToString() }));
                             }
                             catch (Exception ex)
                             {
@@ -112,17 +110,13 @@ namespace CPSProUI.Reporting.DataObjects
                     case "Electrodermal":
                         foreach (Question item2 in scorableAbsoluteQuestions)
                         {
-                            int num8 = item2.EssValue.Eda;
-                            string text9 = num8.ToString();
-                            tableRow.Cells.Add((TableCell)GetResource("essXChartCellNumeric", new object[1] { text9 }));
+                            tableRow.Cells.Add((TableCell)GetResource("essXChartCellNumeric", new object[1] { item2.EssValue.Eda.ToString() }));
                         }
                         break;
                     case "Cardiovascular":
                         foreach (Question item3 in scorableAbsoluteQuestions)
                         {
-                            int num9 = item3.EssValue.Cardio;
-                            string text10 = num9.ToString();
-                            tableRow.Cells.Add((TableCell)GetResource("essXChartCellNumeric", new object[1] { text10 }));
+                            tableRow.Cells.Add((TableCell)GetResource("essXChartCellNumeric", new object[1] { item3.EssValue.Cardio.ToString() }));
                         }
                         break;
                 }
