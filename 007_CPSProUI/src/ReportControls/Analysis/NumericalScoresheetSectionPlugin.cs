@@ -68,9 +68,9 @@ namespace CPSProUI.ReportControls.Analysis
             var selections = itemsListing.GetSelectedItems();
 
             // Get the serializer manager
-            var serilaizationManager = CPSProUI.Global.Serialization;     //Get the manager
+            var serializationManager = CPSProUI.Global.Serialization;     //Get the manager
             // One serializer is fetched for the whole loop rather than once per file.
-            var serializer = serilaizationManager.GetSerializer<NumericalScore>();     //Get the serializer
+            var serializer = serializationManager.GetSerializer<NumericalScore>();     //Get the serializer
 
             // Deserialize the items
             foreach(var item in selections)
@@ -82,7 +82,7 @@ namespace CPSProUI.ReportControls.Analysis
                 _score = serializer.Deserialize(filename);
 
                 // Assign to member values, like the cvt which is required
-                _score.AssignToContainerObject(serilaizationManager, this.Config, this.SubjectInfo.Subject);
+                _score.AssignToContainerObject(serializationManager, this.Config, this.SubjectInfo.Subject);
             }
 
             // Ensure the score was deserialized

@@ -70,8 +70,8 @@ namespace CPSProUI.ReportControls.Analysis
             var selections = itemsListing.GetSelectedItems();
 
             // Get the serializer manager
-            var serilaizationManager = CPSProUI.Global.Serialization;     //Get the manager
-            var serializer = serilaizationManager.GetSerializer<OssScore>();     //Get the serializer
+            var serializationManager = CPSProUI.Global.Serialization;     //Get the manager
+            var serializer = serializationManager.GetSerializer<OssScore>();     //Get the serializer
 
             // Deserialize the items
             foreach (var item in selections)
@@ -83,7 +83,7 @@ namespace CPSProUI.ReportControls.Analysis
                 _score = serializer.Deserialize(filename);
 
                 // Assign to member values, like the cvt which is required
-                _score.AssignToContainerObject(serilaizationManager, this.Config, this.SubjectInfo.Subject);
+                _score.AssignToContainerObject(serializationManager, this.Config, this.SubjectInfo.Subject);
             }
 
             // Ensure the score was deserialized
