@@ -361,10 +361,10 @@ namespace CPSProUI.QuestionEditor
         private void theSequence_DeleteQuestionRequested(object sender, RoutedEventArgs e)
         {
 
-            Sequence theSeqeunce = e.Source as Sequence;
+            Sequence sequence = e.Source as Sequence;
             SequenceItem theListBoxItem = e.OriginalSource as SequenceItem;
 
-            if (theSeqeunce != null && theListBoxItem != null)
+            if (sequence != null && theListBoxItem != null)
             {
                 if (NavigationManager.ShowConfirmation(I18n.tr("cpsproi18n_questioneditor__delete_question_message"),
                                                               I18n.tr("cpsproi18n_questioneditor_delete_question_title"))
@@ -373,22 +373,22 @@ namespace CPSProUI.QuestionEditor
                     string deletedId = theListBoxItem.ID;
                     // Keeps the same position after deletion, so the item that moves up into it
                     // becomes selected; with no selection, position 0 is used.
-                    int newIndex = theSeqeunce.SelectedIndex;
+                    int newIndex = sequence.SelectedIndex;
                     if (newIndex == -1)
                     {
                         newIndex = 0;
                     }
 
-                    theSeqeunce.Model.DeleteQuestionById(deletedId);
+                    sequence.Model.DeleteQuestionById(deletedId);
 
                     // Deleting the last item wraps the selection back to the first; an empty
                     // sequence still gets index 0.
-                    if (newIndex >= theSeqeunce.Items.Count)
+                    if (newIndex >= sequence.Items.Count)
                     {
                         newIndex = 0;
                     }
 
-                    theSeqeunce.SelectedIndex = newIndex;
+                    sequence.SelectedIndex = newIndex;
                 }
             }
         }
