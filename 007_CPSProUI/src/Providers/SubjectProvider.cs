@@ -1621,12 +1621,12 @@ namespace CPSProUI.Providers
                 {
                     foreach (var val in value)
                     {
-                        var value1 = addresses.CreateInformationItem("Address","list",string.Empty, false);
-                        value1.CreateInformationItem("Street", "string", val.Street, false);
-                        value1.CreateInformationItem("City", "string", val.City, false);
-                        value1.CreateInformationItem("State", "string", val.State, false);
-                        value1.CreateInformationItem("Zip", "string", val.Zip, false);
-                        value1.CreateInformationItem("Country", "string", val.Country, false);
+                        var addressItem = addresses.CreateInformationItem("Address","list",string.Empty, false);
+                        addressItem.CreateInformationItem("Street", "string", val.Street, false);
+                        addressItem.CreateInformationItem("City", "string", val.City, false);
+                        addressItem.CreateInformationItem("State", "string", val.State, false);
+                        addressItem.CreateInformationItem("Zip", "string", val.Zip, false);
+                        addressItem.CreateInformationItem("Country", "string", val.Country, false);
                     }
                 }
             }
@@ -1727,17 +1727,17 @@ namespace CPSProUI.Providers
         /// </summary>
         public List<AdditionalSubjectInfoProvider> GetAdditionalFields()
         {
-            var confignodes = GetAdditionalFieldsFromConfig();
-            var node = GetAdditionalFieldsFromSubject();
+            var configItems = GetAdditionalFieldsFromConfig();
+            var subjectItems = GetAdditionalFieldsFromSubject();
 
             // When both sources exist they are merged. When only one exists, it is returned as is.
-            if (confignodes == null && node == null)
+            if (configItems == null && subjectItems == null)
                 return null;
-            if (confignodes == null && node != null)
-                return node;
-            if (confignodes != null && node == null)
-                return confignodes;
-            return MergeAdditionalItems(confignodes, node);
+            if (configItems == null && subjectItems != null)
+                return subjectItems;
+            if (configItems != null && subjectItems == null)
+                return configItems;
+            return MergeAdditionalItems(configItems, subjectItems);
         }
         /// <summary>
         /// Sets the additional field.
@@ -1776,10 +1776,10 @@ namespace CPSProUI.Providers
         {
             // The sex and marital status type lists are loaded so that stored values can be shown
             // with their translated labels.
-            var across = new Prinonia.Core.Config.InformationTypes(Global.UserProfileManager.CurrentProfile);
-            var sextypes = new SexTypesProvider(across);
+            var infoTypes = new Prinonia.Core.Config.InformationTypes(Global.UserProfileManager.CurrentProfile);
+            var sextypes = new SexTypesProvider(infoTypes);
             sextypes.FillTypes();
-            var maritaltypes = new MaritalTypesProvider(across);
+            var maritaltypes = new MaritalTypesProvider(infoTypes);
             maritaltypes.FillTypes();
 
             List<string[]> result = new List<string[]>();
