@@ -1373,8 +1373,7 @@ namespace CPSProUI.Providers
                         // them leap years (20 × 365 + 5 = 7305), and lands on 0021-01-01, so the
                         // age is 21 − 1 = 20.
                         DateTime age = DateTime.MinValue + ts; // this will look like 19 years, 10 months, and 15 days, if todaysDate is January 26th, 2012
-                        int yearsPast = age.Year - 1;
-                        return yearsPast;
+                        return age.Year - 1;
                     }
                 }
                 catch (Exception)
