@@ -179,21 +179,21 @@ namespace CPSProUI.Reporting {
         /// </summary>
         public OpenOfficeTable SetColumnPercentage(int col, double colPercentage) {
             XPropertySet table = _xtable as XPropertySet;
-            int xstart = (int)(table.getPropertyValue("Width").Value);
-            short prop = (short)(table.getPropertyValue("TableColumnRelativeSum").Value);
-            Any col_req = table.getPropertyValue("TableColumnSeparators");            
-            if (col_req.Value != null) {
-                TableColumnSeparator[] cols = (col_req.Value as TableColumnSeparator[]);
+            int tableWidth = (int)(table.getPropertyValue("Width").Value);
+            short relativeSum = (short)(table.getPropertyValue("TableColumnRelativeSum").Value);
+            Any separatorsValue = table.getPropertyValue("TableColumnSeparators");            
+            if (separatorsValue.Value != null) {
+                TableColumnSeparator[] cols = (separatorsValue.Value as TableColumnSeparator[]);
                 // Allows col equal to Length + 1, which would index past the array end.
                 if (cols.Length >= col) {
                     short oldPos = 0;
                     if (col - 1 > 0) {
                         oldPos = cols[col - 2].Position;
                     }
-                    cols[col - 1].Position = (short)(oldPos + System.Math.Ceiling(prop * colPercentage)); //integer only
-                    // The edited array is inside col_req, so writing col_req back applies the
+                    cols[col - 1].Position = (short)(oldPos + System.Math.Ceiling(relativeSum * colPercentage)); //integer only
+                    // The edited array is inside separatorsValue, so writing separatorsValue back applies the
                     // change.
-                    table.setPropertyValue("TableColumnSeparators", col_req);
+                    table.setPropertyValue("TableColumnSeparators", separatorsValue);
                 }
             }
             return this;
