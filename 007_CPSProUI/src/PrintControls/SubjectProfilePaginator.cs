@@ -288,20 +288,20 @@ namespace CPSProUI.PrintControls
 			fd.ColumnWidth = m_PrintableArea.Width -
 				 (m_Margins.Left + m_Margins.Right);
 			fd.Blocks.Add((Block)GetResource("spXHeader", CPSProUI.i18n.I18n.tr("cpsproi18n_printing_subjectprofile_header")));
-			int bname = 0;
+			int sectionBreakNumber = 0;
 			Block sectionBreak = (Block)GetResource("spXSectionBreak");
 			// Every section break gets a distinct name, as the cloned breaks would otherwise all
 			// share one.
-			sectionBreak.Name = "sectionBreak" + bname;
+			sectionBreak.Name = "sectionBreak" + sectionBreakNumber;
 			fd.Blocks.Add(sectionBreak);
-			bname++;
+			sectionBreakNumber++;
 			foreach (SubjectProvider curSubj in m_Subjects)
 			{
 				fd.Blocks.Add(GetSubjectBioContainerTable(curSubj));
 				sectionBreak = (Block)GetResource("spXSectionBreak");
-				sectionBreak.Name = "sectionBreak" + bname;
+				sectionBreak.Name = "sectionBreak" + sectionBreakNumber;
 				fd.Blocks.Add(sectionBreak);
-				bname++;
+				sectionBreakNumber++;
 				foreach (SubjectDataSectionProvider curSubjDataSection in
 					 curSubj.GetSubjectDataSections())
 				{
@@ -312,9 +312,9 @@ namespace CPSProUI.PrintControls
 						fd.Blocks.Add(GetSubjectSummaryTable(curSubjDataSection));
 						sectionBreak =
 							(Block)GetResource("spXSectionBreak");
-						sectionBreak.Name = "sectionBreak" + bname;
+						sectionBreak.Name = "sectionBreak" + sectionBreakNumber;
 						fd.Blocks.Add(sectionBreak);
-						bname++;
+						sectionBreakNumber++;
 					}
 				}
 			}
