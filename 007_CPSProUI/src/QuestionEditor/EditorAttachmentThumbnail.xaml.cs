@@ -265,10 +265,10 @@ namespace CPSProUI.QuestionEditor
             // outside the try, so their failures are not caught here.
             using (MemoryStream ms = new MemoryStream(System.Convert.FromBase64String(Media)))
             {
-                System.Drawing.Bitmap gg = new System.Drawing.Bitmap(ms);
+                System.Drawing.Bitmap bitmap = new System.Drawing.Bitmap(ms);
                 try
                 {
-                    BitmapSource test = ConvertBitMapToSource(gg);
+                    BitmapSource test = ConvertBitMapToSource(bitmap);
                     Source = test;
                 }
                 catch (Exception ex)
