@@ -226,8 +226,7 @@ namespace CPSProUI.QuestionEditor
             // it is unlocked only after the copy. The buffer size is Stride * Height, for example
             // 300 * 100 = 30000 bytes.
             System.Drawing.Imaging.BitmapData bitmapdata = bitmap.LockBits(new System.Drawing.Rectangle(0, 0, bitmap.Width, bitmap.Height), System.Drawing.Imaging.ImageLockMode.ReadOnly, bitmap.PixelFormat);
-            System.Drawing.Imaging.PixelFormat pixelFormat1 = bitmapdata.PixelFormat;
-            BitmapSource bitmapSource = BitmapSource.Create(bitmapdata.Width, bitmapdata.Height, 96.0, 96.0, ConvertPixelFormat(pixelFormat1), null, bitmapdata.Scan0, bitmapdata.Stride * bitmapdata.Height, bitmapdata.Stride);
+            BitmapSource bitmapSource = BitmapSource.Create(bitmapdata.Width, bitmapdata.Height, 96.0, 96.0, ConvertPixelFormat(bitmapdata.PixelFormat), null, bitmapdata.Scan0, bitmapdata.Stride * bitmapdata.Height, bitmapdata.Stride);
             bitmap.UnlockBits(bitmapdata);
             return bitmapSource;
         }
@@ -268,8 +267,7 @@ namespace CPSProUI.QuestionEditor
                 System.Drawing.Bitmap bitmap = new System.Drawing.Bitmap(ms);
                 try
                 {
-                    BitmapSource test = ConvertBitMapToSource(bitmap);
-                    Source = test;
+                    Source = ConvertBitMapToSource(bitmap);
                 }
                 catch (Exception ex)
                 {
