@@ -88,9 +88,9 @@ namespace CPSProUI.Reporting.DataObjects
                     {
                         score = channel[0].GetScore(question);
 
-                        int sign;
-                        string ar = GetScore(score, ScoreValueType.RawMeasurement, out sign);
-                        row.Cells.Add((TableCell)GetResource("psXChartCellNumeric", ar));
+                        int rawValue;
+                        string rawText = GetScore(score, ScoreValueType.RawMeasurement, out rawValue);
+                        row.Cells.Add((TableCell)GetResource("psXChartCellNumeric", rawText));
                     }
                     else
                         row.Cells.Add((TableCell)GetResource("psXChartCellNumeric", "0"));
@@ -100,9 +100,9 @@ namespace CPSProUI.Reporting.DataObjects
                     if (channel.Length > 0)
                     {
                         score1 = channel[0].GetScore(question);
-                        int sign;
-                        string by = GetScore(score1, ScoreValueType.RawMeasurement, out sign);
-                        row.Cells.Add((TableCell)GetResource("psXChartCellNumeric", by));
+                        int rawValue;
+                        string rawText = GetScore(score1, ScoreValueType.RawMeasurement, out rawValue);
+                        row.Cells.Add((TableCell)GetResource("psXChartCellNumeric", rawText));
                     }
                     else
                     {
@@ -115,9 +115,9 @@ namespace CPSProUI.Reporting.DataObjects
                     {
                         thirdScore = channel[0].GetScore(question);
 
-                        int sign;
-                        string ar = GetScore(thirdScore, ScoreValueType.RawMeasurement, out sign);
-                        row.Cells.Add((TableCell)GetResource("psXChartCellNumeric", ar));
+                        int rawValue;
+                        string rawText = GetScore(thirdScore, ScoreValueType.RawMeasurement, out rawValue);
+                        row.Cells.Add((TableCell)GetResource("psXChartCellNumeric", rawText));
                     }
                     else
                         row.Cells.Add((TableCell)GetResource("psXChartCellNumeric", "0"));
@@ -128,9 +128,9 @@ namespace CPSProUI.Reporting.DataObjects
                     {
                         fourthScore = channel[0].GetScore(question);
 
-                        int sign;
-                        string ar = GetScore(fourthScore, ScoreValueType.RawMeasurement, out sign);
-                        row.Cells.Add((TableCell)GetResource("psXChartCellNumeric", ar));
+                        int rawValue;
+                        string rawText = GetScore(fourthScore, ScoreValueType.RawMeasurement, out rawValue);
+                        row.Cells.Add((TableCell)GetResource("psXChartCellNumeric", rawText));
                     }
                     else
                         row.Cells.Add((TableCell)GetResource("psXChartCellNumeric", "0"));
