@@ -69,20 +69,20 @@ namespace CPSProUI.Reporting.DataObjects
                     }
                     break;
                 case "ExamTime":
-                    DateTime dtse = DateTime.MaxValue;
+                    DateTime earliestStart = DateTime.MaxValue;
                     {
                         var charts = mSubject.GetObjects<Chart>(Prinonia.Core.IO.SerializerKind.CPSpro2010);
                         if (charts.Count() > 0)
                         {
                             foreach (var chart in charts)
                             {
-                                if (chart.ExamStart < dtse)
+                                if (chart.ExamStart < earliestStart)
                                 {
-                                    dtse = chart.ExamStart;
+                                    earliestStart = chart.ExamStart;
                                 }
                             }
 
-                            return dtse.ToString("T");
+                            return earliestStart.ToString("T");
                         }
                     }
                     break;
