@@ -263,9 +263,9 @@ namespace CPSProUI.QuestionEditor
                                         double tempX = _draggingItem.end;
                                         for (int i = popupCanvas.Children.Count - 2, first = popupCanvas.Children.IndexOf(child), temp = 0; i >= first; i--)
                                         {
-                                            var sender2 = popupCanvas.Children[i] as Rectangle;
-                                            Canvas.SetLeft(sender2, tempX - sender2.Width - temp);
-                                            tempX -= sender2.Width;
+                                            var snapshot = popupCanvas.Children[i] as Rectangle;
+                                            Canvas.SetLeft(snapshot, tempX - snapshot.Width - temp);
+                                            tempX -= snapshot.Width;
                                         }
                                         child.Tag = null;
                                     }
@@ -294,9 +294,9 @@ namespace CPSProUI.QuestionEditor
                                         double temp = 0;
                                         for (int i = 0; i < popupCanvas.Children.IndexOf(child); i++)
                                         {
-                                            var sender2 = popupCanvas.Children[i] as Rectangle;
-                                            Canvas.SetLeft(sender2, tempX + temp);
-                                            tempX += sender2.Width;
+                                            var snapshot = popupCanvas.Children[i] as Rectangle;
+                                            Canvas.SetLeft(snapshot, tempX + temp);
+                                            tempX += snapshot.Width;
                                         }
                                         Canvas.SetLeft(child, newX);
                                         child.Tag = null;
