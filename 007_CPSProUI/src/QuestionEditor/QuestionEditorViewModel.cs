@@ -934,15 +934,15 @@ namespace CPSProUI.QuestionEditor
 
                 if (fileName != null)
                 {
-                    bool path_cache = questionListProvider.Path == null;
+                    bool updatePath = questionListProvider.Path == null;
                     string qName = questionListProvider.Name;
                     questionListProvider.Name = Path.GetFileNameWithoutExtension(fileName);
 
                     // Consolidated function to setting templates.
-                    questionListProvider.SaveAsTemplate(fileName, path_cache);
+                    questionListProvider.SaveAsTemplate(fileName, updatePath);
 
                     // Restore the previous name
-                    if (path_cache == false)
+                    if (updatePath == false)
                         questionListProvider.Name = qName;
 
                     NavigationManager.ShowToast(i18n.I18n.tr("cpsproi18n_questioneditor__question_template_saved"), Prinonia.Controls.NotificationType.Success);
