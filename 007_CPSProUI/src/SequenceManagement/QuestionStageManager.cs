@@ -812,15 +812,15 @@ namespace CPSProUI.SequenceManagement
             }
             else
             {
-                int move = GetNextUnaskedQuestionIndex();
+                int nextUnaskedIndex = GetNextUnaskedQuestionIndex();
                 // When an earlier unasked question exists, the current question is moved up to
                 // that slot and becomes active there.
-                if (move != -1 && move < m_activeQuestionList.ActiveQuestionIndex)
+                if (nextUnaskedIndex != -1 && nextUnaskedIndex < m_activeQuestionList.ActiveQuestionIndex)
                 {
-                    MoveCurrentQuestion(move);
-                    m_activeQuestionList.ActiveQuestionIndex = move;
+                    MoveCurrentQuestion(nextUnaskedIndex);
+                    m_activeQuestionList.ActiveQuestionIndex = nextUnaskedIndex;
                 }
-                else if (move == m_activeQuestionList.ActiveQuestionIndex)
+                else if (nextUnaskedIndex == m_activeQuestionList.ActiveQuestionIndex)
                 {
                     m_activeQuestionList.ActiveQuestionIndex = 0;
                 }
