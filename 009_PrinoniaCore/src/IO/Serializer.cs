@@ -434,8 +434,8 @@ namespace Prinonia.Core.IO
 				{
 					try
 					{
-						//issue #21/22141.  Prevent TemporaryFilesCleaner from wiping out data that we still need.
-						//issue #22417.  It's about access time, not creation time.  The OS updates creation time on *copy* but not *access*.
+						//Prevent TemporaryFilesCleaner from wiping out data that we still need.
+						//It's about access time, not creation time.  The OS updates creation time on *copy* but not *access*.
 
 						string hash = GetFileSHA256(workingPath);
 						string workingHashPath = workingPath + "." + hash;
