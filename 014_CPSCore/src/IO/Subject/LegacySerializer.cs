@@ -70,7 +70,6 @@ namespace CPSCore.IO.Subject
         {
             using (BinaryReader re = new BinaryReader(inputStream))
             {
-                Encoding myCode = encoding;
                 // Shared scratch buffer. Each read only uses its first N bytes, up to 256, so
                 // bytes from a longer earlier field remain after the read count.
                 byte[] encodedBytes = new byte[1024];
@@ -85,7 +84,7 @@ namespace CPSCore.IO.Subject
                     // The return value of Read is not checked. At end of stream the buffer keeps
                     // its old bytes and they are decoded as this field.
                     re.Read(encodedBytes, 0, 5);
-                    string verstr = myCode.GetString(encodedBytes, 0, 5);
+                    string verstr = encoding.GetString(encodedBytes, 0, 5);
                     // The version is stored as Major.Minor padded to five characters. A bare
                     // integer such as "   3" becomes 3.0, and anything else becomes 0.0.
                     if (!Version.TryParse(verstr, out version))
@@ -111,7 +110,7 @@ namespace CPSCore.IO.Subject
                 try
                 {
                     re.Read(encodedBytes, 0, 32);
-                    id = myCode.GetString(encodedBytes, 0, 32).Trim();
+                    id = encoding.GetString(encodedBytes, 0, 32).Trim();
                 }
                 catch (Exception ex)
                 {
@@ -128,7 +127,7 @@ namespace CPSCore.IO.Subject
                 try
                 {
                     re.Read(encodedBytes, 0, 14);
-                    tempString = myCode.GetString(encodedBytes, 0, 14).Trim();
+                    tempString = encoding.GetString(encodedBytes, 0, 14).Trim();
                     if (tempString.Length > 0)
                     {
                         subject.CreateInformationItem("lastname", "string", tempString, IgnoreValidationErrors);
@@ -145,7 +144,7 @@ namespace CPSCore.IO.Subject
                 try
                 {
                     re.Read(encodedBytes, 0, 14);
-                    tempString = myCode.GetString(encodedBytes, 0, 14).Trim();
+                    tempString = encoding.GetString(encodedBytes, 0, 14).Trim();
                     if (tempString.Length > 0)
                     {
                         subject.CreateInformationItem("firstname", "string", tempString, IgnoreValidationErrors);
@@ -162,7 +161,7 @@ namespace CPSCore.IO.Subject
                 try
                 {
                     re.Read(encodedBytes, 0, 14);
-                    tempString = myCode.GetString(encodedBytes, 0, 14).Trim();
+                    tempString = encoding.GetString(encodedBytes, 0, 14).Trim();
                     if (tempString.Length > 0)
                     {
                         subject.CreateInformationItem("middlename", "string", tempString, IgnoreValidationErrors);
@@ -179,7 +178,7 @@ namespace CPSCore.IO.Subject
                 try
                 {
                     re.Read(encodedBytes, 0, 24);
-                    tempString = myCode.GetString(encodedBytes, 0, 24).Trim();
+                    tempString = encoding.GetString(encodedBytes, 0, 24).Trim();
                     if (tempString.Length > 0)
                     {
                         // A "list" container item holds the single value under the child item
@@ -198,7 +197,7 @@ namespace CPSCore.IO.Subject
                 try
                 {
                     re.Read(encodedBytes, 0, 24);
-                    tempString = myCode.GetString(encodedBytes, 0, 24).Trim();
+                    tempString = encoding.GetString(encodedBytes, 0, 24).Trim();
                     if (tempString.Length > 0)
                     {
                         subject.CreateInformationItem("ethnicities", "list", string.Empty, IgnoreValidationErrors).CreateInformationItem("ethnicity", "string", tempString, this.IgnoreValidationErrors);
@@ -215,7 +214,7 @@ namespace CPSCore.IO.Subject
                 try
                 {
                     re.Read(encodedBytes, 0, 24);
-                    tempString = myCode.GetString(encodedBytes, 0, 24).Trim();
+                    tempString = encoding.GetString(encodedBytes, 0, 24).Trim();
                     if (tempString.Length > 0)
                     {
                         subject.CreateInformationItem("citizenships", "list", string.Empty, IgnoreValidationErrors).CreateInformationItem("citizenship", "string", tempString, this.IgnoreValidationErrors);
@@ -232,7 +231,7 @@ namespace CPSCore.IO.Subject
                 try
                 {
                     re.Read(encodedBytes, 0, 14);
-                    tempString = myCode.GetString(encodedBytes, 0, 14).Trim();
+                    tempString = encoding.GetString(encodedBytes, 0, 14).Trim();
                     // clear out any dashes or periods
                     if (tempString.IndexOf('-') != -1 || tempString.IndexOf('.') != -1)
                     {
@@ -264,7 +263,7 @@ namespace CPSCore.IO.Subject
                 try
                 {
                     re.Read(encodedBytes, 0, 14);
-                    tempString = myCode.GetString(encodedBytes, 0, 14).Trim();
+                    tempString = encoding.GetString(encodedBytes, 0, 14).Trim();
                     // Expects yyyy/MM/dd, exactly 10 characters, for example "1975/03/09". The
                     // parse errors are swallowed, so an invalid date leaves the sentinel value in
                     // place.
@@ -303,7 +302,7 @@ namespace CPSCore.IO.Subject
                     re.Read(encodedBytes, 0, 2);
                     re.Read(encodedBytes, 0, 256);
                     // Any pair of 0x01 characters in the stored text becomes a single space.
-                    healthProblems = ReplaceNL(myCode.GetString(encodedBytes, 0, 256).Trim());
+                    healthProblems = ReplaceNL(encoding.GetString(encodedBytes, 0, 256).Trim());
                 }
                 catch (Exception ex)
                 {
@@ -317,7 +316,7 @@ namespace CPSCore.IO.Subject
                 {
                     re.Read(encodedBytes, 0, 2);
                     re.Read(encodedBytes, 0, 256);
-                    drugsInfo = ReplaceNL(myCode.GetString(encodedBytes, 0, 256).Trim());
+                    drugsInfo = ReplaceNL(encoding.GetString(encodedBytes, 0, 256).Trim());
                 }
                 catch (Exception ex)
                 {
@@ -331,7 +330,7 @@ namespace CPSCore.IO.Subject
                 {
                     re.Read(encodedBytes, 0, 2);
                     re.Read(encodedBytes, 0, 256);
-                    priorPolygraph = ReplaceNL(myCode.GetString(encodedBytes, 0, 256).Trim());
+                    priorPolygraph = ReplaceNL(encoding.GetString(encodedBytes, 0, 256).Trim());
                 }
                 catch (Exception ex)
                 {
@@ -345,7 +344,7 @@ namespace CPSCore.IO.Subject
                 {
                     re.Read(encodedBytes, 0, 2);
                     re.Read(encodedBytes, 0, 256);
-                    cardioProblems = ReplaceNL(myCode.GetString(encodedBytes, 0, 256).Trim());
+                    cardioProblems = ReplaceNL(encoding.GetString(encodedBytes, 0, 256).Trim());
                 }
                 catch (Exception ex)
                 {
@@ -359,7 +358,7 @@ namespace CPSCore.IO.Subject
                 {
                     re.Read(encodedBytes, 0, 2);
                     re.Read(encodedBytes, 0, 256);
-                    psychiatricInfo = ReplaceNL(myCode.GetString(encodedBytes, 0, 256).Trim());
+                    psychiatricInfo = ReplaceNL(encoding.GetString(encodedBytes, 0, 256).Trim());
                 }
                 catch (Exception ex)
                 {
@@ -373,7 +372,7 @@ namespace CPSCore.IO.Subject
                 {
                     re.Read(encodedBytes, 0, 2);
                     re.Read(encodedBytes, 0, 256);
-                    seizuresInfo = ReplaceNL(myCode.GetString(encodedBytes, 0, 256).Trim());
+                    seizuresInfo = ReplaceNL(encoding.GetString(encodedBytes, 0, 256).Trim());
                 }
                 catch (Exception ex)
                 {
@@ -390,9 +389,9 @@ namespace CPSCore.IO.Subject
                     // data.
                     re.Read(encodedBytes, 0, 2);
                     re.Read(encodedBytes, 0, 5);
-                    myCode.GetString(encodedBytes, 0, 5);
+                    encoding.GetString(encodedBytes, 0, 5);
                     re.Read(encodedBytes, 0, 5);
-                    tempString = myCode.GetString(encodedBytes, 0, 5).Trim();
+                    tempString = encoding.GetString(encodedBytes, 0, 5).Trim();
                     if (tempString.Length > 0)
                     {
                         // Numeric code to enum name. An unknown number gives null and the field is
@@ -415,7 +414,7 @@ namespace CPSCore.IO.Subject
                 try
                 {
                     re.Read(encodedBytes, 0, 5);
-                    tempString = myCode.GetString(encodedBytes, 0, 5).Trim();
+                    tempString = encoding.GetString(encodedBytes, 0, 5).Trim();
                     if (tempString.Length > 0)
                     {
                         tempString = Enum.GetName(typeof(CPS.LegacyMaritalStatusType), (int.Parse(tempString)));
@@ -436,7 +435,7 @@ namespace CPSCore.IO.Subject
                 try
                 {
                     re.Read(encodedBytes, 0, 5);
-                    tempString = myCode.GetString(encodedBytes, 0, 5).Trim();
+                    tempString = encoding.GetString(encodedBytes, 0, 5).Trim();
                     if (tempString.Length > 0)
                     {
                         tempString = Enum.GetName(typeof(CPS.HealthType), (int.Parse(tempString)));
@@ -457,7 +456,7 @@ namespace CPSCore.IO.Subject
                 try
                 {
                     re.Read(encodedBytes, 0, 5);
-                    tempString = myCode.GetString(encodedBytes, 0, 5).Trim();
+                    tempString = encoding.GetString(encodedBytes, 0, 5).Trim();
                     // The sleep code is kept as raw text, with no enum mapping. "0" means not set.
                     if (tempString.Length > 0 && tempString != "0")
                     {
@@ -477,7 +476,7 @@ namespace CPSCore.IO.Subject
                     re.Read(encodedBytes, 0, 5);
                     // int.Parse accepts leading and trailing spaces, so left-padded values such as
                     // "  2003" parse.
-                    year = int.Parse(myCode.GetString(encodedBytes, 0, 5));
+                    year = int.Parse(encoding.GetString(encodedBytes, 0, 5));
                 }
                 catch (Exception ex)
                 {
@@ -493,7 +492,7 @@ namespace CPSCore.IO.Subject
                 {
                     // MONTH
                     re.Read(encodedBytes, 0, 5);
-                    month = int.Parse(myCode.GetString(encodedBytes, 0, 5));
+                    month = int.Parse(encoding.GetString(encodedBytes, 0, 5));
                 }
                 catch (Exception ex)
                 {
@@ -507,7 +506,7 @@ namespace CPSCore.IO.Subject
                 {
                     // DAY
                     re.Read(encodedBytes, 0, 5);
-                    day = int.Parse(myCode.GetString(encodedBytes, 0, 5));
+                    day = int.Parse(encoding.GetString(encodedBytes, 0, 5));
                 }
                 catch (Exception ex)
                 {
@@ -522,7 +521,7 @@ namespace CPSCore.IO.Subject
                 {
                     // HOUR
                     re.Read(encodedBytes, 0, 5);
-                    hour = int.Parse(myCode.GetString(encodedBytes, 0, 5));
+                    hour = int.Parse(encoding.GetString(encodedBytes, 0, 5));
                 }
                 catch (Exception ex)
                 {
@@ -537,7 +536,7 @@ namespace CPSCore.IO.Subject
                 {
                     // MINUTE
                     re.Read(encodedBytes, 0, 5);
-                    minute = int.Parse(myCode.GetString(encodedBytes, 0, 5));
+                    minute = int.Parse(encoding.GetString(encodedBytes, 0, 5));
                 }
                 catch (Exception ex)
                 {
@@ -552,7 +551,7 @@ namespace CPSCore.IO.Subject
                 {
                     // SECOND
                     re.Read(encodedBytes, 0, 5);
-                    second = int.Parse(myCode.GetString(encodedBytes, 0, 5));
+                    second = int.Parse(encoding.GetString(encodedBytes, 0, 5));
                 }
                 catch (Exception ex)
                 {
@@ -571,7 +570,7 @@ namespace CPSCore.IO.Subject
                     // No line break is read before the street, which matches Serialize writing one
                     // straight after the creation seconds.
                     re.Read(encodedBytes, 0, 256);
-                    string streetAddress = ReplaceNL(myCode.GetString(encodedBytes, 0, 256).Trim());
+                    string streetAddress = ReplaceNL(encoding.GetString(encodedBytes, 0, 256).Trim());
                     if (streetAddress.Length > 0)
                     {
                         subject.CreateInformationItem("street-addresses", "list", string.Empty, IgnoreValidationErrors)
@@ -592,7 +591,7 @@ namespace CPSCore.IO.Subject
                 {
                     re.Read(encodedBytes, 0, 2);
                     re.Read(encodedBytes, 0, 256);
-                    otherInfo = ReplaceNL(myCode.GetString(encodedBytes, 0, 256).Trim());
+                    otherInfo = ReplaceNL(encoding.GetString(encodedBytes, 0, 256).Trim());
                 }
                 catch (Exception ex)
                 {
@@ -640,7 +639,7 @@ namespace CPSCore.IO.Subject
             // This always writes UTF-8 and ignores any encoding passed to Deserialize. Non-ASCII
             // text takes more bytes than characters, so padding by characters can let a field be
             // cut off partway through a multi-byte character.
-            Encoding myCode = Encoding.UTF8;
+            Encoding encoding = Encoding.UTF8;
             byte[] space = new byte[] { 0x20 };
             byte[] newline = new byte[] { 0x0D, 0x0A };
             // Minor is written as two digits, so version 1.5 becomes " 1.05". Parsing that back
@@ -648,59 +647,59 @@ namespace CPSCore.IO.Subject
             string str = string.Format("{0}.{1:00}", subject.Version.Major, subject.Version.Minor);
             // Each Write uses a fixed count. A longer value is truncated to the field width, and a
             // value shorter in bytes than the count throws.
-            stream.Write(myCode.GetBytes(str.PadLeft(5)), 0, 5);
+            stream.Write(encoding.GetBytes(str.PadLeft(5)), 0, 5);
             // Separator byte that Deserialize consumes after the version.
             stream.Write(space, 0, 1);
-            stream.Write(myCode.GetBytes(subject.Id.PadRight(32)), 0, 32);
+            stream.Write(encoding.GetBytes(subject.Id.PadRight(32)), 0, 32);
             str = subject.GetInformationItemValue("lastname");
-            stream.Write(myCode.GetBytes(str.PadRight(14)), 0, 14);
+            stream.Write(encoding.GetBytes(str.PadRight(14)), 0, 14);
             str = subject.GetInformationItemValue("firstname");
-            stream.Write(myCode.GetBytes(str.PadRight(14)), 0, 14);
+            stream.Write(encoding.GetBytes(str.PadRight(14)), 0, 14);
             str = subject.GetInformationItemValue("middlename");
-            stream.Write(myCode.GetBytes(str.PadRight(14)), 0, 14);
+            stream.Write(encoding.GetBytes(str.PadRight(14)), 0, 14);
             str = subject.GetInformationItemValue("educations.education");
-            stream.Write(myCode.GetBytes(str.PadRight(24)), 0, 24);
+            stream.Write(encoding.GetBytes(str.PadRight(24)), 0, 24);
             str = subject.GetInformationItemValue("ethnicities.ethnicity");
-            stream.Write(myCode.GetBytes(str.PadRight(24)), 0, 24);
+            stream.Write(encoding.GetBytes(str.PadRight(24)), 0, 24);
             str = subject.GetInformationItemValue("citizenships.citizenship");
-            stream.Write(myCode.GetBytes(str.PadRight(24)), 0, 24);
+            stream.Write(encoding.GetBytes(str.PadRight(24)), 0, 24);
             str = subject.GetInformationItemValue("ssn");
-            stream.Write(myCode.GetBytes(str.PadRight(14)), 0, 14);
+            stream.Write(encoding.GetBytes(str.PadRight(14)), 0, 14);
             str = subject.GetInformationItemValue("dateofbirth");
             int statage = 0;
             try
             {
                 DateTime dob = DateTime.Parse(str);
-                stream.Write(myCode.GetBytes(dob.ToString("yyyy/MM/dd", System.Globalization.CultureInfo.InvariantCulture).PadRight(14)), 0, 14);
+                stream.Write(encoding.GetBytes(dob.ToString("yyyy/MM/dd", System.Globalization.CultureInfo.InvariantCulture).PadRight(14)), 0, 14);
                 // This age uses 365.25-day years and is written to the field that Deserialize
                 // discards. It stays 0 when there is no parseable date of birth.
                 statage = (int)((DateTime.Now - dob).TotalDays / 365.25);
             }
             catch
             {
-                stream.Write(myCode.GetBytes(string.Empty.PadRight(14)), 0, 14);
+                stream.Write(encoding.GetBytes(string.Empty.PadRight(14)), 0, 14);
             }
             stream.Write(newline, 0, 2);
             str = this.GetDataSectionItem(subject, "health");
-            stream.Write(myCode.GetBytes(str.PadRight(256)), 0, 256);
+            stream.Write(encoding.GetBytes(str.PadRight(256)), 0, 256);
             stream.Write(newline, 0, 2);
             str = this.GetDataSectionItem(subject, "drugs");
-            stream.Write(myCode.GetBytes(str.PadRight(256)), 0, 256);
+            stream.Write(encoding.GetBytes(str.PadRight(256)), 0, 256);
             stream.Write(newline, 0, 2);
             str = this.GetDataSectionItem(subject, "polygraph");
-            stream.Write(myCode.GetBytes(str.PadRight(256)), 0, 256);
+            stream.Write(encoding.GetBytes(str.PadRight(256)), 0, 256);
             stream.Write(newline, 0, 2);
             str = this.GetDataSectionItem(subject, "cardiovascular");
-            stream.Write(myCode.GetBytes(str.PadRight(256)), 0, 256);
+            stream.Write(encoding.GetBytes(str.PadRight(256)), 0, 256);
             stream.Write(newline, 0, 2);
             str = this.GetDataSectionItem(subject, "psychiatric");
-            stream.Write(myCode.GetBytes(str.PadRight(256)), 0, 256);
+            stream.Write(encoding.GetBytes(str.PadRight(256)), 0, 256);
             stream.Write(newline, 0, 2);
             str = this.GetDataSectionItem(subject, "seizures");
-            stream.Write(myCode.GetBytes(str.PadRight(256)), 0, 256);
+            stream.Write(encoding.GetBytes(str.PadRight(256)), 0, 256);
             stream.Write(newline, 0, 2);
 
-            stream.Write(myCode.GetBytes(statage.ToString("0").PadLeft(5)), 0, 5);
+            stream.Write(encoding.GetBytes(statage.ToString("0").PadLeft(5)), 0, 5);
             str = subject.GetInformationItemValue("sex");
             try
             {
@@ -711,7 +710,7 @@ namespace CPSCore.IO.Subject
             catch
             {
             }
-            stream.Write(myCode.GetBytes(str.PadLeft(5)), 0, 5);
+            stream.Write(encoding.GetBytes(str.PadLeft(5)), 0, 5);
             str = subject.GetInformationItemValue("maritalstatus");
             try
             {
@@ -720,7 +719,7 @@ namespace CPSCore.IO.Subject
             catch
             {
             }
-            stream.Write(myCode.GetBytes(str.PadLeft(5)), 0, 5);
+            stream.Write(encoding.GetBytes(str.PadLeft(5)), 0, 5);
             str = subject.GetInformationItemValue("health");
             try
             {
@@ -729,22 +728,22 @@ namespace CPSCore.IO.Subject
             catch
             {
             }
-            stream.Write(myCode.GetBytes(str.PadLeft(5)), 0, 5);
+            stream.Write(encoding.GetBytes(str.PadLeft(5)), 0, 5);
             str = subject.GetInformationItemValue("sleep");
-            stream.Write(myCode.GetBytes(str.PadLeft(5)), 0, 5);
-            stream.Write(myCode.GetBytes(subject.Created.Year.ToString().PadLeft(5)), 0, 5);
-            stream.Write(myCode.GetBytes(subject.Created.Month.ToString().PadLeft(5)), 0, 5);
-            stream.Write(myCode.GetBytes(subject.Created.Day.ToString().PadLeft(5)), 0, 5);
-            stream.Write(myCode.GetBytes(subject.Created.Hour.ToString().PadLeft(5)), 0, 5);
-            stream.Write(myCode.GetBytes(subject.Created.Minute.ToString().PadLeft(5)), 0, 5);
-            stream.Write(myCode.GetBytes(subject.Created.Second.ToString().PadLeft(5)), 0, 5);
+            stream.Write(encoding.GetBytes(str.PadLeft(5)), 0, 5);
+            stream.Write(encoding.GetBytes(subject.Created.Year.ToString().PadLeft(5)), 0, 5);
+            stream.Write(encoding.GetBytes(subject.Created.Month.ToString().PadLeft(5)), 0, 5);
+            stream.Write(encoding.GetBytes(subject.Created.Day.ToString().PadLeft(5)), 0, 5);
+            stream.Write(encoding.GetBytes(subject.Created.Hour.ToString().PadLeft(5)), 0, 5);
+            stream.Write(encoding.GetBytes(subject.Created.Minute.ToString().PadLeft(5)), 0, 5);
+            stream.Write(encoding.GetBytes(subject.Created.Second.ToString().PadLeft(5)), 0, 5);
 
             stream.Write(newline, 0, 2);
             str = subject.GetInformationItemValue("street-addresses.address.street");
-            stream.Write(myCode.GetBytes(str.PadRight(256)), 0, 256);
+            stream.Write(encoding.GetBytes(str.PadRight(256)), 0, 256);
             stream.Write(newline, 0, 2);
             str = this.GetDataSectionItem(subject, "other");
-            stream.Write(myCode.GetBytes(str.PadRight(256)), 0, 256);
+            stream.Write(encoding.GetBytes(str.PadRight(256)), 0, 256);
             stream.Write(newline, 0, 2);
         }
         /// <summary>
