@@ -227,13 +227,13 @@ namespace Prinonia.Core.Firmware
                 if (length > (241 + byteCount))
                 {
                     string fromBytes = Encoding.UTF8.GetString(buffer, offset + 242, byteCount).Trim();
-                    foreach (string pailr in fromBytes.Split('\n'))
+                    foreach (string line in fromBytes.Split('\n'))
                     {
-                        int idx = pailr.Trim().IndexOf("=");
+                        int idx = line.Trim().IndexOf("=");
                         if (idx > 0)
                         {
-                            string key = pailr.Substring(0, idx);
-                            string value = pailr.Substring(idx + 1);
+                            string key = line.Substring(0, idx);
+                            string value = line.Substring(idx + 1);
                             metadata.PutExtra(key, value);
                         }
                     }
@@ -260,21 +260,21 @@ namespace Prinonia.Core.Firmware
         {
             if (format == ComponentMetadataFormat.HumanReadable)
             {
-                string sFirst12 = string.Format("# Firmware Type: {0}\n# MD5: {1}\n# Blocks: {2}\n# Vendor: {3}\n# Version: {4}\n# Date: {5}\n# IsOfficialBuild: {6}\n# GitHash: {7}\n",
+                string outValue = string.Format("# Firmware Type: {0}\n# MD5: {1}\n# Blocks: {2}\n# Vendor: {3}\n# Version: {4}\n# Date: {5}\n# IsOfficialBuild: {6}\n# GitHash: {7}\n",
                     FirmwareType.ToString(), HexEncoder.GetString(MD5Checksum), SizeInBlocks, Vendor, Version, Date.UtcDateTime.ToShortDateString(), IsOfficialBuild, HexEncoder.GetString(GitCommit));
 
                 if (BundleVersion.Major > 0)
                 {
-                    sFirst12 += $"# Bundle Version: {BundleVersion.Major}\n";
+                    outValue += $"# Bundle Version: {BundleVersion.Major}\n";
                 }
 
                 foreach (KeyValuePair<string, string> pair in Extra)
                 {
-                    sFirst12 += $"# Extra: {pair.Key}={pair.Value}\n";
+                    outValue += $"# Extra: {pair.Key}={pair.Value}\n";
                 }
 
                 // Strip last \n
-                return sFirst12.Substring(0, sFirst12.Length - 1);
+                return outValue.Substring(0, outValue.Length - 1);
             }
             else
             {
