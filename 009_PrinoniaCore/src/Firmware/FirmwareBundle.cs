@@ -33,11 +33,11 @@ namespace Prinonia.Core.Firmware
             return bundle;
         }
 
-        public static FirmwareBundle Load(Stream outputStream)
+        public static FirmwareBundle Load(Stream inputStream)
         {
             FirmwareBundle bundle = new FirmwareBundle();
 
-            using (ZipArchive archive = new ZipArchive(outputStream, ZipArchiveMode.Read, false))
+            using (ZipArchive archive = new ZipArchive(inputStream, ZipArchiveMode.Read, false))
             {
                 foreach (ZipArchiveEntry file in archive.Entries)
                 {
@@ -64,9 +64,9 @@ namespace Prinonia.Core.Firmware
             return bundle;
         }
 
-        public static FirmwareBundleMetadata GetMetadata(Stream outputStream)
+        public static FirmwareBundleMetadata GetMetadata(Stream inputStream)
         {
-            using (ZipArchive archive = new ZipArchive(outputStream, ZipArchiveMode.Read, false))
+            using (ZipArchive archive = new ZipArchive(inputStream, ZipArchiveMode.Read, false))
             {
                 if (archive.Entries.Any(e => e.Name == "metadata"))
                 {
