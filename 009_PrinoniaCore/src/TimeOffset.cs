@@ -128,11 +128,9 @@ namespace Prinonia.Core
 		/// </summary>
 		/// <param name="offset">The offset from the beginning in hours.</param>
 		/// <returns>The new TimeOffset.</returns>
-		public static TimeOffset HoursFromBeginning(double minutes)
+		public static TimeOffset HoursFromBeginning(double hours)
 		{
-			// The parameter is named minutes but is read as hours: HoursFromBeginning(1.5) gives 1
-			// hour 30 minutes.
-			return new TimeOffset(TimeSpan.FromHours(minutes), TimeOffsetKind.Beginning);
+			return new TimeOffset(TimeSpan.FromHours(hours), TimeOffsetKind.Beginning);
 		}
 
 		/// <summary>
@@ -180,10 +178,9 @@ namespace Prinonia.Core
 		/// </summary>
 		/// <param name="offset">The offset from the end in hours.</param>
 		/// <returns>The new TimeOffset.</returns>
-		public static TimeOffset HoursFromEnd(double minutes)
+		public static TimeOffset HoursFromEnd(double hours)
 		{
-			// The parameter is named minutes but is read as hours, as in HoursFromBeginning.
-			return new TimeOffset(TimeSpan.FromHours(minutes), TimeOffsetKind.End);
+			return new TimeOffset(TimeSpan.FromHours(hours), TimeOffsetKind.End);
 		}
 
 		/// <summary>
