@@ -459,7 +459,7 @@ namespace CPSCore.IO.Chart
                             double userOffset = 0;
                             int frequency = 0;
                             bool isVisible = true;
-                            List<Edit> panB_edits = new List<Edit>();
+                            List<Edit> edits = new List<Edit>();
                             bool useActiveRanges = false;
                             bool detrendVisualization = false;
                             bool detrendExplicit = false;
@@ -488,7 +488,7 @@ namespace CPSCore.IO.Chart
                                                 // this channel's index, with the negated index as
                                                 // offset. For the third channel that is Edit(Ignore,
                                                 // 2, -2).
-                                                panB_edits.Add(new Edit(EditType.Ignore, chart.ChannelsCount, -chart.ChannelsCount));
+                                                edits.Add(new Edit(EditType.Ignore, chart.ChannelsCount, -chart.ChannelsCount));
                                             }
                                             break;
                                         case "usergain":
@@ -712,7 +712,7 @@ namespace CPSCore.IO.Chart
                                                     // 0.
                                                     Edit edit = new Edit(type, start, end);
                                                     edit.Enabled = enable;
-                                                    panB_edits.Add(edit);
+                                                    edits.Add(edit);
                                                 }
                                             }
                                             break;
@@ -791,8 +791,8 @@ namespace CPSCore.IO.Chart
                                                             // setter is reset for each attribute element.
                                                             if (processAttribute != null)
                                                             {
-                                                                int milliVolts = CPSUtil.GetMmHg(channelReader.Value);
-                                                                processAttribute(milliVolts);
+                                                                int mmHg = CPSUtil.GetMmHg(channelReader.Value);
+                                                                processAttribute(mmHg);
                                                             }
                                                             break;
                                                     }
@@ -869,7 +869,7 @@ namespace CPSCore.IO.Chart
                             // saved here and restored after the call so that replaying stored
                             // edits does not count as a change.
                             isDirty = chart.IsDirty;
-                            ch.AddEdits(panB_edits);
+                            ch.AddEdits(edits);
                             chart.IsDirty = isDirty;
                             ch.SetFilterMaskWithoutRaisingEvents(filters);
 
