@@ -578,19 +578,19 @@ namespace CPSCore.IO.Chart
 			s.WriteLine(string.Format("Fastest sample rate (Hz): 60")); // all channels in this file are interpolated to be 60hz
 			
 			// Number of samples
-			double chartFastestSampleRate = int.MaxValue;
+			double chartSlowestSampleRate = int.MaxValue;
 			int chartSamples = 0;
 			foreach (Channel channel in obj.GetChannelsEnumerable())
 			{
-				if (channel.Frequency < chartFastestSampleRate)
+				if (channel.Frequency < chartSlowestSampleRate)
 				{
-					chartFastestSampleRate = channel.Frequency;
+					chartSlowestSampleRate = channel.Frequency;
 					chartSamples = channel.Data.Count;
 				}
 			}
 
 			// Save this for calculation at data writing time
-			chartSamples = (int)((double)chartSamples / chartFastestSampleRate) * 60;
+			chartSamples = (int)((double)chartSamples / chartSlowestSampleRate) * 60;
 			s.WriteLine(string.Format("Number of samples: {0}", chartSamples));
 			s.WriteLine(string.Format("Number of channels: {0}", obj.ChannelsCount));
 			AddHeaderNData(obj, "UPneumo", channelNames, channelData, chartSamples);
