@@ -245,32 +245,32 @@ namespace CPSCore.IO.Chart
             {
                 // Time of row i in hundredths of a second at 60 Hz, e.g. row 90 gives 150, printed
                 // as 00:01.50.
-                int tm = (int)(i / 60.0 * 100); // centiseconds
-                int tt = (int)(tm / 100);
-                int m = tt / 60;
+                int timeInHundreds = (int)(i / 60.0 * 100); // centiseconds
+                int totalSeconds = (int)(timeInHundreds / 100);
+                int minutes = totalSeconds / 60;
                 string lbl = "";
-                foreach (Event annotation in events)
+                foreach (Event evt in events)
                 {
                     // Begin and End are 1-based sample numbers, so subtracting 1 matches the
                     // 0-based row index. An annotation has Begin equal to End, so it never labels
                     // a row through this test.
-                    if (i >= annotation.Begin - 1 && i < annotation.End - 1)
+                    if (i >= evt.Begin - 1 && i < evt.End - 1)
                     {
-                        lbl = annotation.Label;
+                        lbl = evt.Label;
                         break;
                     }
                     // The sign of Answer carries Yes or No; its magnitude is the 1-based answer
                     // sample. An answer of 0 never matches because no row index is -1.
-                    if (i == Math.Abs(annotation.Answer) - 1)
+                    if (i == Math.Abs(evt.Answer) - 1)
                     {
-                        lbl = (annotation.Answer > 0) ? "Yes" : "No";
+                        lbl = (evt.Answer > 0) ? "Yes" : "No";
                         break;
                     }
                 }
                 // Label column is left-padded with dashes to at least 8 characters.
                 while (lbl.Length < 8) { lbl = "-" + lbl; }
                 string dataLine = string.Format("{0,6}{1,9}{2,9}",  i + 1,
-                                                                    string.Format ("{0:00}:{1:00}.{2:00}", m, tt % 60, tm % 100),
+                                                                    string.Format ("{0:00}:{1:00}.{2:00}", minutes, totalSeconds % 60, timeInHundreds % 100),
                                                                     lbl);
                 foreach (double[] ch in data)
                 {
