@@ -387,7 +387,7 @@ namespace CPSCore
 
                     // 0.12 s of samples is the fixed rise time of each redrawn beat. At 30 Hz that
                     // is 3 samples.
-                    int RESPIRATION_BLEBEP_PIXEL_HEIGHT = (int)((double)(0.12 * (double)frequency));
+                    int beatRiseSamples = (int)((double)(0.12 * (double)frequency));
 
                     // When no trough lies past the offset, the last beat is forced to end 0.12 s
                     // before the buffer's end, at onset's level. This reads the peak of the beat
@@ -401,7 +401,7 @@ namespace CPSCore
                         dr.Min = ranges[beginMinIx].Min;
                         dr.Max = ranges[beginMinIx - 1 < 0 ? 0 : beginMinIx - 1].Max;
                         dr.MaxIndex = data.Length - 1;
-                        dr.MinIndex = dr.MaxIndex - RESPIRATION_BLEBEP_PIXEL_HEIGHT;
+                        dr.MinIndex = dr.MaxIndex - beatRiseSamples;
 
                         offset = dr.MinIndex;
                         data[offset] = data[onset];
@@ -428,7 +428,7 @@ namespace CPSCore
                         ranges[0].Min = ranges[endMinIx].Min;
                         ranges[0].Max = ranges[endMinIx].Max;
                         ranges[0].MinIndex = 0;
-                        ranges[0].MaxIndex = ranges[0].MinIndex + RESPIRATION_BLEBEP_PIXEL_HEIGHT;
+                        ranges[0].MaxIndex = ranges[0].MinIndex + beatRiseSamples;
                         onset = 0;
                         data[onset] = data[offset];
                     }
@@ -477,7 +477,7 @@ namespace CPSCore
 
                     for (int ix = beginMinIx; ix <= System.Math.Min(intEndEdge - 1, ranges.Length - 1); ix++)
                     {
-                        ranges[ix].MaxIndex = (int)(ranges[ix].MinIndex + RESPIRATION_BLEBEP_PIXEL_HEIGHT);
+                        ranges[ix].MaxIndex = (int)(ranges[ix].MinIndex + beatRiseSamples);
                         ranges[ix].Max = (double)((double)ranges[(beginMinIx - 1 < 0 ? 0 : beginMinIx - 1)].Max + (double)((double)doubleDataLen * newIntervalAmpDelta));
                         doubleDataLen++;
                     }
