@@ -139,7 +139,7 @@ namespace CPSCore
             // At 30 Hz, increment is 7 and incrementDots is 6. A frequency below 5 Hz makes
             // incrementDots 0, and then the loop never advances.
             int increment = (int)(frequency * 0.25);
-            int incrementDots = (int)((double)((double)frequency) * 0.2);
+            int incrementDots = (int)((double)frequency * 0.2);
 
             double avgA, avgB, avgC;
             double slopeA, slopeB;
@@ -232,7 +232,7 @@ namespace CPSCore
         {
             double doubleFreq = (double)frequency;
             int onset = (int)((double)(doubleFreq * (double)(edit.Onset / 1000f)) - 1.0);
-            int offset = (int)((double)((double)doubleFreq * (double)(edit.Offset / 1000f)) - 1.0);
+            int offset = (int)((double)(doubleFreq * (double)(edit.Offset / 1000f)) - 1.0);
 
             if (edit.Type == EditType.Clip)
             {
@@ -243,22 +243,22 @@ namespace CPSCore
                     double min = (data == null) ? Double.MinValue : data.Min();
                     double max = (data == null) ? Double.MaxValue : data.Max();
 
-                    onset = (int)((double)(edit.Onset - max));
+                    onset = (int)(edit.Onset - max);
 
                     int count = 0;
                     int negCount = 0;
                     // min - max is never positive for real data, so range is always forced to 1
                     // here. The percent test then compares raw differences from max.
-                    double range = (double)(min - max);
+                    double range = min - max;
                     if (range <= 0)
                     {
                         range = 1;
                     }
 
-                    double percent = ((double)onset / (double)range);
+                    double percent = ((double)onset / range);
                     for (int ix = 0; ix < data.Length; ix++)
                     {
-                        if ((double)(data[ix] - max) / (double)range >= (double)percent)
+                        if ((data[ix] - max) / range >= percent)
                         {
                             count++;
                         }
@@ -284,13 +284,13 @@ namespace CPSCore
                     // Each sample is clamped against min first and then max. Only one of the two
                     // was replaced by the clip level, so the other is set to the data's opposite
                     // extreme and has no effect.
-                    for (int ix = 0; ix < (int)data.Length; ix++)
+                    for (int ix = 0; ix < data.Length; ix++)
                     {
-                        if (data[ix] > (double)min)
+                        if (data[ix] > min)
                         {
                             data[ix] = min;
                         }
-                        if (data[ix] < (double)max)
+                        if (data[ix] < max)
                         {
                             data[ix] = max;
                         }
@@ -303,16 +303,16 @@ namespace CPSCore
                     double onsetPercent = ((double)edit.Onset * 0.001);
                     double max = data.Max();
                     double min = data.Min();
-                    double range = (double)((double)max - (double)min);
-                    double edge = (double)((double)min + (double)(range * (double)onsetPercent));
+                    double range = max - min;
+                    double edge = min + range * onsetPercent;
 
-                    for (int ix = 0; ix < (int)data.Length; ix++)
+                    for (int ix = 0; ix < data.Length; ix++)
                     {
                         // Above half the range the clip caps the peaks; at or below half it raises
                         // the troughs to the edge.
                         if (onsetPercent > 0.5)
                         {
-                            if (data[ix] > (double)edge)
+                            if (data[ix] > edge)
                             {
                                 data[ix] = edge;
                             }
@@ -376,18 +376,18 @@ namespace CPSCore
                     // This is the edited span in ms. Dividing by the mean beat length in ms, and
                     // adding 0.5 to round, gives how many beats to draw. For example, a 3000 ms
                     // span with 800 ms beats gives 4.25, rounded to 4.
-                    double doubleMsDataLen = (((double)doubleDataLen * 1000.0) / (double)frequency);
+                    double doubleMsDataLen = ((doubleDataLen * 1000.0) / (double)frequency);
 
                     doubleDataLen = ((double)data.Length / (double)frequency) * 1000.0;
-                    doubleDataLen = ((double)doubleDataLen / (double)ranges.Length);
+                    doubleDataLen = (doubleDataLen / (double)ranges.Length);
 
-                    doubleDataLen = (((double)doubleMsDataLen / doubleDataLen) + 0.5);
+                    doubleDataLen = ((doubleMsDataLen / doubleDataLen) + 0.5);
 
                     int intDataLen = (int)doubleDataLen;
 
                     // 0.12 s of samples is the fixed rise time of each redrawn beat. At 30 Hz that
                     // is 3 samples.
-                    int beatRiseSamples = (int)((double)(0.12 * (double)frequency));
+                    int beatRiseSamples = (int)(0.12 * (double)frequency);
 
                     // When no trough lies past the offset, the last beat is forced to end 0.12 s
                     // before the buffer's end, at onset's level. This reads the peak of the beat
@@ -441,13 +441,13 @@ namespace CPSCore
 
                         for (int ix = offset; ix < data.Length; ix++)
                         {
-                            data[ix] = (double)((data[ix] - delta));
+                            data[ix] = data[ix] - delta;
                         }
 
                         for (int ix = endMinIx; ix < ranges.Length; ix++)
                         {
-                            ranges[ix].Min = (double)((ranges[ix].Min - delta));
-                            ranges[ix].Max = (double)((ranges[ix].Max - delta));
+                            ranges[ix].Min = ranges[ix].Min - delta;
+                            ranges[ix].Max = ranges[ix].Max - delta;
                         }
                     }
 
@@ -456,29 +456,29 @@ namespace CPSCore
                     // Trough levels and positions are spread linearly across intDataLen steps,
                     // from the start beat to the end beat. An intDataLen of 0 divides by zero and
                     // gives infinities.
-                    double newIntervalAmpDelta = (double)(ranges[endMinIx].Min - ranges[beginMinIx].Min) / doubleDataLen;
+                    double newIntervalAmpDelta = (ranges[endMinIx].Min - ranges[beginMinIx].Min) / doubleDataLen;
                     double newIntervalDataIncrement = (1.0 / doubleDataLen) * (double)(ranges[endMinIx].MinIndex - ranges[beginMinIx].MinIndex);
                     doubleDataLen = 0;
 
-                    int intEndEdge = ((int)beginMinIx + (int)intDataLen);
+                    int intEndEdge = (beginMinIx + intDataLen);
                     for (int ix = beginMinIx; ix <= System.Math.Min(intEndEdge, ranges.Length - 1); ix++)
                     {
                         ranges[ix].MinIndex = (int)(ranges[beginMinIx].MinIndex + doubleDataLen * newIntervalDataIncrement);
-                        ranges[ix].Min = ranges[beginMinIx].Min + ((double)doubleDataLen * newIntervalAmpDelta);
+                        ranges[ix].Min = ranges[beginMinIx].Min + (doubleDataLen * newIntervalAmpDelta);
                         doubleDataLen++;
                     }
 
-                    doubleDataLen = (double)((double)intDataLen + 1.0);
+                    doubleDataLen = (double)intDataLen + 1.0;
                     // Peaks ramp over intDataLen + 1 steps, starting from the peak just before the
                     // edit, or beat 0 when there is none.
-                    newIntervalAmpDelta = (double)((double)ranges[endMinIx].Max - (double)ranges[beginMinIx - 1 < 0 ? 0 : beginMinIx - 1].Max);
-                    newIntervalAmpDelta = (double)newIntervalAmpDelta / doubleDataLen;
+                    newIntervalAmpDelta = ranges[endMinIx].Max - ranges[beginMinIx - 1 < 0 ? 0 : beginMinIx - 1].Max;
+                    newIntervalAmpDelta = newIntervalAmpDelta / doubleDataLen;
                     doubleDataLen = 0;
 
                     for (int ix = beginMinIx; ix <= System.Math.Min(intEndEdge - 1, ranges.Length - 1); ix++)
                     {
-                        ranges[ix].MaxIndex = (int)(ranges[ix].MinIndex + beatRiseSamples);
-                        ranges[ix].Max = (double)((double)ranges[(beginMinIx - 1 < 0 ? 0 : beginMinIx - 1)].Max + (double)((double)doubleDataLen * newIntervalAmpDelta));
+                        ranges[ix].MaxIndex = ranges[ix].MinIndex + beatRiseSamples;
+                        ranges[ix].Max = ranges[(beginMinIx - 1 < 0 ? 0 : beginMinIx - 1)].Max + doubleDataLen * newIntervalAmpDelta;
                         doubleDataLen++;
                     }
 
@@ -487,14 +487,14 @@ namespace CPSCore
                     // Length - 2.
                     for (int ix = beginMinIx; ix <= System.Math.Min(intEndEdge - 1, ranges.Length - 2); ix++)
                     {
-                        newIntervalAmpDelta = (double)((double)ranges[ix].Max - (double)ranges[ix].Min);
-                        newIntervalAmpDelta = (double)newIntervalAmpDelta / (ranges[ix].MaxIndex - ranges[ix].MinIndex);
+                        newIntervalAmpDelta = ranges[ix].Max - ranges[ix].Min;
+                        newIntervalAmpDelta = newIntervalAmpDelta / (ranges[ix].MaxIndex - ranges[ix].MinIndex);
 
                         int intTmp = ranges[ix].MinIndex;
                         int interval = 0;
                         while (intTmp <= ranges[ix].MaxIndex)
                         {
-                            data[intTmp] = (double)(data[ranges[ix].MinIndex] + ((double)((double)interval * newIntervalAmpDelta)));
+                            data[intTmp] = data[ranges[ix].MinIndex] + (double)interval * newIntervalAmpDelta;
                             intTmp++;
                             interval++;
                         }
@@ -503,14 +503,14 @@ namespace CPSCore
                         // the fall is always drawn.
                         if (ix != intEndEdge)
                         {
-                            newIntervalAmpDelta = (double)((double)ranges[ix + 1].Min) - (double)ranges[ix].Max;
-                            newIntervalAmpDelta = (double)newIntervalAmpDelta / (ranges[ix + 1].MinIndex - ranges[ix].MaxIndex);
+                            newIntervalAmpDelta = ranges[ix + 1].Min - ranges[ix].Max;
+                            newIntervalAmpDelta = newIntervalAmpDelta / (ranges[ix + 1].MinIndex - ranges[ix].MaxIndex);
 
                             intTmp = ranges[ix].MaxIndex;
                             interval = 0;
                             while (intTmp <= ranges[ix + 1].MinIndex)
                             {
-                                data[intTmp] = (double)((double)data[ranges[ix].MaxIndex] + ((double)interval * newIntervalAmpDelta));
+                                data[intTmp] = data[ranges[ix].MaxIndex] + (double)interval * newIntervalAmpDelta;
                                 intTmp++;
                                 interval++;
                             }
@@ -527,7 +527,7 @@ namespace CPSCore
                     }
                     if (edit.Type == EditType.Move)
                     {
-                        double delta = (double)(data[offset] - data[onset]);
+                        double delta = data[offset] - data[onset];
                         for (int ix = onset; ix <= offset; ix++)
                         {
                             data[ix] = data[onset];
@@ -535,19 +535,19 @@ namespace CPSCore
 
                         for (int ix = offset + 1; ix < data.Length; ix++)
                         {
-                            data[ix] = (double)((data[ix] - delta));
+                            data[ix] = data[ix] - delta;
                         }
                     }
                     else if (edit.Type == EditType.Interpolate)
                     {
-                        double delta = (double)(data[offset] - data[onset]);
+                        double delta = data[offset] - data[onset];
 
                         // Draws a straight line from onset to offset. If onset equals offset, this
                         // divides by zero, but data[onset] is still written back as it was.
-                        delta = (double)delta / (offset - onset);
+                        delta = delta / (offset - onset);
                         for (int ix = onset; ix <= offset; ix++)
                         {
-                            data[ix] = (double)(data[onset] + ((double)delta * (double)((int)ix - (int)onset)));
+                            data[ix] = data[onset] + delta * (double)(ix - onset);
                         }
                     }
                 }
@@ -623,7 +623,7 @@ namespace CPSCore
                     // taken to line up with the chart's channel indexes.
                     CPS.Channel cA = chartA.GetChannel(ix);
 
-                    if (cindat[ix] != (int)cA.Data.Count)
+                    if (cindat[ix] != cA.Data.Count)
                     {
                         success = false;
                     }
@@ -785,7 +785,7 @@ namespace CPSCore
                                 sb.Append(newItem);
                             }
                         }
-                        last = (int)data[ix2, ix];
+                        last = data[ix2, ix];
                     }
 
                 }
@@ -895,7 +895,7 @@ namespace CPSCore
                                 break;
                             }
 
-                            destIndex = (int)(ix * dstFreq) + iy;
+                            destIndex = (ix * dstFreq) + iy;
                             srcIndex = srcI;
                             double i = ((double)iy * intSrcToDstRatio) - (int)((double)iy * intSrcToDstRatio);
                             double t = sourceBuffer[srcT] - sourceBuffer[srcIndex];
@@ -941,7 +941,7 @@ namespace CPSCore
                 word = (word / GSRAMP) - GSROFFSET;
                 if (newSigMoniker.Method == SignalDescriptor.DescriptorMethod.Resistance)
                 {
-                    word = (double)(-word);
+                    word = -word;
                     word = (1000 / word);
                 }
 
@@ -966,7 +966,7 @@ namespace CPSCore
             double range = maxVal - minVal;
             for (int ix = 0; ix < data.Length; ix++)
             {
-                double word = (double)data[ix];
+                double word = data[ix];
                 data[ix] = (10000.0 * (word - minVal)) / range;
             }
 
@@ -984,7 +984,7 @@ namespace CPSCore
 
             for (int ix = 0; ix < data.Length; ix++)
             {
-                data[ix] = (double)(b1 + b0 * (double)data[ix]) * 100;
+                data[ix] = (b1 + b0 * data[ix]) * 100;
             }
         }
 
@@ -992,8 +992,8 @@ namespace CPSCore
         {
             // Display strings default to the raw extremes. A formatted value longer than 6
             // characters is shown as "****".
-            min = ((double)channel.RawData.Min).ToString("0.00");
-            max = ((double)channel.RawData.Max).ToString("0.00");
+            min = channel.RawData.Min.ToString("0.00");
+            max = channel.RawData.Max.ToString("0.00");
             label = String.Empty;
             if (channel.SignalDescriptor.Type == SignalDescriptor.DescriptorType.Electrodermal)
             {
@@ -1005,23 +1005,23 @@ namespace CPSCore
                 if (channel.SignalDescriptor.Method == SignalDescriptor.DescriptorMethod.Conductance)
                 {
                     label = "μS";
-                    min = (((double)channel.RawData.Min) * gain + offset).ToString("0.00");
-                    max = (((double)channel.RawData.Max) * gain + offset).ToString("0.00");
+                    min = (channel.RawData.Min * gain + offset).ToString("0.00");
+                    max = (channel.RawData.Max * gain + offset).ToString("0.00");
                 }
                 else if (channel.SignalDescriptor.Method == SignalDescriptor.DescriptorMethod.Resistance)
                 {
                     label = "kΩ";
                     // Resistance is stored negated, so the raw maximum gives the smallest kΩ and
                     // the two swap.
-                    min = (((double)((double)channel.RawData.Max) * gain + offset) * -1).ToString("0");
-                    max = (((double)((double)channel.RawData.Min) * gain + offset) * -1).ToString("0");
+                    min = ((channel.RawData.Max * gain + offset) * -1).ToString("0");
+                    max = ((channel.RawData.Min * gain + offset) * -1).ToString("0");
                 }
             }
             else if (channel.SignalDescriptor.Type == SignalDescriptor.DescriptorType.Cardiovascular && channel.SignalDescriptor.Method == SignalDescriptor.DescriptorMethod.Pneumatic)
             {
                 label = "mmHg";
-                min = ((double)((double)channel.RawData.Min * (double).01)).ToString("0.00");
-                max = ((double)((double)channel.RawData.Max * (double).01)).ToString("0.00");
+                min = (channel.RawData.Min * .01).ToString("0.00");
+                max = (channel.RawData.Max * .01).ToString("0.00");
             }
             if (min.Length > 6)
             {
@@ -1044,7 +1044,7 @@ namespace CPSCore
 
             int[] iData = new int[data.Length];
 
-            if ((int)data.Length <= 5)
+            if (data.Length <= 5)
             {
                 return;
             }
@@ -1063,7 +1063,7 @@ namespace CPSCore
                 // Spread the data.
                 for (int ix2 = ix - 2, ix3 = 0; ix2 <= ix + 2; ix2++, ix3++)
                 {
-                    sum += (double)(data[ix2] * COEF[ix3]);
+                    sum += data[ix2] * COEF[ix3];
                 }
 
                 sum /= 16.0d;
@@ -1094,8 +1094,8 @@ namespace CPSCore
 
             for (int ix = 0; ix < destData.Length; ix++)
             {
-                double temp = (double)(destData[ix] - destMin) / (double)destRange;
-                destData[ix] = (double)temp * range + min;
+                double temp = (destData[ix] - destMin) / destRange;
+                destData[ix] = temp * range + min;
             }
         }
 
@@ -1114,18 +1114,18 @@ namespace CPSCore
             {
                 if (ix == 0)
                 {
-                    dX[0] = dX[1] = dX[2] = (double)data[ix];
+                    dX[0] = dX[1] = dX[2] = data[ix];
                     dY[0] = dY[1] = dY[2] = (double)0;
                 }
 
                 dX[0] = dX[1];
                 dX[1] = dX[2];
-                dX[2] = (double)data[ix] / (double)SCDX0;
+                dX[2] = data[ix] / SCDX0;
 
                 dY[0] = dY[1];
                 dY[1] = dY[2];
-                dY[2] = (double)COEFMIX[0] * dX[0] + (double)COEFMIX[1] * dX[1] + (double)COEFMIX[2] * dX[2] + COEFY[0] * dY[0] + COEFY[1] * dY[1];
-                destData[ix] = (double)dY[2];
+                dY[2] = COEFMIX[0] * dX[0] + COEFMIX[1] * dX[1] + COEFMIX[2] * dX[2] + COEFY[0] * dY[0] + COEFY[1] * dY[1];
+                destData[ix] = dY[2];
             }
         }
 
@@ -1196,8 +1196,8 @@ namespace CPSCore
                     // Make end values mean-centered
                     for (int ix2 = 0; ix2 < endValues.Length; ix2++)
                     {
-                        double tval = (double)(endValues[ix2] - avgEndValue);
-                        endValues[ix2] = (double)tval * tval;
+                        double tval = endValues[ix2] - avgEndValue;
+                        endValues[ix2] = tval * tval;
                     }
                 }
 
@@ -1208,34 +1208,34 @@ namespace CPSCore
                 {
                     sum_X += endValues[ix2];
                     sum_Y += DeTrended[activeRangeStartOffset + ix2];
-                    sum_sqX += (double)(endValues[ix2] * endValues[ix2]);
-                    sum_sqY += (double)((double)DeTrended[activeRangeStartOffset + ix2] * (double)DeTrended[activeRangeStartOffset + ix2]);
-                    sum_xy += (double)((double)DeTrended[activeRangeStartOffset + ix2] * (double)endValues[ix2]);
+                    sum_sqX += endValues[ix2] * endValues[ix2];
+                    sum_sqY += DeTrended[activeRangeStartOffset + ix2] * DeTrended[activeRangeStartOffset + ix2];
+                    sum_xy += DeTrended[activeRangeStartOffset + ix2] * endValues[ix2];
                 }
 
                 // Calculate the regressions terms
-                sum_sqY -= (double)(sum_Y * sum_Y) / endValues.Length;
-                sum_sqX -= (double)((double)sum_X * (double)sum_X) / endValues.Length;
-                sum_xy -= (double)((double)sum_X * (double)sum_Y) / endValues.Length;
+                sum_sqY -= (sum_Y * sum_Y) / endValues.Length;
+                sum_sqX -= (sum_X * sum_X) / endValues.Length;
+                sum_xy -= (sum_X * sum_Y) / endValues.Length;
 
                 // Slope
-                double B = (double)sum_xy / sum_sqX;
+                double B = sum_xy / sum_sqX;
 
                 // Account for mean-centering end values.
-                double avgEndValues = (double)sum_X / endValues.Length;
+                double avgEndValues = sum_X / endValues.Length;
 
                 // Average amplitude
-                double avgAmplitude = (double)sum_Y / endValues.Length;
+                double avgAmplitude = sum_Y / endValues.Length;
 
                 // Calculate the regression intercept term
-                double A = (double)avgAmplitude - (double)(B * avgEndValues);
+                double A = avgAmplitude - (B * avgEndValues);
 
                 // Remove the trend component
                 for (int ix2 = 0; ix2 < endValues.Length; ix2++)
                 {
                     // avgAmplitude is taken away as well as the fitted line. This shifts the
                     // level, which the re-ranging below undoes.
-                    DeTrended[activeRangeStartOffset + ix2] -= (double)((double)A + (double)(B * endValues[ix2]) + (double)avgAmplitude);
+                    DeTrended[activeRangeStartOffset + ix2] -= A + B * endValues[ix2] + avgAmplitude;
                 }
             }
 
@@ -1256,20 +1256,20 @@ namespace CPSCore
             }
 
             // Calculate range
-            double range = (double)(max - min);
+            double range = max - min;
             for (int ix = 0; ix < DeTrended.Length; ix++)
             {
                 // Normalize the value to the input range
-                double temp = (double)((DeTrended[ix] - min) / range);
+                double temp = (DeTrended[ix] - min) / range;
 
                 // Scale to the input data
-                DeTrended[ix] = (double)((double)temp * inputRange + (double)inputMin);
+                DeTrended[ix] = temp * inputRange + inputMin;
             }
 
 
             if (activeRangeStartOffset > 0)
             {
-                double value = (double)DeTrended[activeRangeStartOffset - 1] - (double)DeTrended[activeRangeStartOffset];
+                double value = DeTrended[activeRangeStartOffset - 1] - DeTrended[activeRangeStartOffset];
                 for (int ix = 0; ix < activeRangeStartOffset; ix++)
                 {
                     DeTrended[ix] -= value;
@@ -1279,7 +1279,7 @@ namespace CPSCore
             // no tail adjustment.
             if (activeRangeEndOffset < DeTrended.Length - 1)
             {
-                double value = (double)DeTrended[activeRangeEndOffset] - (double)DeTrended[activeRangeEndOffset - 1];
+                double value = DeTrended[activeRangeEndOffset] - DeTrended[activeRangeEndOffset - 1];
                 for (int ix = activeRangeEndOffset; ix < DeTrended.Length; ix++)
                 {
                     DeTrended[ix] -= value;
@@ -1372,7 +1372,7 @@ namespace CPSCore
             {
                 double temp;
 
-                temp = (double)filtered[ix2] + a1 * yold + a2 * xyold;
+                temp = filtered[ix2] + a1 * yold + a2 * xyold;
 
                 filtered[ix2] = (temp + b0 * yold + b1 * xyold) * gain;
 
@@ -1393,15 +1393,15 @@ namespace CPSCore
             {
                 // The head is built from the original input, offset by the gap between the
                 // unfiltered sample before the window and the filtered window start.
-                double value = (double)buffer[activeRangeStartOffset - 1] - (double)filtered[activeRangeStartOffset];
+                double value = buffer[activeRangeStartOffset - 1] - filtered[activeRangeStartOffset];
                 for (int ix2 = 0; ix2 < activeRangeStartOffset; ix2++)
                 {
-                    filtered[ix2] = (double)buffer[ix2] - (double)value;
+                    filtered[ix2] = buffer[ix2] - value;
                 }
             }
             if (activeRangeEndOffset < filtered.Length - 1)
             {
-                double value = (double)filtered[activeRangeEndOffset] - (double)filtered[activeRangeEndOffset - 1];
+                double value = filtered[activeRangeEndOffset] - filtered[activeRangeEndOffset - 1];
                 for (int ix = activeRangeEndOffset; ix < filtered.Length; ix++)
                 {
                     filtered[ix] -= value;
@@ -1441,25 +1441,25 @@ namespace CPSCore
                 // Spread the data.
                 for (int ix2 = ix - 2; ix2 < ix + 2; ix2++)
                 {
-                    sum += (double)(filtered[ix2] * COEF[c++]);
+                    sum += filtered[ix2] * COEF[c++];
                 }
                 sum /= 16.0F;
 
                 // distort the waveform
-                filtered[ix] = (double)(sum + (0.5F * ((sum / Math.Abs(sum)))));
+                filtered[ix] = sum + (0.5F * ((sum / Math.Abs(sum))));
 
 
             }
 
             for (int ix = activeRangeStartOffset + 2; ix < activeRangeEndOffset; ix++)
             {
-                filtered[ix] = (double)COEFMIX[0] * ((double)buffer[ix - 2] / SCDX0) + (double)COEFMIX[1] * ((double)buffer[ix - 1] / SCDX0) + (double)COEFMIX[2] * ((double)buffer[ix] / SCDX0) + COEFY[0] * filtered[ix - 2] + COEFY[1] * filtered[ix - 1];
+                filtered[ix] = COEFMIX[0] * (buffer[ix - 2] / SCDX0) + COEFMIX[1] * (buffer[ix - 1] / SCDX0) + COEFMIX[2] * (buffer[ix] / SCDX0) + COEFY[0] * filtered[ix - 2] + COEFY[1] * filtered[ix - 1];
             }
 
 
             if (activeRangeStartOffset > 0)
             {
-                double value = (double)filtered[activeRangeStartOffset - 1] - (double)filtered[activeRangeStartOffset];
+                double value = filtered[activeRangeStartOffset - 1] - filtered[activeRangeStartOffset];
                 for (int ix = 0; ix < activeRangeStartOffset; ix++)
                 {
                     filtered[ix] -= value;
@@ -1467,7 +1467,7 @@ namespace CPSCore
             }
             if (activeRangeEndOffset < filtered.Length - 1)
             {
-                double value = (double)filtered[activeRangeEndOffset] - (double)filtered[activeRangeEndOffset - 1];
+                double value = filtered[activeRangeEndOffset] - filtered[activeRangeEndOffset - 1];
                 for (int ix = activeRangeEndOffset; ix < filtered.Length; ix++)
                 {
                     filtered[ix] -= value;
