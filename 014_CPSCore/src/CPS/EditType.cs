@@ -88,22 +88,22 @@ namespace CPSCore.CPS
 
         public static bool operator ==(UInt32 a, EditType b)
         {
-            return (UInt32)a == b.m_value;
+            return a == b.m_value;
         }
 
         public static bool operator !=(UInt32 a, EditType b)
         {
-            return !((UInt32)a == b.m_value);
+            return !(a == b.m_value);
         }
 
         public static bool operator ==(EditType a, UInt32 b)
         {
-            return a.m_value == (UInt32)b;
+            return a.m_value == b;
         }
 
         public static bool operator !=(EditType a, UInt32 b)
         {
-            return a.m_value != (UInt32)b;
+            return a.m_value != b;
         }
 
         public override bool Equals(object obj)

@@ -1192,7 +1192,7 @@ namespace CPSCore.CPS
 				var node = ((IConfigNode) config).GetNode(nodeStr);
 				if (node != null)
 				{
-					dir = (string) (object) node.Value;
+					dir = (string) node.Value;
 				}
 				else if (type == SerializerKind.CPSpro2010)
 				{

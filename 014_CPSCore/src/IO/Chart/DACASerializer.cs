@@ -761,7 +761,7 @@ namespace CPSCore.IO.Chart
 				// Sample i at 60 Hz is shown as mm:ss.hh. For example, i=150 gives 250 hundredths,
 				// so 00:02.50.
 				int timeInHundreds = (int)(i / 60.0 * 100.0); // convert to hundredths of a second
-				int totalSeconds = (int)(timeInHundreds / 100);
+				int totalSeconds = timeInHundreds / 100;
 				int minutes = totalSeconds / 60;
 				string label = string.Empty;
 				foreach (Event e in events)

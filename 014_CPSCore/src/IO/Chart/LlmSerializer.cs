@@ -246,7 +246,7 @@ namespace CPSCore.IO.Chart
                 // Time of row i in hundredths of a second at 60 Hz, e.g. row 90 gives 150, printed
                 // as 00:01.50.
                 int timeInHundreds = (int)(i / 60.0 * 100); // centiseconds
-                int totalSeconds = (int)(timeInHundreds / 100);
+                int totalSeconds = timeInHundreds / 100;
                 int minutes = totalSeconds / 60;
                 string lbl = "";
                 foreach (Event evt in events)
