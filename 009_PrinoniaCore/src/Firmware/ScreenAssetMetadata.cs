@@ -181,14 +181,14 @@ namespace Prinonia.Core.Firmware
             if (!name.EndsWith("_screen", StringComparison.Ordinal)) name += "_screen";
             offset += 20;
 
-            int startAddress = (int)((buffer[offset++] << 8) + buffer[offset++]);
+            int startAddress = (buffer[offset++] << 8) + buffer[offset++];
             int sizeInBlocks = buffer[offset++];
 
             byte[] md5Checksum = new byte[16];
             Array.Copy(buffer, offset, md5Checksum, 0, md5Checksum.Length);
             offset += 16;
 
-            int appVersion = (int)((buffer[offset++] << 8) + buffer[offset++]);
+            int appVersion = (buffer[offset++] << 8) + buffer[offset++];
 
             DateTimeOffset date;
             if (buffer[offset + 0] >= 20 && buffer[offset + 0] <= 100 && buffer[offset + 1] >= 1 && buffer[offset + 1] <= 12 && buffer[offset + 2] >= 1 && buffer[offset + 2] <= 31)
@@ -205,7 +205,7 @@ namespace Prinonia.Core.Firmware
             Array.Copy(buffer, offset, gitHash, 0, gitHash.Length);
             offset += 20;
 
-            int bundleVersion = (int)((buffer[offset++] << 8) + buffer[offset++]);
+            int bundleVersion = (buffer[offset++] << 8) + buffer[offset++];
 
             ScreenAssetGeometry geom = new ScreenAssetGeometry(480, 272, ScreenAssetPixelFormat.ARGB1555);
             byte[] verif = new byte[16];
