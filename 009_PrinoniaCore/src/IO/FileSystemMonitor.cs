@@ -86,8 +86,7 @@ namespace Prinonia.Core.IO
                 fsw.Dispose();
             }
 
-            var returnTargets = allTargets.ToArray();
-            return returnTargets;
+            return allTargets.ToArray();
         }
 
         /// <summary>

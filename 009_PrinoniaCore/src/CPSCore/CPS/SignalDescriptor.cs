@@ -890,8 +890,7 @@ namespace CPSCore.CPS
             // Method values up to 31 and Type values up to 31 fit their 5-bit fields without
             // overlapping. Larger values would overlap and cause more collisions, but equality
             // stays correct because AreEqual still compares the fields.
-            var hash = (ar << 10 | me << 5 | ty);
-            return hash;
+            return (ar << 10 | me << 5 | ty);
         }
 
         /// <summary>
