@@ -112,8 +112,8 @@ namespace Prinonia.Core
             // select a profile.
             if (!isInitialized)
             {
-                var profilePath = profileManager.CurrentProfile.ProfileID;
-                System.Console.WriteLine("Current Profile: " + profilePath);
+                var profileId = profileManager.CurrentProfile.ProfileID;
+                System.Console.WriteLine("Current Profile: " + profileId);
             }
         }
 
