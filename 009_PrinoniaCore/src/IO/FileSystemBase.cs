@@ -21,9 +21,9 @@ namespace Prinonia.Core.IO
 
         public FileSystemBase(IFileSystemWatcherFactory fsWatcherFactory)
         {
-            FileSystemWatcher = fsWatcherFactory;
+            FileSystemWatcherFactory = fsWatcherFactory;
             // The monitor takes this instance and reaches watcher creation through
-            // FileSystemWatcher, so the factory must be assigned first.
+            // FileSystemWatcherFactory, so the factory must be assigned first.
             FileSystemMonitor = new FileSystemMonitor(this);
         }
         public abstract string CanonicalPathFor(string path);
@@ -255,7 +255,7 @@ namespace Prinonia.Core.IO
         /// <summary>
         /// Return the <see cref="IFileSystemWatcherFactory"/>
         /// </summary>
-        public IFileSystemWatcherFactory FileSystemWatcher { get; }
+        public IFileSystemWatcherFactory FileSystemWatcherFactory { get; }
 
         /// <summary>  
         /// Return the <see cref="IFileSystemMonitor"/>

@@ -112,11 +112,11 @@ namespace Prinonia.Core.IO
             {
                 if (!string.IsNullOrWhiteSpace(filter))
                 {
-                    fsw = FileSystem.FileSystemWatcher.CreateNew(path, filter);
+                    fsw = FileSystem.FileSystemWatcherFactory.CreateNew(path, filter);
                 }
                 else
                 {
-                    fsw = FileSystem.FileSystemWatcher.CreateNew(path);
+                    fsw = FileSystem.FileSystemWatcherFactory.CreateNew(path);
                 }
                 fsw.FileSystemChanged += this.fsw_FileSystemChanged;
                 fsw.EnableRaisingEvents = true;

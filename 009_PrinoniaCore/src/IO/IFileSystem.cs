@@ -83,7 +83,7 @@ namespace Prinonia.Core.IO
         /// <summary>
         /// Watchers are created through a factory so tests can supply fake change events.
         /// </summary>
-        IFileSystemWatcherFactory FileSystemWatcher { get; }
+        IFileSystemWatcherFactory FileSystemWatcherFactory { get; }
         IFileSystemMonitor FileSystemMonitor { get; }
 
         /// <summary>

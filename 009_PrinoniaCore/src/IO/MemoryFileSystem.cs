@@ -15,7 +15,7 @@ namespace Prinonia.Core.IO
         /// </summary>
         public MemoryFileSystem() : this(new MemoryFileSystemWatcherFactory())
         {
-            ((MemoryFileSystemWatcherFactory)FileSystemWatcher).FileSystem = this;
+            ((MemoryFileSystemWatcherFactory)FileSystemWatcherFactory).FileSystem = this;
         }
 
         [Serializable]
