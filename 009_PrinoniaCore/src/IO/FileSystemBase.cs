@@ -193,10 +193,10 @@ namespace Prinonia.Core.IO
         public virtual string CopyFileUnconditionally(string srcFilename, string destFilename)
         {
             var fullFileName = Path.GetFullPath(destFilename);
-            var errorFileName = Path.GetFileName(fullFileName);
+            var fileName = Path.GetFileName(fullFileName);
             // Everything before the last occurrence of the file name. This keeps the trailing
             // separator, so "C:\out\a.txt" gives "C:\out\".
-            var destinationPath = fullFileName.Substring(0, fullFileName.LastIndexOf(errorFileName, StringComparison.Ordinal));
+            var destinationPath = fullFileName.Substring(0, fullFileName.LastIndexOf(fileName, StringComparison.Ordinal));
             if (!DirectoryExists(destinationPath))
             {
                 // The destination folder is created before the source check, so it can be left
@@ -212,15 +212,15 @@ namespace Prinonia.Core.IO
             // an access or IO error, moves on to the next numbered name.
             for (var i = 0; i <= 10; i++)  //we try up to 11 times before giving up on it 
             {
-                var errorFile = Path.Combine(destinationPath, errorFileName);
-                if (!FileExists(errorFile))
+                var filePath = Path.Combine(destinationPath, fileName);
+                if (!FileExists(filePath))
                 {
                     try
                     {
                         // Overwrite is true, but it only matters if the file appears between the
                         // existence check and the copy.
-                        CopyFile(srcFilename,errorFile,true);
-                        return errorFileName;
+                        CopyFile(srcFilename,filePath,true);
+                        return fileName;
                     }
                     catch (UnauthorizedAccessException)
                     {
@@ -230,8 +230,8 @@ namespace Prinonia.Core.IO
                     }
                 }
 
-                var baseFileNoExt = Path.GetFileNameWithoutExtension(errorFileName); //file name base without ext
-                var fileExt = Path.GetExtension(errorFileName); // e.g. .txt
+                var baseFileNoExt = Path.GetFileNameWithoutExtension(fileName); //file name base without ext
+                var fileExt = Path.GetExtension(fileName); // e.g. .txt
                 var lastIndex = baseFileNoExt.LastIndexOf("_", StringComparison.Ordinal);
                 // A trailing "_digits" is incremented, otherwise "_1" is appended. Example:
                 // "log.txt" becomes "log_1.txt", then "log_2.txt". "log_9.txt" becomes
@@ -239,12 +239,12 @@ namespace Prinonia.Core.IO
                 if (Regex.IsMatch(baseFileNoExt, @"_[0-9]+$")) // check whether file follows name_number.ext format 
                 {
                     var num = int.Parse(baseFileNoExt.Substring(lastIndex + 1)) + 1;
-                    errorFileName = baseFileNoExt.Substring(0, lastIndex + 1);
-                    errorFileName = errorFileName + num + fileExt;
+                    fileName = baseFileNoExt.Substring(0, lastIndex + 1);
+                    fileName = fileName + num + fileExt;
                 }
                 else
                 {
-                    errorFileName = baseFileNoExt + "_1" + fileExt;
+                    fileName = baseFileNoExt + "_1" + fileExt;
 
                 }
             }
