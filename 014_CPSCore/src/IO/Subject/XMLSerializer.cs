@@ -244,8 +244,7 @@ namespace CPSCore.IO.Subject
                                     }
                                     break;
                                 case "binary":
-                                    String bincontents = infoValue;
-                                    item = workingListStack.Peek().CreateInformationItem(infoName, infoType, bincontents, this.IgnoreValidationErrors);
+                                    item = workingListStack.Peek().CreateInformationItem(infoName, infoType, infoValue, this.IgnoreValidationErrors);
                                     break;
                             }
                             break;
