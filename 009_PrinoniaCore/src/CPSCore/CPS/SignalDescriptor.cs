@@ -230,8 +230,7 @@ namespace CPSCore.CPS
             try
             {
                 var cps = GetCPSMoniker(this);
-                var name = Enum.GetName(typeof (CPSMoniker), cps);
-                return name;
+                return Enum.GetName(typeof (CPSMoniker), cps);
             }
             catch
             {
