@@ -542,8 +542,7 @@ namespace CPSCore.IO.Subject
                         break;
                     case "binary":
                         {
-                            String contents = item.Value;
-                            infoItem.SetAttribute("value", contents);
+                            infoItem.SetAttribute("value", item.Value);
                         }
                         break;
                     case "string":
