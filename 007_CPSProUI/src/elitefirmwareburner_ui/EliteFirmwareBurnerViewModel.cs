@@ -59,7 +59,7 @@ namespace elitefirmwareburner_ui
         /// </summary>
         public void SelectFirmwareBundle(FirmwareBundle firmwareBundle, string firmwareBundleFile)
         {
-            Logger.Log(3, "EliteFirmwareBurnerViewModel", $"Selected File Path={firmwareBundleFile}");
+            Logger.Log(LogLevel.Info, "EliteFirmwareBurnerViewModel", $"Selected File Path={firmwareBundleFile}");
 
             SelectedFileName = firmwareBundleFile;
 
@@ -124,10 +124,10 @@ namespace elitefirmwareburner_ui
             {
                 if (SelectedDevice != null && m_firmwareBundle != null)
                 {
-                    Logger.Log(3, "EliteFirmwareBurnerModel", "Setting up Firmware Burning Process...");
+                    Logger.Log(LogLevel.Info, "EliteFirmwareBurnerModel", "Setting up Firmware Burning Process...");
                     m_stateMachine = SetUpStateMachine(m_firmwareBundle);
 
-                    Logger.Log(3, "EliteFirmwareBurnerModel", "Starting Firmware Burning Process...");
+                    Logger.Log(LogLevel.Info, "EliteFirmwareBurnerModel", "Starting Firmware Burning Process...");
                     await m_stateMachine.StartMachine();
                     // The handler was attached in SetUpStateMachine. Detaching it once the run
                     // ends stops the finished machine from updating this view model.
@@ -135,20 +135,20 @@ namespace elitefirmwareburner_ui
                 }
                 else if (SelectedDevice == null)
                 {
-                    Logger.Log(3, "EliteFirmwareBurnerModel", "Failed to find Elite Device, please contact support...");
+                    Logger.Log(LogLevel.Info, "EliteFirmwareBurnerModel", "Failed to find Elite Device, please contact support...");
                 }
                 else
                 {
-                    Logger.Log(3, "EliteFirmwareBurnerModel", "No firmware bundle selected");
+                    Logger.Log(LogLevel.Info, "EliteFirmwareBurnerModel", "No firmware bundle selected");
                 }
                 
                 // Logged on every path, including when nothing was started.
-                Logger.Log(3, "EliteFirmwareBurnerModel", "Stopping Firmware Burning Process...");
+                Logger.Log(LogLevel.Info, "EliteFirmwareBurnerModel", "Stopping Firmware Burning Process...");
             }
             catch (Exception ex)
             {
-                Logger.Log(3, "EliteFirmwareBurnerViewModel", "Critical Failure Burning Software!");
-                Logger.Log(3, "EliteFirmwareBurnerViewModel", ex.Message);
+                Logger.Log(LogLevel.Info, "EliteFirmwareBurnerViewModel", "Critical Failure Burning Software!");
+                Logger.Log(LogLevel.Info, "EliteFirmwareBurnerViewModel", ex.Message);
             }
         }
 
@@ -158,7 +158,7 @@ namespace elitefirmwareburner_ui
             // as a double, so 57.9 becomes 57.
             ProgressValue = (int)e.FinishedValue;
             StepInfo = e.StepInfo;
-            Logger.Log(3, "EliteFirmwareBurnerModel", $"ProgressValue = {ProgressValue}");
+            Logger.Log(LogLevel.Info, "EliteFirmwareBurnerModel", $"ProgressValue = {ProgressValue}");
         }
 
         public string SelectedFileName
