@@ -1,4 +1,7 @@
 using System.Globalization;
+using System.IO;
+using System.Text;
+using CPSProUI.QuestionEditor.Model;
 using Prinonia.AudioRecording;
 using Xunit;
 
@@ -23,5 +26,17 @@ namespace CPSProUI.Tests
             Assert.Equal(44, codec.KHz);
             Assert.Equal(6, codec.Channels);
         });
+
+        private static Stream QuestionList(string version) => new MemoryStream(Encoding.UTF8.GetBytes(
+            "<QuestionsList Version=\"" + version + "\"><Name>Old</Name></QuestionsList>"));
+
+        /// <summary>The writer puts the version in the current culture, so old lists carry "1.0" or "1,0" and new ones "1.2" or "1,2".</summary>
+        [Theory]
+        [InlineData("1.0", true)]
+        [InlineData("1,0", true)]
+        [InlineData("1.2", false)]
+        [InlineData("1,2", false)]
+        public void QuestionListVersionReads(string version, bool old) => InGerman(() =>
+            Assert.Equal(old, QuestionListProvider.NeedsToBeUpdated(QuestionList(version))));
     }
 }

@@ -6,6 +6,7 @@ using System.Collections.ObjectModel;
 using System.Xml.Linq;
 using System.Diagnostics;
 using System.Xml.XPath;
+using System.Globalization;
 using System.Collections.Generic;
 using System.Linq;
 using System.ComponentModel;
@@ -1479,7 +1480,7 @@ namespace CPSProUI.QuestionEditor.Model
 
 			// Check the file version and do any conversions needed
 			decimal fileVersion;
-			if(!decimal.TryParse(theDoc.Root.Attribute("Version")?.Value ?? "1.0", out fileVersion))
+			if(!decimal.TryParse((theDoc.Root.Attribute("Version")?.Value ?? "1.0").Replace(',', '.'), NumberStyles.Number, CultureInfo.InvariantCulture, out fileVersion))
 			{
 				fileVersion = 1.0M;
 			}
@@ -1679,7 +1680,7 @@ namespace CPSProUI.QuestionEditor.Model
 		{
 			var theDoc = XDocument.Load(stream);
 			decimal fileVersion;
-			if (!decimal.TryParse(theDoc?.Root?.Attribute("Version")?.Value ?? "1.0", out fileVersion))
+			if (!decimal.TryParse((theDoc?.Root?.Attribute("Version")?.Value ?? "1.0").Replace(',', '.'), NumberStyles.Number, CultureInfo.InvariantCulture, out fileVersion))
 			{
 				fileVersion = 1.0M;
 			}
