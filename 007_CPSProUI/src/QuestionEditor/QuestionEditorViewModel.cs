@@ -147,17 +147,15 @@ namespace CPSProUI.QuestionEditor
                     TheTabControl.SelectedItem._theEditor.CommitEdits();
                     TheTabControl.SelectedItem._theEditor.IsDirty = false;
 
+                    QuestionListProvider qList = TheTabControl.SelectedItem._theEditor.Model;
+                    // First do a straight "Save"
+                    SaveQuestionList(SubjectProvider.ActiveSubject, qList);
+
+                    // Next trigger a SaveAs by setting the path to null
+                    string path = qList.Path;
+                    qList.Path = null;
+                    SaveQuestionList(null, qList, path);
                 }
-
-                QuestionListProvider qList = TheTabControl.SelectedItem._theEditor.Model;
-                // First do a straight "Save"
-                SaveQuestionList(SubjectProvider.ActiveSubject, qList);
-
-                // Next trigger a SaveAs by setting the path to null
-                string path = qList.Path;
-                qList.Path = null;
-                SaveQuestionList(null, qList, path);
-
             });
             var saveAsNewTemplateCommand = new Command((parameter) =>
             {
