@@ -116,23 +116,12 @@ namespace Prinonia.Controls
 
         private void ControlUnloaded(object sender, RoutedEventArgs e)
         {
-            // Unloading removes the Loaded handler as well, so a control that is loaded again
-            // after unload does not reattach its input handlers.
-            Loaded -= new RoutedEventHandler(ControlLoaded);
-            Unloaded -= new RoutedEventHandler(ControlUnloaded);
-
+            // Loaded attaches these again, so a control that is unloaded and loaded again keeps
+            // its input handlers, wheel mode and paste binding.
             PreviewMouseWheel -= new System.Windows.Input.MouseWheelEventHandler(HandleControlPreviewMouseWheel);
             GotFocus -= new RoutedEventHandler(HandleControlGotFocus);
             LostFocus -= new RoutedEventHandler(HandleControlLostFocus);
             PreviewKeyDown -= new KeyEventHandler(HandleControlPreviewKeyDown);
-
-            // After the local value is cleared it is forced to Disabled, so the wheel stays off
-            // even if the control is reused.
-            this.ClearValue(NumberPicker.MouseWheelScrollProperty);
-            MouseWheelScroll = MouseWheelMode.Disabled;
-            if (_textBox != null)
-                _textBox.CommandBindings.Clear();
-            _textBox = null;
         }
 
 
