@@ -81,9 +81,8 @@ namespace CPSProUI
             // The routed event goes first so listeners react before any awaiting caller resumes
             // with the result.
             RaiseCompleteAcceptEvent();
-            // SetResult may run only once per source; a second click on either button after the
-            // task is completed throws.
-            _taskCompletionSource?.SetResult(true);
+            // Only the first click on either button sets the result; later clicks leave it as is.
+            _taskCompletionSource?.TrySetResult(true);
         }
 
         private void btnCancel_Click(object sender, RoutedEventArgs e)
@@ -91,7 +90,7 @@ namespace CPSProUI
             // Raise an event to notify everyone the Cancel button was pressed
             RaiseCompleteCancelEvent();
             // False means No, which callers treat as a cancel.
-            _taskCompletionSource?.SetResult(false);
+            _taskCompletionSource?.TrySetResult(false);
         }
 
         public void Destroy() { }
