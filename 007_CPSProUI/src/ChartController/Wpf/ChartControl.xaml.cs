@@ -1272,10 +1272,13 @@ namespace CPSProUI.ChartController.Wpf
 
                                     try
                                     {
-                                        var cursor = Cursor;
-                                        Cursor = Cursors.Wait;
-                                        m_compositeScoresheet.Rescore();
-                                        Cursor = cursor;
+                                        Dispatcher.Invoke(() =>
+                                        {
+                                            var cursor = Cursor;
+                                            Cursor = Cursors.Wait;
+                                            m_compositeScoresheet.Rescore();
+                                            Cursor = cursor;
+                                        });
                                         var measurement = builder.CreateMeasurement(selectionStart, selectionEnd, selectionHeight, selectionMinimum);
                                         UserMeasurementWindow.SetMeasurementDelegate setMeasurement = m_MeasurementsWindow.SetUserMeasurement;
                                         m_MeasurementsWindow.Dispatcher.BeginInvoke(setMeasurement, DispatcherPriority.DataBind, new object[] { measurement, this });
