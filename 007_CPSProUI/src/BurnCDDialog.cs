@@ -620,6 +620,13 @@ namespace CPSProUI
                             resolveErrorList.Add(si.SubjectId);
                         }
                     }
+                    foreach (AttachmentListingItem atli in si.IncludedAttachments)
+                    {
+                        if (!MakeFileItem(atli.FilePath))
+                        {
+                            resolveErrorList.Add(si.SubjectId);
+                        }
+                    }
                 }
             }
 
