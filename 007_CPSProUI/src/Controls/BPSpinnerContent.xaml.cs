@@ -71,10 +71,8 @@ namespace CPSProUI.Controls
                 BPAnim.Stop();
                 BpInAnim.From = null;
                 BpInAnim.To = _OKColor;
-                BPAnim.Begin();
-                // Set after Begin, so the repeat count only takes effect the next time the
-                // storyboard starts.
                 BPAnim.RepeatBehavior = new RepeatBehavior(1);
+                BPAnim.Begin();
             }
         }
 
