@@ -40,11 +40,11 @@ namespace CPSProUI.Controls
             typeof(ChannelsPreferencesPanel),
             new FrameworkPropertyMetadata(new List<bool>(new bool[] { true, false }))
         );
-        public string UseAutomarkAnswersChoices
+        public List<bool> UseAutomarkAnswersChoices
         {
             get
             {
-                return (string)GetValue(UseAutomarkAnswersChoicesProperty);
+                return (List<bool>)GetValue(UseAutomarkAnswersChoicesProperty);
             }
             set
             {

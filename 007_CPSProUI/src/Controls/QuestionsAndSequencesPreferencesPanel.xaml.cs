@@ -32,9 +32,9 @@ namespace CPSProUI.Controls
             typeof(QuestionsAndSequencesPreferencesPanel),
             new FrameworkPropertyMetadata(new List<Boolean>() { true, false }));
 
-        public string HoldSpaceChoices
+        public List<Boolean> HoldSpaceChoices
         {
-            get { return (String)GetValue(HoldSpaceChoicesProperty); }
+            get { return (List<Boolean>)GetValue(HoldSpaceChoicesProperty); }
             set { SetValue(HoldSpaceChoicesProperty, value); }
         }
 
@@ -44,9 +44,9 @@ namespace CPSProUI.Controls
             typeof(QuestionsAndSequencesPreferencesPanel),
             new FrameworkPropertyMetadata(new List<Boolean> { true, false }));
 
-        public String AutoShowQuestionLibraryChoices
+        public List<Boolean> AutoShowQuestionLibraryChoices
         {
-            get { return (String)GetValue(AutoShowQuestionLibraryProperty); }
+            get { return (List<Boolean>)GetValue(AutoShowQuestionLibraryProperty); }
             set { SetValue(AutoShowQuestionLibraryProperty, value); }
         }
 
@@ -56,9 +56,9 @@ namespace CPSProUI.Controls
             typeof(QuestionsAndSequencesPreferencesPanel),
             new FrameworkPropertyMetadata(new List<Boolean> { true, false }));
 
-        public String AutoShowEditorToolbarPopupChoices
+        public List<Boolean> AutoShowEditorToolbarPopupChoices
         {
-            get { return (String)GetValue(AutoShowEditorToolbarPopupProperty); }
+            get { return (List<Boolean>)GetValue(AutoShowEditorToolbarPopupProperty); }
             set { SetValue(AutoShowEditorToolbarPopupProperty, value); }
         }
 
@@ -68,9 +68,9 @@ namespace CPSProUI.Controls
             typeof(QuestionsAndSequencesPreferencesPanel),
             new FrameworkPropertyMetadata(new List<Boolean> { true, false }));
 
-        public String UseTTSChoices
+        public List<Boolean> UseTTSChoices
         {
-            get { return (String)GetValue(UseTTSProperty); }
+            get { return (List<Boolean>)GetValue(UseTTSProperty); }
             set { SetValue(UseTTSProperty, value); }
         }
 
