@@ -150,6 +150,7 @@ namespace CPSProUI
 
         Ionic.Zip.ZipFile _zipFile = null;
         private string _zipFilePath = null;
+        private readonly object _zipFileLock = new object();
 
         private string _statusFormat;
 
@@ -194,7 +195,7 @@ namespace CPSProUI
                 return; //bail out
             }
 
-            this.Dispatcher.Invoke(new Action(() =>
+            this.Dispatcher.BeginInvoke(new Action(() =>
             {
                 switch (e.EventType)
                 {
@@ -319,12 +320,14 @@ namespace CPSProUI
             foreach (object item in e.ItemsAdded)
             {
                 if (item is SubjectListingItem)
-                    ProcessSubjectListingItem((SubjectListingItem)item);
+                    lock (_zipFileLock)
+                        ProcessSubjectListingItem((SubjectListingItem)item);
             }
             foreach (object item in e.ItemsRemoved)
             {
                 if (item is SubjectListingItem)
-                    ProcessSubjectListingItem((SubjectListingItem)item);
+                    lock (_zipFileLock)
+                        ProcessSubjectListingItem((SubjectListingItem)item);
             }
 
             SaveZipFile();
@@ -339,7 +342,8 @@ namespace CPSProUI
             {
                 try
                 {
-                    _zipFile.Save(_zipFilePath);
+                    lock (_zipFileLock)
+                        _zipFile.Save(_zipFilePath);
                 }
                 catch (System.Exception)
                 {
@@ -710,7 +714,8 @@ namespace CPSProUI
             _zipFile = InitZipFile();
             foreach (SubjectListingItem item in this.theSubjectTree.Items)
             {
-                ProcessSubjectListingItem(item);
+                lock (_zipFileLock)
+                    ProcessSubjectListingItem(item);
             }
             SaveZipFile();
         }
