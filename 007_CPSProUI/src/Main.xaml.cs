@@ -127,7 +127,7 @@ namespace CPSProUI
                     if (child.Value is string && Directory.Exists(((string)child.Value)))
                     {
                         string recentlyUsedFolder = ((string)child.Value);
-                        if (recentlyUsedFolder.EndsWith("\\"))
+                        if (recentlyUsedFolder.EndsWith("\\") && recentlyUsedFolder != Path.GetPathRoot(recentlyUsedFolder))
                         {
                             recentlyUsedFolder = recentlyUsedFolder.Substring(0, recentlyUsedFolder.Length - 1);
                         }
@@ -144,7 +144,7 @@ namespace CPSProUI
                         anItem.Command = CPSProUI.Commands.Subjects.Subject.ChooseSubjectsDirectory;
                         anItem.CommandParameter = recentlyUsedFolder;
 
-                        string directory = Path.GetDirectoryName(recentlyUsedFolder);
+                        string directory = Path.GetDirectoryName(recentlyUsedFolder) ?? recentlyUsedFolder;
                         string folderName = Path.GetFileName(recentlyUsedFolder);
                         if ((directory.Length + folderName.Length) > 50)
                         {
