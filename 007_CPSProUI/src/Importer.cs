@@ -585,7 +585,7 @@ namespace CPSProUI
 			}
 
             //Show newer software error if thats the case.
-            if (chartToLoad.RequiresNewerSoftware)
+            if (chartToLoad != null && chartToLoad.RequiresNewerSoftware)
             {
                 NavigationManager.ShowChartRequiresNewerVersionError(chartToLoad, I18n.tr("cpsproi18n_error_chart_requires_newer_software_cannot_import"));
                 return;
