@@ -239,8 +239,8 @@ namespace CPSProUI
 
         private void btnCancel_Click(object sender, RoutedEventArgs e)
         {
-            // Raise the CompleteAccept event
-            RaiseCompleteAcceptEvent();
+            // Raise the CompleteCancel event
+            RaiseCompleteCancelEvent();
 
             // Now close this dialog
             NavigationManager.Navigate();
