@@ -1555,9 +1555,6 @@ namespace CPSProUI.PageControls
                 {
                     Thread.Sleep(250); //Sleep before trying to open it.  Otherwise, we're sometimes able to open if when Paint doesn't have it available.
 
-                    BitmapImage bitmap = new BitmapImage();
-                    bitmap.BeginInit();
-                    bitmap.CacheOption = BitmapCacheOption.OnLoad;
                     Exception lastExceptionLoading = null;
                     int tries = 0; // handle the file being temporarily locked with a retry 10 times before throwing exception.
                     while (tries++ < 10)
@@ -1566,6 +1563,9 @@ namespace CPSProUI.PageControls
                         FileStream fs = null;
                         try
                         {
+                            BitmapImage bitmap = new BitmapImage();
+                            bitmap.BeginInit();
+                            bitmap.CacheOption = BitmapCacheOption.OnLoad;
                             fs = new FileStream(m_editThumbnailTempFilePath, FileMode.Open);
                             if (fs != null)
                             {
@@ -1593,14 +1593,15 @@ namespace CPSProUI.PageControls
                             }
                         }
                     }
-                    if (tries >= 10)
+                    if (tries > 10)
                     {
                         throw new Exception("Error setting image", lastExceptionLoading);
                     }
                 }
                 catch (Exception e)
                 {
-                    throw e;
+                    Log.LogError("Error updating subject profile image", e);
+                    NavigationManager.ShowToast(I18n.tr("cpsproi18n_failed_to_set_subject_thumbnail"), NotificationType.Warning);
                 }
             }));
         }
