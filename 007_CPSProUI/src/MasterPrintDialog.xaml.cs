@@ -504,6 +504,12 @@ namespace CPSProUI
 
         private void xdocWriter_WritingCompleted(object sender, System.Windows.Documents.Serialization.WritingCompletedEventArgs e)
         {
+            if (!e.Cancelled && e.Error != null)
+            {
+                // A failed write is reported as a printing error, which also moves on to the next plugin.
+                HandlePrintingError(e.Error);
+                return;
+            }
             this._pluginsList[this._currentPluginIndex].OnComplete();
             // On cancel the cancel handler has already closed the progress view.
             if (!e.Cancelled)
