@@ -334,12 +334,10 @@ DependencyProperty.RegisterReadOnly("IsBusy", typeof(bool), typeof(PolygraphRepo
 
         private async void ViewOnWeb_Click(object sender, RoutedEventArgs e)
         {
-            // A new login URL is requested on every click, and this request sits outside the try
-            // block below.
-            var loginUrl = await _apiClient.GetLoginUrlAsync(_authDetails);
-
+            // A new login URL is requested on every click.
             try
             {
+                var loginUrl = await _apiClient.GetLoginUrlAsync(_authDetails);
                 // With UseShellExecute the URL opens in the default browser. A failure is logged
                 // and shown as a toast, not thrown.
                 Process.Start(new ProcessStartInfo
