@@ -37,9 +37,9 @@ namespace CPSProUI.PrintControls
 
             InitializeComponent();
 
-            if (!string.IsNullOrWhiteSpace(_activeChartControl.Model.Label))
+            if (_activeChartControl != null && !string.IsNullOrWhiteSpace(_activeChartControl.Model.Label))
                 Header = I18n.tr("cpsproi18n_printing__print_chart_with_name", ((_activeChartControl.Model.Index + 1).ToString()), _activeChartControl.Model.Label);
-            else
+            else if (_activeChartControl != null)
                 Header = I18n.tr("cpsproi18n_printing__print_chart", ((_activeChartControl.Model.Index + 1).ToString()));
 
             InterstitialMessage = I18n.tr("cpsproi18n_printing__printing_chart");
