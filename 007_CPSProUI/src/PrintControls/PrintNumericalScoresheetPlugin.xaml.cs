@@ -156,10 +156,10 @@ namespace CPSProUI.PrintControls
             {
                 NumericalScore newItem = serializer.Deserialize(agi.FilePath);
 
-                newItem.AssignToContainerObject(serialization, config, this._subjectProvider.Subject);
-
                 if (newItem != null)
                 {
+                    newItem.AssignToContainerObject(serialization, config, this._subjectProvider.Subject);
+
                     chartItemsToPrint.Add(newItem);
                 }
             }

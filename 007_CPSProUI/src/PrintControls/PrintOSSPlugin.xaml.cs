@@ -130,12 +130,12 @@ namespace CPSProUI.PrintControls
             {
                 Prinonia.Polygraph.Analysis.OssScore p = ossSerializer.Deserialize(gi.FilePath);
 
-                // The sheet is attached to the serializer, the current profile's config and the
-                // subject before it is added to the print list.
-                p.AssignToContainerObject(s, relevantConfig, _subjectProvider.Subject);
-
                 if (p != null)
                 {
+                    // The sheet is attached to the serializer, the current profile's config and the
+                    // subject before it is added to the print list.
+                    p.AssignToContainerObject(s, relevantConfig, _subjectProvider.Subject);
+
                     ossScores.Add(p);
                 }
             }

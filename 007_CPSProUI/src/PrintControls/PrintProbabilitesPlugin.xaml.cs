@@ -143,9 +143,9 @@ namespace CPSProUI.PrintControls
             foreach (GeneralListingItem item in items)
             {
                 ProbabilityScore score = serializer.Deserialize(item.FilePath);
-                score.AssignToContainerObject(serialization, config, _subjectProvider.Subject);
                 if (score != null)
                 {
+                    score.AssignToContainerObject(serialization, config, _subjectProvider.Subject);
                     scores.Add(score);
                 }
             }

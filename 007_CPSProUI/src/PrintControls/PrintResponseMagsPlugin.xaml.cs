@@ -140,7 +140,7 @@ namespace CPSProUI.PrintControls
                 ResponseMagnitudeScore oScore = serializer.Deserialize(item.FilePath);
                 // Links the loaded score to the serialization, configuration and subject before it
                 // is used for printing.
-                oScore.AssignToContainerObject(serialization, config, _subjectProvider.Subject);
+                oScore?.AssignToContainerObject(serialization, config, _subjectProvider.Subject);
                 if (oScore != null) lstRms.Add(oScore);
             }
 
