@@ -116,12 +116,13 @@ namespace CPSProUI
         /// <summary>
         /// The plugin is added as a child here rather than in the constructor, because thePlugin is
         /// created only by InitializeComponent. Loaded can fire again if the control is
-        /// re-attached.
+        /// re-attached, so the plugin is added only once.
         /// </summary>
         private void root_Loaded(object sender, RoutedEventArgs e)
         {
             //inject the plugin
-            thePlugin.Children.Add(_plugin);
+            if (!thePlugin.Children.Contains(_plugin))
+                thePlugin.Children.Add(_plugin);
         }
 
         private void SelectedPrintQueueChanged(object sender, PrintQueue newQueue)
