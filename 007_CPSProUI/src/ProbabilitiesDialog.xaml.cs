@@ -121,7 +121,7 @@ namespace CPSProUI
 		/// <param name="e">Event Parameters</param>
 		private void btnCancel_Click(object sender, RoutedEventArgs e)
 		{
-			RaiseCompleteAcceptEvent();
+			RaiseCompleteCancelEvent();
 
 			NavigationManager.Navigate();
 		}
