@@ -59,13 +59,11 @@ namespace CPSProUI.Providers
         }
 
         /// <summary>
-        /// Commands are refreshed before the node is swapped, so this refresh still hashes the old
-        /// "annotations" node. The new node's commands show only after a later refresh whose
-        /// checksum differs.
+        /// Commands are refreshed after the node is swapped. The existing commands are bound to the
+        /// old profile's nodes, so the list is always rebuilt, even when the checksums match.
         /// </summary>
         private void HandleSelectedUserProfileChanged(object oldProfile)
         {
-            RefreshCommands();
             if (_annotationsNode != null)
             {
                 _annotationsNode.NodeMutationEvent -= AnnotationCommandsProvider_NodeMutationEvent;
@@ -76,6 +74,8 @@ namespace CPSProUI.Providers
             {
                 _annotationsNode.NodeMutationEvent += AnnotationCommandsProvider_NodeMutationEvent;
             }
+            _previousChecksum = ~ComputeAllAnnotationsChecksum();
+            RefreshCommands();
         }
 
         private void AnnotationCommandsProvider_NodeMutationEvent(IConfigNode node, ConfigNodeMutationEventArg e)
