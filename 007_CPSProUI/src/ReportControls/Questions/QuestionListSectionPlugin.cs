@@ -235,7 +235,7 @@ namespace CPSProUI.ReportControls.Questions
                             else if (questions[i].Answer == CPSPro.Answer.No.Name)
                             {
                                 OpenOfficeContext.ModifyTextCursor(txtCrs, System.Windows.Media.Colors.Black, boldText: false, italicText: true);
-                                txt.insertString(txtCrs, string.Format(I18n.tr("cpsproi18n_reporting_queslistsection_answer_label"), I18n.tr("")), false);
+                                txt.insertString(txtCrs, string.Format(I18n.tr("cpsproi18n_reporting_queslistsection_answer_label"), I18n.tr("cpsproi18n_questioneditor__no")), false);
                             }
                             else
                             {
