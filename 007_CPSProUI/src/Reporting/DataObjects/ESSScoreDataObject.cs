@@ -259,7 +259,7 @@ namespace CPSProUI.Reporting.DataObjects
 
         public override FlowDocument GetDocument()
         {
-            if (mScore == null && mArg == null)
+            if (mScore == null)
             {
                 Scoresheet scoresheet = ScoringManager.Manager.CreateEmptyScoresheet(Prinonia.Core.IO.SerializerKind.CPSpro2010, mSubjectProvider.Subject);
                 mScore = ScoringManager.Manager.CreateEssScore(Prinonia.Core.IO.SerializerKind.CPSpro2010, scoresheet);

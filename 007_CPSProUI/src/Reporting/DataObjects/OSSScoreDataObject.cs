@@ -423,7 +423,7 @@ I18n.tr("cpsproi18n_reporting_oss_meas_header_ratios")));
 
         public override FlowDocument GetDocument()
         {
-            if (mScore == null && mArg == null)
+            if (mScore == null)
             {
                 Prinonia.Polygraph.Analysis.Scoresheet scoresheet = Prinonia.Polygraph.Analysis.ScoringManager.Manager.CreateEmptyScoresheet(Prinonia.Core.IO.SerializerKind.CPSpro2010, mSubjectProvider.Subject);
                 mScore = Prinonia.Polygraph.Analysis.ScoringManager.Manager.CreateOssScore(Prinonia.Core.IO.SerializerKind.CPSpro2010, scoresheet);
