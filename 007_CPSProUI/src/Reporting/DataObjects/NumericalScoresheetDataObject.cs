@@ -74,6 +74,10 @@ namespace CPSProUI.Reporting.DataObjects
             if (this.mSheet == null)
                 return null;
 
+            _questionTotals.Clear();
+            _chartTotals.Clear();
+            _channelTotals.Clear();
+
             var document = getDocument();            
 
             document.Blocks.Add((Block)GetResource("nsXHeader", I18n.tr("cpsproi18n_reporting_numerical_header"), I18n.tr("cpsproi18n_nsdia__header_company"), I18n.tr("cpsproi18n_nsdia__header_copyright")));

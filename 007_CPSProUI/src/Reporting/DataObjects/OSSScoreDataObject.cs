@@ -428,6 +428,9 @@ I18n.tr("cpsproi18n_reporting_oss_meas_header_ratios")));
                 Prinonia.Polygraph.Analysis.Scoresheet scoresheet = Prinonia.Polygraph.Analysis.ScoringManager.Manager.CreateEmptyScoresheet(Prinonia.Core.IO.SerializerKind.CPSpro2010, mSubjectProvider.Subject);
                 mScore = Prinonia.Polygraph.Analysis.ScoringManager.Manager.CreateOssScore(Prinonia.Core.IO.SerializerKind.CPSpro2010, scoresheet);
             }
+            mQuestionTotals.Clear();
+            mChartTotals.Clear();
+            mChannelTotals.Clear();
 
             var doc = getDocument();
 
