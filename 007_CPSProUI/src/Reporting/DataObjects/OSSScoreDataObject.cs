@@ -96,7 +96,7 @@ namespace CPSProUI.Reporting.DataObjects
                                     Prinonia.Polygraph.Analysis.Channel[] thoracicChannels = chart.GetChannels(new Enum[] { CPSCore.CPS.SignalDescriptor.DescriptorType.Respiration, CPSCore.CPS.SignalDescriptor.DescriptorArea.Thoracic });
                                     if (thoracicChannels.Length != 0 && !thoracicChannels[0].GetScore(question).IsIgnored)
                                     {
-                                        value = (int)respChannels[0].GetScore(question).Value;
+                                        value = (int)thoracicChannels[0].GetScore(question).Value;
                                         scoreVal = (value > 0 ? "+" : "") + value;
                                     }
                                 }
