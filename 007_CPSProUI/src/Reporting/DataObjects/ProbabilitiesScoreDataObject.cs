@@ -149,7 +149,7 @@ namespace CPSProUI.Reporting.DataObjects
                         zScoreCount++;
                     }
                     if (zScoreCount > 0)
-                        averageRespZScore = averageZScore / 2;
+                        averageRespZScore = averageZScore / zScoreCount;
 
 
                     row.Cells.Add((TableCell)GetResource("psXChartCellNumeric", score1 != null ? averageRespZScore.ToString("0.00") : "0"));
