@@ -78,7 +78,7 @@ namespace CPSProUI
                     m_userMeasurementsCollection = new UserMeasurementsCollection(serialization, config, subject, "usermeasurements");
                     m_userMeasurementsCollection.Save(SerializerKind.CPSpro2010);
 
-                    list.Add(m_userMeasurementsCollection);
+                    list?.Add(m_userMeasurementsCollection);
                 }
 
                 foreach (UserMeasurement m in m_userMeasurementsCollection)
