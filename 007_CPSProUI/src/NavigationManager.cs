@@ -1853,25 +1853,34 @@ namespace CPSProUI
                 }
 
 
-                // Update device display with firmware and serial number
-                var polygraphDevice = await m_polygraphDeviceService.AcquireActiveDevice(new AcquisitionInfo("ShowSupportBox", false, false));
-                var instrumentDisplay = m_polygraphDeviceService.GetInstrumentDisplay();
-                var connected = await m_polygraphDeviceService.ConnectDevice();
-                if (connected)
+                try
                 {
-                    var contactScreen = new ContactInfoScreen();
-                    contactScreen
-                        .SetElementText(ContactInfoScreen.TextElementKeys.SerialNumberText, deviceSerNum ?? "--")
-                        .SetElementText(ContactInfoScreen.TextElementKeys.FirmwareInfoText, fwInfo?.Version?.ToString() ?? "--");
+                    // Update device display with firmware and serial number
+                    var polygraphDevice = await m_polygraphDeviceService.AcquireActiveDevice(new AcquisitionInfo("ShowSupportBox", false, false));
+                    var instrumentDisplay = m_polygraphDeviceService.GetInstrumentDisplay();
+                    var connected = await m_polygraphDeviceService.ConnectDevice();
+                    if (connected)
+                    {
+                        var contactScreen = new ContactInfoScreen();
+                        contactScreen
+                            .SetElementText(ContactInfoScreen.TextElementKeys.SerialNumberText, deviceSerNum ?? "--")
+                            .SetElementText(ContactInfoScreen.TextElementKeys.FirmwareInfoText, fwInfo?.Version?.ToString() ?? "--");
 
-                    // Show the support screen on the device
-                    await instrumentDisplay.Render(polygraphDevice, contactScreen);
-                    CPSProUI.Log.LogMessage("Updating display: changing screen");
-                    await instrumentDisplay.Navigate(polygraphDevice, contactScreen);
+                        // Show the support screen on the device
+                        await instrumentDisplay.Render(polygraphDevice, contactScreen);
+                        CPSProUI.Log.LogMessage("Updating display: changing screen");
+                        await instrumentDisplay.Navigate(polygraphDevice, contactScreen);
+                    }
                 }
-
-                // Release the instrument
-                await m_polygraphDeviceService.ReleaseActiveDevice("ShowSupportBox");
+                catch (Exception e)
+                {
+                    CPSProUI.Log.LogError("Unable to update polygraph device display: " + e.Message, e);
+                }
+                finally
+                {
+                    // Release the instrument
+                    await m_polygraphDeviceService.ReleaseActiveDevice("ShowSupportBox");
+                }
             }
 
             // Show the support box
