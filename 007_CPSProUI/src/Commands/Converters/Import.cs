@@ -293,8 +293,10 @@ namespace CPSProUI.Commands.Converters
                                 }
                             }
                         }
-                        catch (Exception)
+                        catch (Exception x)
                         {
+                            Log.LogError("Error importing DACA", x);
+                            NavigationManager.ShowError(x.Message, i18n.I18n.tr("cpsproi18n_importdacadialog__import_file_error_title"));
                         }
                         dlg.OnProgress(string.Format(i18n.I18n.tr("cpsproi18n_importdacadialog__imported_0"), imported), 1, 1);
                     });
