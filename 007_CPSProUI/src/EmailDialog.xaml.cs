@@ -333,7 +333,7 @@ namespace CPSProUI
             SaveZipFile();
         }
 
-        private void SaveZipFile(Action savedCallback = null)
+        private void SaveZipFile(Action savedCallback = null, bool retryOnError = true)
         {
             if (_zipFile == null)
                 return;
@@ -345,9 +345,9 @@ namespace CPSProUI
                     lock (_zipFileLock)
                         _zipFile.Save(_zipFilePath);
                 }
-                catch (System.Exception)
+                catch (System.Exception) when (retryOnError)
                 {
-                    SaveZipFile(savedCallback);
+                    SaveZipFile(savedCallback, false);
                 }
             });
 
@@ -360,7 +360,10 @@ namespace CPSProUI
                         this.Dispatcher.Invoke(savedCallback);
 
                 }
-                catch { }
+                catch (Exception exc)
+                {
+                    Log.LogError("Error saving the email archive", exc);
+                }
             });
 
         }
