@@ -211,14 +211,15 @@ namespace CPSProUI
             m_essScore.LowerCutoffScore = essScoreLower;
 
             string chartSubtotal = sum.ToString();
+            string decision;
             if (sum >= escScoreUpper)
-                m_essScore.Decision = "NDI/NSR";
+                decision = "NDI/NSR";
             else if (sum <= essScoreLower)
-                m_essScore.Decision = "DI/SR";
+                decision = "DI/SR";
             else
-                m_essScore.Decision = "NO";
+                decision = "NO";
 
-            return String.Format(ParseString, chartSubtotal, m_essScore.Decision);
+            return String.Format(ParseString, chartSubtotal, decision);
         }
 
         /// <summary>
