@@ -87,7 +87,9 @@ namespace CPSProUI.Controls
         private void HandleSelectedUserProfileChanged(object oldProfile)
         {
             ActiveProfileID = UserProfileManager.CurrentProfile.ProfileID;
-            ActiveProfileName = UserProfileManager.CurrentProfile.Name;
+            // The flag is set first, as the name's change callback reads it to write the name back.
+            IsProfileUnnamed = String.IsNullOrEmpty(UserProfileManager.CurrentProfile.Name);
+            ActiveProfileName = IsProfileUnnamed ? _translatedUnnamedProfileText : UserProfileManager.CurrentProfile.Name;
         }
 
         public override void Destroy()
