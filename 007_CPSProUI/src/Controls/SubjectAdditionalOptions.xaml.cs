@@ -106,9 +106,12 @@ namespace CPSProUI.Controls
                 return null;
             }
 
-            // The suffix is the current child count. With three children, the new node is
-            // "additionalsubjectinfo-3".
-            var n = Node.InsertNode("additionalsubjectinfo-" + Node.Children.Count().ToString());
+            // The suffix starts at the current child count and moves past any name already
+            // taken. With three children, the new node is "additionalsubjectinfo-3".
+            int index = Node.Children.Count();
+            while (Node.GetNode("additionalsubjectinfo-" + index.ToString()) != null)
+                index++;
+            var n = Node.InsertNode("additionalsubjectinfo-" + index.ToString());
             // Each entry gets a string "title" and an empty "items" list.
             n.InsertNode("title").Type = ConfigNodeValueType.String;
             var items = n.InsertNode("items");
