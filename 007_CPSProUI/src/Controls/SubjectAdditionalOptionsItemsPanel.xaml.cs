@@ -219,8 +219,10 @@ namespace CPSProUI.Controls
 
             // The node is created and filled before the command runs, so the first execute only
             // adds the item to the list; undo removes the node and redo adds it back at the end.
-            // The key is built from the current count, so with 3 groups the new one is
-            // "additionalsubjectinfo-3".
+            // The key is built from the current count, moved past any key already taken, so with
+            // 3 groups the new one is "additionalsubjectinfo-3".
+            while (Node.GetNode("additionalsubjectinfo-" + itemsCount) != null)
+                itemsCount++;
             IConfigNode itemNode = Node.InsertNode("additionalsubjectinfo-" + itemsCount, ConfigNodeValueType.List);
             itemNode.InsertNode("title", ConfigNodeValueType.String).Value = I18n.tr("cpsproi18n_pref--subject-information");
             itemNode.InsertNode("items", ConfigNodeValueType.Enum);
