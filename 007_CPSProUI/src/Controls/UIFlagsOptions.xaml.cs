@@ -196,7 +196,7 @@ namespace CPSProUI.Controls
                                     EO.Content = EO.Content?.ToString() + "  ";
                                 }
 
-                                EO.Content = EO.Content?.ToString() + I18n.tr(preferenceRersourcesBase + nodePath);
+                                EO.Content = EO.Content?.ToString() + I18n.tr(preferenceRersourcesBase + String.Join(".", t, 0, i + 1));
                                 EO.Background = Brushes.Gray;
                                 EO.Foreground = Brushes.White;
                                 EO.Margin = new Thickness(0, 3, 3, 0);
