@@ -906,7 +906,7 @@ namespace CPSProUI
                 string filename = System.IO.Path.GetFileName(fi.FilePath);
                 string filenameWithoutExtension = System.IO.Path.GetFileNameWithoutExtension(fi.FilePath);
 
-                if (dir.EndsWith(filenameWithoutExtension + @"\" + filename)) //in this case we have folder123/folder123.cps
+                if (dir.EndsWith(@"\" + filenameWithoutExtension + @"\" + filename)) //in this case we have folder123/folder123.cps
                 {
                     dir = dir.Replace(filename, "");
                     return new DirectoryInfo(dir);
