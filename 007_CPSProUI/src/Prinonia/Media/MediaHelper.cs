@@ -743,10 +743,9 @@ namespace Prinonia.Media
                         if (metaDataVersion == null
                             || metaDataVersion < new Version(1, 5, 5))
                         {
-                            // This assigns a DateTime to DateTimeOffset, so it converts through
-                            // the local offset. The time is then replaced by the fallbacks below,
-                            // so its value is not used.
-                            mediaStartTime = DateTime.MinValue;
+                            // The time is replaced by the fallbacks below, so its value is not
+                            // used.
+                            mediaStartTime = DateTimeOffset.MinValue;
                             metaDataValid = false;
                         }
                     }
