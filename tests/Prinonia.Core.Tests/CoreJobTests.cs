@@ -52,6 +52,27 @@ namespace Prinonia.Core.Tests
         }
 
         [Fact]
+        public void CopiedConfigIsHeldAndSavedByTheNewProfile()
+        {
+            var manager = NewManager();
+            var source = manager.CreateNewProfile();
+            source.Name = "Examiner";
+            source.Config.SetString("ui-flags.language", "de");
+            source.Config.Save();
+            var target = manager.CreateNewProfile();
+
+            target.CopyConfigurationFrom(source.Config);
+
+            Assert.Equal("de", target.Config.GetString("ui-flags.language"));
+            Assert.Null(target.Name);
+            Assert.False(target.Config.IsDirty);
+            var loaded = NewManager().GetProfile(target.ProfileID);
+            Assert.Equal("de", loaded.Config.GetString("ui-flags.language"));
+            Assert.Equal("10", loaded.Config.GetString("display.speed"));
+            Assert.Null(loaded.Name);
+        }
+
+        [Fact]
         public void EmptyProfilesFolderGetsADefaultProfileAndMissingOnesThrow()
         {
             var manager = NewManager();

@@ -475,16 +475,29 @@ namespace Prinonia.Core.Config
         }
 
         /// <summary>
-        ///     Copies the config data to the given file using the Config.FileName. When this method returns the config's profile name also respects the value stored in
+        ///     Copies the config data to the given file using the Config.FileName and loads the copied nodes into this config. When this method returns the config's profile name also respects the value stored in
         ///     profileName.
         /// </summary>
         /// <param name="otherConfig">The Config instance containing the data values that should be copied to the given demand</param>
         public void CopyFrom(IReadOnlyConfig otherConfig)
         {
             SaveCore(this.FileSystem, otherConfig, this.m_filename);
+            // The copied file is read back so this config's nodes are replaced by the copied ones.
+            var copy = new Config(this.FileSystem, this.FileSystem.OpenFile(this.m_filename, FileMode.Open, FileAccess.Read, FileShare.Read), this.m_filename, null);
+            foreach (var child in this.Children)
+            {
+                this.RemoveNode(child);
+            }
+
+            foreach (var child in copy.Children)
+            {
+                copy.RemoveNode(child);
+                this.AddNode(child);
+            }
+
             this.ModifiedDate = DateTime.Now;
             this.ModifiedWith = this.GetSoftwareProductInfo();
-            SaveCore(this.FileSystem, this, this.m_profileName);
+            SaveCore(this.FileSystem, this, this.m_filename);
             this.m_isDirty = false;
         }
 
