@@ -96,6 +96,24 @@ namespace Prinonia.Core.Tests
             Assert.Equal(Path.Combine(docs, "CPS", "subjects") + Path.DirectorySeparatorChar, config.GetPath("folders.subjects"));
         }
 
+        [Fact]
+        public void ChangingOnlyTheCaseOfAStringOrPasswordIsKept()
+        {
+            var config = NewManager().CreateNewProfile().Config;
+            config.SetValueCreate("security.password", "secret", Prinonia.Core.Config.ConfigNodeValueType.Password);
+            config.Save();
+            var changes = 0;
+            config.GetNode("security.password").NodeMutationEvent += (n, e) => changes++;
+
+            config.SetValue("security.password", "Secret");
+            config.SetString("ui-flags.language", "EN");
+
+            Assert.Equal("Secret", config.GetString("security.password"));
+            Assert.Equal("EN", config.GetString("ui-flags.language"));
+            Assert.Equal(1, changes);
+            Assert.True(config.IsDirty);
+        }
+
         private static FirmwareFile MakeMainFirmware()
         {
             var rnd = new Random(7);

@@ -309,9 +309,10 @@ namespace Prinonia.Core.Config
 						value = String.Empty;
 					}
 
-					// Values that are equal ignoring case count as unchanged, so changing only the
-					// case of a value is dropped and raises no event.
-					if (m_value != null && String.Compare(m_value, value.ToString(), StringComparison.OrdinalIgnoreCase) == 0)
+					// String and Password values count as unchanged only when equal with case. Other
+					// values that are equal ignoring case count as unchanged, so changing only the
+					// case of such a value is dropped and raises no event.
+					if (m_value != null && String.Compare(m_value, value.ToString(), m_type == ConfigNodeValueType.String || m_type == ConfigNodeValueType.Password ? StringComparison.Ordinal : StringComparison.OrdinalIgnoreCase) == 0)
 					{
 						return;
 					}
