@@ -91,6 +91,11 @@ namespace Prinonia.Media.Recording {
             //when this object is disposed, we should dispose
             //of anything we created, but not anything we were
             //provided
+            // An active recording is closed while its sources and graph still exist, and its keep-awake request cleared.
+            if(_isRecording) {
+                Close();
+                NativeMethods.SetThreadExecutionState(0x80000000u);
+            }
             if(_audioSources!=null) {
                 // Walking backwards keeps RemoveAt from shifting the entries still to be visited.
                 for(int i = _audioSources.Count - 1; i >= 0; --i) {
@@ -109,6 +114,11 @@ namespace Prinonia.Media.Recording {
                         vs.Dispose();
                 }
                 _videoSources = null;
+            }
+            // The graph is released after the sources that were built into it.
+            if(_graph!=null) {
+                _graph.Dispose();
+                _graph = null;
             }
             // The handle exists only if audio preview was enabled, so it must be checked before
             // freeing.
