@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.IO.Pipes;
 using System.Linq;
 using System.Text;
@@ -7,6 +8,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using VASTRemote.Commands;
 using VASTRemote.Communication;
+using VASTRemote.Interfaces;
 using VASTRemote.Providers;
 using Xunit;
 
@@ -87,6 +89,29 @@ namespace VASTRemote.Tests
             {
                 watchdog.Stop();
             }
+        }
+
+        /// <summary>Lists one pipe as the only port.</summary>
+        private sealed class OnePipe : ISerialPortFactory
+        {
+            private readonly string _name;
+            public OnePipe(string name) => _name = name;
+            public IEnumerable<string> EnumeratePorts() => new[] { _name };
+            public ISerialPort GetSerialPortConnector(string portName) => new NamedPipeConnector(portName);
+        }
+
+        [Fact]
+        public async Task The_communication_connects_a_listener_on_the_detected_port_as_its_remote()
+        {
+            var pipe = $"elite-simulator-detected-{Environment.ProcessId}";
+            var instrument = new PipeInstrument(pipe);
+            var communication = new VASTRemoteCommunication(new OnePipe(pipe), new TimerProvider());
+
+            Assert.True(SpinWait.SpinUntil(() => communication.IsConnected, TimeSpan.FromSeconds(20)));
+
+            var time = await GetTimeCommand.Execute(communication.Remote).WaitAsync(TimeSpan.FromSeconds(10));
+
+            Assert.Equal(new DateTimeOffset(2026, 12, 13, 9, 15, 30, 450, TimeSpan.Zero), time);
         }
 
         private static async Task<(SerialPortListener, PipeInstrument)> Connect(string test)

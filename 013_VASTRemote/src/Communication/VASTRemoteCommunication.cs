@@ -76,15 +76,20 @@ namespace VASTRemote.Communication
         /// <param name="e">Details about the detected remote device.</param>
         private void m_watchDog_CorrectSerialPortFound(object sender, RemoteDetectedEventArgs e)
         {
-            // Any detection clears the current listener reference, even when no port name was
-            // reported, so IsConnected reads false until a listener is assigned again.
-            m_serPortListener = null;
+            // A detection while a listener is wired (the watchdog reports every port that appears
+            // in one scan) keeps that listener, so no second listener opens a port.
+            if (m_serPortListener != null) return;
 
             // The watchdog is stopped only when a concrete port name was found; a null port name
-            // leaves detection running.
+            // leaves detection running. A listener on that port becomes the Remote and connects;
+            // its Disconnected restarts detection.
             if (e.PortName != null)
             {
                 m_watchDog.Stop();
+                m_serPortListener = new SerialPortListener(_serialPortFactory, e.PortName, _timerFactory);
+                m_serPortListener.Disconnected += m_serPortListener_Disconnected;
+                Remote = m_serPortListener;
+                _ = m_serPortListener.Connect();
             }
         }
 
@@ -103,6 +108,7 @@ namespace VASTRemote.Communication
                 // Disconnected again and restarting the watchdog twice.
                 m_serPortListener.Disconnected -= m_serPortListener_Disconnected;
                 m_serPortListener = null;
+                Remote = null;
             }
 
             // Detection restarts unconditionally, so the watchdog must already exist; the
