@@ -326,12 +326,12 @@ namespace WpfChart {
                     _isMouseOver = value;
                     // The label is bold while the marker is hovered or selected, so both setters
                     // apply the same test and clearing one state keeps bold if the other is still
-                    // set. The cached label exists only after QuestionLabel has been assigned, so
-                    // that must happen before hover or selection changes.
+                    // set. The cached label exists only after QuestionLabel has been assigned; a
+                    // marker without one has no label to restyle.
                     if(_isSelected || _isMouseOver)
-                        _cachedFormattedQuestionLabel.SetFontWeight(FontWeights.Bold);
+                        _cachedFormattedQuestionLabel?.SetFontWeight(FontWeights.Bold);
                     else
-                        _cachedFormattedQuestionLabel.SetFontWeight(FontWeights.Normal);
+                        _cachedFormattedQuestionLabel?.SetFontWeight(FontWeights.Normal);
                     // A DispatcherTimer built with a callback starts at once, so entering
                     // schedules ShowPopup 1500 ms later on the calling thread's dispatcher; this
                     // setter should run on the UI thread.
@@ -358,9 +358,9 @@ namespace WpfChart {
                 if(_isSelected != value) {
                     _isSelected = value;
                     if(_isSelected || _isMouseOver)
-                        _cachedFormattedQuestionLabel.SetFontWeight(FontWeights.Bold);
+                        _cachedFormattedQuestionLabel?.SetFontWeight(FontWeights.Bold);
                     else
-                        _cachedFormattedQuestionLabel.SetFontWeight(FontWeights.Normal);
+                        _cachedFormattedQuestionLabel?.SetFontWeight(FontWeights.Normal);
                     SafeRaiseEvent("IsSelected");
                 }
             }
