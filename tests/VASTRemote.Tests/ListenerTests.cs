@@ -112,6 +112,11 @@ namespace VASTRemote.Tests
             var time = await GetTimeCommand.Execute(communication.Remote).WaitAsync(TimeSpan.FromSeconds(10));
 
             Assert.Equal(new DateTimeOffset(2026, 12, 13, 9, 15, 30, 450, TimeSpan.Zero), time);
+
+            // a lost connection (made on the watchdog's thread, without a context) reaches the communication, which drops its remote
+            ((SerialPortListener)communication.Remote).Disconnect();
+            Assert.True(SpinWait.SpinUntil(() => communication.Remote == null, TimeSpan.FromSeconds(5)));
+            instrument.Dispose();
         }
 
         private static async Task<(SerialPortListener, PipeInstrument)> Connect(string test)

@@ -768,7 +768,16 @@ namespace VASTRemote.Communication
                 if (m_synchronizationContext != null)
                 {
                     logger.Debug("Posting {0} event to sync context", args.GetType());
-                    m_synchronizationContext.Post(actionDelegate, eventId);
+                    try
+                    {
+                        m_synchronizationContext.Post(actionDelegate, eventId);
+                    }
+                    catch (InvalidOperationException)
+                    {
+                        // The background context made in Connect ends with the disconnect, so an
+                        // event raised after that (Disconnected) runs on the task runner.
+                        Task.Run(()=>actionDelegate(eventId));
+                    }
                 }
                 else
                 {
