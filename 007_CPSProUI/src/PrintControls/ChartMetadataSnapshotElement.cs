@@ -1467,7 +1467,8 @@ namespace CPSProUI.PrintControls
                 _cachedPrintSectionWidth = Math.Max(_cachedPrintSectionWidth, lblPrintSectionTitle.Width);
 
                 // account for printed by indicator
-                _cachedPrintSectionWidth = Math.Max(_cachedPrintSectionWidth, (lblPrintedWith.Width + columnSpacer + txtPrintSoftwareVersion.Width));
+                if (txtPrintSoftwareVersion != null)
+                    _cachedPrintSectionWidth = Math.Max(_cachedPrintSectionWidth, (lblPrintedWith.Width + columnSpacer + txtPrintSoftwareVersion.Width));
 
                 // account for print version indicator
                 _cachedPrintSectionWidth = Math.Max(_cachedPrintSectionWidth, lblPrintChartVersion.Width);
@@ -1489,7 +1490,8 @@ namespace CPSProUI.PrintControls
                 // add section title label height
                 double titleLabelHeight = lblSubjectSectionTitle.Height;
                 titleLabelHeight += lblPrintChartVersion.Height;
-                titleLabelHeight += txtPrintSoftwareVersion.Height;
+                if (txtPrintSoftwareVersion != null)
+                    titleLabelHeight += txtPrintSoftwareVersion.Height;
                 titleLabelHeight += 10; // hard-coded spacer between print indicator and location indicator
 
                 // grab left-column values
