@@ -121,7 +121,7 @@ namespace CPSProUI.Reporting.DataObjects
             chartTable = (Table)GetResource("nsXChartsTotalTable", I18n.tr(""), I18n.tr("cpsproi18n_nsdia__column_number"), I18n.tr(""));
             for(int i = 0; i < _chartTotals.Count; i++)
             {                
-                chartTable.RowGroups[0].Rows.Add((TableRow)GetResource("nsXChartsTotalRow", (i + 1).ToString("00"), _chartTotals[i].Observations, _chartTotals[i].Total));
+                chartTable.RowGroups[0].Rows.Add((TableRow)GetResource("nsXChartsTotalRow", (new List<Chart>(mSheet.Charts).IndexOf(_chartTotals[i].Chart) + 1).ToString("00"), _chartTotals[i].Observations, _chartTotals[i].Total));
             }
             sd.Blocks.Add((Block)chartTable);
             document.Blocks.Add((Block)sd);
