@@ -206,6 +206,9 @@ namespace CPSProUI.Reporting.DataObjects
 
         public override FlowDocument GetDocument()
         {
+            if (mScore == null)
+                return null;
+
             var document = getDocument();
             document.Blocks.Add((Block)GetResource("psXHeader", I18n.tr(""), I18n.tr("cpsproi18n_nsdia__header_company"), I18n.tr("cpsproi18n_nsdia__header_copyright")));
             document.Blocks.Add((Block)GetResource("psXSectionBreak"));

@@ -21,8 +21,8 @@ namespace CPSProUI.Reporting.DataObjects
         private ResponseMagnitudeScore mScore = null;
 
         /// <summary>
-        /// This overload leaves mScore null, so GetDocument and the table builders, which all read
-        /// mScore, can only be used with the score overload.
+        /// This overload leaves mScore null, so GetDocument returns no document and the table
+        /// builders, which all read mScore, can only be used with the score overload.
         /// </summary>
         public RespMagScoreDataObject(CPSProUI.Providers.SubjectProvider subjectProvider, string arg)
             : base("Reporting\\RMStyles.xaml")
@@ -223,6 +223,9 @@ namespace CPSProUI.Reporting.DataObjects
         /// </summary>
         public override FlowDocument GetDocument()
         {
+            if (mScore == null)
+                return null;
+
             FlowDocument document = base.getDocument();
             int count = 0;
             document.Blocks.Add((Block)GetResource("rmXHeader", new object[] { "Response Magnitudes"}));
