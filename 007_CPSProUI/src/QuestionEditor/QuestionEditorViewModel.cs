@@ -281,6 +281,7 @@ namespace CPSProUI.QuestionEditor
                 { "empty", addNewEmptySequenceCommand },
                 { "toCurrentSubject", saveCommand },
                 { "fromTemplate", newTemplateCommand },
+                { "fromCurrentSubject", loadListFromCurrentSubjectCommand },
                 { "fromAnotherSubject", loadListFromAnotherSubjectCommand },
                 { "loadEmpty", newEmptyListCommand },
                 { "toAnotherSubject", saveAsCommand },
