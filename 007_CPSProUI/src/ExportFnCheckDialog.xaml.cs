@@ -363,6 +363,12 @@ namespace CPSProUI
                 {
                     tracker.PopOperationFrame(ex);
                 }
+                else
+                {
+                    // A single archive has no tracker to report to, so its failure is shown here.
+                    Log.LogError("Error saving the functionality check archive.", ex);
+                    NavigationManager.ShowError(i18n.I18n.tr("cpsproi18n_export_fnchk_num_errors_during_export", "1"), i18n.I18n.tr("cpsproi18n_export_ccq_overall_export_failed"));
+                }
             }
             
         }
