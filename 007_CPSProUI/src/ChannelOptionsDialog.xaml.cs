@@ -1,8 +1,10 @@
 using CPSProUI.i18n;
 using CPSProUI.Providers;
 using Prinonia.Controls;
+using Prinonia.Core.Config;
 using System;
 using System.CodeDom.Compiler;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.Threading.Tasks;
 using System.Windows;
@@ -20,6 +22,9 @@ namespace CPSProUI
 
         public static readonly RoutedEvent CompleteAcceptEvent = EventManager.RegisterRoutedEvent("CompleteAccept", RoutingStrategy.Bubble, typeof(RoutedEventHandler), typeof(ChannelOptionsDialog));
         public static readonly RoutedEvent CompleteCancelEvent = EventManager.RegisterRoutedEvent("CompleteCancel", RoutingStrategy.Bubble, typeof(RoutedEventHandler), typeof(ChannelOptionsDialog));
+
+        // The channel values as the dialog found them, written back on cancel.
+        private readonly Dictionary<IConfigNode, object> m_loadedValues = new Dictionary<IConfigNode, object>();
 
         public ChannelOptionsDialog()
         {
@@ -40,6 +45,8 @@ namespace CPSProUI
                 {
                     if (configNode.Name == "channels")
                     {
+                        foreach (var valueNode in configNode.GetNodes())
+                            m_loadedValues.TryAdd(valueNode, valueNode.Value);
                         this.theChannelOptionsControl.Node = configNode;
                         break;
                     }
@@ -124,8 +131,10 @@ namespace CPSProUI
 
         private void btnCancel_Click(object sender, RoutedEventArgs e)
         {
-            // Nothing is saved here, so edits already applied to the shared config node stay in
-            // memory until some later save.
+            // Nothing is saved here; the edits already applied to the shared config node are
+            // undone so no later save keeps them.
+            foreach (var loadedValue in m_loadedValues)
+                loadedValue.Key.Value = loadedValue.Value;
             RaiseCompleteCancelEvent();
             NavigationManager.Navigate();
         }
