@@ -1581,7 +1581,7 @@ namespace CPSProUI.Controls
     public void SaveToFile(string path)
     {
       TextRange tr = new TextRange(theView.Document.ContentStart, theView.Document.ContentEnd);
-      Stream fileStream = System.IO.File.OpenWrite(path);
+      Stream fileStream = System.IO.File.Create(path);
       tr.Save(fileStream, DataFormats.Rtf);
       fileStream.Close();
       fileStream.Dispose();
