@@ -2130,7 +2130,7 @@ namespace CPSProUI.ChartController.Wpf
 
                     if ((m_UpdateThrottle++ % 10) == 0)
                     {
-                        if (m_bpSpinnerInfo != null)
+                        if (m_bpSpinnerInfo?.Channel != null)
                         {
                             //I need to calculate the indexable into the channel data
                             int sample = (int)(value / Frequency * m_bpSpinnerInfo.Channel.Frequency);
@@ -2144,7 +2144,7 @@ namespace CPSProUI.ChartController.Wpf
                         }
 
                         //update the eda data
-                        if (m_edaSpinnerInfo != null)
+                        if (m_edaSpinnerInfo?.Channel != null)
                         {
                             int sample = (int)(value / Frequency * m_edaSpinnerInfo.Channel.Frequency);
 
