@@ -394,6 +394,12 @@ namespace CPSProUI.ChartController
                             physicalSource = new PhysicalChannelSource(PhysicalChannelType.ExaminerVoice);
                             numberOfChannelsToBeAdded++;
                         }
+                        else
+                        {
+                            // ELITEpro has no examiner voice channel: skip the flag, so the
+                            // previous flag's source is not configured again below.
+                            continue;
+                        }
 
                         break;
                     case CollectChannelTypes.FingerCuff:
