@@ -142,6 +142,9 @@ namespace CPSProUI.ChartController
                 if (exx is DeviceConnectionFailedException && ex_msg == "") ex_msg = "Device not connected";
 
                 OnDeviceError(new CPSErrorEventArgs(ex_msg, exx));
+                // As on a failed Record, the device events that ConnectToDevice subscribed are
+                // removed again, so the next connect does not subscribe them a second time.
+                DisconnectDevice();
                 // The failure is reported as a calibration ending with null data, so listeners
                 // leave the calibrating state.
                 CalibrationEnding(null);
