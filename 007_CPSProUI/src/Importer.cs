@@ -272,6 +272,7 @@ namespace CPSProUI
 
                                 var subjectIdsInArchive = new List<string>();
                                 var duplicateSubjects = new List<string>();
+                                var failedSubjects = new List<string>();
 
                                 EnsureAllChartFoldersHaveSubjectFiles(extractPath);
 
@@ -297,7 +298,10 @@ namespace CPSProUI
                                     if (!currentSubjectIDsInWorkspace.Contains(importSubjectID))
                                     {
                                         //should work, just copies the folder right over.
-                                        CopySubjectFolder(importSubjectID, new System.IO.DirectoryInfo(extractPath + @"\" + importSubjectID), true);
+                                        if (CopySubjectFolder(importSubjectID, new System.IO.DirectoryInfo(extractPath + @"\" + importSubjectID), true) == null)
+                                        {
+                                            failedSubjects.Add(importSubjectID);
+                                        }
                                     }
                                     else
                                     {
@@ -310,13 +314,13 @@ namespace CPSProUI
                                 Application.Current.MainWindow.Cursor = Cursors.Arrow;
                                 CommandBroadcaster.WorkspaceNotReadonly.RefreshCommands();
 
-                                if (duplicateSubjects.Count > 0)
+                                if (duplicateSubjects.Count > 0 || failedSubjects.Count > 0)
                                 {
                                     int subjectCount = subjectIdsInArchive.Count;
                                     int duplicateCount = duplicateSubjects.Count;
-                                    int importCount = subjectCount - duplicateCount;
+                                    int importCount = subjectCount - duplicateCount - failedSubjects.Count;
                                     string subjectsToString = "";
-                                    foreach (string subjID in duplicateSubjects)
+                                    foreach (string subjID in duplicateSubjects.Concat(failedSubjects))
                                     {
                                         if (subjectsToString != "")
                                             subjectsToString = subjectsToString + "\n" + subjID;
@@ -324,7 +328,7 @@ namespace CPSProUI
                                             subjectsToString += subjID;
                                     }
 
-                                    var unableDialog = NavigationManager.ShowNotificationDialog("Some subjects already exist and could not be imported. The subjects were:");
+                                    var unableDialog = NavigationManager.ShowNotificationDialog("Some subjects already exist or could not be copied, and were not imported. The subjects were:");
                                     unableDialog.Header = importCount.ToString() + "/" + subjectCount.ToString() + " Subjects Imported";
                                     var unableTextBox = new TextBox();
                                     unableTextBox.Margin = new Thickness(5, 2, 5, 2);
@@ -679,7 +683,10 @@ namespace CPSProUI
                             NavigationManager.ShowSubjectProfile(SubjectProvider.Create(subj), true);
                         }
                         else
+                        {
+                            NavigationManager.ShowError("The subject could not be imported.", I18n.tr("cpsproi18n_importer__import_error"));
                             NavigationManager.ShowLandingPage();
+                        }
                     }
                 }
             }
