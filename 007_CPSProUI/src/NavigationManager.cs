@@ -1946,6 +1946,12 @@ namespace CPSProUI
                 var device = m_polygraphDeviceService.GetActiveDevice();
                 if (UIContext.CurrentContext.IsFunctionaliltyCheck)
                 {
+                    if (device == null)
+                    {
+                        ShowError(CPSProUI.i18n.I18n.tr("cpsproi18n_runchart__no_device_found"),
+                            CPSProUI.i18n.I18n.tr("cpsproi18n_function_check"));
+                        return null;
+                    }
                     if (!device.SupportsFunctionalityCheck)
                     {
                         ShowError(CPSProUI.i18n.I18n.tr("cpsproi18n_function_check_unsupported"), 
