@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
@@ -213,6 +214,71 @@ namespace Prinonia.Core.Tests
             Assert.True(ran.Wait(5000));
             context.Complete();
             Assert.True(loop.Wait(5000));
+        }
+
+        /// <summary>An object stored one per file: the file holds the word "item".</summary>
+        public sealed class WatchedItem : SerializableObjectImpl<WatchedItem>, ISerializableObjectIndexSetter
+        {
+            public WatchedItem(ISerialization serialization, string directory) : base(serialization, null, null, directory, null) { }
+
+            public void SetIndex(int index)
+            {
+                Index = index;
+            }
+        }
+
+        public sealed class WatchedItemSerializer : Serializer<WatchedItem>
+        {
+            public static readonly ManualResetEventSlim Rejected = new ManualResetEventSlim();
+
+            public WatchedItemSerializer(ISerialization serialization, Prinonia.Core.Config.IReadOnlyConfig config) : base(serialization, config) { }
+
+            protected override WatchedItem Deserialize(Stream inputStream, Encoding encoding)
+            {
+                using (var reader = new StreamReader(inputStream, encoding, false, 1024, true))
+                {
+                    if (reader.ReadToEnd() != "item")
+                    {
+                        Rejected.Set();
+                        throw new InvalidDataException("not an item: " + FilePath);
+                    }
+                }
+                return new WatchedItem(GetSerialization(), Path.GetDirectoryName(FilePath));
+            }
+
+            public override bool CanDeserialize(byte[] evidence) => true;
+            protected override void Serialize(WatchedItem obj, Stream stream) => stream.Write(Encoding.UTF8.GetBytes("item"));
+            public override string GetSerializationDirectoryName() => ".";
+            public override string GetFileExtension() => "itm";
+        }
+
+        private SerializableObjectList<WatchedItem> NewWatchedList(MemoryFileSystem fs)
+        {
+            // The program selects its profile at start-up, before any file is watched.
+            var manager = NewManager();
+            Assert.NotNull(manager.CurrentProfile);
+            var serialization = new Serialization(_dir, manager, fs);
+            serialization.Register(typeof(WatchedItem), SerializerKind.CPSpro2010, typeof(WatchedItemSerializer));
+            return new SerializableObjectList<WatchedItem>(serialization, null, SerializerKind.CPSpro2010, "/items", "*.itm", null);
+        }
+
+        [Fact]
+        public void ADamagedFileAppearingInAWatchedFolderIsSkippedAndLaterFilesStillLoad()
+        {
+            var fs = new MemoryFileSystem();
+            using (var list = NewWatchedList(fs))
+            {
+                var added = new BlockingCollection<WatchedItem>();
+                list.ListChanged += (s, e) => { foreach (var item in e.AddedItems) added.Add(item); };
+
+                fs.SetFileContents("/items/damaged.itm", Encoding.UTF8.GetBytes("<trunc"));
+                Assert.True(WatchedItemSerializer.Rejected.Wait(TimeSpan.FromSeconds(5)));
+                fs.SetFileContents("/items/good.itm", Encoding.UTF8.GetBytes("item"));
+
+                Assert.True(added.TryTake(out var loaded, TimeSpan.FromSeconds(5)));
+                Assert.Equal("good", loaded.FileNameWithoutExtension);
+                Assert.Single(list);
+            }
         }
 
         [Fact]

@@ -71,6 +71,7 @@ namespace Prinonia.Core.IO
 	/// </summary>
 	public class SerializableObjectList<T> : List<T>, IDisposable, IWeakEventTarget where T : class, ISerializableObject<T>
 	{
+		private static readonly NLog.ILogger logger = NLog.LogManager.GetCurrentClassLogger();
 
 		private readonly ISerializableContainerObject _container;
 		private readonly ISerialization _serialization;
@@ -276,8 +277,9 @@ namespace Prinonia.Core.IO
 			}
 			catch (Exception e)
 			{
-				// This throws on a thread-pool thread, where no caller catches it.
-				throw new NonFatalException("Error deserializing file: " + file, e);
+				// Runs on a thread-pool thread, where no caller could catch a throw: the file that
+				// cannot be loaded is logged and skipped.
+				logger.Error(e, "Error deserializing file: {0}", file);
 			}
 		}
 
