@@ -219,11 +219,20 @@ namespace Prinonia.Core.Tests
         /// <summary>An object stored one per file: the file holds the word "item".</summary>
         public sealed class WatchedItem : SerializableObjectImpl<WatchedItem>, ISerializableObjectIndexSetter
         {
+            /// <summary>When set, each item waits (up to a second) in SetIndex until every item being added has taken its index.</summary>
+            public static CountdownEvent IndexGate;
+
             public WatchedItem(ISerialization serialization, string directory) : base(serialization, null, null, directory, null) { }
 
             public void SetIndex(int index)
             {
                 Index = index;
+                var gate = IndexGate;
+                if (gate != null)
+                {
+                    gate.Signal();
+                    gate.Wait(TimeSpan.FromSeconds(1));
+                }
             }
         }
 
@@ -278,6 +287,32 @@ namespace Prinonia.Core.Tests
                 Assert.True(added.TryTake(out var loaded, TimeSpan.FromSeconds(5)));
                 Assert.Equal("good", loaded.FileNameWithoutExtension);
                 Assert.Single(list);
+            }
+        }
+
+        [Fact]
+        public void FilesAppearingTogetherInAWatchedFolderGetDistinctIndexes()
+        {
+            var fs = new MemoryFileSystem();
+            using (var list = NewWatchedList(fs))
+            {
+                var added = new BlockingCollection<WatchedItem>();
+                list.ListChanged += (s, e) => { foreach (var item in e.AddedItems) added.Add(item); };
+                WatchedItem.IndexGate = new CountdownEvent(2);
+                try
+                {
+                    fs.SetFileContents("/items/a.itm", Encoding.UTF8.GetBytes("item"));
+                    fs.SetFileContents("/items/b.itm", Encoding.UTF8.GetBytes("item"));
+
+                    Assert.True(added.TryTake(out var first, TimeSpan.FromSeconds(10)));
+                    Assert.True(added.TryTake(out var second, TimeSpan.FromSeconds(10)));
+                    Assert.Equal(new[] { 0, 1 }, new[] { first.Index, second.Index }.OrderBy(i => i).ToArray());
+                    Assert.Equal(2, list.Count);
+                }
+                finally
+                {
+                    WatchedItem.IndexGate = null;
+                }
             }
         }
 

@@ -77,6 +77,11 @@ namespace Prinonia.Core.IO
 		private readonly ISerialization _serialization;
 		private readonly IReadOnlyConfig _readOnlyConfig;
 		private readonly SerializerKind _serializerKind;
+		/// <summary>
+		/// Serializes the monitor's scans and removals with the adds of created files, which run
+		/// on thread-pool threads.
+		/// </summary>
+		private readonly object _watchLock = new object();
 
 		/// <summary>
 		/// The type of event handler used to notify of Removed/Added items.
@@ -128,12 +133,13 @@ namespace Prinonia.Core.IO
 					// Skips files already represented in the list. The path comparison ignores
 					// case, matching Windows paths. Loading happens off this thread because the
 					// file may still be being written.
-					foreach (var item in this)
-						if (string.Compare(item.GetFullPath(_serializerKind), path, StringComparison.InvariantCultureIgnoreCase) == 0)
-						{
-							found = true;
-							break;
-						}
+					lock (_watchLock)
+						foreach (var item in this)
+							if (string.Compare(item.GetFullPath(_serializerKind), path, StringComparison.InvariantCultureIgnoreCase) == 0)
+							{
+								found = true;
+								break;
+							}
 
 					if (!found)
 					{
@@ -144,14 +150,15 @@ namespace Prinonia.Core.IO
 				{
 					// Iterates backwards because Remove shrinks the list during the loop. Every
 					// matching item is removed, not just the first.
-					for (int i = Count - 1; i >= 0; i--)
-					{
-						T item = this[i];
-						if (string.Compare(item.GetFullPath(_serializerKind), path, StringComparison.InvariantCultureIgnoreCase) == 0)
+					lock (_watchLock)
+						for (int i = Count - 1; i >= 0; i--)
 						{
-							Remove(item);
+							T item = this[i];
+							if (string.Compare(item.GetFullPath(_serializerKind), path, StringComparison.InvariantCultureIgnoreCase) == 0)
+							{
+								Remove(item);
+							}
 						}
-					}
 				}
 			}
 		}
@@ -254,26 +261,31 @@ namespace Prinonia.Core.IO
 
 				T val = _serialization.GetSerializer<T>(_serializerKind).Deserialize(file);
 
-				if (val is ISerializableObjectIndexSetter index)
+				// Choosing the index and adding happen under one lock, so files created together
+				// get distinct indexes and the list is not changed by two threads at once.
+				lock (_watchLock)
 				{
-					// New items take an index one past the current maximum, so the first item in
-					// an empty list gets 0. Count is read without locking against concurrent adds.
-					int max = -1;
-					for (int i = 0; i < Count; i++)
+					if (val is ISerializableObjectIndexSetter index)
 					{
-						if (max < this[i].Index)
-							max = this[i].Index;
+						// New items take an index one past the current maximum, so the first item
+						// in an empty list gets 0.
+						int max = -1;
+						for (int i = 0; i < Count; i++)
+						{
+							if (max < this[i].Index)
+								max = this[i].Index;
+						}
+
+						index.SetIndex(max + 1);
 					}
 
-					index.SetIndex(max + 1);
-				}
+					if (_container != null)
+					{
+						val.AssignToContainerObject(_serialization, _readOnlyConfig, _container);
+					}
 
-				if (_container != null)
-				{
-					val.AssignToContainerObject(_serialization, _readOnlyConfig, _container);
+					Add(val);
 				}
-
-				Add(val);
 			}
 			catch (Exception e)
 			{
