@@ -61,7 +61,12 @@ namespace VASTRemote.Tests
             string status = Hex(0x01, 0x00, 0x0A, 0x0B, 0, 0, 0x10, 0, 0, 0x20, 0x00, 0x09, 0x64, 0x12, 0x34, 0x56, 0x78, 0x02, 0, 0);
             yield return Row("status", "03000001" + "00" + status,
                 c => { var s = ((GetStatusCommand)c).Status; return $"{s.Mode}/{s.IsCollecting}/{s.BPTemperatureRaw}/{s.TRTemperatureRaw}/{s.AmbientTemp}/{s.Timestamp}/{s.StreamSource}"; },
-                "1/True/2571/32/2404/45296780/2");
+                "1/True/2571/32/24.04/45296780/2");
+            // a status reply as GetStatusCommand itself writes it: the ambient temperature reads back in degrees
+            var statusReply = new GetStatusCommand(CommandTarget.Remote, new InstrumentStatusEventArgs { AmbientTemp = 23.5M });
+            statusReply.AsResponse(new GetStatusCommand());
+            yield return Row("status round trip", statusReply.Serialize().Substring(1, statusReply.Serialize().Length - 6),
+                c => ((GetStatusCommand)c).Status.AmbientTemp.ToString(System.Globalization.CultureInfo.InvariantCulture), "23.5");
             yield return Row("time", "0A000001" + "00" + "4530150903131226",
                 c => ((GetTimeCommand)c).Time.ToString("o"), "2026-12-13T09:15:30.4500000+00:00");
             yield return Row("set time echo", "0B000001" + "00" + "00" + "4530150900131226",

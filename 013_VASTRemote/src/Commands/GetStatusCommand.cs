@@ -124,8 +124,9 @@ namespace VASTRemote.Commands
                 Status.BPTemperatureRaw = (buffer[1] << 16) + (buffer[2] << 8) + buffer[3];
                 Status.ARTemperatureRaw = (buffer[4] << 16) + (buffer[5] << 8) + buffer[6];
                 Status.TRTemperatureRaw = (buffer[7] << 16) + (buffer[8] << 8) + buffer[9];
-                // Ambient temperature is stored as the raw 24-bit value, not divided by 100.
-                Status.AmbientTemp = (buffer[10] << 16) + (buffer[11] << 8) + (decimal)buffer[12];
+                // Ambient temperature comes as hundredths of a degree, the way SerializeParameters
+                // sends it.
+                Status.AmbientTemp = ((buffer[10] << 16) + (buffer[11] << 8) + (decimal)buffer[12]) / 100M;
                 const int hourOffset = 13;
                 // Clock fields are packed BCD: 0x23 means 23, the high nibble giving tens and the
                 // low nibble giving units.
