@@ -50,6 +50,19 @@ namespace CPSCore.Tests
         }
 
         [Fact]
+        public void AChannelNotYetInAChartShowsItsEditsAsInAChart()
+        {
+            double[] ramp = Enumerable.Range(0, 300).Select(i => (double)i).ToArray();
+            var loose = new Channel(SignalDescriptor.FromLegacyIndex(1), ramp, 1, 0, 30) { FilterMask = DataFilterType.Edits };
+            Channel inChart = AddChannel(1, ramp);
+
+            loose.AddEdit(Edit.CreateMoveEdit(0, 1000));
+            inChart.AddEdit(Edit.CreateMoveEdit(0, 1000));
+
+            Assert.Equal(inChart.Data.ToArray(), loose.Data.ToArray());
+        }
+
+        [Fact]
         public void OnlyAnIgnoreEditIgnoresTheChannel()
         {
             Channel pneumo = AddChannel(1, new double[300]);

@@ -184,7 +184,8 @@ namespace CPSCore.CPS
             if (((type & DataFilterType.Edits) != 0))
                 foreach (Edit edit in GetEditsEnumerable())
                     if (edit.Enabled)
-                        df = new EditFilter(edit, df, this.SignalDescriptor.Type, this.Chart.Version);
+                        // A channel not yet in a chart applies its edits as a new chart would.
+                        df = new EditFilter(edit, df, this.SignalDescriptor.Type, this.Chart != null ? this.Chart.Version : Chart.LatestChartVersion);
 
             if ((type & DataFilterType.Detrend) != 0)
                 df = new DetrendFilter(df);
