@@ -72,6 +72,22 @@ namespace CPSCore.Tests
         }
 
         [Fact]
+        public void AnAnnotationWithRichTextOnlyKeepsItThroughLoadAndSave()
+        {
+            const string rtf = @"{\rtf1\ansi {\b cough} twice}";
+            _chart.Annotations.Add(new Annotation(7000, 0, "XX", _chart.Version, null, rtf));
+            _subject.AddObject(_chart);
+
+            Chart loaded = _subject.GetObjects<Chart>(SerializerKind.CPSpro2010).Single();
+            var serializer = _f.Serialization.GetSerializer<Chart>(SerializerKind.CPSpro2010);
+            serializer.Serialize(loaded, Path.Combine(_f.Dir, "copy.cps"));
+            Chart reloaded = serializer.Deserialize(Path.Combine(_f.Dir, "copy.cps"));
+
+            Assert.Equal(rtf, reloaded.Annotations.Single(a => a.Label == "XX").Rtf);
+            Assert.Equal("cough", reloaded.Annotations.Single(a => a.Label == "CO").Text);
+        }
+
+        [Fact]
         public void DacaExportWritesEveryChannelAndEventAndReadsBack()
         {
             string path = Path.Combine(_f.Dir, "export", "D#-s-2-X.01A");

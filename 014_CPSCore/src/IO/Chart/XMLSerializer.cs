@@ -1191,6 +1191,13 @@ namespace CPSCore.IO.Chart
                     annotationTextOutputElement.AppendChild(doc.CreateTextNode(annotation.Text));
                     annotationOutputElement.AppendChild(annotationTextOutputElement);
                 }
+                if (annotation.Rtf != null && !annotation.Rtf.Equals(string.Empty))
+                {
+                    XmlElement annotationRtfOutputElement = doc.CreateElement("text", ns0);
+                    annotationRtfOutputElement.SetAttribute("content-type", "application/rtf");
+                    annotationRtfOutputElement.AppendChild(doc.CreateTextNode(annotation.Rtf));
+                    annotationOutputElement.AppendChild(annotationRtfOutputElement);
+                }
                 xmlnode.AppendChild(annotationOutputElement);
             }
 
