@@ -38,6 +38,20 @@ namespace CPSCore.Tests
         }
 
         [Fact]
+        public void ModificationHistoryOutlivesALoadAndASecondSave()
+        {
+            Subject subject = Subject.CreateNewSubject(_f.Serialization, _f.Config, "s-6");
+            subject.ModifiedBy.Add(new SubjectModifiedByAttribute("ann", new DateTime(2024, 5, 1, 10, 0, 0)));
+            subject.ModifiedBy.Add(new SubjectModifiedByAttribute("bob", new DateTime(2024, 5, 2, 11, 30, 0)));
+            subject.Save(SerializerKind.CPSpro2010);
+
+            Subject.GetSubject(_f.Serialization, _f.Config, "s-6").Save(SerializerKind.CPSpro2010);
+            Subject loaded = Subject.GetSubject(_f.Serialization, _f.Config, "s-6");
+
+            Assert.Equal(new[] { "ann@2024-05-01T10:00", "bob@2024-05-02T11:30" }, loaded.ModifiedBy.Select(m => m.Examiner + "@" + m.When.ToString("yyyy-MM-ddTHH:mm")));
+        }
+
+        [Fact]
         public void SubjectIdCanChangeInLetterCaseOnly()
         {
             Subject subject = Subject.CreateNewSubject(_f.Serialization, _f.Config, "s-5");

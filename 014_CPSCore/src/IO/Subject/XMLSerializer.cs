@@ -194,6 +194,19 @@ namespace CPSCore.IO.Subject
                             }
                             subject.Version = subjectVersion;
                             break;
+                        case "modifiedby":
+                            DateTime modifiedWhen = DateTime.Now;
+                            for (Int32 i = 0; i < xmlReader.AttributeCount; i++)
+                            {
+                                xmlReader.MoveToAttribute(i);
+                                if (xmlReader.LocalName == "when")
+                                {
+                                    DateTime.TryParse(xmlReader.Value, out modifiedWhen);
+                                }
+                            }
+                            xmlReader.MoveToElement();
+                            subject.ModifiedBy.Add(new SubjectModifiedByAttribute(xmlReader.ReadString(), modifiedWhen));
+                            break;
                         case "info":
                             String infoName = "";
                             String infoType = "string";
