@@ -119,9 +119,10 @@ namespace CPSProUI.Reporting.DataObjects
             sd.Tag = "Chart Totals";
             sd.Blocks.Add((Block)GetResource("nsXChartsSummaryHeader", I18n.tr("cpsproi18n_nsdia__scores_for_charts")));            
             chartTable = (Table)GetResource("nsXChartsTotalTable", I18n.tr(""), I18n.tr("cpsproi18n_nsdia__column_number"), I18n.tr(""));
+            var sheetCharts = new List<Chart>(mSheet.Charts);
             for(int i = 0; i < _chartTotals.Count; i++)
             {                
-                chartTable.RowGroups[0].Rows.Add((TableRow)GetResource("nsXChartsTotalRow", (new List<Chart>(mSheet.Charts).IndexOf(_chartTotals[i].Chart) + 1).ToString("00"), _chartTotals[i].Observations, _chartTotals[i].Total));
+                chartTable.RowGroups[0].Rows.Add((TableRow)GetResource("nsXChartsTotalRow", (sheetCharts.IndexOf(_chartTotals[i].Chart) + 1).ToString("00"), _chartTotals[i].Observations, _chartTotals[i].Total));
             }
             sd.Blocks.Add((Block)chartTable);
             document.Blocks.Add((Block)sd);
