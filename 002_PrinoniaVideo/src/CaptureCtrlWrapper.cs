@@ -685,8 +685,9 @@ public class CaptureCtrlWrapper
             Logger.Warn("Attempted to set null or empty filepath");
             return string.Empty;
         }
-        // A repeat of the previous path returns an empty string and leaves TargetFile unchanged.
-        if (lastTargetFile == filePath)
+        // A repeat of the previous path returns an empty string and leaves TargetFile unchanged while
+        // nothing has been written to it yet; once it has, the name is incremented below.
+        if (lastTargetFile == filePath && !File.Exists(CaptureControl?.TargetFile))
         {
             Logger.Info("Attempted to set filepath to the same path");
             return string.Empty;

@@ -39,6 +39,23 @@ public class VideoProcessTests
     }
 
     [Fact]
+    public void RecordingAgainIntoTheSameFileMovesOnToANewName()
+    {
+        using var video = new VideoProcess();
+        string file = Path.Combine(video.Dir, "take.mp4");
+        video.Host.SetVideoPath(file);
+        video.WaitFor(">notify:err|i18n:prinonia_video_process_license_error"); // the refused unlock at setup
+        video.Host.StartRecording();
+        video.WaitFor(">notify:err|i18n:prinonia_video_process_license_error", count: 2);
+        File.WriteAllText(file, "first recording"); // as the toolkit would have written it
+
+        video.Host.StartRecording();
+
+        video.WaitFor(">notify:err|i18n:prinonia_video_process_license_error", count: 3);
+        video.WaitForLog("Filepath set to " + Path.Combine(video.Dir, "take(1).mp4"), 10);
+    }
+
+    [Fact]
     public void RecordingIntoAFolderThatCannotBeWrittenNotifiesTheParent()
     {
         using var video = new VideoProcess();
