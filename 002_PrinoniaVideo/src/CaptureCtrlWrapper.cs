@@ -418,9 +418,9 @@ public class CaptureCtrlWrapper
     {
         if (labelText != null)
         {
-            // Each call appends a new label rather than reusing one, so calling this again for the
-            // same stream stacks more labels.
-            stream.Labels.AddLabel();
+            // A stream gets one label, added the first time; later calls reuse it, so updating the
+            // preview replaces the text rather than stacking another label over it.
+            if (stream.Labels.Count == 0) stream.Labels.AddLabel();
             Label label = stream.Labels.GetLabel(stream.Labels.Count - 1);
             label.Text = labelText;
             stdole.IFontDisp labelFont = label.Font;
@@ -1721,8 +1721,7 @@ public class CaptureCtrlWrapper
 
         CaptureControl.EnterEdit();
 
-        // Each call appends another label to the stream through AddLabelToStream, and the new text
-        // lands on top of the labels already there.
+        // AddLabelToStream reuses the stream's label, so the text replaces what was there.
         if (config.Camera1Name != "None")
         {
             ILMMixCapSrcStream stream = MixedCapture.GetStream(config.Camera1StreamIndex);

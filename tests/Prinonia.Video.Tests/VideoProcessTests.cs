@@ -69,6 +69,49 @@ public class VideoProcessTests
         Assert.False(video.Host.IsRecording);
     }
 
+    /// <summary>A small Mono program sets the wrapper up on the default camera and microphone, updates the preview
+    /// twice, as choosing a device does, and counts the labels on the camera's stream.</summary>
+    [Fact]
+    public void UpdatingThePreviewKeepsOneLabelOnTheCameraStream()
+    {
+        string dir = Directory.CreateTempSubdirectory("prinonia-preview-").FullName;
+        File.WriteAllText(Path.Combine(dir, "preview.cs"), """
+            using System; using System.IO; using System.Windows.Forms; using Leadtools.Multimedia; using LMMixCapSrcLib; using Prinonia.Video;
+            static class Preview
+            {
+                [STAThread] static void Main(string[] args)
+                {
+                    Environment.SetEnvironmentVariable("PARENT_PID", "1"); // the licence error is notified, not shown in a box
+                    var config = new ConfigurationWrapper(args[0]);
+                    config.Load();
+                    var form = new Form(); var ctrl = new CaptureCtrl(); form.Controls.Add(ctrl);
+                    form.Shown += (s, e) =>
+                    {
+                        var wrapper = new CaptureCtrlWrapper(ctrl, new Prinonia.IO.VideoIOClient(TextReader.Null, TextWriter.Null), config);
+                        wrapper.VideoSetupCompleted += (s2, e2) =>
+                        {
+                            wrapper.UpdateVideoPreview();
+                            wrapper.UpdateVideoPreview();
+                            var mixer = (ILMMixCapSrc)ctrl.GetSubObject(CaptureObject.MixedSource);
+                            Console.WriteLine("labels:" + mixer.GetStream(config.Camera1StreamIndex).Labels.Count);
+                            form.Close();
+                        };
+                    };
+                    Application.Run(form);
+                }
+            }
+            """);
+        string bin = VideoProcess.BinDir;
+        var build = VideoProcess.Run("mcs", $"-out:{dir}/preview.exe -r:System.Windows.Forms -r:\"{bin}/Prinonia.Video.exe\" -r:\"{bin}/Leadtools.Multimedia.dll\" -r:\"{bin}/Prinonia.IO.dll\" {dir}/preview.cs");
+        Assert.True(build.ExitCode == 0, build.Output);
+
+        var run = VideoProcess.Run("xvfb-run", $"-a mono {dir}/preview.exe {dir}/VideoCaptureSettings.config", monoPath: bin);
+
+        Assert.True(run.ExitCode == 0, run.Output);
+        Assert.Contains("labels:1", run.Output);
+        Directory.Delete(dir, true);
+    }
+
     /// <summary>A small Mono program opens the options dialog on a settings file, changes it, confirms, then saves
     /// and reads the settings back, as MainForm does with the dialog.</summary>
     [Fact]
