@@ -660,11 +660,12 @@ namespace Prinonia.Polygraph
                 _requestedChannels = new List<PhysicalChannelSource>(requestedChannels);
             }
 
-            // The mode is set to collecting in the continuation whether the command succeeded or
-            // faulted. It is posted to the caller's synchronization context, so a caller without
-            // one throws here.
+            // The mode is set to collecting in the continuation once the command succeeded; a
+            // failed or timed-out command faults the returned task. It is posted to the caller's
+            // synchronization context, so a caller without one throws here.
             return SetOperatingModeCommand.Execute(_listener, true, ListenerOnDataReady).ContinueWith((t, o) =>
             {
+                t.GetAwaiter().GetResult();
                 _operatingMode = PolygraphDeviceOperatingMode.Collecting;
                 OnCommandCompleted(new CommandCompletedEventArgs(new EliteCommand(CommandCode.Collect)));
             }, null, TaskScheduler.FromCurrentSynchronizationContext());

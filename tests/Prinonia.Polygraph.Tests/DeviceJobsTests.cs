@@ -144,6 +144,24 @@ namespace Prinonia.Polygraph.Tests
         });
 
         [Fact]
+        public Task RefusedStartOfCollectionFailsAndLeavesTheInstrumentIdle() => UiThread.Run(async () =>
+        {
+            using (EliteStandIn.Start("--refuse", "01"))
+            {
+                var device = await EliteStandIn.Connect(_logger);
+                try
+                {
+                    await Assert.ThrowsAsync<CommandFailedException>(() => device.StartCollecting(null).WaitAsync(Wait));
+                    Assert.Equal(PolygraphDeviceOperatingMode.Idle, device.OperatingMode);
+                }
+                finally
+                {
+                    device.Disconnect();
+                }
+            }
+        });
+
+        [Fact]
         public Task FirmwareBundleIsWrittenThroughBootModeWithProgress() => UiThread.Run(async () =>
         {
             using (EliteStandIn.Start())
