@@ -55,6 +55,7 @@ namespace Prinonia.Polygraph
 
         /// <summary>
         /// Cleans up any resources used and returns the data file path to finish writing to.
+        /// If the file cannot be moved to the target folder, null is returned and the temporary files are kept.
         /// </summary>
         public string Close()
         {
@@ -131,7 +132,9 @@ namespace Prinonia.Polygraph
                 }
                 catch
                 {
-
+                    // A failed copy or move keeps the temporary files, so the recording is not lost.
+                    _hasPreamble = false;
+                    return null;
                 }
                 _hasPreamble = false;
             }

@@ -106,6 +106,20 @@ namespace Prinonia.Polygraph.Tests
         });
 
         [Fact]
+        public void RecordingThatCannotBeMovedToItsFolderIsKeptInTheTemporaryFolder()
+        {
+            var before = Directory.GetFiles(Path.GetTempPath(), "*.cpsrawheader");
+            var recorder = new RawDataRecorder(40, Path.Combine(Path.GetTempPath(), "missing-" + Guid.NewGuid()));
+            var device = PolygraphDevice.GetDevice(PolygraphDeviceType.CPSproSimulator, null, _logger);
+            recorder.RecordDataPoint(recorder.CreateDataPointPacket(device, new[] { new PhysicalChannelSource(PhysicalChannelType.AR) }));
+            Assert.Null(recorder.Close());
+            var kept = Directory.GetFiles(Path.GetTempPath(), "*.cpsrawheader").Except(before).Single();
+            Assert.StartsWith("### CPSpro Polygraph Instrument Raw Data", File.ReadAllText(kept));
+            File.Delete(kept);
+            File.Delete(Path.ChangeExtension(kept, ".cpsrawdata"));
+        }
+
+        [Fact]
         public Task EliteInstrumentReportsStatusFirmwareAndCalibrationAndStreamsThroughChains() => UiThread.Run(async () =>
         {
             using (EliteStandIn.Start())
