@@ -119,6 +119,25 @@ namespace VASTRemote.Tests
             instrument.Dispose();
         }
 
+        [Fact]
+        public async Task A_reopened_pipe_reads_only_the_new_session()
+        {
+            var pipe = $"elite-simulator-reopen-{Environment.ProcessId}";
+            var port = new NamedPipeConnector(pipe);
+            var buffer = new byte[16];
+            foreach (var text in new[] { "abc", "xyz" })
+            {
+                using var server = new NamedPipeServerStream(pipe, PipeDirection.InOut, 1, PipeTransmissionMode.Byte, PipeOptions.Asynchronous);
+                var accepted = server.WaitForConnectionAsync();
+                port.Open();
+                await accepted;
+                await server.WriteAsync(Encoding.ASCII.GetBytes(text));
+                Assert.True(SpinWait.SpinUntil(() => port.BytesToRead >= 3, TimeSpan.FromSeconds(5)));
+                Assert.Equal(text, Encoding.ASCII.GetString(buffer, 0, port.Read(buffer, 0, buffer.Length)));
+                port.Close();
+            }
+        }
+
         private static async Task<(SerialPortListener, PipeInstrument)> Connect(string test)
         {
             var pipe = $"elite-simulator-{test}-{Environment.ProcessId}";

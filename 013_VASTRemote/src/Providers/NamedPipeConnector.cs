@@ -109,8 +109,8 @@ namespace VASTRemote.Providers
         }
 
         /// <summary>
-        /// The first buffer is queued and offsets reset before connecting; Connect blocks until the
-        /// server accepts.
+        /// Buffers left from a previous session are dropped, then the first buffer is queued and
+        /// offsets reset before connecting; Connect blocks until the server accepts.
         /// </summary>
         public void Open()
         {
@@ -118,6 +118,9 @@ namespace VASTRemote.Providers
             {
                 _client = new NamedPipeClientStream(".", PortName, PipeDirection.InOut, PipeOptions.Asynchronous);
                 var readState = new ReadState {Buffer = ArrayPool<byte>.Shared.Rent(1024), Stream = _client};
+                foreach (var oldBuffer in readBuffers)
+                    ArrayPool<byte>.Shared.Return(oldBuffer);
+                readBuffers.Clear();
                 readBuffers.AddLast(readState.Buffer);
                 outputOffset = 0;
                 inputOffset = 0;
