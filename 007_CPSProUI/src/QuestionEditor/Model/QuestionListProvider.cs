@@ -1730,7 +1730,7 @@ namespace CPSProUI.QuestionEditor.Model
 				if (seq.Order == sender)
 				{
 					_ignoreQuestionsChanged = true;
-					if (!DontReorderAfterDelete)
+					if (!DontReorderAfterDelete && seq == ActiveSequence)
 					{
 						ReorderQuestions(seq.Order);
 					}
