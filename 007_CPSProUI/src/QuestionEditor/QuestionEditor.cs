@@ -388,6 +388,11 @@ namespace CPSProUI.QuestionEditor
                   if (stsd.SelectedSubject != null)
                      SaveQuestionList(stsd.SelectedSubject, questionList, targetElement, restorePath);
                };
+               stsd.CompleteCancel += (a, b) =>
+               {
+                  if (restorePath != null)
+                     questionList.Path = restorePath;
+               };
 
                return;
             }
@@ -448,7 +453,11 @@ namespace CPSProUI.QuestionEditor
                                  }
                               }),
                                           // function to exec when cancel clicked
-                                          new RoutedEventHandler((s, e) => { })));
+                                          new RoutedEventHandler((s, e) =>
+                              {
+                                 if (restorePath != null)
+                                    questionList.Path = restorePath;
+                              })));
          }
          else
          {

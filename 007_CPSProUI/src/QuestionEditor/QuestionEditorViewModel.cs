@@ -845,6 +845,13 @@ namespace CPSProUI.QuestionEditor
                             SaveQuestionList(ns.SelectedSubject, questionList, restorePath);
                         }
                     };
+                    ns.CompleteCancel += (a, b) =>
+                    {
+                        if (restorePath != null)
+                        {
+                            questionList.Path = restorePath;
+                        }
+                    };
 
                     return;
                 }
@@ -898,6 +905,10 @@ namespace CPSProUI.QuestionEditor
                     }
                 }, (s, e) =>
                 {
+                    if (restorePath != null)
+                    {
+                        questionList.Path = restorePath;
+                    }
                 }));
             }
             else
