@@ -297,7 +297,7 @@ namespace CPSProUI
                 loadProps[3].Name = "SuggestedSaveAsName";
                 loadProps[3].Value = new uno.Any("My Report.odt");
 
-                var path = "file:///" + templateFile;
+                var path = "file:///" + templateFile.Replace(@"\", "/");
                 unoidl.com.sun.star.frame.XComponentLoader componentLoader = (_ooContext.Desktop as unoidl.com.sun.star.frame.XComponentLoader);
                 _ooContext.Document = (unoidl.com.sun.star.text.XTextDocument)componentLoader.loadComponentFromURL(
                     path, "odk_officedev_desk", 4, loadProps);
