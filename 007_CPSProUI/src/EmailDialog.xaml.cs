@@ -761,12 +761,12 @@ namespace CPSProUI
 
                 Action sendAction = new Action(() =>
                 {
-                    string attachmentPath = GetAttachmentPath();
-                    File.Copy(_zipFilePath, attachmentPath, true);
-                    
                     object mailer = null;
                     try
                     {
+                        string attachmentPath = GetAttachmentPath();
+                        File.Copy(_zipFilePath, attachmentPath, true);
+
                         Type mailerObjType = Type.GetTypeFromCLSID(new Guid("9E56BE60-C50F-11CF-9A2C-00A0C90A90CE")); 
                         mailer = Activator.CreateInstance(mailerObjType);
                         if (mailer != null)
@@ -808,7 +808,10 @@ namespace CPSProUI
                     {
                         ar.Wait();
                     }
-                    catch { }
+                    catch (Exception exc)
+                    {
+                        NavigationManager.ShowError(i18n.I18n.tr("cpsproi18n_emaildia__error_occured_sending") + exc.GetBaseException().Message, i18n.I18n.tr("cpsproi18n_emaildia__send_message_error"));
+                    }
                 });
                 return true;
             }
@@ -842,6 +845,12 @@ namespace CPSProUI
             catch (Exception exc)
             {
                 Log.Debug("Exception", "Error Occured: \n\n" + exc.Message + "\n\n" + exc.StackTrace);
+
+                // The sending dialog was queued above: close it once it has shown, and show the error.
+                this.Dispatcher.BeginInvoke(new Action(() => {
+                    NavigationManager.Navigate();
+                }));
+                NavigationManager.ShowError(i18n.I18n.tr("cpsproi18n_emaildia__error_occured_sending") + exc.Message.ToString(), i18n.I18n.tr("cpsproi18n_emaildia__send_message_error"));
             }
 
             return false;
