@@ -1572,7 +1572,11 @@ namespace CPSProUI.Controls
       paragraph.Inlines.Add(image);
 
       //adding paragraph to editor
-      theView.Document.Blocks.InsertAfter(theView.Selection.End.Paragraph, paragraph);
+      Paragraph current = theView.Selection.End.Paragraph;
+      if (current == null)
+        theView.Document.Blocks.Add(paragraph);
+      else
+        current.SiblingBlocks.InsertAfter(current, paragraph);
     }
     /// <summary>
     /// Saves RTF document to file.
