@@ -975,14 +975,13 @@ namespace CPSProUI.Controls
                 {
                   if ((inlineNext == null && caretPositionIndex == 0) || (inlineNext == null && isLastBlock != false))
                   {
-                    Run inBetween = new Run();
+                    Run inBetween = new Run("", curCaret);
                     inBetween.FontFamily = value;
                     inBetween.FontSize = inlineCur.FontSize;
                     inBetween.Foreground = inlineCur.Foreground;
                     inBetween.FontWeight = inlineCur.FontWeight;
                     inBetween.FontStyle = inlineCur.FontStyle;
                     inBetween.TextDecorations = inlineCur.TextDecorations;
-                    paragraph.Inlines.Add(inBetween);
                     target.CaretPosition = inBetween.ElementStart;
                   }
                   else
@@ -1068,14 +1067,13 @@ namespace CPSProUI.Controls
                 {
                   if ((inlineNext == null && caretPositionIndex == 0) || (inlineNext == null && isLastBlock != false))
                   {
-                    Run inBetween = new Run();
+                    Run inBetween = new Run("", curCaret);
                     inBetween.FontSize = value;
                     inBetween.FontFamily = inlineCur.FontFamily;
                     inBetween.Foreground = inlineCur.Foreground;
                     inBetween.FontWeight = inlineCur.FontWeight;
                     inBetween.FontStyle = inlineCur.FontStyle;
                     inBetween.TextDecorations = inlineCur.TextDecorations;
-                    paragraph.Inlines.Add(inBetween);
                     target.CaretPosition = inBetween.ElementStart;
                   }
                   else
@@ -1162,14 +1160,13 @@ namespace CPSProUI.Controls
                 {
                   if ((inlineNext == null && caretPositionIndex == 0) || (inlineNext == null && isLastBlock != false))
                   {
-                    Run inBetween = new Run();
+                    Run inBetween = new Run("", curCaret);
                     inBetween.Foreground = value;
                     inBetween.FontFamily = inlineCur.FontFamily;
                     inBetween.FontSize = inlineCur.FontSize;
                     inBetween.FontWeight = inlineCur.FontWeight;
                     inBetween.FontStyle = inlineCur.FontStyle;
                     inBetween.TextDecorations = inlineCur.TextDecorations;
-                    paragraph.Inlines.Add(inBetween);
                     target.CaretPosition = inBetween.ElementStart;
                   }
                   else
