@@ -1521,6 +1521,10 @@ namespace CPSProUI.ChartController.Wpf
 
         private void CloseSpinnerDepot()
         {
+            if (origHeight == -99)
+            {
+                origHeight = theSpinnerDepot.ActualHeight;
+            }
             DoubleAnimation da = new DoubleAnimation(theSpinnerDepot.ActualHeight, origHeight,
                                 new Duration(TimeSpan.FromMilliseconds(400)), FillBehavior.HoldEnd);
             da.EasingFunction = new BackEase() { EasingMode = EasingMode.EaseIn, Amplitude = .75 };
