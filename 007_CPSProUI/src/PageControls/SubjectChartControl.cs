@@ -761,9 +761,8 @@ namespace CPSProUI.PageControls
                 iAge.CanDoubleClickEdit = false;
                 // calculate age
                 DateTime dob = Subject.DateOfBirth.Value;
-                TimeSpan span = DateTime.Now - dob;
-                DateTime age = DateTime.MinValue + span;
-                int years = age.Year - 1;
+                int years = DateTime.Today.Year - dob.Year;
+                if (dob > DateTime.Today.AddYears(-years)) years--; // birthday still to come this year
                 iAge.Text = years.ToString();
                 iAge.Name = "siAge"; // needs to be named for when we load this stuff out of a file later
             }

@@ -1366,14 +1366,10 @@ namespace CPSProUI.Providers
                     {
                         DateTime todaysDate = System.DateTime.Now;
                         DateTime dateOfBirth = DateOfBirth.Value;
-                        TimeSpan ts = (todaysDate - dateOfBirth);
-                        // Adding the elapsed span to DateTime.MinValue turns it into a calendar
-                        // date, and that date's year minus one is the number of whole years. For
-                        // example, a span of 7305 days from 0001-01-01 crosses 20 years, five of
-                        // them leap years (20 × 365 + 5 = 7305), and lands on 0021-01-01, so the
-                        // age is 21 − 1 = 20.
-                        DateTime age = DateTime.MinValue + ts; // this will look like 19 years, 10 months, and 15 days, if todaysDate is January 26th, 2012
-                        return age.Year - 1;
+                        int age = todaysDate.Year - dateOfBirth.Year;
+                        // One year less while this year's birthday is still to come.
+                        if (dateOfBirth > todaysDate.AddYears(-age)) age--;
+                        return age;
                     }
                 }
                 catch (Exception)
@@ -1381,9 +1377,8 @@ namespace CPSProUI.Providers
 
                 }
 
-                // A missing or unparsable date of birth, or a date that makes the arithmetic
-                // overflow, gives 0. The biographical summary leaves out ages that are not
-                // positive.
+                // A missing or unparsable date of birth gives 0, a date of birth in the future a
+                // negative age. The biographical summary leaves out ages that are not positive.
                 return 0;
             }
         }
