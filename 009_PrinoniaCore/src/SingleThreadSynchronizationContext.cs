@@ -42,9 +42,18 @@ namespace Prinonia.Core
 			if (d == null)
 				throw new ArgumentNullException("d");
 			// The counter goes up before the item is queued, so the debugger display never shows a
-			// negative count. Add throws once Complete has been called.
+			// negative count. Once Complete has been called the queue takes no more items, and a
+			// callback posted after that (an await resuming after the loop ended) runs on the thread pool.
 			Interlocked.Increment(ref _numOutstandingOperations);
-			m_queue.Add(new KeyValuePair<SendOrPostCallback, object>(d, state));
+			try
+			{
+				m_queue.Add(new KeyValuePair<SendOrPostCallback, object>(d, state));
+			}
+			catch (InvalidOperationException)
+			{
+				Interlocked.Decrement(ref _numOutstandingOperations);
+				ThreadPool.QueueUserWorkItem(s => d(s), state);
+			}
 		}
 
 		public override void Send(SendOrPostCallback d, object state)

@@ -216,6 +216,17 @@ namespace Prinonia.Core.Tests
             Assert.True(loop.Wait(5000));
         }
 
+        [Fact]
+        public void AWorkItemPostedAfterTheQueueEndedStillRuns()
+        {
+            var context = new SingleThreadSynchronizationContext("TEST-QUEUE");
+            context.Complete();
+            var ran = new ManualResetEventSlim();
+            context.Post(_ => ran.Set(), null);
+
+            Assert.True(ran.Wait(5000));
+        }
+
         /// <summary>An object stored one per file: the file holds the word "item".</summary>
         public sealed class WatchedItem : SerializableObjectImpl<WatchedItem>, ISerializableObjectIndexSetter
         {
