@@ -1552,11 +1552,13 @@ namespace CPSProUI.Controls
       System.Windows.Media.Imaging.BitmapFrame bitmapFrame =
         System.Windows.Media.Imaging.BitmapDecoder.Create(stream, System.Windows.Media.Imaging.BitmapCreateOptions.None, System.Windows.Media.Imaging.BitmapCacheOption.Default).Frames[0];
 
-      byte[] pixels = new byte[bitmapFrame.PixelWidth * bitmapFrame.PixelHeight * (bitmapFrame.Format.BitsPerPixel / 8)];
-      bitmapFrame.CopyPixels(pixels, bitmapFrame.PixelWidth * (bitmapFrame.Format.BitsPerPixel / 8), 0);
+      // A row takes whole bytes, so formats under 8 bits per pixel get a stride of at least one byte.
+      int stride = (bitmapFrame.PixelWidth * bitmapFrame.Format.BitsPerPixel + 7) / 8;
+      byte[] pixels = new byte[bitmapFrame.PixelHeight * stride];
+      bitmapFrame.CopyPixels(pixels, stride, 0);
 
       ImageSource bitmapSource = System.Windows.Media.Imaging.BitmapSource.Create(bitmapFrame.PixelWidth, bitmapFrame.PixelHeight, bitmapFrame.DpiX, bitmapFrame.DpiY,
-        bitmapFrame.Format, bitmapFrame.Palette, pixels, bitmapFrame.PixelWidth * (bitmapFrame.Format.BitsPerPixel / 8));
+        bitmapFrame.Format, bitmapFrame.Palette, pixels, stride);
 
       image.Source = bitmapSource;
 
