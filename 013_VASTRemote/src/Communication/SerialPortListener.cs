@@ -768,16 +768,7 @@ namespace VASTRemote.Communication
                 if (m_synchronizationContext != null)
                 {
                     logger.Debug("Posting {0} event to sync context", args.GetType());
-                    try
-                    {
-                        m_synchronizationContext.Post(actionDelegate, eventId);
-                    }
-                    catch (InvalidOperationException)
-                    {
-                        // The background context made in Connect ends with the disconnect, so an
-                        // event raised after that (Disconnected) runs on the task runner.
-                        Task.Run(()=>actionDelegate(eventId));
-                    }
+                    m_synchronizationContext.Post(actionDelegate, eventId);
                 }
                 else
                 {
