@@ -760,10 +760,7 @@ namespace CPSProUI.PageControls
                 iAge.ShowEditButton = false;
                 iAge.CanDoubleClickEdit = false;
                 // calculate age
-                DateTime dob = Subject.DateOfBirth.Value;
-                int years = DateTime.Today.Year - dob.Year;
-                if (dob > DateTime.Today.AddYears(-years)) years--; // birthday still to come this year
-                iAge.Text = years.ToString();
+                iAge.Text = Subject.Age.ToString();
                 iAge.Name = "siAge"; // needs to be named for when we load this stuff out of a file later
             }
             // END dob and age --------------------------------------------
