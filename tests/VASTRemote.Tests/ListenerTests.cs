@@ -82,7 +82,7 @@ namespace VASTRemote.Tests
             {
                 Assert.True(detected.Task.Wait(TimeSpan.FromSeconds(5)));
                 Assert.Equal("elite-simulator", detected.Task.Result);
-                Assert.True(watchdog.IsReady);
+                Assert.True(SpinWait.SpinUntil(() => watchdog.IsReady, TimeSpan.FromSeconds(5))); // set once the scan has handed its ports on
                 Assert.Equal(new[] { "elite-simulator" }, watchdog.GetSerialPorts());
             }
             finally
